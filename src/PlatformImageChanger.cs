@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+[RequireComponent(typeof(Image))]
+public class PlatformImageChanger : MonoBehaviour
+{
+    [SerializeField]
+    private Sprite android;
+    [SerializeField]
+    private Sprite ios;
+
+    /// <summary>
+    /// RequireComponent ensures GetComponent finds an Image here.
+    /// </summary>
+    void Awake()
+    {
+        Image image = GetComponent<Image>();
+        image.sprite = android;
+    }
+}
