@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using AppsFlyerSDK;
-using TelemetryNamespace;
 
 /// <summary>
 /// Popup for one crate slot. Update redraws the countdown and picks the opening options every frame
@@ -137,7 +135,7 @@ public class CratePopup : MonoBehaviour
                 // not listed keep the sprite the Image already had.
                 if (crate)
                 {
-                    DriverTuning dt = TuningManager.Instance.GetSelectedDriverTuning();
+                    DriverTuning dt = (DriverTuning)TuningManager.Instance.GetSelectedDriverTuning();
                     switch (TuningManager.Instance.GetCarsType(dt))
                     {
                         case TeamCarsType.Ford:

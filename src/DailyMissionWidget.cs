@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using TelemetryNamespace;
 
 /// <summary>
 /// Shows the three daily missions and their one shared reward. The main button claims, skips or

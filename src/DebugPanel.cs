@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
-using TelemetryNamespace;
-using Anima2D;
 using System;
 
 /// <summary>

@@ -431,7 +431,7 @@ public class EventCanvas : MonoBehaviour
 
             if (UpsightAdManager.Instance != null)
                 UpsightAdManager.Instance.RecordCustomEvent(engagement);
-            SocialManager.Instance.AchievementSetActualStep("First Trial");
+            SocialManager.Instance.AchievementSetActualStep("First Trial", 1);
 
             CanvasManager.Instance.CreateLoadingCanvas(TuningManager.currentTrack);
         }

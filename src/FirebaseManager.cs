@@ -1,6 +1,5 @@
 using MiniJSON;
 using Protection;
-using Protection.Network;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -529,7 +528,7 @@ public class FirebaseManager : MonoBehaviour
     #endregion
 
     #region Download Asset
-    IEnumerator DownloadAssetRoutine(string url, string localPath, string assetName, Progress<DownloadProgressState> progressHandler, Action<DownloadAssetResult> downloadFinish)
+    IEnumerator DownloadAssetRoutine(string url, string localPath, string assetName, IProgress<DownloadProgressState> progressHandler, Action<DownloadAssetResult> downloadFinish)
     {
         // The body is written straight to localPath rather than kept in memory.
         var handler = new DownloadHandlerFile(localPath, 1024 * 1024 * 10, FileShare.ReadWrite);
@@ -557,7 +556,7 @@ public class FirebaseManager : MonoBehaviour
         }
     }
 
-    public void DownloadAsset(DownloadAssetItem item, Progress<DownloadProgressState> progressHandler, Action<DownloadAssetResult> downloadFinish)
+    public void DownloadAsset(DownloadAssetItem item, IProgress<DownloadProgressState> progressHandler, Action<DownloadAssetResult> downloadFinish)
     {
         // Storage object names hold the full path with each slash encoded as %2F. For example
         // assetPath "a/b" and assetName "c.png" give "a%2Fb%2Fc.png". An empty or null path uses

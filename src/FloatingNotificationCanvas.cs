@@ -120,9 +120,9 @@ public class FloatingNotificationCanvas : MonoBehaviour
         }
         if (mission.difficulty != eObjectiveDifficulty.daily)
         {
-            SocialManager.Instance.AchievementSetActualStep("Keep 'em Coming!");
-            SocialManager.Instance.AchievementSetActualStep("Nothing New Under The Sun");
-            SocialManager.Instance.AchievementSetActualStep("Mission Complete");
+            SocialManager.Instance.AchievementSetActualStep("Keep 'em Coming!", 1);
+            SocialManager.Instance.AchievementSetActualStep("Nothing New Under The Sun", 1);
+            SocialManager.Instance.AchievementSetActualStep("Mission Complete", 1);
         }
     }
 

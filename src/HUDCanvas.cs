@@ -140,7 +140,7 @@ public class HUDCanvas : MonoBehaviour
             trackMission = TrackMission.trackMissions[TuningManager.currentTrack.NameID] as TrackMission;
             if (trackMission != null)
             {
-                if (trackMission.State == TrackMission.TrackMissionState.Active)
+                if (trackMission.State == TrackMissionState.Incomplete)
                 {
                     missionText.text = "TASK";
                     Missions.SetActive(true);
@@ -358,7 +358,7 @@ public class HUDCanvas : MonoBehaviour
             else if (trackMission != null)
             {
                 // Any state other than Active is shown as reached.
-                if (trackMission.State != TrackMission.TrackMissionState.Active)
+                if (trackMission.State != TrackMissionState.Incomplete)
                 {
                     mission2.color = Color.green;
                     mission2.text = string.Format("Reach {0} yards ({1} / {2})", new object[] { trackMission.Goal.ToString("N0"), ((int)trackMission.Goal).ToString("N0"), trackMission.Goal.ToString("N0") });
@@ -403,7 +403,7 @@ public class HUDCanvas : MonoBehaviour
         if (RaceStartAnim.Instance)
         {
             // Not hidden once a finish reason is set, so a "TAP TO END" prompt stays visible.
-            if (RaceStartAnim.Instance.IsIntroEnding() && tapToStart.gameObject.activeSelf && GameMode.Instance.gameOverReasonTemp == finishMethodeTypes.eFMT_NoFinish)
+            if (RaceStartAnim.Instance.IsIntroEnding() && tapToStart.gameObject.activeSelf && GameMode.Instance.gameOverReasonTemp == GameMode.eGameOverReason.None)
             {
                 tapToStart.gameObject.SetActive(false);
             }

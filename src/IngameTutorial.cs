@@ -24,8 +24,13 @@ public class IngameTutorial : MonoBehaviour
 		eITS_Trailer,
 		eITS_Gamble,
 		eITS_EventModeHUD,
-		eIT_Finished
+		eIT_Finished,
+		eITS_SelectAvatarClick = eITS_Avatar,
+		eITS_HUDMission = eITS_HUD,
+		eITS_HUDEventSlot = eITS_EventModeHUD
 	}
+
+	public enum eIngameTutorialMissionHudSteps { eITMHS_Mission }
 
 	private eIngameTutorialSteps step = eIngameTutorialSteps.eITS_SelectControl;
 

@@ -1,4 +1,3 @@
-using SimpleJSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +10,7 @@ using UnityEngine.UI;
 /// Loading screen for one track. It also receives download progress, because it passes itself to
 /// FirebaseManager.DownloadAsset as the IProgress sink.
 /// </summary>
-public class LoadingCanvas : MonoBehaviour, IProgress<FirebaseStorageWithBundles.DownloadProgressState>
+public class LoadingCanvas : MonoBehaviour, IProgress<DownloadProgressState>
 {
     [SerializeField]
     private Image LogoImage;
@@ -118,7 +117,7 @@ public class LoadingCanvas : MonoBehaviour, IProgress<FirebaseStorageWithBundles
         }
     }
 
-    public void Report(FirebaseStorageWithBundles.DownloadProgressState value)
+    public void Report(DownloadProgressState value)
     {
         // Converts bytes to MiB for display and for the bar. For example, 5,242,880 of 10,485,760
         // bytes shows "5.0MB / 10.0MB" and a half-filled bar.
@@ -160,7 +159,7 @@ public class LoadingCanvas : MonoBehaviour, IProgress<FirebaseStorageWithBundles
 
         FirebaseManager.Instance.DownloadAsset(di_, this, (result) =>
         {
-            if (result.result == DownloadResult.Success)
+            if (result.result == ResultState.Finished)
             {
                 StartCoroutine(LoadSceneFromAsset(path, sceneName));
             }

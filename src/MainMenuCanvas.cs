@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
@@ -23,7 +22,9 @@ public enum mainMenuState
     eventmode,
     goals,
     leaderboard,
-    options
+    options,
+    avatar,
+    ranking = leaderboard
 }
 
 public class MainMenuCanvas : MonoBehaviour {

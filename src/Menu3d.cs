@@ -291,7 +291,7 @@ public class Menu3d : MonoBehaviour
 	/// </summary>
 	public void GetCar()
 	{
-		TeamCarsType type = TuningManager.Instance.GetCarsType(TuningManager.Instance.GetSelectedDriverTuning());
+		TeamCarsType type = TuningManager.Instance.GetCarsType((DriverTuning)TuningManager.Instance.GetSelectedDriverTuning());
 		if (playerCarPrefab != null)
 		{
 			UnityEngine.Object.Destroy(playerCarPrefab);

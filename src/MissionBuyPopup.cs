@@ -70,7 +70,7 @@ public class MissionBuyPopup : MonoBehaviour {
 				// The hard crate follows the selected driver's team. A team not listed keeps
 				// whatever sprite the crate already had.
 				if (crate) {
-					switch (TuningManager.Instance.GetCarsType(TuningManager.Instance.GetSelectedDriverTuning())) {
+					switch (TuningManager.Instance.GetCarsType((DriverTuning)TuningManager.Instance.GetSelectedDriverTuning())) {
 						case TeamCarsType.Ford:
 							crate.sprite = SetupManager.Instance.fordToolbox;
 							break;

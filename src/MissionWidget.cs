@@ -99,7 +99,7 @@ public class MissionWidget : MonoBehaviour {
 					// The hard crate follows the selected driver's team. A team not listed keeps
 					// the current sprite.
 					if (toolBox) {
-						switch (TuningManager.Instance.GetCarsType(TuningManager.Instance.GetSelectedDriverTuning())) {
+						switch (TuningManager.Instance.GetCarsType((DriverTuning)TuningManager.Instance.GetSelectedDriverTuning())) {
 							case TeamCarsType.Ford:
 								toolBox.sprite = SetupManager.Instance.fordToolbox;
 								break;

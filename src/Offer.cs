@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Facebook.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

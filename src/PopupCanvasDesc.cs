@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using I2.Loc;
 
 
 public enum PopupType { Default, CoinIsOut, AskCoins, AskMoney, AskLife, AskLifeNotLocalized, Wondering, Happy, Map }

@@ -399,7 +399,7 @@ public class RaceStartAnim : MonoBehaviour {
 		
 		CameraManager.Instance.MakeActivCamera(cam.gameObject, null);
 	
-		cam.Reset(zooming:true);
+		cam.Reset(reset_fov:true);
 		cam.SetTarget(null);
 		cam.transform.rotation = Quaternion.Euler(0,0,0);
 		cam.transform.position = Vector3.zero;

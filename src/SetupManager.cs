@@ -418,7 +418,7 @@ public class SetupManager : MonoBehaviour
             assetPath = configPath
         }, null, result =>
         {
-            if (result.result == DownloadResult.Result.SUCCESS)
+            if (result.result == ResultState.Finished)
             {
                 //decompress the data
                 //init the tuning manager with the tuning data
@@ -508,7 +508,7 @@ public class SetupManager : MonoBehaviour
             assetPath = configPath
         }, result =>
         {
-            if (result.result == DownloadResult.Result.SUCCESS)
+            if (result.result == ResultState.Finished)
             {
                 //compare the remote and local md5Hash
                 string localPath = Application.persistentDataPath + "/" + cfg;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using I2.Loc;
 using UnityEngine;
 
 public class Tuning : MonoBehaviour

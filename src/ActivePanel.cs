@@ -1,0 +1,1 @@
+public enum ActivePanel { None, LoginPanel, ConnectionPanel, ServerErrorPanel, UpdateNeeded }

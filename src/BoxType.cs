@@ -1,0 +1,1 @@
+public enum BoxType { None, Small, Medium, Large }

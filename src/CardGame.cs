@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// The card game screen (mainMenuState.game), which CanvasManager creates and destroys. A header
+/// button that could leave it hands its own handler over as an ExitCallback.
+/// </summary>
+public class CardGame : MonoBehaviour
+{
+    public delegate void ExitCallback();
+}

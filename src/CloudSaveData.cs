@@ -1,0 +1,5 @@
+public class CloudSaveData
+{
+    public string name;
+    public byte[] data;
+}

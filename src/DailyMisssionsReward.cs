@@ -1,0 +1,1 @@
+public enum DailyMisssionsReward { monsterTicket, Sc, Hc, fragment, fuel, chips }

@@ -1,0 +1,1 @@
+public enum FXType { spark, fire, sparkFire }

@@ -1,0 +1,1 @@
+public enum FlagAnim { unknown, wave }

@@ -1,0 +1,1 @@
+public enum FlagPos { endless, results, wave }

@@ -1,0 +1,1 @@
+public enum FlagTYpes { unknown, checker, green, red, yellow }

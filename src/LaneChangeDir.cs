@@ -1,0 +1,1 @@
+public enum LaneChangeDir { left, right }

@@ -1,0 +1,1 @@
+public enum MoveType { unknown, move, delay }

@@ -1,0 +1,1 @@
+public enum OfferTypes { Welcome, StarterPack, UltimatePack, Timelimited, Gift }

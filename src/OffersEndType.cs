@@ -1,0 +1,1 @@
+public enum OffersEndType { None, TimeLimit, FameLimit, CardLimit }

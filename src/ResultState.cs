@@ -1,0 +1,1 @@
+public enum ResultState { Finished, Faulted }

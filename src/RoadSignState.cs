@@ -1,0 +1,1 @@
+public enum RoadSignState { green, yellow, red }

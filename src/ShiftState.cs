@@ -1,0 +1,1 @@
+public enum ShiftState { shift, shiftIN, shiftOut }

@@ -1,0 +1,217 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Keeps traffic in every racing lane ahead of the player and brings the pickups round, removes
+/// what falls behind, and drives the physics of the traffic cars.
+/// </summary>
+public class SpawnManager : MonoBehaviour
+{
+	public static SpawnManager Instance;
+
+	public List<Texture> enemyTexturesChevrolet;
+	public List<Texture> enemyTexturesFord;
+	public List<Texture> enemyTexturesToyota;
+	/// <summary>
+	/// One pickup per reward type; each is made once and reused.
+	/// </summary>
+	public List<PickupItem> pickupPrefabs;
+
+	/// <summary>
+	/// Traffic is kept up to spawnDistance ahead, never appears closer than minAhead, keeps one to
+	/// two carGap between cars of a lane, and goes once removeDistance behind.
+	/// </summary>
+	public float spawnDistance = 400f;
+	public float minAhead = 60f;
+	public float carGap = 40f;
+	public float removeDistance = 50f;
+	/// <summary>
+	/// Yards from one pickup of a type to the next.
+	/// </summary>
+	public float pickupYards = 1500f;
+
+	[HideInInspector] public List<CarPhysics> traffic = new List<CarPhysics>();
+	readonly List<PickupItem> pickups = new List<PickupItem>();
+	readonly List<float> nextPickupYard = new List<float>();
+
+	void Awake()
+	{
+		Instance = this;
+		foreach (PickupItem prefab in pickupPrefabs)
+		{
+			pickups.Add(null);
+			nextPickupYard.Add(pickupYards);
+		}
+	}
+
+	void OnDestroy()
+	{
+		Instance = null;
+	}
+
+	void Update()
+	{
+		traffic.RemoveAll(car => car == null);
+		float playerZ = GameMode.Instance.car.transform.position.z;
+		for (int i = traffic.Count - 1; i >= 0; i--)
+		{
+			if (traffic[i].transform.position.z < playerZ - removeDistance)
+				removeObject(traffic[i]);
+		}
+		for (int lane = 0; lane < GameMode.Instance.racingLanes.Count; lane++)
+		{
+			FillLane(lane, playerZ);
+		}
+		SpawnPickups(playerZ);
+
+		foreach (CarPhysics car in traffic)
+		{
+			car.Physics_Update();
+		}
+	}
+
+	void FixedUpdate()
+	{
+		foreach (CarPhysics car in traffic)
+		{
+			car.Physics_FixedUpdate();
+		}
+	}
+
+	/// <summary>
+	/// Adds at most one car a frame behind the furthest one of the lane. The lane is read from x,
+	/// because a new car sets its lane only in Start.
+	/// </summary>
+	void FillLane(int lane, float playerZ)
+	{
+		float last = playerZ + minAhead - carGap;
+		foreach (CarPhysics car in traffic)
+		{
+			if (car.carControl.GetClosestLane(car.transform.position.x) == lane)
+				last = Mathf.Max(last, car.transform.position.z);
+		}
+		float z = last + carGap * Random.Range(1f, 2f);
+		if (z < playerZ + spawnDistance)
+		{
+			List<GameObject> opponents = GameMode.Instance.itemPrefabs.opponents;
+			Vector3 position = new Vector3(GameMode.Instance.racingLanes[lane].position, 0f, z);
+			GameObject go = Instantiate(opponents[Random.Range(0, opponents.Count)], position, Quaternion.identity);
+			Paint(go);
+			traffic.Add(go.GetComponent<CarPhysics>());
+		}
+	}
+
+	/// <summary>
+	/// The vinyl is picked from the list of the brand in the car's name; Toyota is the default.
+	/// </summary>
+	void Paint(GameObject go)
+	{
+		CarPaint paint = go.GetComponent<CarPaint>();
+		if (paint == null)
+			return;
+		List<Texture> textures = go.name.Contains("Chevrolet") ? enemyTexturesChevrolet : go.name.Contains("Ford") ? enemyTexturesFord : enemyTexturesToyota;
+		Texture texture = textures[Random.Range(0, textures.Count)];
+		foreach (Renderer body in paint.bodyRender)
+		{
+			foreach (Material material in body.materials)
+			{
+				material.SetTexture("_VinylTex", texture);
+			}
+		}
+	}
+
+	/// <summary>
+	/// A pickup that is due and not on the road is put spawnDistance ahead in a random lane. The
+	/// next one of its type is due pickupYards later, or that far after it is collected.
+	/// </summary>
+	void SpawnPickups(float playerZ)
+	{
+		if (GameMode.Instance.state != GameMode.eState.ingame || GameMode.Instance.gameOverReasonTemp != GameMode.eGameOverReason.None)
+			return;
+		float yards = GameMode.Instance.raceStats.YardDistance;
+		for (int i = 0; i < pickupPrefabs.Count; i++)
+		{
+			if (yards < nextPickupYard[i] || (pickups[i] != null && pickups[i].gameObject.activeSelf))
+				continue;
+			List<LaneSetup> lanes = GameMode.Instance.racingLanes;
+			Vector3 position = new Vector3(lanes[Random.Range(0, lanes.Count)].position, 0f, playerZ + spawnDistance);
+			if (pickups[i] == null)
+			{
+				pickups[i] = Instantiate(pickupPrefabs[i], position, Quaternion.identity);
+			}
+			else
+			{
+				pickups[i].transform.position = position;
+				pickups[i].gameObject.SetActive(true);
+			}
+			nextPickupYard[i] = yards + pickupYards;
+		}
+	}
+
+	public void IncreasePickupItemYard(eRewardType type)
+	{
+		for (int i = 0; i < pickupPrefabs.Count; i++)
+		{
+			if (pickupPrefabs[i].myRewardType == type)
+				nextPickupYard[i] = GameMode.Instance.raceStats.YardDistance + pickupYards;
+		}
+	}
+
+	/// <summary>
+	/// Shows or hides the traffic (and the pickups with it when asked) with their rendered bodies.
+	/// </summary>
+	public void ActivateAll(bool active, bool includePickups)
+	{
+		foreach (CarPhysics car in traffic)
+		{
+			car.gameObject.SetActive(active);
+			car.splineCar.getObject().SetActive(active);
+		}
+		if (includePickups)
+		{
+			foreach (PickupItem pickup in pickups)
+			{
+				if (pickup != null)
+					pickup.gameObject.SetActive(active);
+			}
+		}
+	}
+
+	public void removeObject(CarPhysics car)
+	{
+		traffic.Remove(car);
+		Destroy(car.gameObject);
+	}
+
+	/// <summary>
+	/// Follows the player being moved back, so everything keeps its place relative to it.
+	/// </summary>
+	public void Transport(Vector3 shift)
+	{
+		foreach (CarPhysics car in traffic)
+		{
+			car.transform.position -= shift;
+		}
+		foreach (PickupItem pickup in pickups)
+		{
+			if (pickup != null)
+				pickup.transform.position -= shift;
+		}
+	}
+
+	/// <summary>
+	/// The nearest traffic car ahead of the player in a racing lane, or null.
+	/// </summary>
+	public CarPhysics GetClosestInlane(int lane)
+	{
+		float playerZ = GameMode.Instance.car.transform.position.z;
+		CarPhysics closest = null;
+		foreach (CarPhysics car in traffic)
+		{
+			float z = car.transform.position.z;
+			if (car.carControl.currentLane == lane && z >= playerZ && (closest == null || z < closest.transform.position.z))
+				closest = car;
+		}
+		return closest;
+	}
+}

@@ -1,0 +1,1 @@
+public enum StateAction { onEnter, onExit, onBoth }

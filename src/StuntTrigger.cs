@@ -1,0 +1,23 @@
+using UnityEngine;
+
+/// <summary>
+/// One of the player car's hit zones (under "HitTriggers"); owner is the traffic car it last
+/// belonged to.
+/// </summary>
+public class StuntTrigger : MonoBehaviour
+{
+    [HideInInspector]
+    public CarControl owner;
+
+    /// <summary>
+    /// The player hit owner: a car still under control spins out away from the player, the hit is
+    /// counted, and the player's car takes one hit of damage.
+    /// </summary>
+    public void StuntDone(float impactForce, Vector3 point, CarEngineSound sound, Vector3 impactDirection, Vector3 normal)
+    {
+        if (owner.enabled)
+            owner.GetComponent<CarPhysics>().Crash(Mathf.Sign(impactDirection.x));
+        GameMode.Instance.raceStats.hits++;
+        GameMode.Instance.tuning.ApplyDamage(1f);
+    }
+}

@@ -1,0 +1,1 @@
+public enum TeamCarsType { Chevrolet, Ford, Toyota }

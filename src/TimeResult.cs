@@ -1,0 +1,7 @@
+using System;
+
+public class TimeResult
+{
+    public bool success;
+    public DateTime time;
+}

@@ -1,0 +1,1 @@
+public enum TrackMissionState { Incomplete, Complete, Received }

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TrafficCarParams : MonoBehaviour
+{
+    public float minSpeed;
+    public float maxSpeed;
+}

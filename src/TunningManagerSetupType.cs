@@ -1,0 +1,1 @@
+public enum TunningManagerSetupType { tuning, dailyRewards, tracks, pilots, paintjobs }

@@ -1,0 +1,1 @@
+public enum eCrateType { small, medium, large, none, cardpack, cardGame }

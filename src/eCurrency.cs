@@ -1,0 +1,1 @@
+public enum eCurrency { None, Soft, fragment }

@@ -1,0 +1,1 @@
+public enum eLookDirection { eLD_Nothing, eLD_Front, eLD_Side }

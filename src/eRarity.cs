@@ -1,0 +1,1 @@
+public enum eRarity { Common, Uncommon, Rare, Epic }

@@ -1,0 +1,1 @@
+public enum rewardType { driver, carpaint }

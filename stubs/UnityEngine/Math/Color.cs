@@ -1,0 +1,33 @@
+// Stand-in for UnityEngine's Color (engine not available here): linear RGBA floats as in Unity.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Color : IEquatable<Color>
+	{
+		public float r, g, b, a;
+
+		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+
+		public static Color white => new Color(1f, 1f, 1f, 1f);
+		public static Color black => new Color(0f, 0f, 0f, 1f);
+		public static Color red => new Color(1f, 0f, 0f, 1f);
+		public static Color green => new Color(0f, 1f, 0f, 1f);
+
+		public static Color Lerp(Color x, Color y, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
+		}
+
+		public static bool operator ==(Color x, Color y) => x.Equals(y);
+		public static bool operator !=(Color x, Color y) => !x.Equals(y);
+		public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
+		public override bool Equals(object o) => o is Color c && Equals(c);
+		public override int GetHashCode() => HashCode.Combine(r, g, b, a);
+		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+	}
+}

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class ConfigTests
+{
+    static string Table(string name) => File.ReadAllText(Path.Combine(GameHost.Root, "src", "Config", name + ".txt"));
+
+    [Fact]
+    public void ContainerPackedFromConfigIsUnpackedAndParsed()
+    {
+        EngineHost.Reset();
+        Prefabs.RegisterAll(Path.Combine(GameHost.Root, "src", "Resources"));
+        Object.Instantiate(Prefabs.Get("TuningManager"));
+        string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        var tables = new[] { "tuning", "dailyRewards", "tracks", "pilots", "paintjobs" };
+        var entries = tables.ToDictionary(t => t, t => Encoding.UTF8.GetBytes(Table(t)));
+        entries["Version"] = System.BitConverter.GetBytes(1);
+        File.WriteAllBytes(file, Compress.CompressFromMemory(entries));
+
+        Dictionary<string, byte[]> unpacked = Compress.DecompressToMemory(file);
+        Assert.Equal(1, System.BitConverter.ToInt32(unpacked["Version"], 0));
+        TunningManagerSetupType[] order = { TunningManagerSetupType.tuning, TunningManagerSetupType.dailyRewards, TunningManagerSetupType.tracks, TunningManagerSetupType.pilots, TunningManagerSetupType.paintjobs };
+        for (int i = 0; i < tables.Length; i++)
+            TuningManager.Instance.Setup(order[i], Encoding.UTF8.GetString(unpacked[tables[i]]));
+
+        Assert.Equal(new[] { "Harbor Speedway", "Canyon Superspeedway", "Mesa Short Track" }, TuningManager.Tracks.Select(t => t.NameID));
+        Assert.False(TuningManager.Tracks[2].IsEnabled);
+        Assert.Equal(8, TuningManager.Pilots.Count);
+        var driver = (DriverTuning)TuningManager.Pilots.First(p => p.NameID == "Eli Brooks");
+        Assert.Equal((eRarity.Rare, 2, 5, "Ford", 9), (driver.Rarity, driver.Tier, driver.UniqueID, driver.carType, driver.RaceNumber));
+        Assert.Equal(8, TuningManager.PaintJobs.Count);
+        Assert.All(TuningManager.PaintJobs, p => Assert.Contains(TuningManager.Pilots, d => d.UniqueID == p.UniqueID));
+        Assert.Equal(3, TuningManager.Instance.maxPitCountCanBeReached);
+        EngineHost.Reset();
+    }
+}
