@@ -55,7 +55,9 @@ namespace UnityEngine.Networking
 		public static UnityWebRequest Put(string uri, string bodyData) =>
 			new UnityWebRequest(uri, "PUT") { downloadHandler = new DownloadHandlerBuffer(), uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(bodyData)) };
 
-		public bool isDone => done;
+		Task running;
+		// A request to this machine finishes within the frame that first asks, so runs repeat frame for frame.
+		public bool isDone => done || (running != null && running.Wait(TimeSpan.FromSeconds(30)) && done);
 		public bool isNetworkError { get; private set; }
 		public long responseCode { get; private set; }
 		public ulong downloadedBytes => (ulong)Interlocked.Read(ref received);
@@ -64,7 +66,7 @@ namespace UnityEngine.Networking
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
-			Task.Run(Run);
+			running = Task.Run(Run);
 			return new UnityWebRequestAsyncOperation(this);
 		}
 
