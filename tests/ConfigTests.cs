@@ -14,6 +14,7 @@ public class ConfigTests
     public void ContainerPackedFromConfigIsUnpackedAndParsed()
     {
         EngineHost.Reset();
+        FreshProcess.Restore();
         Prefabs.RegisterAll(Path.Combine(GameHost.Root, "src", "Resources"));
         Object.Instantiate(Prefabs.Get("TuningManager"));
         string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

@@ -1,11 +1,10 @@
 // Stand-in for UnityEngine's Color (engine not available here): linear RGBA floats as in Unity.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
 	[Serializable]
-	public struct Color : IEquatable<Color>
+	public struct Color
 	{
 		public float r, g, b, a;
 
@@ -22,12 +21,5 @@ namespace UnityEngine
 			t = Mathf.Clamp01(t);
 			return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
 		}
-
-		public static bool operator ==(Color x, Color y) => x.Equals(y);
-		public static bool operator !=(Color x, Color y) => !x.Equals(y);
-		public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
-		public override bool Equals(object o) => o is Color c && Equals(c);
-		public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 	}
 }

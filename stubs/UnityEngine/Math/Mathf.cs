@@ -11,7 +11,6 @@ namespace UnityEngine
 		public const float Rad2Deg = 180f / MathF.PI;
 
 		public static float Abs(float f) => Math.Abs(f);
-		public static int Abs(int i) => Math.Abs(i);
 		public static float Sin(float f) => MathF.Sin(f);
 		public static float Cos(float f) => MathF.Cos(f);
 		public static float Acos(float f) => MathF.Acos(f);

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
 	[Serializable]
-	public struct Quaternion : IEquatable<Quaternion>
+	public struct Quaternion
 	{
 		public float x, y, z, w;
 
@@ -47,7 +47,6 @@ namespace UnityEngine
 				else { ey = MathF.Atan2(-r20, r00); ez = 0f; }
 				return new Vector3(Deg(ex), Deg(ey), Deg(ez));
 			}
-			set { this = Euler(value); }
 		}
 		static float Deg(float rad) => Mathf.Repeat(rad * Mathf.Rad2Deg, 360f);
 
@@ -69,7 +68,7 @@ namespace UnityEngine
 			return Normalize(q);
 		}
 
-		public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+		static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 		static Quaternion Normalize(Quaternion q)
 		{
@@ -106,11 +105,5 @@ namespace UnityEngine
 			Vector3 u = new Vector3(q.x, q.y, q.z), t = 2f * Vector3.Cross(u, v);
 			return v + q.w * t + Vector3.Cross(u, t);
 		}
-
-		public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-		public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-		public bool Equals(Quaternion o) => x == o.x && y == o.y && z == o.z && w == o.w;
-		public override bool Equals(object o) => o is Quaternion q && Equals(q);
-		public override int GetHashCode() => HashCode.Combine(x, y, z, w);
 	}
 }

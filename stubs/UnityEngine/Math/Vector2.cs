@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
 	[Serializable]
-	public struct Vector2 : IEquatable<Vector2>
+	public struct Vector2
 	{
 		public float x, y;
 
@@ -23,11 +23,6 @@ namespace UnityEngine
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
 		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-		public static bool operator ==(Vector2 a, Vector2 b) { float dx = a.x - b.x, dy = a.y - b.y; return dx * dx + dy * dy < 1e-10f; }
-		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
-		public bool Equals(Vector2 o) => x == o.x && y == o.y;
-		public override bool Equals(object o) => o is Vector2 v && Equals(v);
-		public override int GetHashCode() => HashCode.Combine(x, y);
 		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
 	}
 
@@ -35,7 +30,5 @@ namespace UnityEngine
 	public struct Vector4
 	{
 		public float x, y, z, w;
-
-		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 	}
 }

@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using Xunit;
+
+[CollectionDefinition("engine", DisableParallelization = true)]
+public class EngineCollection { }
+
+/// <summary>Starts the host in-process over a fresh data folder, as `dotnet run --project host` does.</summary>
+public static class TestHost
+{
+    public static string NewFolder() => Directory.CreateTempSubdirectory("game-test-").FullName;
+
+    public static GameHost Start(string data = null, int configVersion = 1, string user = null, double clockAhead = 0)
+        => new GameHost(data ?? NewFolder(), configVersion, user, clockAhead);
+
+    /// <summary>A new guest that has reached the main menu.</summary>
+    public static GameHost Guest(string data = null, double clockAhead = 0)
+    {
+        GameHost host = Start(data, clockAhead: clockAhead);
+        host.Run("frames 5");
+        host.Run("press SetupManager.OnGuestButton");
+        host.Run("frames 60");
+        return host;
+    }
+
+    /// <summary>What the game logs while action runs.</summary>
+    public static string Log(Action action)
+    {
+        TextWriter old = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try { action(); } finally { Console.SetOut(old); }
+        return log.ToString();
+    }
+}
