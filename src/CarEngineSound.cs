@@ -241,7 +241,7 @@ public class CarEngineSound : MonoBehaviour
             _RPMDuration = Random.Range(RPMDuration.x, RPMDuration.y);
             shiftState = ShiftState.shiftOut;
         }
-        if (engineState == EngineState.stop)
+        if (state == EngineState.stop)
         {
             stopSpeed = GameMode.Instance.car.BodySpeed();
         }
@@ -1171,10 +1171,10 @@ public class CarEngineSound : MonoBehaviour
 
     public void SetPitMode(bool value)
     {
+        pitMode = value;
         if (value)
         {
             SwitchEngineState(EngineState.idle);
-            pitMode = value;
         }
         else
         {

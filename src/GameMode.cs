@@ -135,8 +135,6 @@ public class GameMode : MonoBehaviour
 	void OnDestroy()
 	{
 		Instance = null;
-		// A race left from the pause menu must not leave the game stopped.
-		Time.timeScale = 1f;
 	}
 
 	void Update()
@@ -219,9 +217,13 @@ public class GameMode : MonoBehaviour
 			raceStats.pit_lane_used++;
 	}
 
+	/// <summary>
+	/// Pays only while racing: not in the intro, nor once the race is lost or won.
+	/// </summary>
 	public void giveLootByMilestone(Loot loot)
 	{
-		raceStats.coins += loot.coins * currentMultiplier;
+		if (state == eState.ingame && gameOverReasonTemp == eGameOverReason.None)
+			raceStats.coins += loot.coins * currentMultiplier;
 	}
 
 	public void AddCollectibleItem(eRewardType type, int amount)

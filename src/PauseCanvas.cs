@@ -288,6 +288,7 @@ public class PauseCanvas : MonoBehaviour
 		}
 
 		CanvasManager.Instance.DestroyPauseCanvas();
+		Time.timeScale = 1f;
 		// The destination is described as a RaceTrack with PrefabName "Main Menu", zero length and
 		// no sprites.
 		CanvasManager.Instance.CreateLoadingCanvas(new RaceTrack { Length = 0f, PrefabName = "Main Menu", TrackLogoSprite = null, NameID = "ELBETIA Rush", TrackShapeSprite = null });

@@ -671,7 +671,7 @@ public class RaceStartAnim : MonoBehaviour {
 			{
 				EndEventInro();
 			}
-			else
+			else if ( mode == eMode.eMis )
 			{
 				EndEventInro();
 			}

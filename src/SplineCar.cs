@@ -751,7 +751,7 @@ public class SplineCar : MonoBehaviour {
 
 	public void SetPitModeCrossfade( bool value ) {
 		if ( pitModeCrossfade == value ) return;
-		control.SetPit(true);
+		control.SetPit(value);
 		pitModeCrossfade = value;
 		if ( value ) {
 			CameraManager.Instance.ActivatePitEnterCamera();

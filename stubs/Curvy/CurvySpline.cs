@@ -1,4 +1,4 @@
-// Stand-in for Curvy's spline component (package not available here): a Catmull-Rom curve through its control points, TF 0..1 over the whole curve, lengths from an arc-length table.
+// Stand-in for Curvy's spline component (package not available here): a Catmull-Rom curve through its control points, TF 0..1 as the share of its length (from an arc-length table).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -62,56 +62,63 @@ namespace FluffyUnderware.Curvy
 
 		Vector3 P(int i) => Closed ? points[(i % points.Length + points.Length) % points.Length] : points[Mathf.Clamp(i, 0, points.Length - 1)];
 
-		// Segment index and local t of a TF, with the four points around it.
-		void Locate(float tf, out Vector3 p0, out Vector3 p1, out Vector3 p2, out Vector3 p3, out float t)
+		// The curve's own parameter u runs evenly over the segments; TF is the share of the length, so TF × Length is a distance.
+		float U(float tf)
 		{
-			float f = Wrap(tf) * Segments;
+			float d = Wrap(tf) * dist[dist.Length - 1];
+			int lo = 0, hi = dist.Length - 1;
+			while (hi - lo > 1)
+			{
+				int mid = (lo + hi) / 2;
+				if (dist[mid] <= d) lo = mid; else hi = mid;
+			}
+			float span = dist[hi] - dist[lo];
+			return (lo + (span > 0f ? (d - dist[lo]) / span : 0f)) / (dist.Length - 1);
+		}
+
+		float TF(float u)
+		{
+			float f = u * (dist.Length - 1);
+			int k = Mathf.Min((int)f, dist.Length - 2);
+			return Mathf.Lerp(dist[k], dist[k + 1], f - k) / dist[dist.Length - 1];
+		}
+
+		// Segment index and local t of u, with the four points around it.
+		void Locate(float u, out Vector3 p0, out Vector3 p1, out Vector3 p2, out Vector3 p3, out float t)
+		{
+			float f = Wrap(u) * Segments;
 			int i = Mathf.Min((int)f, Segments - 1);
 			t = f - i;
 			p0 = P(i - 1); p1 = P(i); p2 = P(i + 1); p3 = P(i + 2);
 		}
 
-		Vector3 Point(float tf)
+		Vector3 Point(float u)
 		{
-			Locate(tf, out var p0, out var p1, out var p2, out var p3, out float t);
+			Locate(u, out var p0, out var p1, out var p2, out var p3, out float t);
 			return 0.5f * (2f * p1 + (p2 - p0) * t + (2f * p0 - 5f * p1 + 4f * p2 - p3) * (t * t) + (3f * p1 - p0 - 3f * p2 + p3) * (t * t * t));
 		}
 
 		// Position in the spline's space.
-		public Vector3 Interpolate(float tf) { Check(); return Point(tf); }
+		public Vector3 Interpolate(float tf) { Check(); return Point(U(tf)); }
 		public Vector3 InterpolateFast(float tf) => Interpolate(tf);
 		public Vector3 InterpolateByDistance(float distance) => Interpolate(DistanceToTF(distance));
 
 		public Vector3 GetTangent(float tf)
 		{
 			Check();
-			Locate(tf, out var p0, out var p1, out var p2, out var p3, out float t);
+			Locate(U(tf), out var p0, out var p1, out var p2, out var p3, out float t);
 			return (0.5f * ((p2 - p0) + (2f * p0 - 5f * p1 + 4f * p2 - p3) * (2f * t) + (3f * p1 - p0 - 3f * p2 + p3) * (3f * t * t))).normalized;
 		}
 		public Vector3 GetTangentFast(float tf) => GetTangent(tf);
 
 		public Quaternion GetOrientationFast(float tf) => Quaternion.LookRotation(GetTangent(tf), Vector3.up);
 
-		public float TFToDistance(float tf)
-		{
-			Check();
-			float f = Wrap(tf) * (dist.Length - 1);
-			int k = Mathf.Min((int)f, dist.Length - 2);
-			return Mathf.Lerp(dist[k], dist[k + 1], f - k);
-		}
+		public float TFToDistance(float tf) => Wrap(tf) * Length;
 
 		public float DistanceToTF(float distance)
 		{
 			float len = Length;
-			distance = Closed && (distance < 0f || distance > len) ? distance - Mathf.Floor(distance / len) * len : Mathf.Clamp(distance, 0f, len);
-			int lo = 0, hi = dist.Length - 1;
-			while (hi - lo > 1)
-			{
-				int mid = (lo + hi) / 2;
-				if (dist[mid] <= distance) lo = mid; else hi = mid;
-			}
-			float span = dist[hi] - dist[lo];
-			return (lo + (span > 0f ? (distance - dist[lo]) / span : 0f)) / (dist.Length - 1);
+			return Closed && (distance < 0f || distance > len) ? distance / len - Mathf.Floor(distance / len) : Mathf.Clamp01(distance / len);
 		}
 
 		// Nearest table sample, then a ternary search between its neighbours. p is in the spline's space.
@@ -129,7 +136,7 @@ namespace FluffyUnderware.Curvy
 				float m1 = a + (b - a) / 3f, m2 = b - (b - a) / 3f;
 				if ((Point(m1) - p).sqrMagnitude < (Point(m2) - p).sqrMagnitude) b = m2; else a = m1;
 			}
-			return Wrap((a + b) * 0.5f);
+			return TF(Wrap((a + b) * 0.5f));
 		}
 	}
 }

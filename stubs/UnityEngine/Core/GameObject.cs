@@ -65,7 +65,8 @@ namespace UnityEngine
 			foreach (var ch in transform.children.ToArray())
 				foreach (var g in ch.go.Tree(includeInactive)) yield return g;
 		}
-		public T GetComponentInChildren<T>(bool includeInactive = false) { foreach (var g in Tree(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; } return default; }
+		// The object itself is searched even when inactive, as Unity does.
+		public T GetComponentInChildren<T>(bool includeInactive = false) { var own = GetComponent<T>(); if (own != null) return own; foreach (var g in Tree(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; } return default; }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var l = new List<T>(); foreach (var g in Tree(includeInactive)) foreach (var c in g.comps) if (c is T t) l.Add(t); return l.ToArray(); }
 		public T GetComponentInParent<T>()
 		{

@@ -230,7 +230,7 @@ namespace UnityEngine
 				{
 					Collider a = live[i], b = live[j];
 					Rigidbody ra = rbs[i], rb = rbs[j];
-					if ((ra is null && rb is null) || ReferenceEquals(ra, rb) || !Overlap(boxes[i], boxes[j])) continue;
+					if ((ra is null && rb is null) || ReferenceEquals(ra, rb) || !Overlap(boxes[i], boxes[j]) || !a.Live || !b.Live) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && (ra is null || ra.isKinematic) && (rb is null || rb.isKinematic)) continue;
 					now.Add((a, b));

@@ -9,7 +9,9 @@ namespace UnityEngine
 	{
 		public float fieldOfView = 60f, nearClipPlane = 0.3f;
 		public Rect rect = new Rect(0, 0, 1, 1);
-		public Matrix4x4 projectionMatrix;
+		Matrix4x4? projection;
+		// Unity's default perspective (far plane 1000, the screen's aspect) until a script sets one.
+		public Matrix4x4 projectionMatrix { get => projection ?? Matrix4x4.Perspective(fieldOfView, (float)Screen.width / Screen.height, nearClipPlane, 1000f); set => projection = value; }
 		public RenderTexture targetTexture;
 
 		// The first enabled camera tagged "MainCamera".
