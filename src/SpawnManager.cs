@@ -26,7 +26,7 @@ public class SpawnManager : MonoBehaviour
 	public float carGap = 40f;
 	public float removeDistance = 50f;
 	/// <summary>
-	/// Yards from one pickup of a type to the next.
+	/// Yards from one pickup of a type to the next; the first ones come pickupYards apart.
 	/// </summary>
 	public float pickupYards = 1500f;
 
@@ -40,7 +40,7 @@ public class SpawnManager : MonoBehaviour
 		foreach (PickupItem prefab in pickupPrefabs)
 		{
 			pickups.Add(null);
-			nextPickupYard.Add(pickupYards);
+			nextPickupYard.Add(pickupYards * pickups.Count);
 		}
 	}
 

@@ -31,6 +31,14 @@ public class RaceTests
         Assert.Equal(GameMode.eState.ingame, GameMode.Instance.state);
     }
 
+    /// <summary>Runs frames (ten at a time, at most max) until done.</summary>
+    static void Until(GameHost host, System.Func<bool> done, int max = 600)
+    {
+        for (int i = 0; i < max && !done(); i += 10)
+            host.Run("frames 10");
+        Assert.True(done());
+    }
+
     static void Swipe(GameHost host, float dx)
     {
         host.Run("touch 540 900 Began");
@@ -61,5 +69,77 @@ public class RaceTests
         Assert.Equal(GameMode.eState.ingame, game.state);
         Assert.Equal((0, 1), (game.currentMileStone, game.lap));
         Assert.Contains("[PAUSE]", host.Screen());
+    }
+
+    /// <summary>Swipes until the car is in that lane.</summary>
+    static void Steer(GameHost host, int lane)
+    {
+        CarControl_Player control = GameMode.Instance.carcontrol;
+        for (int i = 0; i < 4 && control.currentLane != lane; i++)
+        {
+            Swipe(host, lane < control.currentLane ? -300 : 300);
+            host.Run("frames 12");
+        }
+    }
+
+    [Fact]
+    public void D2_LanesTrafficOvertakesPickupsCollisionsAndTheHud()
+    {
+        using GameHost host = Race();
+        Go(host);
+        GameMode game = GameMode.Instance;
+        Tuning tuning = game.tuning;
+        RoadSignController signs = game.car.GetComponent<RoadSignController>();
+
+        // Tap control: the left half of the screen moves one lane left; the pit lane is closed, so
+        // a second tap shows the barrier.
+        host.Run("touch 100 900 Began");
+        host.Run("frames 15");
+        Assert.Equal(1, game.carcontrol.currentLane);
+        Assert.True(tuning.tireState < 1f);
+        host.Run("touch 100 900 Began");
+        host.Run("frames 1");
+        Assert.True(signs.leftBarrier.activeSelf);
+        Assert.Equal(1, game.carcontrol.desiredLane);
+
+        // Swipe control, chosen in the pause menu: a swipe to the right moves one lane right.
+        host.Run("press HUDCanvas.ShowPause");
+        host.Run("press PauseCanvas.ControlMethod");
+        host.Run("press PauseCanvas.ShowHUD");
+        Swipe(host, 300);
+        host.Run("frames 15");
+        Assert.Equal(2, game.carcontrol.currentLane);
+        Assert.False(signs.rightBarrier.activeSelf);
+
+        // Each traffic car keeps its lane's speed: fastest on the left, slowest on the right.
+        foreach (CarPhysics car in game.spawnManager.traffic.Where(c => c.carControl.enabled))
+        {
+            TrafficCarParams p = car.GetComponent<TrafficCarParams>();
+            Assert.Equal(Mathf.Lerp(p.minSpeed, p.maxSpeed, 1f - car.carControl.currentLane / 2f), car.GetBody().velocity.z, 2);
+        }
+
+        // A hit damages the car.
+        (int hits, float body) = (game.raceStats.hits, tuning.damageState);
+        Until(host, () => game.raceStats.hits > hits);
+        Assert.Equal(body - TuningManager.Instance.damageRate * (game.raceStats.hits - hits), tuning.damageState, 3);
+
+        // With the debug panel's god mode on, steer into the first pickup's lane; on the way cars
+        // are overtaken, each paying its loot.
+        DebugPanel.god_mode = true;
+        var picked = new System.Collections.Generic.List<eRewardType>();
+        PickupItem.itemPickedUp += picked.Add;
+        PickupItem pickup = Object.FindObjectOfType<PickupItem>();
+        Steer(host, game.carcontrol.GetClosestLane(pickup.transform.position.x));
+        Until(host, () => picked.Count > 0);
+        Assert.Equal(new[] { pickup.myRewardType }, picked);
+        Assert.True(game.raceStats.overtakes > 0);
+        Assert.Equal(game.LOOT_OVERTAKE * game.raceStats.overtakes, game.raceStats.coins);
+
+        HUDCanvas hud = CanvasManager.Instance.HudCanvas;
+        Assert.Equal(game.raceStats.YardDistance.ToString("N0"), hud.Distance.text);
+        Assert.Equal("$" + game.raceStats.coins, hud.Score.text);
+        Assert.Equal("1", hud.Lap.text);
+        Assert.Equal((tuning.gasState, tuning.tireState, tuning.damageState), (hud.FuelGauge.value, hud.TiresGauge.value, hud.DamageGauge.value));
+        Assert.Contains("$" + game.raceStats.coins, host.Screen());
     }
 }
