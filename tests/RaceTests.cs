@@ -142,4 +142,79 @@ public class RaceTests
         Assert.Equal((tuning.gasState, tuning.tireState, tuning.damageState), (hud.FuelGauge.value, hud.TiresGauge.value, hud.DamageGauge.value));
         Assert.Contains("$" + game.raceStats.coins, host.Screen());
     }
+
+    /// <summary>From the outro on: waits for "TAP TO END", taps, and lets the counters run up.</summary>
+    static void EndRace(GameHost host)
+    {
+        Until(host, () => host.Screen().Contains("TAP TO END"));
+        host.Run("click");
+        host.Run("frames 60");
+    }
+
+    [Fact]
+    public void D5_GameOverResultsPayoutDoubleCashBoostRestartAndMenu()
+    {
+        using GameHost host = Race();
+        Go(host);
+        GameMode game = GameMode.Instance;
+        Profile profile = Profile.Instance;
+        int cash = profile.CurrentSc;
+
+        // Collect a pickup (god mode keeps the car whole on the way), then run out of gas.
+        DebugPanel.god_mode = true;
+        var picked = new System.Collections.Generic.List<eRewardType>();
+        PickupItem.itemPickedUp += picked.Add;
+        Until(host, () => Object.FindObjectOfType<PickupItem>() != null);
+        PickupItem pickup = Object.FindObjectOfType<PickupItem>();
+        Steer(host, game.carcontrol.GetClosestLane(pickup.transform.position.x));
+        Until(host, () => picked.Count > 0);
+        DebugPanel.god_mode = false;
+        Tuning.fuelBooster = -200f;
+        Until(host, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None);
+        Assert.Equal(GameMode.eGameOverReason.Gas, game.gameOverReasonTemp);
+        (int coins, float yards) = ((int)game.raceStats.coins, game.raceStats.YardDistance);
+        EndRace(host);
+
+        // The results: reason, distance, cash (no bonus yet: it grows with completed missions), the
+        // pickup; all of it credited and the best distance kept, in the profile and its store.
+        string screen = host.Screen();
+        Assert.Contains("OUT OF FUEL", screen);
+        Assert.Contains(((int)yards).ToString("N0") + " yd", screen);
+        Assert.Contains("TOTAL\n    " + coins, screen.Replace("\r", ""));
+        Assert.Contains(pickup.rewardAmount.ToString("N0"), screen);
+        int paid = cash + coins + (pickup.myRewardType == eRewardType.eRT_SC ? pickup.rewardAmount : 0);
+        Assert.Equal(paid, profile.CurrentSc);
+        Assert.Equal(yards, profile.survivalBest.YardDistance);
+        Assert.Equal(yards, Protection.ProtectedPlayerPrefs.GetFloat("survival best"));
+        Assert.Equal(paid, Protection.ProtectedPlayerPrefs.GetInt("totalcoins"));
+
+        // A watched video doubles the cash; the money boost is not paid for, so nothing changes.
+        host.Run("press ResultsCanvas.DoubleCoins");
+        Assert.Equal(paid + coins, profile.CurrentSc);
+        host.Run("press ResultsCanvas.BuyCoinDublerItem");
+        host.Run("frames 5");
+        Assert.Equal(paid + coins, profile.CurrentSc);
+        Assert.False(profile.newSubscriptionItemActive);
+
+        // Restart costs one energy and loads the track again.
+        int energy = Profile.Energy.Charge;
+        host.Run("press ResultsCanvas.Restart");
+        host.Run("frames 20");
+        Assert.Equal(energy - 1, Profile.Energy.Charge);
+        Assert.NotSame(game, GameMode.Instance);
+        Assert.Contains("TAP TO START", host.Screen());
+
+        // Worn tyres end this one; from its results, back to the menu.
+        Go(host);
+        Tuning.tireBooster = -1000f;
+        host.Run("touch 100 900 Began");
+        Until(host, () => GameMode.Instance.gameOverReasonTemp != GameMode.eGameOverReason.None);
+        Assert.Equal(GameMode.eGameOverReason.Tire, GameMode.Instance.gameOverReasonTemp);
+        EndRace(host);
+        Assert.Contains("TIRES WORN OUT", host.Screen());
+        host.Run("press ResultsCanvas.BackToMenu");
+        host.Run("frames 60");
+        Assert.Null(GameMode.Instance);
+        Assert.NotNull(CanvasManager.Instance.actualMainMenu);
+    }
 }
