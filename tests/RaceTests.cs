@@ -217,4 +217,68 @@ public class RaceTests
         Assert.Null(GameMode.Instance);
         Assert.NotNull(CanvasManager.Instance.actualMainMenu);
     }
+
+    [Fact]
+    public void D6_PauseStopsTimeSettingsApplyAndQuitGoesBackToARunningMenu()
+    {
+        using GameHost host = Race();
+        Go(host);
+        GameMode game = GameMode.Instance;
+
+        host.Run("press HUDCanvas.ShowPause");
+        (float z, float time, float gas) = (game.car.transform.position.z, Time.time, game.tuning.gasState);
+        host.Run("frames 30");
+        Assert.Equal(GameMode.eState.pause, game.state);
+        Assert.Equal((z, time, gas), (game.car.transform.position.z, Time.time, game.tuning.gasState));
+        string screen = host.Screen();
+        Assert.Contains("PAUSED", screen);
+        Assert.DoesNotContain("HUDCanvas", screen);
+
+        // Music off and the next detail level; both are kept when the pause closes.
+        int quality = PlayerPrefs.GetInt("GraphicsQuality");
+        host.Run("press PauseCanvas.ChangeMusicState");
+        host.Run("press PauseCanvas.NextQualityLevel");
+        host.Run("press PauseCanvas.ShowHUD");
+        Assert.Equal(0f, Protection.ProtectedPlayerPrefs.GetFloat("Music volume", 1f));
+        Assert.Equal(quality + 1, PlayerPrefs.GetInt("GraphicsQuality"));
+        host.Run("frames 10");
+        Assert.Equal(GameMode.eState.ingame, game.state);
+        Assert.True(game.car.transform.position.z != z);
+        Assert.Contains("[PAUSE]", host.Screen());
+
+        // Quit from the pause menu, confirmed in the popup: the menu runs again.
+        host.Run("press HUDCanvas.ShowPause");
+        host.Run("press PauseCanvas.BackToMenu");
+        host.Run("press PopupCanvas.PositiveEvent");
+        host.Run("frames 60");
+        Assert.Null(GameMode.Instance);
+        Assert.NotNull(CanvasManager.Instance.actualMainMenu);
+        time = Time.time;
+        host.Run("frames 10");
+        Assert.True(Time.time > time);
+    }
+
+    [Fact]
+    public void D9_RacingCameraCyclesFromTheHudAndFromPause()
+    {
+        using GameHost host = Race();
+        Go(host);
+        Assert.Equal("Camera Chase", CameraManager.Instance.ActiveCameraName());
+
+        host.Run("press HUDCanvas.ChangeCamera");
+        Assert.Contains("[Camera High]", host.Screen());
+        host.Run("press HUDCanvas.ChangeCamera");
+        host.Run("frames 5");
+        CarCamera bumper = Object.FindObjectOfType<CarCamera>();
+        Assert.Equal("Camera Bumper", bumper.name);
+        Assert.InRange(bumper.transform.position.z - GameMode.Instance.car.transform.position.z, -10f, 1f);
+        host.Run("press HUDCanvas.ChangeCamera");
+        Assert.Equal("Camera Chase", CameraManager.Instance.ActiveCameraName());
+
+        host.Run("press HUDCanvas.ShowPause");
+        host.Run("press PauseCanvas.PreviusCamera");
+        Assert.Contains("[Camera Bumper]", host.Screen());
+        host.Run("press PauseCanvas.ShowHUD");
+        Assert.Equal(2, Protection.ProtectedPlayerPrefs.GetInt("racingCamera"));
+    }
 }
