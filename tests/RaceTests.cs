@@ -281,4 +281,82 @@ public class RaceTests
         host.Run("press PauseCanvas.ShowHUD");
         Assert.Equal(2, Protection.ProtectedPlayerPrefs.GetInt("racingCamera"));
     }
+
+    [Fact]
+    public void FuelDrainsInGameAtItsRateAndTyresOnlyWhileChangingLanes()
+    {
+        using GameHost host = Race();
+        Tuning tuning = GameMode.Instance.tuning;
+        host.Run("click");
+        host.Run("frames 60");
+        Assert.Equal(GameMode.eState.intro, GameMode.Instance.state);
+        Assert.Equal((1f, 1f), (tuning.gasState, tuning.tireState));
+
+        host.Run("frames 70");
+        float gas = tuning.gasState, perSecond = tuning.gasConsuption * Tuning.consuption_rate;
+        host.Run("frames 30");
+        // One second; drafting behind a car saves up to maxEffect of it.
+        Assert.InRange(gas - tuning.gasState, perSecond * (1f - GameMode.Instance.slipstreamManager.maxEffect) - 1e-4f, perSecond + 1e-4f);
+        Assert.Equal(1f, tuning.tireState);
+
+        host.Run("touch 100 900 Began");
+        host.Run("frames 20");
+        Assert.InRange(1f - tuning.tireState, 0.001f, TuningManager.Instance.tireAbrasion);
+        float tyres = tuning.tireState;
+        host.Run("frames 30");
+        Assert.Equal(tyres, tuning.tireState);
+    }
+
+    [Fact]
+    public void EachPassedCarPaysOnceUnlessHitAndLapsRaiseThePay()
+    {
+        using GameHost host = Race();
+        Go(host);
+        GameMode game = GameMode.Instance;
+        DebugPanel.god_mode = true;
+        var ahead = new System.Collections.Generic.HashSet<CarPhysics>();
+        int expected = game.raceStats.overtakes;
+        while (game.lap < 2)
+        {
+            foreach (CarPhysics car in game.spawnManager.traffic)
+            {
+                bool isAhead = car.transform.position.z > game.car.transform.position.z;
+                if (isAhead) ahead.Add(car);
+                else if (ahead.Remove(car) && car.carControl.enabled && !car.carControl.nearmissed) expected++;
+            }
+            host.Run("frames 1");
+        }
+        Assert.Equal(expected, game.raceStats.overtakes);
+        Assert.True(game.raceStats.hits > 0);
+        Assert.Equal(game.LOOT_OVERTAKE * expected, game.raceStats.coins);
+
+        // The next milestone began lap 2: overtakes pay double.
+        Assert.Equal((1, 2f), (game.currentMileStone, game.currentMultiplier));
+        float coins = game.raceStats.coins;
+        int overtakes = game.raceStats.overtakes;
+        Until(host, () => game.raceStats.overtakes > overtakes);
+        Assert.Equal(coins + 2 * game.LOOT_OVERTAKE * (game.raceStats.overtakes - overtakes), game.raceStats.coins);
+        Assert.Contains("2x", host.Screen());
+    }
+
+    [Fact]
+    public void FourHitsWreckTheEngineAndTheFirstReasonStands()
+    {
+        using GameHost host = Race();
+        Go(host);
+        GameMode game = GameMode.Instance;
+        int hits = game.raceStats.hits;
+        Until(host, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None, 1200);
+        Assert.Equal((GameMode.eGameOverReason.Piston, 4, 0f), (game.gameOverReasonTemp, game.raceStats.hits - hits, game.tuning.damageState));
+        Assert.Equal(GameMode.eState.outro, game.state);
+        float yards = game.raceStats.YardDistance;
+
+        // Out of gas as well now: nothing changes, and the distance stays where the race ended.
+        Tuning.fuelBooster = -200f;
+        host.Run("frames 30");
+        Assert.Equal((GameMode.eGameOverReason.Piston, yards), (game.gameOverReasonTemp, game.raceStats.YardDistance));
+        EndRace(host);
+        Assert.Equal(GameMode.eGameOverReason.Piston, game.gameOverReason);
+        Assert.Contains("CRASHED", host.Screen());
+    }
 }
