@@ -607,8 +607,9 @@ public class Objectives : MonoBehaviour
             availables.Add(missionPool[i]);
         }
 
-        // Share of cards collected, e.g. 30 of 120 gives 0.25. The casts avoid integer division.
-        float progress = (float)(TuningManager.CollectedCardCount) / (float)TuningManager.CardCount;
+        // Share of cards collected, e.g. 30 of 120 gives 0.25. The casts avoid integer division;
+        // before the card tables are loaded (a new profile) the share is 0.
+        float progress = TuningManager.CardCount > 0 ? (float)(TuningManager.CollectedCardCount) / (float)TuningManager.CardCount : 0f;
 
         switch (difficulty)
         {
