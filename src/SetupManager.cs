@@ -599,7 +599,7 @@ public class SetupManager : MonoBehaviour
                     case ConnectionMode.Social: InitWithSocial(savePregress); break;
                 }
             }
-            else ShowServerErrorPanel(() => ChangeConnectionMode(mode));
+            else ShowServerErrorPanel(() => ChangeConnectionMode(mode, savePregress));
         });
     }
 

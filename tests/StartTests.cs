@@ -1,8 +1,12 @@
+using System.IO;
+using Protection;
 using Xunit;
 
 [Collection("engine")]
 public class StartTests
 {
+    static string ServerProfile(string data) => File.ReadAllText(Path.Combine(data, "server", "database.json"));
+
     [Fact]
     public void FreshStartShowsTheLoginPanel()
     {
@@ -11,5 +15,138 @@ public class StartTests
         string screen = host.Screen();
         Assert.Contains("[PLAY AS GUEST]", screen);
         Assert.Contains("[SIGN IN WITH GOOGLE PLAY]", screen);
+    }
+
+    [Fact]
+    public void GuestSignInReachesTheMainMenuWithANewProfileAndTheConfig()
+    {
+        string data = TestHost.NewFolder();
+        using GameHost host = TestHost.Guest(data);
+        Assert.Equal((3000, 60), (Profile.Instance.CurrentSc, Profile.Instance.CurrentGold));
+        Assert.Equal(8, TuningManager.Pilots.Count);
+        Assert.NotNull(SponsoredEventManager.Instance.CurrentEvent);
+        string screen = host.Screen();
+        Assert.Contains("3,000", screen);
+        Assert.Contains("[MISSIONS]", screen);
+        Assert.DoesNotContain("SetupCanvas", screen);
+        Assert.Contains("\"ANDROID_", ServerProfile(data));
+    }
+
+    [Fact]
+    public void GooglePlaySignInUsesTheLocalUser()
+    {
+        string data = TestHost.NewFolder();
+        using GameHost host = TestHost.Start(data, user: "player42");
+        host.Run("frames 5");
+        host.Run("press SetupManager.OnSignInButton");
+        host.Run("frames 60");
+        Assert.Contains("[MISSIONS]", host.Screen());
+        Assert.Equal("player42", Profile.Instance.playerAlias);
+        Assert.Contains("ANDROID_PGS_player42", ServerProfile(data));
+    }
+
+    [Fact]
+    public void ReturningPlayerSignsInByItselfAndReadsTheProfileFromTheServer()
+    {
+        string data = TestHost.NewFolder();
+        TestHost.Guest(data).Dispose();
+        string db = Path.Combine(data, "server", "database.json");
+        File.WriteAllText(db, File.ReadAllText(db).Replace("\"Current Gold\":60", "\"Current Gold\":75"));
+        using GameHost host = TestHost.Start(data);
+        host.Run("frames 60");
+        Assert.Contains("[MISSIONS]", host.Screen());
+        Assert.Equal(75, Profile.Instance.CurrentGold);
+    }
+
+    [Fact]
+    public void SavedProfileReachesTheServer()
+    {
+        string data = TestHost.NewFolder();
+        using GameHost host = TestHost.Guest(data);
+        Profile.Instance.AddGold(15, false);
+        host.Run("press SetupManager.SaveProfile");
+        host.Run("frames 5");
+        Assert.Contains("\"Current Gold\":75", ServerProfile(data));
+    }
+
+    [Fact]
+    public void SwitchingAccountKeepsOrLeavesTheProgress()
+    {
+        string data = TestHost.NewFolder();
+        using GameHost host = TestHost.Start(data, user: "player7");
+        host.Run("frames 5");
+        host.Run("press SetupManager.OnGuestButton");
+        host.Run("frames 60");
+        Profile.Instance.AddGold(40, false);
+        host.Run("press SetupManager.ChangeConnectionMode Social True");
+        host.Run("frames 60");
+        Assert.Contains("[MISSIONS]", host.Screen());
+        Assert.Equal(100, Profile.Instance.CurrentGold);
+        Assert.Contains("ANDROID_PGS_player7", ServerProfile(data));
+
+        host.Run("press SetupManager.ChangeConnectionMode Guest False");
+        host.Run("frames 60");
+        Assert.Equal(100, Profile.Instance.CurrentGold);
+        Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt(SetupManager.connectionMode, -1));
+    }
+
+    [Fact]
+    public void ServerErrorPanelRetriesAndUpdatePanelStopsAnOldApp()
+    {
+        using (GameHost host = TestHost.Start())
+        {
+            host.Server.Online = false;
+            host.Run("frames 5");
+            host.Run("press SetupManager.OnGuestButton");
+            host.Run("frames 30");
+            Assert.Contains("[RETRY]", host.Screen());
+            host.Server.Online = true;
+            host.Run("click RetryButton");
+            host.Run("frames 60");
+            Assert.Contains("[MISSIONS]", host.Screen());
+        }
+        string data = TestHost.NewFolder();
+        TestHost.Guest(data).Dispose();
+        using (GameHost host = TestHost.Start(data, configVersion: 2))
+        {
+            host.Run("frames 60");
+            Assert.Contains("A NEW VERSION IS AVAILABLE", host.Screen());
+            Assert.DoesNotContain("[MISSIONS]", host.Screen());
+        }
+    }
+
+    [Fact]
+    public void UnchangedConfigIsNotDownloadedAgain()
+    {
+        string data = TestHost.NewFolder();
+        string local = Path.Combine(data, "device", "android_config");
+        TestHost.Guest(data).Dispose();
+        File.SetLastWriteTimeUtc(local, new System.DateTime(2020, 1, 1));
+        TestHost.Start(data).Run("frames 60");
+        Assert.Equal(new System.DateTime(2020, 1, 1), File.GetLastWriteTimeUtc(local));
+        File.WriteAllText(local, "stale");
+        TestHost.Start(data).Run("frames 60");
+        Assert.NotEqual("stale", File.ReadAllText(local));
+    }
+
+    [Fact]
+    public void ProfileStoreRoundTripsThroughJsonAndANullBodyClearsIt()
+    {
+        UnityEngine.EngineHost.Reset();
+        FreshProcess.Restore();
+        UnityEngine.Application.persistentDataPath = TestHost.NewFolder();
+        ProtectedPlayerPrefs.SetInt("Current Gold", 61);
+        ProtectedPlayerPrefs.SetLong("Next Daily Reward Date", 638000000000000000L);
+        ProtectedPlayerPrefs.SetValue("volume", 0.25f);
+        ProtectedPlayerPrefs.SetBool("NoAds", true);
+        ProtectedPlayerPrefs.SetString("ActiveTracks", "HarborCanyon");
+        string json = ProtectedPlayerPrefs.ToJson(false);
+        ProtectedPlayerPrefs.FromJson("null");
+        Assert.Equal(0, ProtectedPlayerPrefs.GetInt("Current Gold"));
+        Assert.Equal("", ProtectedPlayerPrefs.GetString("ActiveTracks"));
+        ProtectedPlayerPrefs.FromJson(json);
+        Assert.Equal((61, 638000000000000000L, 0.25f, true, "HarborCanyon"),
+            (ProtectedPlayerPrefs.GetInt("Current Gold"), ProtectedPlayerPrefs.GetLong("Next Daily Reward Date"),
+             ProtectedPlayerPrefs.GetFloat("volume"), ProtectedPlayerPrefs.GetBool("NoAds"), ProtectedPlayerPrefs.GetString("ActiveTracks")));
     }
 }
