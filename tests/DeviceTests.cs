@@ -1,0 +1,70 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Prime31;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class DeviceTests
+{
+    static long In(int code) => EtceteraAndroid.Scheduled.Single(n => n.requestCode == code).secondsFromNow;
+
+    [Fact]
+    public void PauseSchedulesTheRemindersAndResumeCancelsThem()
+    {
+        // The server clock two weeks before the events table's second event starts.
+        string start = File.ReadAllLines(Path.Combine(GameHost.Root, "src", "Config", "events.txt"))[2].Split('\t')[3];
+        DateTime next = DateTime.Parse(start, CultureInfo.InvariantCulture);
+        using GameHost host = TestHost.Guest(clockAhead: (next.AddDays(-14) - DateTime.Now).TotalHours);
+        host.Run("press CanvasManager.CreateMissionCanvas");
+        host.Run("press MissionCanvas.AddCrateToSlot 1");
+        Profile.Energy.Decrease(1); // what a race start spends
+        host.Run("frames 2");
+        string log = TestHost.Log(() => host.Run("pause"));
+        Assert.Equal(new[] { 1, 2, 3, 4 }, EtceteraAndroid.Scheduled.Select(n => n.requestCode));
+        Assert.InRange(In(1), 7195, 7200);
+        Assert.InRange(In(2), 595, 600);
+        Assert.InRange(In(3), 21595, 21600);
+        Assert.InRange(In(4), 14 * 86400 - 5, 14 * 86400);
+        Assert.Contains(SponsoredEventManager.Instance.Events[1].Name, log);
+        host.Run("resume");
+        Assert.Empty(EtceteraAndroid.Scheduled);
+    }
+
+    [Fact]
+    public void TheCrateReminderIsForTheEarliestCrateStillCounting()
+    {
+        string data = TestHost.NewFolder();
+        using (GameHost host = TestHost.Guest(data))
+        {
+            host.Run("press CanvasManager.CreateMissionCanvas");
+            host.Run("press MissionCanvas.AddCrateToSlot 1");
+            host.Run("press MissionCanvas.AddCrateToSlot 0");
+            host.Run("frames 2");
+            host.Run("quit");
+            Assert.InRange(In(1), 3595, 3600); // the small crate's hour, not the medium's two
+        }
+        using (GameHost host = TestHost.Start(data, clockAhead: 1.5))
+        {
+            host.Run("frames 60");
+            host.Run("pause");
+            Assert.InRange(In(1), 1795, 1800); // the small crate is ready: the medium one's half hour is left
+            Profile.Instance.localNotificationCrate = false;
+            host.Run("pause");
+            Assert.DoesNotContain(EtceteraAndroid.Scheduled, n => n.requestCode == 1);
+        }
+    }
+
+    [Fact]
+    public void TheEnergyReminderIsWhenTheTankIsFull()
+    {
+        using GameHost host = TestHost.Guest();
+        host.Run("pause");
+        Assert.DoesNotContain(EtceteraAndroid.Scheduled, n => n.requestCode == 2); // full already
+        Profile.Energy.Decrease(3);
+        host.Run("pause");
+        Assert.InRange(In(2), 1795, 1800); // the next point in 10 minutes, then two more steps
+    }
+}
