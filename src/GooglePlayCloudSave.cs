@@ -73,6 +73,8 @@ public class GooglePlayCloudSave : CloudSave
 		}
 
 		loadResults[id] = result;
+		m_saving = false;
+		((PlayGamesPlatform)Social.Active).SavedGame.OpenWithAutomaticConflictResolution("MyData", DataSource.ReadCacheOrNetwork, ConflictResolutionStrategy.UseLongestPlaytime, SavedGameOpened);
 	}
 
 	/// <summary>
@@ -85,6 +87,7 @@ public class GooglePlayCloudSave : CloudSave
 		{
 			Debug.Log("Saving progress to the cloud... filename: " + data.name);
 			m_saving = true;
+			saveResults[id] = result;
 			// If two copies conflict, the one with the longest playtime is kept.
 			mData = data.data;
 			((PlayGamesPlatform)Social.Active).SavedGame.OpenWithAutomaticConflictResolution("MyData", DataSource.ReadCacheOrNetwork, ConflictResolutionStrategy.UseLongestPlaytime, SavedGameOpened);
@@ -124,14 +127,21 @@ public class GooglePlayCloudSave : CloudSave
 	{
 		if (status == SavedGameRequestStatus.Success)
 		{
+			OnSaveSnapshotSucceeded();
 		}
+		else OnSaveSnapshotFailed(status.ToString());
 	}
 
 	public void OnSavedGameDataRead(SavedGameRequestStatus status, byte[] data)
 	{
 		if (status == SavedGameRequestStatus.Success)
 		{
+			foreach (var pair in loadResults)
+			{
+				pair.Value(new LoadResult(new CloudSaveData { name = pair.Key, data = data }));
+			}
 		}
+		else OnLoadSnapshotFailed(status.ToString());
 	}
 
 	void OnLoadSnapshotFailed(string error)

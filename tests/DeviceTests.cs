@@ -67,4 +67,27 @@ public class DeviceTests
         host.Run("pause");
         Assert.InRange(In(2), 1795, 1800); // the next point in 10 minutes, then two more steps
     }
+
+    [Fact]
+    public void CloudSaveWritesASnapshotAndLoadsItBack()
+    {
+        LoadResult refused = null;
+        using (GameHost guest = TestHost.Guest())
+            new GooglePlayCloudSave().Load("progress", r => refused = r);
+        Assert.Equal("Not signed in", refused.error);
+
+        using GameHost host = TestHost.Start(user: "player-1");
+        host.Run("frames 5");
+        host.Run("press SetupManager.OnSignInButton");
+        host.Run("frames 60");
+        var cloud = new GooglePlayCloudSave();
+        SaveResult saved = null;
+        LoadResult loaded = null;
+        cloud.Save("progress", new CloudSaveData { name = "progress", data = new byte[] { 1, 2, 3 } }, r => saved = r);
+        cloud.Load("progress", r => loaded = r);
+        Assert.True(saved.success);
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "savedgames", "MyData")));
+        Assert.Equal("progress", loaded.data.name);
+        Assert.Equal(new byte[] { 1, 2, 3 }, loaded.data.data);
+    }
 }
