@@ -90,4 +90,17 @@ public class DeviceTests
         Assert.Equal("progress", loaded.data.name);
         Assert.Equal(new byte[] { 1, 2, 3 }, loaded.data.data);
     }
+
+    [Fact]
+    public void ShareFromTheResultsWritesAPngAndSendsIt()
+    {
+        using GameHost host = TestHost.Guest();
+        host.Run("press CanvasManager.CreateResultsCanvas");
+        string log = TestHost.Log(() => { host.Run("press ResultsCanvas.ShareResults"); host.Run("frames 2"); });
+        string png = Directory.GetFiles(Application.persistentDataPath, "*.png").Single();
+        Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(png).Take(4));
+        Assert.Contains("getUriForFile(", log);
+        Assert.Contains("java.io.File(" + png + ")", log);
+        Assert.Contains("startActivity(", log);
+    }
 }

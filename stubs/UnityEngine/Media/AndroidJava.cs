@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine's AndroidJavaObject and AndroidJavaClass (no Java here): each call is logged; an object
-// result is a new stand-in named after the call, a string result is the member's name, other results are default.
+// Stand-in for UnityEngine's AndroidJavaObject and AndroidJavaClass (no Java here): each call is logged; an object is
+// named after its class and constructor arguments, an object result after the call; a string result is the member's
+// name, other results are default.
 using System;
 
 namespace UnityEngine
@@ -8,7 +9,7 @@ namespace UnityEngine
 	{
 		readonly string className;
 		internal AndroidJavaObject(string className, bool quiet) { this.className = className; }
-		public AndroidJavaObject(string className, params object[] args) : this(className, true) { }
+		public AndroidJavaObject(string className, params object[] args) : this(args.Length == 0 ? className : className + "(" + string.Join(", ", args) + ")", true) { }
 
 		public T Get<T>(string fieldName) => Result<T>(fieldName);
 		public T GetStatic<T>(string fieldName) => Result<T>(fieldName);
