@@ -17,7 +17,7 @@ public class DeviceTests
         // The server clock two weeks before the events table's second event starts.
         string start = File.ReadAllLines(Path.Combine(GameHost.Root, "src", "Config", "events.txt"))[2].Split('\t')[3];
         DateTime next = DateTime.Parse(start, CultureInfo.InvariantCulture);
-        using GameHost host = TestHost.Guest(clockAhead: (next.AddDays(-14) - DateTime.Now).TotalHours);
+        using GameHost host = TestHost.Guest(clockAhead: (next.AddDays(-14) - DateTime.UtcNow).TotalHours);
         host.Run("press CanvasManager.CreateMissionCanvas");
         host.Run("press MissionCanvas.AddCrateToSlot 1");
         Profile.Energy.Decrease(1); // what a race start spends
