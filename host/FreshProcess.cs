@@ -18,7 +18,7 @@ public static class FreshProcess
         {
             var types = new[] { typeof(SetupManager).Assembly, typeof(UnityEngine.Object).Assembly }
                 .SelectMany(a => a.GetTypes())
-                .Where(t => !t.IsGenericTypeDefinition && t.Namespace?.StartsWith("UnityEngine") != true && t.Namespace?.StartsWith("Unity.") != true);
+                .Where(t => !t.IsGenericTypeDefinition);
             initial = new List<(FieldInfo, object)>();
             foreach (Type t in types)
             {
