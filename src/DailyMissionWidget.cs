@@ -83,8 +83,8 @@ public class DailyMissionWidget : MonoBehaviour
 
     void OnDisable()
     {
-        // Runs only for flags still set when the widget closes. Claiming soft cash or gold clears
-        // the matching flag.
+        // Runs only for flags set when the widget closes: claiming soft cash or gold sets the
+        // matching flag.
         if (blisterHC)
             Profile.Instance.CheckBlisterForGold();
         if (blisterSC)
@@ -260,13 +260,13 @@ public class DailyMissionWidget : MonoBehaviour
                 break;
             case DailyMisssionsReward.Sc:
                 Profile.Instance.AddSc(Profile.Instance.dailyMisssionsRewardCount, true);
-                blisterSC = false;
+                blisterSC = true;
                 ShowAnim(0);
                 ActivitiesEvent("softcash", Profile.Instance.dailyMisssionsRewardCount, true);
                 break;
             case DailyMisssionsReward.Hc:
                 Profile.Instance.AddGold(Profile.Instance.dailyMisssionsRewardCount, true);
-                blisterHC = false;
+                blisterHC = true;
                 ShowAnim(1);
                 ActivitiesEvent("gold", Profile.Instance.dailyMisssionsRewardCount, true);
                 break;

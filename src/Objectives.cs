@@ -460,8 +460,14 @@ public class Objectives : MonoBehaviour
                 break;
             case eObjective.get1dailyreward:
 
-                // Reads the persistent profile flag and never clears it.
-                obj.UpdateProgress(Profile.Instance.dailyMissionClaimed ? 1 : 0);
+                obj.UpdateProgress(dailyRewardRedeemed ? 1 : 0);
+
+                if (dailyRewardRedeemed)
+                {
+                    dailyRewardRedeemed = false;
+
+                    SetupManager.Instance.SaveProfile();
+                }
                 break;
             case eObjective.infiniteMode:
 

@@ -60,6 +60,7 @@ public class MissionTests
         Tap(host, "MissionCanvas.StartMissionGameMode");
         host.Run("frames 5");
         Assert.Equal(eGameMode.eGM_Mission, GameMode.gameMode);
-        Assert.Contains("Harbor Speedway", host.Screen());
+        Assert.Equal("Harbor", TuningManager.currentTrack.PrefabName);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
     }
 }
