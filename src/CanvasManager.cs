@@ -276,7 +276,8 @@ public class CanvasManager : MonoBehaviour
 	public void CreateLegalCanvas() { legalCanvas = CreatePage(legalCanvasPrefab); }
 	public void DestroyLegalCanvas() { Kill(legalCanvas); legalCanvas = null; }
 
-	public void CreateCreditsCanvas() { creditsCanvas = CreatePage(creditsCanvasPrefab); }
+	// The credits page scrolls and goes back with the legal page's script, so it is closed as that page.
+	public void CreateCreditsCanvas() { creditsCanvas = CreatePage(creditsCanvasPrefab); legalCanvas = creditsCanvas.GetComponent<LegalCanvas>(); }
 
 	public void CreateDebugPanel() { debugPanel = Create(debugPanelPrefab); }
 	public void DestroyDebugPanel() { Kill(debugPanel); debugPanel = null; }
