@@ -92,6 +92,7 @@ public class FacebookManager : MonoBehaviour
     public void CallFBLogout()
     {
         FB.LogOut();
+        IsLoggedIn = false;
         Login.GetComponentInChildren<Text>().text = "Login";
     }
 
@@ -199,8 +200,7 @@ public class FacebookManager : MonoBehaviour
     /// <summary>
     /// Rebuilds Friends from the Graph "data" array, with the player first when withMe is true.
     /// Pictures start as blank 128×128 textures until the download replaces them, and scores stay 0
-    /// until GetFriendsLeaderboardPoints. LeaderboardUpdate must be assigned, or the call throws
-    /// NullReferenceException.
+    /// until GetFriendsLeaderboardPoints.
     /// </summary>
     public void GetFriendsDatas(string FBresult, bool withMe)
     {
@@ -233,7 +233,7 @@ public class FacebookManager : MonoBehaviour
             StartCoroutine(UserImage(friend.ID));
         }
 
-        LeaderboardUpdate();
+        if (LeaderboardUpdate != null) LeaderboardUpdate();
     }
 
     #region Score Save/Load
