@@ -90,10 +90,15 @@ namespace GameServer
                 status = 500;
                 body = Encoding.UTF8.GetBytes(e.Message);
             }
-            ctx.Response.StatusCode = status;
-            ctx.Response.ContentLength64 = body.Length;
-            ctx.Response.OutputStream.Write(body, 0, body.Length);
-            ctx.Response.Close();
+            try
+            {
+                ctx.Response.StatusCode = status;
+                ctx.Response.ContentLength64 = body.Length;
+                ctx.Response.OutputStream.Write(body, 0, body.Length);
+                ctx.Response.Close();
+            }
+            catch (Exception) { } // the server was stopped while answering
+
         }
 
         string Route(string method, string path, System.Collections.Specialized.NameValueCollection query, string input, out int status, out byte[] bytes)
