@@ -317,9 +317,14 @@ public class CanvasManager : MonoBehaviour
 	}
 	public void DestroyEventBoosterPopupCanvas() { Kill(eventBoosterPopup); eventBoosterPopup = null; }
 
-	// The three popups below have no script of their own yet, so what they are opened with is not
+	public void CreateEventRewardPopupCanvas(SponsorEvent sponsorEvent, int rank)
+	{
+		eventRewardPopup = Create(eventRewardPopupPrefab);
+		eventRewardPopup.GetComponent<EventRewardPopup>().Init(sponsorEvent, rank);
+	}
+
+	// The two popups below have no script of their own yet, so what they are opened with is not
 	// passed on.
-	public void CreateEventRewardPopupCanvas(SponsorEvent sponsorEvent, int rank) { eventRewardPopup = Create(eventRewardPopupPrefab); }
 	public void CreateDailyRewardPopupCanvas(bool show) { dailyRewardPopup = Create(dailyRewardPopupPrefab); }
 	public void CreateWelcomeGiftCanvas(bool show) { welcomeGiftCanvas = Create(welcomeGiftCanvasPrefab); }
 

@@ -284,17 +284,17 @@ public class EventCanvas : MonoBehaviour
             for (int idx = 0; idx < 3; ++idx)
             {
                 ImageSet set = idx == 0 ? reward_1 : (idx == 1 ? reward_2 : reward_3);
-                set.driverImage.sprite = rewards[idx].Type == eTuningType.Driver ? ((DriverTuning)rewards[idx]).DriverImage : null;
-                set.driverRacenumberImage.sprite = rewards[idx].Type == eTuningType.Driver ? ((DriverTuning)rewards[idx]).RaceNumberImage : null;
+                set.driverImage.sprite = rewards[idx].Type == eTuningType.Pilot ? ((DriverTuning)rewards[idx]).DriverImage : null;
+                set.driverRacenumberImage.sprite = rewards[idx].Type == eTuningType.Pilot ? ((DriverTuning)rewards[idx]).RaceNumberImage : null;
                 set.carPaint.sprite = rewards[idx].Type == eTuningType.Paint ? ((PaintjobTuning)rewards[idx]).PaintJobImage : null;
                 set.Type = rewards[idx].Type;
                 set.driverName.text = rewards[idx].NameID;
                 set.Tier.text = rewards[idx].Tier.ToString();
                 set.rarity.sprite = raritySprite[(int)rewards[idx].Rarity];
             }
-            reward_1.distanceText.text = currEvent.DailyRevardScores[0].ToString("N0") + " yd";
-            reward_2.distanceText.text = currEvent.DailyRevardScores[1].ToString("N0") + " yd";
-            reward_3.distanceText.text = currEvent.DailyRevardScores[2].ToString("N0") + " yd";
+            reward_1.distanceText.text = evt.DailyRevardScores[0].ToString("N0") + " yd";
+            reward_2.distanceText.text = evt.DailyRevardScores[1].ToString("N0") + " yd";
+            reward_3.distanceText.text = evt.DailyRevardScores[2].ToString("N0") + " yd";
 
             // Whole days in the server time's ticks, used as a day number. For example, ticks
             // worth 2.5 days give 2, so the number changes at midnight on the server clock.

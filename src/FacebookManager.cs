@@ -251,14 +251,16 @@ public class FacebookManager : MonoBehaviour
 
     /// <summary>
     /// Sends one Firebase request per friend and counts replies, failed ones included. When all
-    /// have arrived, it sorts by score descending and reports true. An empty Friends list never
-    /// calls result. When not logged in, it reports true without fetching.
+    /// have arrived, it sorts by score descending and reports true. An empty Friends list, or not
+    /// being logged in, reports true without fetching.
     /// </summary>
     public void GetFriendsLeaderboardPoints(Action<bool> result = null)
     {
         if (IsLoggedIn)
         {
             int count = 0;
+            if (Friends.Count == 0 && result != null)
+                result(true);
             for (int i = 0; i < Friends.Count; i++)
             {
                 FirebaseManager.Instance.GetUserScore("Leaderboards/facebook", (entry) =>

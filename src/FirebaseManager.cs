@@ -458,9 +458,9 @@ public class FirebaseManager : MonoBehaviour
 
                 // Sorts by score, highest first.
                 list.Sort((x, y) => y.Score.CompareTo(x.Score));
-
-                result(list);
             }
+            // An empty board comes back as a JSON null and gives an empty list.
+            result(list);
         }
         else
         {

@@ -135,7 +135,7 @@ public class HUDCanvas : MonoBehaviour
         tyreAnim   = TiresGauge.GetComponent<Animator>();
         Missions.SetActive(GameMode.gameMode == eGameMode.eGM_Mission);
 
-        if (GameMode.gameMode == eGameMode.eGM_Track)
+        if (GameMode.gameMode == eGameMode.eGM_Infinite)
         {
             trackMission = TrackMission.trackMissions[TuningManager.currentTrack.NameID] as TrackMission;
             if (trackMission != null)

@@ -293,16 +293,16 @@ public class SponsorEvent
         runningEventData = new RunningEventData(dayOfYear, UserLeaderboardEntry, GetAvailableRewards(dayOfYear));
     }
 
-    private void UpdateLeaderboard(float score)
+    private void UpdateLeaderboard(float score, int tries = 3)
     {
-        // A null entry sends the same score again.
+        // A null entry sends the same score again, up to tries times in all.
         FirebaseManager.Instance.UpdateUserScore(LeaderboardServerID, score, delegate (LeaderboardEntry entry)
         {
             if (entry != null)
             {
                 UserLeaderboardEntry = entry;
             }
-            else UpdateLeaderboard(score);
+            else if (tries > 1) UpdateLeaderboard(score, tries - 1);
         });
     }
 
@@ -318,8 +318,10 @@ public class SponsorEvent
                 SocialManager.Instance.AchievementSetActualStep("Finally!", 1);
 
             int day = this.RunningEventData.EntryDay;
-            // Level 0 clears the record. The day comes from EntryDay, so a run crossing midnight
-            // counts for its start day.
+            // A weaker run the same day keeps the level reached; level 0 on another day clears the
+            // record. The day comes from EntryDay, so a run crossing midnight counts for its start day.
+            if (day == DailyRewardDays && DailyRewardLevel > level)
+                level = DailyRewardLevel;
             dailyRewardData = (level > 0 ? ((Int64)day << 32 | level) : 0);
             Protection.ProtectedPlayerPrefs.SetString("EDRD", leaderboardID + ":" + dailyRewardData);
             // Only the better of the stored best and this score is submitted.
@@ -337,9 +339,9 @@ public class SponsorEvent
 
     internal void UpdateDailyRewards(bool force = false)
     {
-        // Rolls again once the server day of year moves forward, or when forced.
+        // Rolls again once the server day of year changes, or when forced.
         int now = SetupManager.ServerTime.DayOfYear;
-		if (force || (now - this.dayOfDailyReward > 0))
+		if (force || now != this.dayOfDailyReward)
 		{
             dayOfDailyReward = now;
 

@@ -150,7 +150,7 @@ public class SponsoredEventManager : MonoBehaviour
             {
                 // User d score-ja
                 Event.GetUserScore(delegate(bool success) { 
-                    if (success && Event.UserLeaderboardEntry.Score > 0)
+                    if (success && Event.UserLeaderboardEntry != null && Event.UserLeaderboardEntry.Score > 0)
                     {
                         // sajat rank
                         FirebaseManager.Instance.GetRankScores(Event.LeaderboardServerID, 0.75f, 0.4f, delegate (List<float> result)

@@ -23,6 +23,7 @@ namespace GameServer
         readonly object gate = new object();
         readonly string dbFile;
         JsonObject db;
+        int[] tierPlaces = new int[0];
 
         /// <summary>Base address, e.g. http://127.0.0.1:40123/</summary>
         public string BaseUrl { get; }
@@ -59,6 +60,9 @@ namespace GameServer
             if (message != null) entries["Message"] = Encoding.UTF8.GetBytes(message);
             foreach (string file in Directory.GetFiles(tablesFolder))
                 entries[Path.GetFileNameWithoutExtension(file)] = File.ReadAllBytes(file);
+            // The events table's header names the rank places of its reward tiers ("10001": everyone).
+            if (entries.TryGetValue("events", out byte[] events))
+                tierPlaces = Encoding.UTF8.GetString(events).Split('\n')[0].Split('\t').Skip(5).Take(8).Select(c => c.Trim() == "10001" ? int.MaxValue : int.Parse(c)).ToArray();
             lock (gate) Storage[storagePath] = Compress.CompressFromMemory(entries);
         }
 
@@ -124,7 +128,7 @@ namespace GameServer
                 case "time":
                     return Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
                 case "rankscores":
-                    return RankScores(query["lbid"], float.Parse(query["rate1"], CultureInfo.InvariantCulture), float.Parse(query["rate2"], CultureInfo.InvariantCulture));
+                    return RankScores(query["lbid"]);
                 case "storage":
                     string name = Uri.UnescapeDataString(path.Substring("storage/".Length));
                     if (!Storage.TryGetValue(name, out bytes)) { status = 404; return "{\"error\":\"not found\"}"; }
@@ -205,16 +209,16 @@ namespace GameServer
             lock (gate) return Database("GET", path, new System.Collections.Specialized.NameValueCollection(), null, out _);
         }
 
-        /// <summary>Rank thresholds of a leaderboard, lowest first: the score a player needs for each
-        /// share of the field, from the top scorer down through rate1 and rate2 of the players.</summary>
-        string RankScores(string leaderboard, float rate1, float rate2)
+        /// <summary>Rank-tier thresholds of a leaderboard ("Leaderboards/id"), lowest first (the game
+        /// reverses them): for each tier place of the events table, the score of the player at that
+        /// place, or of the last player when fewer play. The request's rate1/rate2 are not needed.</summary>
+        string RankScores(string leaderboard)
         {
-            var scores = (db[leaderboard] as JsonObject)?.Select(c => (double?)c.Value?["score"] ?? 0).OrderByDescending(s => s).ToList() ?? new List<double>();
+            JsonNode board = db;
+            foreach (string key in leaderboard.Split('/')) board = board?[key];
+            var scores = (board as JsonObject)?.Select(c => (double?)c.Value?["score"] ?? 0).OrderByDescending(s => s).ToList() ?? new List<double>();
             if (scores.Count == 0) return "";
-            var picks = new[] { 0, (int)((scores.Count - 1) * (1 - rate1)), (int)((scores.Count - 1) * (1 - rate2)) };
-            var sb = new StringBuilder();
-            foreach (int i in picks.Reverse()) sb.Append(scores[i].ToString(CultureInfo.InvariantCulture)).Append(',');
-            return sb.ToString();
+            return string.Concat(tierPlaces.Reverse().Select(p => scores[Math.Min(p, scores.Count) - 1].ToString(CultureInfo.InvariantCulture) + ","));
         }
 
         public void Dispose()
