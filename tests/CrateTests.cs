@@ -1,0 +1,96 @@
+using System.Linq;
+using Protection;
+using Xunit;
+
+[Collection("engine")]
+public class CrateTests
+{
+    static string Open(GameHost host, string press, int frames = 2)
+    {
+        host.Run("press " + press);
+        host.Run("frames " + frames);
+        return host.Screen();
+    }
+
+    [Fact]
+    public void CrateClaimedForAMissionOpensByVideoAndShowsItsCard()
+    {
+        using GameHost host = TestHost.Guest();
+        Objectives.Instance.CreatTutorialMissions();
+        Objectives.Instance.easy.progress = Objectives.Instance.easy.target;
+        Open(host, "MainMenuCanvas.MissionsMode");
+        Assert.Contains("00:59:", Open(host, "MissionWidget.GetCrate"));
+        Assert.Contains("[WATCH VIDEO TO OPEN]", Open(host, "MissionCanvas.ShowBoxPopup SmallCrate"));
+
+        string reveal = Open(host, "CratePopup.OpenCrateButtonClick 1", 10);
+        Assert.Contains("YOU GOT 1 PIECES", reveal);
+        Assert.Contains("1/3", reveal);
+        Assert.DoesNotContain("VerticalBoxOpenCanvas", Open(host, "VerticalBoxOpenCanvas.claimReward 0"));
+        Assert.True(TuningManager.Instance.lowCrate.crateEmpty);
+        Assert.Equal(1, TuningManager.PaintJobs.Sum(p => ProtectedPlayerPrefs.GetInt(p.KeyID, 0)));
+        Assert.Equal(4000, Profile.Instance.CurrentSc);
+    }
+
+    [Fact]
+    public void CrateTimersSetHowACrateOpensAndAFullSlotRefuses()
+    {
+        string data = TestHost.NewFolder();
+        using (GameHost host = TestHost.Guest(data))
+        {
+            Open(host, "MainMenuCanvas.MissionsMode");
+            for (int slot = 0; slot < 3; slot++)
+                host.Run("press MissionCanvas.AddCrateToSlot " + slot);
+            TuningManager tm = TuningManager.Instance;
+            Assert.Equal(new[] { 1.0, 2, 4 }, new[] { tm.lowCrate, tm.mediumCrate, tm.heavyCrate }.Select(c => c.Timer.TotalHours));
+            Assert.Contains("SLOT FULL", Open(host, "MissionCanvas.AddCrateToSlot 0"));
+
+            Assert.Contains("[10]", Open(host, "MissionCanvas.ShowBoxPopup SmallCrate"));
+            Assert.Contains("[OPEN FOR 3000 CASH]", Open(host, "MissionCanvas.ShowBoxPopup MediumCrate"));
+            Assert.Contains("[50]", Open(host, "MissionCanvas.ShowBoxPopup LargeCrate"));
+            Open(host, "CratePopup.OpenCrateButtonClick 2");
+            Assert.Contains("== VerticalBoxOpenCanvas", Open(host, "PopupCanvas.PositiveEvent", 10));
+            Assert.True(tm.heavyCrate.crateEmpty);
+            Assert.Equal(60 - 50 + tm.LargeLootCrateBaseHC, Profile.Instance.CurrentGold);
+        }
+        using (GameHost host = TestHost.Start(data, clockAhead: 2.5))
+        {
+            host.Run("frames 60");
+            Assert.Equal(2, Open(host, "MainMenuCanvas.MissionsMode").Split('\n').Count(l => l.Trim() == "READY"));
+            Assert.Contains("[OPEN]", Open(host, "MissionCanvas.ShowBoxPopup MediumCrate"));
+            Assert.Contains("YOU GOT", Open(host, "CratePopup.OpenCrateButtonClick 0", 10));
+            Assert.True(TuningManager.Instance.mediumCrate.crateEmpty);
+        }
+    }
+
+    [Fact]
+    public void PiecesPastAFullCardArePaidInFragments()
+    {
+        using GameHost host = TestHost.Guest();
+        BaseTuning card = TuningManager.PaintJobs.First(p => p.NameID == "Cole Mason Paint");
+        ProtectedPlayerPrefs.SetInt(card.KeyID, 4);
+        TuningManager.Instance.DropTuningCardByname(card, 5);
+        host.Run("frames 10");
+        Assert.Contains("CLAIM 6 FRAGMENTS", host.Screen());
+        Assert.Equal(card.Pieces, ProtectedPlayerPrefs.GetInt(card.KeyID, 0));
+        Open(host, "VerticalBoxOpenCanvas.claimReward 0");
+        Assert.Equal(10 + 3 * TuningManager.Instance.FragmentPieces(card), (int)Profile.Instance.Fragment);
+    }
+
+    [Fact]
+    public void LootTablesWeighCardsByRarityAndCollection()
+    {
+        using GameHost host = TestHost.Guest();
+        UnityEngine.Random.InitState(3);
+        var paints = TuningManager.PaintJobs;
+        Assert.All(Enumerable.Range(0, 100), _ => Assert.Equal(eRarity.Common, new LootTable(eRarity.Uncommon, paints, eCrateType.small, false).DroppedItem.Rarity));
+
+        BaseTuning alex = TuningManager.Pilots.First(p => p.NameID == "Alex Reed");
+        ProtectedPlayerPrefs.SetInt(alex.KeyID, alex.Pieces);
+        var drops = Enumerable.Range(0, 2000).Select(_ => new LootTable(eRarity.Epic, TuningManager.Pilots, eCrateType.small, true).DroppedItem).ToList();
+        int[] byRarity = Enumerable.Range(0, 4).Select(r => drops.Count(d => (int)d.Rarity == r)).ToArray();
+        Assert.InRange(byRarity[0], 1300, 1500);
+        Assert.True(byRarity[1] > byRarity[2] && byRarity[2] > byRarity[3] && byRarity[3] > 0);
+        int owned = drops.Count(d => d == alex), locked = drops.Count(d => d.NameID == "Ben Carter");
+        Assert.InRange(locked, 3 * owned, 5 * owned);
+    }
+}
