@@ -146,15 +146,15 @@ public class Album : MonoBehaviour
 
 
     /// <summary>
-    /// Refreshes every card when the album is shown. Awake has already created the cards, so this
-    /// is also their first fill.
+    /// Refreshes every shown card when the album is shown. Awake has already created the cards, so
+    /// this is also their first fill; a card a filter hides refreshes in its own OnEnable when shown.
     /// </summary>
     void OnEnable()
     {
         foreach (Transform t in CardContainer)
         {
             var updater = t.GetComponent<AlbumItemUpdater>();
-            if (updater != null)
+            if (updater != null && t.gameObject.activeSelf)
             {
                 updater.UpdateItem();
             }

@@ -155,9 +155,9 @@ public class AlbumItem : AlbumItemUpdater
 
             carLogo.sprite = TuningManager.Instance.GetCarLogo(type);
 
-            string[] modifiers = driver.info.Split(new char[] { '$' });
             if (Info != null && driver != null)
             {
+                string[] modifiers = driver.info.Split(new char[] { '$' });
                 Info.text = string.Empty;
                 for (int i = 0; i < modifiers.Length; i++)
                 {

@@ -56,7 +56,7 @@ public class Skillpanel : MonoBehaviour
     Vector2 health = new Vector2(TuningManager.Instance.GetGeneralSkillValue(SkillType.Health), TuningManager.MAX_GENERAL_SKILL);
     Vector2 refuel = new Vector2(TuningManager.Instance.GetGeneralSkillValue(SkillType.RefuelSpeed), TuningManager.MAX_GENERAL_SKILL);
     Vector2 tirechange = new Vector2(TuningManager.Instance.GetGeneralSkillValue(SkillType.TireChangeSpeed), TuningManager.MAX_GENERAL_SKILL);
-    Vector2 repair = new Vector2(TuningManager.Instance.GetGeneralSkillValue(SkillType.RefuelSpeed), TuningManager.MAX_GENERAL_SKILL);
+    Vector2 repair = new Vector2(TuningManager.Instance.GetGeneralSkillValue(SkillType.RepairSpeed), TuningManager.MAX_GENERAL_SKILL);
 
 
     for (int i = 0; i < collectables.Count; i++)

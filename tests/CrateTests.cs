@@ -32,6 +32,30 @@ public class CrateTests
     }
 
     [Fact]
+    public void AlbumFiltersCardsShowsOneAndUpgradesASkillWithFragments()
+    {
+        using GameHost host = TestHost.Guest();
+        Assert.Contains("Cole Mason Paint", Open(host, "MainMenuCanvas.ShowAlbum"));
+        string tier2Paints = Open(host, "Album.Filter Paint 2");
+        Assert.Contains("Gus Morgan Paint", tier2Paints);
+        Assert.DoesNotContain("Cole Mason", tier2Paints);
+        Assert.Equal(4, tier2Paints.Split('\n').Count(l => l.EndsWith(" Paint")));
+        Assert.Single(Open(host, "AlbumItem.View").Split('\n'), l => l.EndsWith(" Paint"));
+        Open(host, "AlbumItem.QuitLargeView");
+        Open(host, "SkillCard.View");
+
+        Assert.Contains("Not enough fragments", Open(host, "SkillCardLarge.ShowUpgradeSpellPopup 0"));
+        Profile.Instance.Fragment = 60;
+        Assert.Contains("Raise this skill", Open(host, "SkillCardLarge.ShowUpgradeSpellPopup 0"));
+        Assert.Contains("[1]", Open(host, "PopupCanvas.PositiveEvent"));
+        Assert.Equal(10, (int)Profile.Instance.Fragment);
+        Assert.Equal("0:0.01|", ProtectedPlayerPrefs.GetString("GeneralSkills"));
+
+        TuningManager.Instance.SetGeneralSkillValue(SkillType.Speed, TuningManager.MAX_GENERAL_SKILL);
+        Assert.Contains("at its maximum", Open(host, "SkillCardLarge.ShowUpgradeSpellPopup 0"));
+    }
+
+    [Fact]
     public void CrateTimersSetHowACrateOpensAndAFullSlotRefuses()
     {
         string data = TestHost.NewFolder();
