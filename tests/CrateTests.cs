@@ -56,6 +56,22 @@ public class CrateTests
     }
 
     [Fact]
+    public void CompletedAchievementPaysItsRewardOnce()
+    {
+        using GameHost host = TestHost.Guest();
+        SocialManager.Instance.AchievementSetActualStep("Social Friend", 1);
+        string list = Open(host, "MainMenuCanvas.ShowAchievements");
+        Assert.Contains("Log in with Facebook 1 time", list);
+        Assert.Single(list.Split('\n'), l => l.Contains("[COLLECT]"));
+
+        Assert.Contains("COMPLETED", Open(host, "AchiCard.CollectReward", 5));
+        Assert.Equal(70, Profile.Instance.CurrentGold);
+        Open(host, "AchievementCanvas.BackToMain");
+        Assert.DoesNotContain("[COLLECT]", Open(host, "MainMenuCanvas.ShowAchievements"));
+        Assert.Equal(2, ProtectedPlayerPrefs.GetInt("Achievement_Social Friend", 0));
+    }
+
+    [Fact]
     public void CrateTimersSetHowACrateOpensAndAFullSlotRefuses()
     {
         string data = TestHost.NewFolder();
