@@ -7,4 +7,21 @@ using UnityEngine;
 public class CardGame : MonoBehaviour
 {
     public delegate void ExitCallback();
+
+    void OnEnable()
+    {
+        CanvasManager.Instance.escapeDelegates.Add(BackToMenu);
+    }
+
+    void OnDisable()
+    {
+        CanvasManager.Instance.escapeDelegates.Remove(BackToMenu);
+    }
+
+    public void BackToMenu()
+    {
+        MainMenuCanvas.menuMode = mainMenuState.main;
+        CanvasManager.Instance.DestroyCardGameCanvas();
+        CanvasManager.Instance.CreateMainMenuCanvas();
+    }
 }

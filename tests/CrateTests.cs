@@ -72,6 +72,16 @@ public class CrateTests
     }
 
     [Fact]
+    public void CardGameOpensFromTheMenuAndCloses()
+    {
+        using GameHost host = TestHost.Guest();
+        Assert.Contains("CARD GAME", Open(host, "MainMenuCanvas.ShowGame"));
+        string menu = Open(host, "CardGame.BackToMenu");
+        Assert.DoesNotContain("CARD GAME", menu);
+        Assert.Contains("== MainMenuCanvas", menu);
+    }
+
+    [Fact]
     public void CrateTimersSetHowACrateOpensAndAFullSlotRefuses()
     {
         string data = TestHost.NewFolder();
