@@ -77,7 +77,7 @@ public class CrateTests
         using GameHost host = TestHost.Guest();
         Assert.Contains("CARD GAME", Open(host, "MainMenuCanvas.ShowGame"));
         string menu = Open(host, "CardGame.BackToMenu");
-        Assert.DoesNotContain("CARD GAME", menu);
+        Assert.DoesNotContain("== CardGameCanvas", menu);
         Assert.Contains("== MainMenuCanvas", menu);
     }
 
