@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Protection;
 using Xunit;
 
@@ -62,6 +63,95 @@ public class MissionTests
         host.Run("frames 5");
         Assert.Equal(eGameMode.eGM_Mission, GameMode.gameMode);
         Assert.Equal("Harbor", TuningManager.currentTrack.PrefabName);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
+    }
+
+    [Fact]
+    public void DailyActivitiesClaimRenewForGoldOrVideoAndCountDown()
+    {
+        using GameHost host = TestHost.Guest();
+        Tap(host, "MainMenuCanvas.ShowTasks");
+        Objectives o = Objectives.Instance;
+        Profile p = Profile.Instance;
+        Assert.Contains(o.dailyMission1.GetDescription(), host.Screen());
+        Assert.Contains("05:59:", host.Screen());
+
+        string old = o.dailyMission1.ToString() + o.dailyMission2 + o.dailyMission3;
+        Tap(host, "DailyMissionWidget.NewDailyMissions");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Equal(55, p.CurrentGold);
+        Assert.NotEqual(old, o.dailyMission1.ToString() + o.dailyMission2 + o.dailyMission3);
+
+        p.dailyMisssionsReward = DailyMisssionsReward.Sc;
+        p.dailyMisssionsRewardCount = 50000;
+        o.dailyMission1.DebugComplated();
+        o.dailyMission2.DebugComplated();
+        o.dailyMission3.DebugComplated();
+        Tap(host, "DailyMissionWidget.NewDailyMissions");
+        Assert.Equal(53000, p.CurrentSc);
+        Assert.True(ProtectedPlayerPrefs.GetBool("dailyMissionClaim"));
+        Assert.Contains("NEW REWARD IN: 05:59:", host.Screen());
+
+        Tap(host, "DailyMissionWidget.NewDailyMissionsVideo");
+        Assert.False(p.dailyMissionClaimed);
+        Assert.False(o.DailyMissionCompleted);
+
+        o.dailyMission1.DebugComplated();
+        o.dailyMission2.DebugComplated();
+        o.dailyMission3.DebugComplated();
+        Tap(host, "DailyMissionWidget.NewDailyMissions");
+        p.SpendGold(50);
+        Tap(host, "DailyMissionWidget.NewDailyMissions");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Contains("Popup::Title_03", host.Screen());
+        Assert.True(o.DailyMissionCompleted);
+        Tap(host, "CanvasManager.DestroyDailyMissionCanvas");
+        Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("BlisterForSC"));
+    }
+
+    [Fact]
+    public void TrackListBuysTracksClaimsATaskAndStartsAnEndlessRace()
+    {
+        using GameHost host = TestHost.Guest();
+        Profile p = Profile.Instance;
+        TrackMission.trackMissions["Harbor Speedway"] = new TrackMission(6000, 4000, TrackMissionState.Complete);
+        Tap(host, "MainMenuCanvas.ShowEndlessCanvas");
+        host.Run("frames 1");
+        Assert.Contains("Complete 10 more track tasks or unlock with gold.", host.Screen());
+        System.IO.File.WriteAllText("/tmp/missions/screen.txt", host.Screen());
+        host.Run("click ClaimButton");
+        Assert.Equal(7000, p.CurrentSc);
+        Assert.Equal(TrackMissionState.Received, ((TrackMission)TrackMission.trackMissions["Harbor Speedway"]).State);
+
+        host.Run("click PurchaseButton");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Equal(10, p.CurrentGold);
+        Assert.True(TuningManager.Tracks[1].IsActive);
+
+        ProtectedPlayerPrefs.SetString("ActiveTracks", "");
+        ProtectedPlayerPrefs.SetInt("TMCounter", 10);
+        TrackMission.Load();
+        Tap(host, "TrackSelectionCanvas.BackToMain");
+        Tap(host, "MainMenuCanvas.ShowEndlessCanvas");
+        host.Run("frames 1");
+        host.Run("click PurchaseButton");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Contains("Popup::Title_02", host.Screen());
+        Tap(host, "PopupCanvas.NegativeEvent");
+        p.AddSc(18000);
+        host.Run("click PurchaseButton");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Equal(0, p.CurrentSc);
+        Assert.True(TuningManager.Tracks[1].IsActive);
+
+        Profile.Energy.Decrease(10);
+        Tap(host, "TrackSelectionCanvas.StartTrack");
+        Assert.Contains("OUT OF FUEL", host.Screen());
+        Tap(host, "PopupCanvas.NegativeEvent");
+        Profile.Energy.Increse(1);
+        Tap(host, "TrackSelectionCanvas.StartTrack");
+        Assert.Equal(0, Profile.Energy.Charge);
+        Assert.Equal(eGameMode.eGM_Infinite, GameMode.gameMode);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
     }
 
@@ -133,5 +223,105 @@ public class MissionTests
             Assert.DoesNotContain("Event_HarborNight", ProtectedPlayerPrefs.GetString("notRewardedEvents"));
             Assert.DoesNotContain("EVENT RESULTS", host.Screen());
         }
+    }
+
+    [Fact]
+    public void ObjectiveDrawsRepeatNoCurrentOrRecentTypeAndDailyMissionsDiffer()
+    {
+        using GameHost host = TestHost.Guest();
+        Objectives o = Objectives.Instance;
+        for (int i = 0; i < 40; i++)
+        {
+            var d = (eObjectiveDifficulty)(i % 3);
+            var banned = new System.Collections.Generic.List<eObjective>(Objectives.lastTypes) { o.easy.type, o.medium.type, o.hard.type };
+            o.SkipObjective(d);
+            Assert.DoesNotContain((d == eObjectiveDifficulty.easy ? o.easy : d == eObjectiveDifficulty.medium ? o.medium : o.hard).type, banned);
+            Assert.True(Objectives.lastTypes.Count <= 5);
+            o.SkipObjective(eObjectiveDifficulty.daily);
+            Assert.Equal(3, new[] { o.dailyMission1.type, o.dailyMission2.type, o.dailyMission3.type }.Distinct().Count());
+        }
+    }
+
+    [Fact]
+    public void DailyMissionsRollOverOnASixHourGrid()
+    {
+        using GameHost host = TestHost.Guest();
+        Profile p = Profile.Instance;
+        Objectives o = Objectives.Instance;
+        string old = o.dailyMission1.ToString() + o.dailyMission2 + o.dailyMission3;
+        p.dailyMissionClaimed = true;
+        p.dailyMissionstartTime = SetupManager.ServerTime.AddHours(-5.9).Ticks;
+        host.Run("frames 1");
+        Assert.True(p.dailyMissionClaimed);
+        Assert.Equal(0, p.dailyCounter.Hour);
+
+        p.dailyMissionstartTime = SetupManager.ServerTime.AddHours(-14).Ticks;
+        host.Run("frames 1");
+        Assert.False(p.dailyMissionClaimed);
+        Assert.NotEqual(old, o.dailyMission1.ToString() + o.dailyMission2 + o.dailyMission3);
+        host.Run("frames 1");
+        Assert.Equal(3, p.dailyCounter.Hour);
+    }
+
+    [Fact]
+    public void TrackMissionsRefreshOnTheHalfDay()
+    {
+        using GameHost host = TestHost.Guest();
+        System.DateTime start = new System.DateTime(ProtectedPlayerPrefs.GetLong("TMStartTime"));
+        Assert.True(start.Hour % 12 == 0 && start.Minute == 0 && start <= SetupManager.ServerTime && SetupManager.ServerTime - start < System.TimeSpan.FromHours(12));
+        TrackMission.trackMissions["Harbor Speedway"] = new TrackMission(6000, 4000, TrackMissionState.Received);
+        ProtectedPlayerPrefs.SetLong("TMStartTime", start.AddHours(-12).Ticks);
+        Assert.True(TrackMission.GetNextMissionTime().TotalSeconds <= 0);
+        Assert.Equal(start.Ticks, ProtectedPlayerPrefs.GetLong("TMStartTime"));
+        Assert.Equal(TrackMissionState.Incomplete, ((TrackMission)TrackMission.trackMissions["Harbor Speedway"]).State);
+        Assert.True(TrackMission.GetNextMissionTime() > System.TimeSpan.Zero);
+    }
+
+    [Fact]
+    public void EventDailyTiersFollowTheThresholdsAndKeepTheBestOfTheDay()
+    {
+        using GameHost host = TestHost.Guest();
+        SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
+        Assert.Equal(new float[] { 3000, 8000, 15000 }, evt.DailyRevardScores);
+        host.Run("frames 10");
+        evt.StartRuningEvent();
+        Assert.Empty(evt.FinishRuningEvent(2999));
+        Assert.Equal(0u, evt.DailyRewardLevel);
+        host.Run("frames 10");
+        evt.StartRuningEvent();
+        Assert.Equal(2, evt.FinishRuningEvent(8000).Count);
+        Assert.Equal(2u, evt.DailyRewardLevel);
+        host.Run("frames 10");
+        evt.StartRuningEvent();
+        Assert.Empty(evt.FinishRuningEvent(100));
+        Assert.Equal(2u, evt.DailyRewardLevel);
+        host.Run("frames 10");
+        evt.StartRuningEvent();
+        Assert.Single(evt.FinishRuningEvent(15000));
+        Assert.Equal(3u, evt.DailyRewardLevel);
+    }
+
+    [Fact]
+    public void RankTiersComeFromTheStoredScoresAtTheTablePlaces()
+    {
+        string data = TestHost.NewFolder();
+        Directory.CreateDirectory(Path.Combine(data, "server"));
+        string board = string.Join(",", Enumerable.Range(1, 12).Select(i => "\"p" + i + "\":{\"nickName\":\"P\",\"score\":" + i * 1000 + "}"));
+        File.WriteAllText(Path.Combine(data, "server", "database.json"), "{\"Leaderboards\":{\"Event_HarborNight\":{" + board + "}}}");
+        using GameHost host = TestHost.Guest(data);
+        SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
+        evt.StartRuningEvent();
+        evt.FinishRuningEvent(9500);
+        host.Run("frames 10");
+        System.Collections.Generic.List<float> tiers = null;
+        FirebaseManager.Instance.GetRankScores(evt.LeaderboardServerID, 0.75f, 0.4f, r => tiers = r);
+        host.Run("frames 10");
+        Assert.Equal(new float[] { 12000, 11000, 10000, 4000, 1000, 1000, 1000, 1000 }, tiers);
+        Tap(host, "MainMenuCanvas.ShowEventCanvas");
+        Tap(host, "EventCanvas.OnRewardPanelActivate");
+        host.Run("frames 10");
+        string screen = host.Screen();
+        int top10 = screen.IndexOf("TOP 10\n");
+        Assert.Contains("YOU ARE HERE", screen.Substring(top10, screen.IndexOf("TOP 100\n") - top10));
     }
 }
