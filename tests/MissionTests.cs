@@ -178,6 +178,10 @@ public class MissionTests
         Assert.Contains("12,000 yd", host.Screen());
 
         Tap(host, "EventCanvas.OnRacePanelActivate");
+        Tap(host, "EventCanvas.OnDailyRewardClick 1");
+        Assert.DoesNotContain("YOUR BEST", host.Screen());
+        Assert.Contains(evt.DailyRewards[1].NameID, host.Screen());
+        Tap(host, "EventCanvas.OnCardPanelBack");
         Tap(host, "EventCanvas.StartEvent");
         Assert.Contains("NO EVENT TICKETS", host.Screen());
         Tap(host, "PopupCanvas.NegativeEvent");
