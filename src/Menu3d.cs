@@ -620,11 +620,11 @@ public class Menu3d : MonoBehaviour
 				wheelYTurn = frontWheelTurnCurve.Evaluate(Mathf.Abs(value));
 			}
 		}
-		scrool += scrollSpeed * Time.time;
+		scrool += scrollSpeed * Time.deltaTime;
 		wheelFR.localRotation = Quaternion.Euler(scrool, wheelYTurn, 0f);
 		wheelFL.localRotation = Quaternion.Euler(0f - scrool, wheelYTurn, 0f);
-		wheelRR.Rotate(scrollSpeed * Time.time, 0f, 0f);
-		wheelRL.Rotate(scrollSpeed * Time.time, 0f, 0f);
+		wheelRR.Rotate(scrollSpeed * Time.deltaTime, 0f, 0f);
+		wheelRL.Rotate(scrollSpeed * Time.deltaTime, 0f, 0f);
 	}
 
 	private void CarObjectPosUpdate()
@@ -643,7 +643,7 @@ public class Menu3d : MonoBehaviour
 
 	private void ChangeMoveType(MoveType moveT)
 	{
-		if (gyroMoveType == moveT)
+		if (moveType == moveT)
 		{
 			return;
 		}

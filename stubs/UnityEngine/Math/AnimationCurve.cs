@@ -18,6 +18,7 @@ namespace UnityEngine
 	{
 		public Keyframe[] keys;
 
+		public AnimationCurve() { keys = new Keyframe[0]; }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
 		public float Evaluate(float time)

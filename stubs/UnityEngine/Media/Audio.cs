@@ -30,11 +30,15 @@ namespace UnityEngine.Audio
 
 	public class AudioMixer : Object
 	{
-		// Every mixer has its Master group; the host adds the others by name.
+		// Every mixer has its Master group; as a placeholder for the editor's mixer asset, it makes a group the game asks for by name.
 		public readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup> { new AudioMixerGroup { name = "Master" } };
 		readonly Dictionary<string, float> values = new Dictionary<string, float>();
 
-		public AudioMixerGroup[] FindMatchingGroups(string subPath) => groups.FindAll(g => g.name.Contains(subPath)).ToArray();
+		public AudioMixerGroup[] FindMatchingGroups(string subPath)
+		{
+			if (!groups.Exists(g => g.name.Contains(subPath))) groups.Add(new AudioMixerGroup { name = subPath });
+			return groups.FindAll(g => g.name.Contains(subPath)).ToArray();
+		}
 		public bool SetFloat(string name, float value) { values[name] = value; return true; }
 		public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
 	}
