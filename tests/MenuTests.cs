@@ -1,6 +1,9 @@
 using System;
+using Protection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 [Collection("engine")]
 public class MenuTests
@@ -20,5 +23,52 @@ public class MenuTests
         Vector3 before = wheel.localRotation * Vector3.up;
         host.Run("frames 1");
         Assert.Equal(12.0, Math.Acos(Vector3.Dot(before, wheel.localRotation * Vector3.up)) * 180 / Math.PI, 1);
+    }
+
+    /// <summary>A tap on a driver card: the handler bound in the card (SelectDriver) and the picker's listener.</summary>
+    static void TapCard(int index)
+    {
+        AvatarCard card = Object.FindObjectsOfType<AvatarCard>()[index];
+        card.SelectDriver(true);
+        card.GetComponent<Button>().onClick.Invoke();
+    }
+
+    [Fact]
+    public void DriverPickerPreviewsADriverAndTheFirstConfirmIsFreeAndStartsTheFirstMission()
+    {
+        using GameHost host = TestHost.Guest();
+        host.Run("press HeaderCanvas.AvatarClick");
+        host.Run("frames 5");
+        TapCard(2);
+        host.Run("frames 5");
+        Assert.Contains("[SELECT]", host.Screen());
+        Assert.Contains("Cole", host.Screen());
+        Assert.StartsWith("Racecar_Toyota_menu", Menu3d.Instance.playerCarPrefabTR.name);
+        host.Run("press DriverPickerBuilder.SelectDriver");
+        host.Run("frames 5");
+        Assert.Equal(3000, Profile.Instance.CurrentSc);
+        Assert.Equal(3, ProtectedPlayerPrefs.GetInt("selectedDriver", -1));
+        Assert.Equal(eGameMode.eGM_Mission, GameMode.gameMode);
+        Assert.Contains("LoadingCanvas", host.Screen());
+    }
+
+    [Fact]
+    public void ADriverChangeCosts2000AfterTheFirstAndIsRefusedWithoutTheCash()
+    {
+        using GameHost host = TestHost.Guest();
+        Profile.Instance.tutorials[5] = true;
+        host.Run("press HeaderCanvas.AvatarClick");
+        host.Run("frames 5");
+        TapCard(1);
+        host.Run("press DriverPickerBuilder.SelectDriver");
+        Assert.Equal((1000, 2), (Profile.Instance.CurrentSc, ProtectedPlayerPrefs.GetInt("selectedDriver", -1)));
+        TapCard(3);
+        host.Run("press DriverPickerBuilder.SelectDriver");
+        host.Run("frames 5");
+        Assert.Contains("NOT ENOUGH CASH", host.Screen());
+        Assert.Equal(1000, Profile.Instance.CurrentSc);
+        host.Run("press HeaderCanvas.AvatarClick");
+        Assert.Equal(2, Profile.Instance.selectedDriver);
+        Assert.Contains("Ben", host.Screen());
     }
 }
