@@ -265,7 +265,7 @@ public class Vendor3d : MonoBehaviour
             carImageGO.GetComponent<Renderer>().material.SetTextureScale("_MainTex", new Vector2(5, 8));
         }
 
-        Texture2D tempTex = Resources.Load<Texture2D>(driver.pitboxName);
+        Texture2D tempTex = driver != null ? Resources.Load<Texture2D>(driver.pitboxName) : null;
         if (carImageGO != null && driver != null && tempTex != null)
         {
             foreach (var item in trailerImagesGO)

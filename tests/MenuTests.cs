@@ -71,4 +71,41 @@ public class MenuTests
         Assert.Equal(2, Profile.Instance.selectedDriver);
         Assert.Contains("Ben", host.Screen());
     }
+
+    [Fact]
+    public void VendingTrailerPaysWhatItFilledOverServerTimeAndUpgradesUntilTheCashRunsOut()
+    {
+        string data = TestHost.NewFolder();
+        TestHost.Guest(data).Dispose();
+        using GameHost host = TestHost.Start(data, clockAhead: 3);
+        host.Run("frames 60");
+        host.Run("press MainMenuCanvas.ShowTrailer");
+        host.Run("frames 5");
+        host.Run("press VendingTrailer.Claim");
+        Assert.Equal(3500, Profile.Instance.CurrentSc);
+        host.Run("press VendingTrailer.Upgrade");
+        host.Run("frames 60");
+        Assert.Equal((1500, 2), (Profile.Instance.CurrentSc, ProtectedPlayerPrefs.GetInt("VendingTrailerLevel", 1)));
+        Assert.Contains("900/ 2h", host.Screen());
+        Assert.True(Vendor3d.Instance.transform.Find("Props/Sign").gameObject.activeSelf);
+        host.Run("press VendingTrailer.Upgrade");
+        Assert.Contains("NOT ENOUGH CASH", host.Screen());
+        Assert.Equal((1500, 2), (Profile.Instance.CurrentSc, Profile.Instance.trailerLevel));
+    }
+
+    [Fact]
+    public void TrailerFillsToItsLevelsCapacityOverTwoHoursOfServerTime()
+    {
+        using GameHost host = TestHost.Guest();
+        host.Run("press MainMenuCanvas.ShowTrailer");
+        host.Run("frames 5");
+        VendingTrailer trailer = Object.FindObjectOfType<VendingTrailer>();
+        foreach ((int level, int minutes, string held, bool full) in new[] { (1, 30, "125", false), (1, 180, "500", true), (3, 60, "450", false) })
+        {
+            Profile.Instance.trailerLevel = level;
+            Profile.Instance.trailerTimeOfEmptying = SetupManager.ServerTime.AddMinutes(-minutes);
+            Assert.Equal(full, trailer.CalculateIfFull());
+            Assert.Equal(held, trailer.trailerHoldingSCText.text);
+        }
+    }
 }

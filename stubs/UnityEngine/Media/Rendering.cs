@@ -37,6 +37,7 @@ namespace UnityEngine
 	{
 		public Shader shader;
 		readonly Dictionary<string, object> props = new Dictionary<string, object>();
+		public Material() { } // a material asset that Resources or a prefab names (a placeholder)
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { shader = source.shader; name = source.name; props = new Dictionary<string, object>(source.props); }
 
