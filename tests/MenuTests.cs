@@ -65,7 +65,7 @@ public class MenuTests
         TapCard(3);
         host.Run("press DriverPickerBuilder.SelectDriver");
         host.Run("frames 5");
-        Assert.Contains("NOT ENOUGH CASH", host.Screen());
+        Assert.Contains("[GO TO SHOP]", host.Screen());
         Assert.Equal(1000, Profile.Instance.CurrentSc);
         host.Run("press HeaderCanvas.AvatarClick");
         Assert.Equal(2, Profile.Instance.selectedDriver);
@@ -89,7 +89,7 @@ public class MenuTests
         Assert.Contains("900/ 2h", host.Screen());
         Assert.True(Vendor3d.Instance.transform.Find("Props/Sign").gameObject.activeSelf);
         host.Run("press VendingTrailer.Upgrade");
-        Assert.Contains("NOT ENOUGH CASH", host.Screen());
+        Assert.Contains("[GO TO SHOP]", host.Screen());
         Assert.Equal((1500, 2), (Profile.Instance.CurrentSc, Profile.Instance.trailerLevel));
     }
 
