@@ -60,7 +60,6 @@ public class MissionTests
         Assert.Equal(500, Profile.Instance.CurrentSc);
         Tap(host, "PopupCanvas.NegativeEvent");
         Tap(host, "MissionCanvas.StartMissionGameMode");
-        host.Run("frames 5");
         Assert.Equal(eGameMode.eGM_Mission, GameMode.gameMode);
         Assert.Equal("Harbor", TuningManager.currentTrack.PrefabName);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
@@ -190,7 +189,9 @@ public class MissionTests
         Tap(host, "EventBoosterCanvas.AddPack 4");
         Assert.Equal(0.05f, Tuning.fuelBooster);
         Assert.Contains("5,000", host.Screen());
-        host.Run("frames 400");
+        for (int i = 0; i < 12; i++)
+            host.Run("press EventBoosterCanvas.StepTime");
+        host.Run("frames 1");
         Assert.Equal(eGameMode.eGM_Event, GameMode.gameMode);
         Assert.Equal(0, (int)p.monsterTickets);
         Assert.Equal(1000, p.CurrentSc);
