@@ -703,7 +703,7 @@ public class ShopCanvas : MonoBehaviour
 						offerUltimate.alreadyBought = true;
 						offerUltimate.Save();
 					}
-					else if (restoreString == string.Empty)
+					else if (restoreString == "com.garvanix.no_ads")
 					{
 						profile.noAds = true;
 					}
@@ -908,6 +908,7 @@ public class ShopCanvas : MonoBehaviour
 				profile.noAds = true;
 				BuyUltimateCorutine(offer);
 			}
+			FloatingNotificationCanvas.Instance.SetBlocker(false);
 		});
 	}
 

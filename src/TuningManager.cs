@@ -861,7 +861,7 @@ public class TuningManager : MonoBehaviour {
                 int count = ProtectedPlayerPrefs.GetInt(BTs[i].KeyID, 0);
                 if (count < BTs[i].Pieces && (count + added) >= BTs[i].Pieces)
                 {
-                    PilotAchievement(tierID);
+                    CheckAchievement(BTs[i]);
                 }
                 count += added;
                 int compensate = 0;

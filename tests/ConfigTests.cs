@@ -31,10 +31,10 @@ public class ConfigTests
 
         Assert.Equal(new[] { "Harbor Speedway", "Canyon Superspeedway", "Mesa Short Track" }, TuningManager.Tracks.Select(t => t.NameID));
         Assert.False(TuningManager.Tracks[2].IsEnabled);
-        Assert.Equal(8, TuningManager.Pilots.Count);
+        Assert.Equal(16, TuningManager.Pilots.Count);
         var driver = (DriverTuning)TuningManager.Pilots.First(p => p.NameID == "Eli Brooks");
         Assert.Equal((eRarity.Rare, 2, 5, "Ford", 9), (driver.Rarity, driver.Tier, driver.UniqueID, driver.carType, driver.RaceNumber));
-        Assert.Equal(8, TuningManager.PaintJobs.Count);
+        Assert.Equal(16, TuningManager.PaintJobs.Count);
         Assert.All(TuningManager.PaintJobs, p => Assert.Contains(TuningManager.Pilots, d => d.UniqueID == p.UniqueID));
         Assert.Equal(3, TuningManager.Instance.maxPitCountCanBeReached);
         EngineHost.Reset();

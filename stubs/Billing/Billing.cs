@@ -34,9 +34,10 @@ namespace Microtransactions
 	{
 		// Products the account owns: a test's SetPaid puts them here, a consumable purchase or
 		// ConsumeProduct takes them out.
-		static readonly HashSet<string> owned = new HashSet<string>();
+		// A list, so that a new start in the same process begins with nothing paid.
+		static List<string> owned = new List<string>();
 
-		public static void SetPaid(string productId) => owned.Add(productId);
+		public static void SetPaid(string productId) { if (!owned.Contains(productId)) owned.Add(productId); }
 
 		public void BuyProduct(string productId, Action<BuyProductResult> callback) => BuyProduct(productId, false, callback);
 

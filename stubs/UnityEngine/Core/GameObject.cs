@@ -58,12 +58,13 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { foreach (var c in comps) if (c is T t) return t; return default; }
 		public Component GetComponent(Type type) { foreach (var c in comps) if (type.IsInstanceOfType(c)) return c; return null; }
-		internal IEnumerable<GameObject> Tree(bool includeInactive)
+		// The object itself is always searched; its children only when active, unless includeInactive.
+		internal IEnumerable<GameObject> Tree(bool includeInactive, bool self = true)
 		{
-			if (!includeInactive && !activeInHierarchy) yield break;
+			if (!self && !includeInactive && !activeInHierarchy) yield break;
 			yield return this;
 			foreach (var ch in transform.children.ToArray())
-				foreach (var g in ch.go.Tree(includeInactive)) yield return g;
+				foreach (var g in ch.go.Tree(includeInactive, false)) yield return g;
 		}
 		public T GetComponentInChildren<T>(bool includeInactive = false) { foreach (var g in Tree(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; } return default; }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var l = new List<T>(); foreach (var g in Tree(includeInactive)) foreach (var c in g.comps) if (c is T t) l.Add(t); return l.ToArray(); }

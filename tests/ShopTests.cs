@@ -1,0 +1,160 @@
+using System;
+using System.Text.RegularExpressions;
+using Protection;
+using Xunit;
+
+[Collection("engine")]
+public class ShopTests
+{
+    /// <summary>Presses a handler and lets the frame end (a replaced popup is destroyed then).</summary>
+    static void Press(GameHost host, string handler)
+    {
+        host.Run("press " + handler);
+        host.Run("frames 1");
+    }
+
+    /// <summary>Answers yes to the open popup; returns the product id billing was asked for, if any.</summary>
+    static string Confirm(GameHost host)
+    {
+        string log = TestHost.Log(() => Press(host, "PopupCanvas.PositiveEvent"));
+        return Regex.Match(log, @"Billing\.BuyProduct: (\S+)").Groups[1].Value;
+    }
+
+    static GameHost Shop(string data = null)
+    {
+        GameHost host = TestHost.Guest(data);
+        Press(host, "MainMenuCanvas.ShowShopButton");
+        return host;
+    }
+
+    /// <summary>The same player back, the server clock hours ahead.</summary>
+    static GameHost Returning(string data, double clockAhead)
+    {
+        GameHost host = TestHost.Start(data, clockAhead: clockAhead);
+        host.Run("frames 80");
+        return host;
+    }
+
+    static int Saved(string key) => ProtectedPlayerPrefs.GetInt(key);
+
+    [Fact]
+    public void BillingGrantsOnlyWhatWasPaid()
+    {
+        using GameHost host = Shop();
+        Press(host, "ShopCanvas.BuyHC 1");
+        string id = Confirm(host);
+        Assert.Equal(60, Saved("Current Gold"));
+
+        Microtransactions.Billing.SetPaid(id);
+        Press(host, "ShopCanvas.BuyHC 1");
+        Confirm(host);
+        Assert.Equal(260, Saved("Current Gold"));
+
+        // A failed pack purchase lets go of the blocker too.
+        FloatingNotificationCanvas.Instance.SetBlocker(true);
+        Press(host, "ShopCanvas.BuyOffer UltimateOffer");
+        Confirm(host);
+        Assert.False(FloatingNotificationCanvas.Instance.transform.Find("Blocker").gameObject.activeSelf);
+        Assert.Equal(260, Saved("Current Gold"));
+    }
+
+    [Fact]
+    public void GoldBuysCashAndShortGoldShowsItsPopup()
+    {
+        using GameHost host = Shop();
+        Press(host, "ShopCanvas.AddCoin 5");
+        Confirm(host);
+        Assert.Contains("You don't have enough gold.", host.Screen());
+        Assert.Equal(3000, Profile.Instance.CurrentSc);
+
+        Profile.Instance.AddGold(200);
+        Press(host, "ShopCanvas.AddCoin 5");
+        Confirm(host);
+        Assert.Equal((60, 13000), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
+    }
+
+    [Fact]
+    public void FuelFragmentsAndTicketsForGoldOrVideo()
+    {
+        using GameHost host = Shop();
+        Profile.Energy.Decrease(Profile.Energy.Charge);
+        Press(host, "ShopCanvas.BuyFuel False");
+        Press(host, "ShopCanvas.MonsterTicket False");
+        Press(host, "ShopCanvas.BuyFragment 1");
+        Confirm(host);
+        Press(host, "ShopCanvas.BuyFuel True");
+        Confirm(host);
+        Press(host, "ShopCanvas.MonsterTicket True");
+        Confirm(host);
+        Assert.Contains("You don't have enough gold.", host.Screen());
+        Assert.Equal((5, 1, 11, 20), (Profile.Energy.Charge, (int)Profile.Instance.monsterTickets, (int)Profile.Instance.Fragment, Profile.Instance.CurrentGold));
+        Assert.Equal(1, Saved("MonsterTickets"));
+    }
+
+    [Fact]
+    public void GiftVideoPaysThreeTimesADay()
+    {
+        using GameHost host = Shop();
+        Press(host, "ShopCanvas.BuyOffer GiftOffer");
+        Assert.Contains("Time until next gift: 0h 9m", host.Screen());
+        Press(host, "ShopCanvas.BuyOffer GiftOffer");
+        Assert.Equal(70, Saved("Current Gold"));
+        Press(host, "ShopCanvas.Gift GiftOffer");
+        Press(host, "ShopCanvas.Gift GiftOffer");
+        Press(host, "ShopCanvas.Gift GiftOffer");
+        Assert.Contains("Come back tomorrow", host.Screen());
+        Assert.Equal((90, 0), (Saved("Current Gold"), Saved("dailyShopGiftCount")));
+    }
+
+    [Fact]
+    public void RestoreBringsBackNoAds()
+    {
+        using GameHost host = Shop();
+        Press(host, "ShopCanvas.BuyNOADS");
+        string id = Confirm(host);
+        Profile.Instance.noAds = false;
+        Microtransactions.Billing.SetPaid(id);
+        Press(host, "ShopCanvas.RestorePurchase");
+        Assert.Contains("PURCHASES RESTORED", host.Screen());
+        Assert.True(Profile.Instance.noAds);
+    }
+
+    [Fact]
+    public void GoldSubscriptionPaysOnBuyingAndEachNewDay()
+    {
+        string data = TestHost.NewFolder();
+        using (GameHost host = Shop(data))
+        {
+            Press(host, "ShopCanvas.BuyHC 7");
+            Microtransactions.Billing.SetPaid(Confirm(host));
+            Press(host, "ShopCanvas.BuyHC 7");
+            Confirm(host);
+            Assert.Equal(140, Saved("Current Gold"));
+            Press(host, "ShopCanvas.BuyHC 7");
+            Assert.Contains("ALREADY ACTIVE", host.Screen());
+        }
+        using (GameHost host = Returning(data, 25))
+            Assert.Equal(220, Saved("Current Gold"));
+    }
+
+    [Fact]
+    public void TimeLimitedOffersRotateEveryThreeDays()
+    {
+        string data = TestHost.NewFolder();
+        long end;
+        using (GameHost host = Shop(data))
+        {
+            end = ProtectedPlayerPrefs.GetLong("TimeLimitedOffer0_End");
+            Assert.Contains("Offer expires in 2d", host.Screen());
+            Array.Find(UnityEngine.Object.FindObjectsOfType<Offer>(), o => o.name == "TimeLimitedOffer0").alreadyBought = true;
+            Press(host, "ShopCanvas.BackToMenu");
+            Assert.True(ProtectedPlayerPrefs.GetBool("TimeLimitedOffer0_alreadyBought"));
+        }
+        using (GameHost host = Returning(data, 73))
+        {
+            Press(host, "MainMenuCanvas.ShowShopButton");
+            Assert.Equal(new DateTime(end).AddHours(72).Ticks, ProtectedPlayerPrefs.GetLong("TimeLimitedOffer0_End"));
+            Assert.False(ProtectedPlayerPrefs.GetBool("TimeLimitedOffer0_alreadyBought"));
+        }
+    }
+}
