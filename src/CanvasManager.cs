@@ -316,11 +316,20 @@ public class CanvasManager : MonoBehaviour
 	}
 	public void DestroyEventBoosterPopupCanvas() { Kill(eventBoosterPopup); eventBoosterPopup = null; }
 
-	// The three popups below have no script of their own yet, so what they are opened with is not
-	// passed on.
+	// The event reward popup has no script of its own yet, so what it is opened with is not passed on.
 	public void CreateEventRewardPopupCanvas(SponsorEvent sponsorEvent, int rank) { eventRewardPopup = Create(eventRewardPopupPrefab); }
-	public void CreateDailyRewardPopupCanvas(bool show) { dailyRewardPopup = Create(dailyRewardPopupPrefab); }
-	public void CreateWelcomeGiftCanvas(bool show) { welcomeGiftCanvas = Create(welcomeGiftCanvasPrefab); }
+
+	public void CreateDailyRewardPopupCanvas(bool show)
+	{
+		dailyRewardPopup = Create(dailyRewardPopupPrefab);
+		dailyRewardPopup.GetComponent<DailyRewardPopup>().Init(show);
+	}
+
+	public void CreateWelcomeGiftCanvas(bool show)
+	{
+		welcomeGiftCanvas = Create(welcomeGiftCanvasPrefab);
+		welcomeGiftCanvas.GetComponent<WelcomeGift>().Init(show);
+	}
 
 	/// <summary>
 	/// One popup at a time. The positive button closes the popup before its callback runs, so a

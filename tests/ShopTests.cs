@@ -138,6 +138,35 @@ public class ShopTests
     }
 
     [Fact]
+    public void DailyRewardAndWelcomeGiftOnANewDay()
+    {
+        string data = TestHost.NewFolder();
+        using (GameHost host = Shop(data))
+        {
+            Profile.Instance.CompleteTutorial();
+            Press(host, "ShopCanvas.BackToMenu");
+            Assert.Contains("DAY 1: 500 CASH (TODAY)", host.Screen());
+            Press(host, "DailyRewardPopup.Claim");
+            Assert.Equal((3500, 1), (Saved("totalcoins"), Saved("Current Daily Reward Day")));
+        }
+        using (GameHost host = Returning(data, 24))
+        {
+            string screen = host.Screen();
+            Assert.Contains("DAY 1: 500 CASH (TAKEN)", screen);
+            Assert.Contains("DAY 2: 5 FRAGMENTS (TODAY)", screen);
+            Press(host, "DailyRewardPopup.Claim");
+            Assert.Equal(15, Saved("Fragment"));
+
+            Profile.Instance.racesBettwenPopups = 1;
+            Press(host, "MainMenuCanvas.ShowShopButton");
+            Press(host, "ShopCanvas.BackToMenu");
+            Assert.Contains("100 GOLD AND 10000 CASH", host.Screen());
+            Press(host, "WelcomeGift.Claim");
+            Assert.Equal((160, 1), (Saved("Current Gold"), Saved("welcomaGiftDays")));
+        }
+    }
+
+    [Fact]
     public void TimeLimitedOffersRotateEveryThreeDays()
     {
         string data = TestHost.NewFolder();
