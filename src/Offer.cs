@@ -30,6 +30,7 @@ public class Offer : MonoBehaviour
     DateTime OfferStart;
     DateTime OfferEnd;
     public bool alreadyBought;
+    bool loaded; // Start has not run on an offer whose shop page was never shown
     int rewardIndex = -1; //random index someonoe get gift
 
     public int Price=> price;
@@ -151,6 +152,7 @@ public class Offer : MonoBehaviour
 
     public void Save()
     {
+        if (!loaded) return;
         // "_End" holds ticks for TimeLimit but a mission or card count for the other limits. Load
         // reads it as long or int to match.
         Protection.ProtectedPlayerPrefs.SetValue(offerName + "_LimitType", (int)endLimit);
@@ -172,6 +174,7 @@ public class Offer : MonoBehaviour
     }
     public void Load()
     {
+        loaded = true;
         // endLimit is restored first because it decides how "_End" is read. A never-saved offer
         // gets price -1 and starts now.
         endLimit = (OffersEndType)Protection.ProtectedPlayerPrefs.GetInt(offerName + "_LimitType", (int)endLimit);

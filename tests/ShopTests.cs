@@ -177,7 +177,11 @@ public class ShopTests
             Assert.Contains("Offer expires in 2d", host.Screen());
             Array.Find(UnityEngine.Object.FindObjectsOfType<Offer>(), o => o.name == "TimeLimitedOffer0").alreadyBought = true;
             Press(host, "ShopCanvas.BackToMenu");
+            // Opened on another page, the offers are never loaded and leave what they saved alone.
+            Press(host, "CanvasManager.ShowShop 3");
+            Press(host, "ShopCanvas.BackToMenu");
             Assert.True(ProtectedPlayerPrefs.GetBool("TimeLimitedOffer0_alreadyBought"));
+            Assert.Equal(end, ProtectedPlayerPrefs.GetLong("TimeLimitedOffer0_End"));
         }
         using (GameHost host = Returning(data, 73))
         {
