@@ -50,12 +50,20 @@ public class ShopTests
         Confirm(host);
         Assert.Equal(260, Saved("Current Gold"));
 
+        Press(host, "ShopCanvas.BuyOffer StarterOffer");
+        Microtransactions.Billing.SetPaid(Confirm(host));
+        Assert.Equal(260, Saved("Current Gold"));
+        Press(host, "ShopCanvas.BuyOffer StarterOffer");
+        Confirm(host);
+        Assert.Equal((3260, 153000), (Saved("Current Gold"), Saved("totalcoins")));
+        Assert.DoesNotContain("STARTER PACK", host.Screen());
+
         // A failed pack purchase lets go of the blocker too.
         FloatingNotificationCanvas.Instance.SetBlocker(true);
         Press(host, "ShopCanvas.BuyOffer UltimateOffer");
         Confirm(host);
         Assert.False(FloatingNotificationCanvas.Instance.transform.Find("Blocker").gameObject.activeSelf);
-        Assert.Equal(260, Saved("Current Gold"));
+        Assert.Equal(3260, Saved("Current Gold"));
     }
 
     [Fact]
