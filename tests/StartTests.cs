@@ -23,7 +23,7 @@ public class StartTests
         string data = TestHost.NewFolder();
         using GameHost host = TestHost.Guest(data);
         Assert.Equal((3000, 60), (Profile.Instance.CurrentSc, Profile.Instance.CurrentGold));
-        Assert.Equal(8, TuningManager.Pilots.Count);
+        Assert.Equal(16, TuningManager.Pilots.Count);
         Assert.NotNull(SponsoredEventManager.Instance.CurrentEvent);
         string screen = host.Screen();
         Assert.Contains("3,000", screen);
