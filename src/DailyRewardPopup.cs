@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,22 +17,32 @@ public class DailyRewardPopup : MonoBehaviour
 	private GameObject claimButton;
 
 	/// <summary>
-	/// show offers the claim; without it the calendar is only shown.
+	/// One reward a server day: due on a later day than the last one taken, or before the first.
+	/// </summary>
+	bool Due
+	{
+		get { return new TimeSpan(SetupManager.ServerTime.Ticks).Days > new TimeSpan(Profile.Instance.lastDailyReward.Ticks).Days || Profile.Instance.currentDailyRewardDay == 0; }
+	}
+
+	/// <summary>
+	/// show offers the claim when a reward is due; without it the calendar is only shown.
 	/// </summary>
 	public void Init(bool show)
 	{
 		List<DailyGift> gifts = TuningManager.DailyRewards;
-		int today = Profile.Instance.currentDailyRewardDay % gifts.Count;
+		int next = Profile.Instance.currentDailyRewardDay % gifts.Count;
 		for (int i = 0; i < days.Length && i < gifts.Count; i++)
 		{
-			string state = Localization.GetString(i < today ? "DailyReward::Taken" : i == today ? "DailyReward::Today" : "DailyReward::Later");
+			string state = Localization.GetString(i < next ? "DailyReward::Taken" : i > next ? "DailyReward::Later" : Due ? "DailyReward::Today" : "DailyReward::Tomorrow");
 			days[i].text = string.Format(Localization.GetString("DailyReward::Day"), i + 1, gifts[i].rewardCount, Localization.GetString("DailyReward::" + gifts[i].giftType), state);
 		}
-		claimButton.SetActive(show);
+		claimButton.SetActive(show && Due);
 	}
 
 	public void Claim()
 	{
+		if (!Due)
+			return;
 		Profile profile = Profile.Instance;
 		DailyGift gift = TuningManager.DailyRewards[profile.currentDailyRewardDay % TuningManager.DailyRewards.Count];
 		switch (gift.giftType)

@@ -156,6 +156,12 @@ public class ShopTests
             Assert.Contains("DAY 1: 500 CASH (TODAY)", host.Screen());
             Press(host, "DailyRewardPopup.Claim");
             Assert.Equal((3500, 1), (Saved("totalcoins"), Saved("Current Daily Reward Day")));
+            // Opened again the same day, the calendar offers no claim.
+            Press(host, "MainMenuCanvas.ShowDailyRewardCalendar");
+            Assert.Contains("DAY 2: 5 FRAGMENTS (TOMORROW)", host.Screen());
+            Assert.DoesNotContain("[CLAIM]", host.Screen());
+            Press(host, "DailyRewardPopup.Claim");
+            Assert.Equal(3500, Saved("totalcoins"));
         }
         using (GameHost host = Returning(data, 24))
         {
