@@ -82,6 +82,22 @@ public class ShopTests
     }
 
     [Fact]
+    public void PacksPutPiecesInTheAlbum()
+    {
+        using GameHost host = Shop();
+        Profile.Instance.selectedDriver = 1;
+        Profile.Instance.AddGold(200);
+        Profile.Instance.AddSc(20000);
+        Press(host, "ShopCanvas.DropPilot 3");
+        Confirm(host);
+        Press(host, "ShopCanvas.DropPaintjob 3");
+        Confirm(host);
+        // Tier 3 holds one driver and one paint job: each gets the pack's five pieces.
+        Assert.Equal((5, 5), (Saved("PilotCardIvan Lowe"), Saved("PaintCardIvan Lowe Paint")));
+        Assert.Equal((130, 10000), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
+    }
+
+    [Fact]
     public void FuelFragmentsAndTicketsForGoldOrVideo()
     {
         using GameHost host = Shop();
