@@ -95,6 +95,13 @@ public class ShopTests
         // Tier 3 holds one driver and one paint job: each gets the pack's five pieces.
         Assert.Equal((5, 5), (Saved("PilotCardIvan Lowe"), Saved("PaintCardIvan Lowe Paint")));
         Assert.Equal((130, 10000), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
+
+        // The welcome pack, paid, brings its driver and paint job whole.
+        Press(host, "ShopCanvas.BuyOffer WelcomeOffer");
+        Microtransactions.Billing.SetPaid(Confirm(host));
+        Press(host, "ShopCanvas.BuyOffer WelcomeOffer");
+        Confirm(host);
+        Assert.Equal((20, 24), (Saved("PilotCardFinn Hayes"), Saved("PaintCardGus Morgan Paint")));
     }
 
     [Fact]
@@ -205,7 +212,12 @@ public class ShopTests
         {
             end = ProtectedPlayerPrefs.GetLong("TimeLimitedOffer0_End");
             Assert.Contains("Offer expires in 2d", host.Screen());
-            Array.Find(UnityEngine.Object.FindObjectsOfType<Offer>(), o => o.name == "TimeLimitedOffer0").alreadyBought = true;
+            Profile.Instance.selectedDriver = 1;
+            Profile.Instance.AddGold(10000);
+            Profile.Instance.AddSc(100000);
+            Press(host, "ShopCanvas.BuyOffer TimeLimitedOffer0");
+            Confirm(host);
+            Assert.Contains("Time until next offer", host.Screen());
             Press(host, "ShopCanvas.BackToMenu");
             // Opened on another page, the offers are never loaded and leave what they saved alone.
             Press(host, "CanvasManager.ShowShop 3");
