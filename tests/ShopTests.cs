@@ -105,6 +105,20 @@ public class ShopTests
     }
 
     [Fact]
+    public void TierPackSpreadsFivePiecesAndAFullCardsShareBecomesFragments()
+    {
+        using GameHost host = Shop();
+        Profile.Instance.selectedDriver = 1;
+        ProtectedPlayerPrefs.SetValue("PilotCardAlex Reed", 5);
+        TuningManager.Instance.DropTuningFromTier(eTuningType.Pilot, 1, 5);
+        host.Run("frames 120");
+        // Alex Reed is full: his roll is paid back as fragments and the five pieces go to the others.
+        Assert.Equal(5, Saved("PilotCardAlex Reed"));
+        Assert.Equal(5, Saved("PilotCardBen Carter") + Saved("PilotCardCole Mason") + Saved("PilotCardHank Ellis"));
+        Assert.Contains("THE PIECES BECOME FRAGMENTS", host.Screen());
+    }
+
+    [Fact]
     public void FuelFragmentsAndTicketsForGoldOrVideo()
     {
         using GameHost host = Shop();
