@@ -63,6 +63,11 @@ public class DailyRewardPopup : MonoBehaviour
 		profile.currentDailyRewardDay++;
 		profile.lastDailyReward = SetupManager.ServerTime;
 		SetupManager.Instance.SaveProfile();
+		Close();
+	}
+
+	public void Close()
+	{
 		Destroy(gameObject);
 	}
 }

@@ -198,6 +198,8 @@ public class ShopTests
             Assert.Contains("DAY 2: 5 FRAGMENTS (TOMORROW)", host.Screen());
             Assert.DoesNotContain("[CLAIM]", host.Screen());
             Press(host, "DailyRewardPopup.Claim");
+            Press(host, "DailyRewardPopup.Close");
+            Assert.DoesNotContain("== DailyRewardPopup", host.Screen());
             Assert.Equal(3500, Saved("totalcoins"));
         }
         using (GameHost host = Returning(data, 24))
