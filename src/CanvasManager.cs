@@ -323,10 +323,17 @@ public class CanvasManager : MonoBehaviour
 		eventRewardPopup.GetComponent<EventRewardPopup>().Init(sponsorEvent, rank);
 	}
 
-	// The two popups below have no script of their own yet, so what they are opened with is not
-	// passed on.
-	public void CreateDailyRewardPopupCanvas(bool show) { dailyRewardPopup = Create(dailyRewardPopupPrefab); }
-	public void CreateWelcomeGiftCanvas(bool show) { welcomeGiftCanvas = Create(welcomeGiftCanvasPrefab); }
+	public void CreateDailyRewardPopupCanvas(bool show)
+	{
+		dailyRewardPopup = Create(dailyRewardPopupPrefab);
+		dailyRewardPopup.GetComponent<DailyRewardPopup>().Init(show);
+	}
+
+	public void CreateWelcomeGiftCanvas(bool show)
+	{
+		welcomeGiftCanvas = Create(welcomeGiftCanvasPrefab);
+		welcomeGiftCanvas.GetComponent<WelcomeGift>().Init(show);
+	}
 
 	/// <summary>
 	/// One popup at a time. The positive button closes the popup before its callback runs, so a

@@ -33,7 +33,7 @@ public class MissionTests
         Tap(host, "MissionCanvas.ShowMissionPopup Easy");
         Tap(host, "MissionBuyPopup.BuyMissionButtonClick");
         Tap(host, "PopupCanvas.PositiveEvent");
-        Assert.Contains("Popup::Title_03", host.Screen());
+        Assert.Contains("enough gold", host.Screen());
         Assert.False(o.easy.completed);
         Profile.Instance.AddGold(200);
         Tap(host, "MissionCanvas.ShowMissionPopup Easy");
@@ -56,7 +56,7 @@ public class MissionTests
         Tap(host, "MissionCanvas.ShowMissionPopup Hard");
         Tap(host, "MissionBuyPopup.SkipMissionButtonClick");
         Tap(host, "PopupCanvas.PositiveEvent");
-        Assert.Contains("Popup::Title_02", host.Screen());
+        Assert.Contains("enough cash", host.Screen());
         Assert.Equal(500, Profile.Instance.CurrentSc);
         Tap(host, "PopupCanvas.NegativeEvent");
         Tap(host, "MissionCanvas.StartMissionGameMode");
@@ -102,7 +102,7 @@ public class MissionTests
         p.SpendGold(50);
         Tap(host, "DailyMissionWidget.NewDailyMissions");
         Tap(host, "PopupCanvas.PositiveEvent");
-        Assert.Contains("Popup::Title_03", host.Screen());
+        Assert.Contains("enough gold", host.Screen());
         Assert.True(o.DailyMissionCompleted);
         Tap(host, "CanvasManager.DestroyDailyMissionCanvas");
         Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("BlisterForSC"));
@@ -135,7 +135,7 @@ public class MissionTests
         host.Run("frames 1");
         host.Run("click PurchaseButton");
         Tap(host, "PopupCanvas.PositiveEvent");
-        Assert.Contains("Popup::Title_02", host.Screen());
+        Assert.Contains("enough cash", host.Screen());
         Tap(host, "PopupCanvas.NegativeEvent");
         p.AddSc(18000);
         host.Run("click PurchaseButton");
