@@ -276,7 +276,8 @@ public class CanvasManager : MonoBehaviour
 	public void CreateLegalCanvas() { legalCanvas = CreatePage(legalCanvasPrefab); }
 	public void DestroyLegalCanvas() { Kill(legalCanvas); legalCanvas = null; }
 
-	public void CreateCreditsCanvas() { creditsCanvas = CreatePage(creditsCanvasPrefab); }
+	// The credits page scrolls and goes back with the legal page's script, so it is closed as that page.
+	public void CreateCreditsCanvas() { creditsCanvas = CreatePage(creditsCanvasPrefab); legalCanvas = creditsCanvas.GetComponent<LegalCanvas>(); }
 
 	public void CreateDebugPanel() { debugPanel = Create(debugPanelPrefab); }
 	public void DestroyDebugPanel() { Kill(debugPanel); debugPanel = null; }
@@ -316,11 +317,23 @@ public class CanvasManager : MonoBehaviour
 	}
 	public void DestroyEventBoosterPopupCanvas() { Kill(eventBoosterPopup); eventBoosterPopup = null; }
 
-	// The three popups below have no script of their own yet, so what they are opened with is not
-	// passed on.
-	public void CreateEventRewardPopupCanvas(SponsorEvent sponsorEvent, int rank) { eventRewardPopup = Create(eventRewardPopupPrefab); }
-	public void CreateDailyRewardPopupCanvas(bool show) { dailyRewardPopup = Create(dailyRewardPopupPrefab); }
-	public void CreateWelcomeGiftCanvas(bool show) { welcomeGiftCanvas = Create(welcomeGiftCanvasPrefab); }
+	public void CreateEventRewardPopupCanvas(SponsorEvent sponsorEvent, int rank)
+	{
+		eventRewardPopup = Create(eventRewardPopupPrefab);
+		eventRewardPopup.GetComponent<EventRewardPopup>().Init(sponsorEvent, rank);
+	}
+
+	public void CreateDailyRewardPopupCanvas(bool show)
+	{
+		dailyRewardPopup = Create(dailyRewardPopupPrefab);
+		dailyRewardPopup.GetComponent<DailyRewardPopup>().Init(show);
+	}
+
+	public void CreateWelcomeGiftCanvas(bool show)
+	{
+		welcomeGiftCanvas = Create(welcomeGiftCanvasPrefab);
+		welcomeGiftCanvas.GetComponent<WelcomeGift>().Init(show);
+	}
 
 	/// <summary>
 	/// One popup at a time. The positive button closes the popup before its callback runs, so a

@@ -92,6 +92,7 @@ public class FacebookManager : MonoBehaviour
     public void CallFBLogout()
     {
         FB.LogOut();
+        IsLoggedIn = false;
         Login.GetComponentInChildren<Text>().text = "Login";
     }
 
@@ -199,8 +200,7 @@ public class FacebookManager : MonoBehaviour
     /// <summary>
     /// Rebuilds Friends from the Graph "data" array, with the player first when withMe is true.
     /// Pictures start as blank 128×128 textures until the download replaces them, and scores stay 0
-    /// until GetFriendsLeaderboardPoints. LeaderboardUpdate must be assigned, or the call throws
-    /// NullReferenceException.
+    /// until GetFriendsLeaderboardPoints.
     /// </summary>
     public void GetFriendsDatas(string FBresult, bool withMe)
     {
@@ -233,7 +233,7 @@ public class FacebookManager : MonoBehaviour
             StartCoroutine(UserImage(friend.ID));
         }
 
-        LeaderboardUpdate();
+        if (LeaderboardUpdate != null) LeaderboardUpdate();
     }
 
     #region Score Save/Load
@@ -251,14 +251,16 @@ public class FacebookManager : MonoBehaviour
 
     /// <summary>
     /// Sends one Firebase request per friend and counts replies, failed ones included. When all
-    /// have arrived, it sorts by score descending and reports true. An empty Friends list never
-    /// calls result. When not logged in, it reports true without fetching.
+    /// have arrived, it sorts by score descending and reports true. An empty Friends list, or not
+    /// being logged in, reports true without fetching.
     /// </summary>
     public void GetFriendsLeaderboardPoints(Action<bool> result = null)
     {
         if (IsLoggedIn)
         {
             int count = 0;
+            if (Friends.Count == 0 && result != null)
+                result(true);
             for (int i = 0; i < Friends.Count; i++)
             {
                 FirebaseManager.Instance.GetUserScore("Leaderboards/facebook", (entry) =>

@@ -460,8 +460,14 @@ public class Objectives : MonoBehaviour
                 break;
             case eObjective.get1dailyreward:
 
-                // Reads the persistent profile flag and never clears it.
-                obj.UpdateProgress(Profile.Instance.dailyMissionClaimed ? 1 : 0);
+                obj.UpdateProgress(dailyRewardRedeemed ? 1 : 0);
+
+                if (dailyRewardRedeemed)
+                {
+                    dailyRewardRedeemed = false;
+
+                    SetupManager.Instance.SaveProfile();
+                }
                 break;
             case eObjective.infiniteMode:
 
@@ -607,8 +613,9 @@ public class Objectives : MonoBehaviour
             availables.Add(missionPool[i]);
         }
 
-        // Share of cards collected, e.g. 30 of 120 gives 0.25. The casts avoid integer division.
-        float progress = (float)(TuningManager.CollectedCardCount) / (float)TuningManager.CardCount;
+        // Share of cards collected, e.g. 30 of 120 gives 0.25. The casts avoid integer division;
+        // before the card tables are loaded (a new profile) the share is 0.
+        float progress = TuningManager.CardCount > 0 ? (float)(TuningManager.CollectedCardCount) / (float)TuningManager.CardCount : 0f;
 
         switch (difficulty)
         {

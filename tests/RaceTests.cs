@@ -5,28 +5,26 @@ using Xunit;
 [Collection("engine")]
 public class RaceTests
 {
-    /// <summary>A guest past the tutorials who starts an endless race on the first track, as the
-    /// track list's start button does; the race scene stands at its intro.</summary>
+    /// <summary>A guest past the tutorials (the debug panel's cheat) starts an endless race on the
+    /// first track from the track list; the race scene stands at its intro.</summary>
     static GameHost Race(int seed = 1)
     {
         GameHost host = TestHost.Guest();
-        Profile.Instance.CompleteTutorial();
+        host.Run("press MainMenuCanvas.ShowDebugPanel");
+        host.Run("press DebugPanel.CompleteTutoriall");
+        host.Run("press DebugPanel.Close");
+        host.Run("press MainMenuCanvas.ShowEndlessCanvas");
+        host.Run("frames 2");
+        host.Run("press TrackSelectionCanvas.StartTrack");
         Random.InitState(seed);
-        RaceTrack track = TuningManager.currentTrack = TuningManager.Tracks[0];
-        GameMode.gameMode = eGameMode.eGM_Infinite;
-        CanvasManager.Instance.Destroyer();
-        CanvasManager.Instance.DestroyHeaderCanvas();
-        CanvasManager.Instance.DestroyMenu3d();
-        Profile.Energy.Decrease(1);
-        CanvasManager.Instance.CreateLoadingCanvas(track);
-        host.Run("frames 10");
+        host.Run("frames 30");
         return host;
     }
 
     /// <summary>Tap to start, then on until the milestone has put the race in game.</summary>
     static void Go(GameHost host)
     {
-        host.Run("click");
+        host.Run("tap 540 960");
         host.Run("frames 130");
         Assert.Equal(GameMode.eState.ingame, GameMode.Instance.state);
     }
@@ -56,7 +54,7 @@ public class RaceTests
         Assert.False(game.car.gameObject.activeSelf);
         Assert.Contains("TAP TO START", host.Screen());
 
-        host.Run("click");
+        host.Run("tap 540 960");
         host.Run("frames 1");
         Assert.Equal(GameMode.eState.intro, game.state);
         Assert.True(game.car.gameObject.activeSelf);
@@ -147,7 +145,7 @@ public class RaceTests
     static void EndRace(GameHost host)
     {
         Until(host, () => host.Screen().Contains("TAP TO END"));
-        host.Run("click");
+        host.Run("tap 540 960");
         host.Run("frames 60");
     }
 
@@ -215,7 +213,8 @@ public class RaceTests
         host.Run("press ResultsCanvas.BackToMenu");
         host.Run("frames 60");
         Assert.Null(GameMode.Instance);
-        Assert.NotNull(CanvasManager.Instance.actualMainMenu);
+        Assert.Equal("Main Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.NotNull(CanvasManager.Instance.headerCanvas);
     }
 
     [Fact]
@@ -252,7 +251,8 @@ public class RaceTests
         host.Run("press PopupCanvas.PositiveEvent");
         host.Run("frames 60");
         Assert.Null(GameMode.Instance);
-        Assert.NotNull(CanvasManager.Instance.actualMainMenu);
+        Assert.Equal("Main Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.NotNull(CanvasManager.Instance.headerCanvas);
         time = Time.time;
         host.Run("frames 10");
         Assert.True(Time.time > time);
@@ -287,7 +287,7 @@ public class RaceTests
     {
         using GameHost host = Race();
         Tuning tuning = GameMode.Instance.tuning;
-        host.Run("click");
+        host.Run("tap 540 960");
         host.Run("frames 60");
         Assert.Equal(GameMode.eState.intro, GameMode.Instance.state);
         Assert.Equal((1f, 1f), (tuning.gasState, tuning.tireState));

@@ -1,0 +1,332 @@
+using System.IO;
+using System.Linq;
+using Protection;
+using Xunit;
+
+[Collection("engine")]
+public class MissionTests
+{
+    /// <summary>A tap, then the frame it happens in (destroyed popups go at the frame's end).</summary>
+    static void Tap(GameHost host, string handler)
+    {
+        host.Run("press " + handler);
+        host.Run("frames 1");
+    }
+
+    [Fact]
+    public void MissionsRerollForCashCompleteForGoldAndStartARace()
+    {
+        using GameHost host = TestHost.Guest();
+        Tap(host, "MainMenuCanvas.MissionsMode");
+        host.Run("frames 5");
+        Objectives o = Objectives.Instance;
+        Assert.Contains(o.easy.GetDescription(), host.Screen());
+
+        eObjective old = o.hard.type;
+        Tap(host, "MissionCanvas.ShowMissionPopup Hard");
+        Tap(host, "MissionBuyPopup.SkipMissionButtonClick");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.NotEqual(old, o.hard.type);
+        Assert.Equal(2000, Profile.Instance.CurrentSc);
+        Assert.StartsWith(o.hard.name, ProtectedPlayerPrefs.GetString("Objectives_hard"));
+
+        Tap(host, "MissionCanvas.ShowMissionPopup Easy");
+        Tap(host, "MissionBuyPopup.BuyMissionButtonClick");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Contains("enough gold", host.Screen());
+        Assert.False(o.easy.completed);
+        Profile.Instance.AddGold(200);
+        Tap(host, "MissionCanvas.ShowMissionPopup Easy");
+        Tap(host, "MissionBuyPopup.BuyMissionButtonClick");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        host.Run("frames 2");
+        Assert.True(o.easy.completed);
+        Assert.Equal(60, Profile.Instance.CurrentGold);
+
+        o.medium.DebugComplated();
+        o.hard.DebugComplated();
+        Tap(host, "MissionCanvas.StartMissionGameMode");
+        Assert.Contains("ALL MISSIONS DONE", host.Screen());
+        Tap(host, "MissionCanvas.ShowMissionPopup Hard");
+        Tap(host, "MissionBuyPopup.SkipMissionButtonClick");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Tap(host, "MissionCanvas.ShowMissionPopup Medium");
+        Tap(host, "MissionBuyPopup.SkipMissionButtonClick");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Tap(host, "MissionCanvas.ShowMissionPopup Hard");
+        Tap(host, "MissionBuyPopup.SkipMissionButtonClick");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Contains("enough cash", host.Screen());
+        Assert.Equal(500, Profile.Instance.CurrentSc);
+        Tap(host, "PopupCanvas.NegativeEvent");
+        Tap(host, "MissionCanvas.StartMissionGameMode");
+        Assert.Equal(eGameMode.eGM_Mission, GameMode.gameMode);
+        Assert.Equal("Harbor", TuningManager.currentTrack.PrefabName);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
+    }
+
+    [Fact]
+    public void DailyActivitiesClaimRenewForGoldOrVideoAndCountDown()
+    {
+        using GameHost host = TestHost.Guest();
+        Tap(host, "MainMenuCanvas.ShowTasks");
+        Objectives o = Objectives.Instance;
+        Profile p = Profile.Instance;
+        Assert.Contains(o.dailyMission1.GetDescription(), host.Screen());
+        Assert.Contains("05:59:", host.Screen());
+
+        string old = o.dailyMission1.ToString() + o.dailyMission2 + o.dailyMission3;
+        Tap(host, "DailyMissionWidget.NewDailyMissions");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Equal(55, p.CurrentGold);
+        Assert.NotEqual(old, o.dailyMission1.ToString() + o.dailyMission2 + o.dailyMission3);
+
+        p.dailyMisssionsReward = DailyMisssionsReward.Sc;
+        p.dailyMisssionsRewardCount = 50000;
+        o.dailyMission1.DebugComplated();
+        o.dailyMission2.DebugComplated();
+        o.dailyMission3.DebugComplated();
+        Tap(host, "DailyMissionWidget.NewDailyMissions");
+        Assert.Equal(53000, p.CurrentSc);
+        Assert.True(ProtectedPlayerPrefs.GetBool("dailyMissionClaim"));
+        Assert.Contains("NEW REWARD IN: 05:59:", host.Screen());
+
+        Tap(host, "DailyMissionWidget.NewDailyMissionsVideo");
+        Assert.False(p.dailyMissionClaimed);
+        Assert.False(o.DailyMissionCompleted);
+
+        o.dailyMission1.DebugComplated();
+        o.dailyMission2.DebugComplated();
+        o.dailyMission3.DebugComplated();
+        Tap(host, "DailyMissionWidget.NewDailyMissions");
+        p.SpendGold(50);
+        Tap(host, "DailyMissionWidget.NewDailyMissions");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Contains("enough gold", host.Screen());
+        Assert.True(o.DailyMissionCompleted);
+        Tap(host, "CanvasManager.DestroyDailyMissionCanvas");
+        Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("BlisterForSC"));
+    }
+
+    [Fact]
+    public void TrackListBuysTracksClaimsATaskAndStartsAnEndlessRace()
+    {
+        using GameHost host = TestHost.Guest();
+        Profile p = Profile.Instance;
+        TrackMission.trackMissions["Harbor Speedway"] = new TrackMission(6000, 4000, TrackMissionState.Complete);
+        Tap(host, "MainMenuCanvas.ShowEndlessCanvas");
+        host.Run("frames 1");
+        Assert.Contains("Complete 10 more track tasks or unlock with gold.", host.Screen());
+        System.IO.File.WriteAllText("/tmp/missions/screen.txt", host.Screen());
+        host.Run("click ClaimButton");
+        Assert.Equal(7000, p.CurrentSc);
+        Assert.Equal(TrackMissionState.Received, ((TrackMission)TrackMission.trackMissions["Harbor Speedway"]).State);
+
+        host.Run("click PurchaseButton");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Equal(10, p.CurrentGold);
+        Assert.True(TuningManager.Tracks[1].IsActive);
+
+        ProtectedPlayerPrefs.SetString("ActiveTracks", "");
+        ProtectedPlayerPrefs.SetInt("TMCounter", 10);
+        TrackMission.Load();
+        Tap(host, "TrackSelectionCanvas.BackToMain");
+        Tap(host, "MainMenuCanvas.ShowEndlessCanvas");
+        host.Run("frames 1");
+        host.Run("click PurchaseButton");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Contains("enough cash", host.Screen());
+        Tap(host, "PopupCanvas.NegativeEvent");
+        p.AddSc(18000);
+        host.Run("click PurchaseButton");
+        Tap(host, "PopupCanvas.PositiveEvent");
+        Assert.Equal(0, p.CurrentSc);
+        Assert.True(TuningManager.Tracks[1].IsActive);
+
+        Profile.Energy.Decrease(10);
+        Tap(host, "TrackSelectionCanvas.StartTrack");
+        Assert.Contains("OUT OF FUEL", host.Screen());
+        Tap(host, "PopupCanvas.NegativeEvent");
+        Profile.Energy.Increse(1);
+        Tap(host, "TrackSelectionCanvas.StartTrack");
+        Assert.Equal(0, Profile.Energy.Charge);
+        Assert.Equal(eGameMode.eGM_Infinite, GameMode.gameMode);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
+    }
+
+    [Fact]
+    public void EventScreenShowsBestAndRankTiersAndStartsARaceWithBoosters()
+    {
+        string data = TestHost.NewFolder();
+        Directory.CreateDirectory(Path.Combine(data, "server"));
+        File.WriteAllText(Path.Combine(data, "server", "database.json"), "{\"Leaderboards\":{\"Event_HarborNight\":{"
+            + "\"a\":{\"nickName\":\"A\",\"score\":20000},\"b\":{\"nickName\":\"B\",\"score\":12000},\"c\":{\"nickName\":\"C\",\"score\":7000}}}}");
+        using GameHost host = TestHost.Guest(data);
+        Profile p = Profile.Instance;
+        SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
+        Tap(host, "MainMenuCanvas.ShowEventCanvas");
+        host.Run("frames 10");
+        string screen = host.Screen();
+        Assert.Contains("Harbor Night Cup", screen);
+        Assert.Contains("0 yd", screen);
+        Assert.Contains(evt.DailyRewards[2].NameID + "\n", screen);
+        Assert.Contains("15,000 yd", screen);
+        Tap(host, "EventCanvas.OnRewardPanelActivate");
+        host.Run("frames 10");
+        Assert.Contains("20,000 yd", host.Screen());
+        Assert.Contains("12,000 yd", host.Screen());
+
+        Tap(host, "EventCanvas.OnRacePanelActivate");
+        Tap(host, "EventCanvas.OnDailyRewardClick 1");
+        Assert.DoesNotContain("YOUR BEST", host.Screen());
+        Assert.Contains(evt.DailyRewards[1].NameID, host.Screen());
+        Tap(host, "EventCanvas.OnCardPanelBack");
+        Tap(host, "EventCanvas.StartEvent");
+        Assert.Contains("NO EVENT TICKETS", host.Screen());
+        Tap(host, "PopupCanvas.NegativeEvent");
+        p.monsterTickets = 1;
+        Tap(host, "EventCanvas.StartEvent");
+        Tap(host, "EventBoosterCanvas.AddPack 4");
+        Assert.Equal(0.05f, Tuning.fuelBooster);
+        Assert.Contains("5,000", host.Screen());
+        for (int i = 0; i < 12; i++)
+            host.Run("press EventBoosterCanvas.StepTime");
+        host.Run("frames 1");
+        Assert.Equal(eGameMode.eGM_Event, GameMode.gameMode);
+        Assert.Equal(0, (int)p.monsterTickets);
+        Assert.Equal(1000, p.CurrentSc);
+        Assert.NotNull(evt.RunningEventData);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
+    }
+
+    [Fact]
+    public void EventRaceFinishPaysCardsUploadsTheScoreAndTheEventEndPaysTheRank()
+    {
+        string data = TestHost.NewFolder();
+        using (GameHost host = TestHost.Guest(data))
+        {
+            SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
+            evt.StartRuningEvent();
+            Assert.Equal(2, evt.FinishRuningEvent(9000).Count);
+            Profile.Instance.notRewardedEvents += evt.LeaderboardID + ";";
+            host.Run("press SetupManager.SaveProfile");
+            host.Run("frames 10");
+            Assert.Contains("\"score\":9000", host.Server.Read("Leaderboards/Event_HarborNight/" + FirebaseManager.Instance.UserID));
+            Tap(host, "MainMenuCanvas.ShowEventCanvas");
+            host.Run("frames 10");
+            Assert.Contains("9,000 yd", host.Screen());
+            Assert.Equal(2, host.Screen().Split("CLAIMED").Length - 1);
+        }
+        double hours = (new System.DateTime(2036, 1, 2) - System.DateTime.UtcNow).TotalHours;
+        using (GameHost host = TestHost.Start(data, clockAhead: hours))
+        {
+            host.Run("frames 60");
+            Assert.Contains("EVENT RESULTS", host.Screen());
+            Assert.Contains("LEADER", host.Screen());
+            Tap(host, "EventRewardPopup.Claim");
+            Assert.Equal(110, Profile.Instance.CurrentGold);
+            Assert.DoesNotContain("Event_HarborNight", ProtectedPlayerPrefs.GetString("notRewardedEvents"));
+            Assert.DoesNotContain("EVENT RESULTS", host.Screen());
+        }
+    }
+
+    [Fact]
+    public void ObjectiveDrawsRepeatNoCurrentOrRecentTypeAndDailyMissionsDiffer()
+    {
+        using GameHost host = TestHost.Guest();
+        Objectives o = Objectives.Instance;
+        for (int i = 0; i < 40; i++)
+        {
+            var d = (eObjectiveDifficulty)(i % 3);
+            var banned = new System.Collections.Generic.List<eObjective>(Objectives.lastTypes) { o.easy.type, o.medium.type, o.hard.type };
+            o.SkipObjective(d);
+            Assert.DoesNotContain((d == eObjectiveDifficulty.easy ? o.easy : d == eObjectiveDifficulty.medium ? o.medium : o.hard).type, banned);
+            Assert.True(Objectives.lastTypes.Count <= 5);
+            o.SkipObjective(eObjectiveDifficulty.daily);
+            Assert.Equal(3, new[] { o.dailyMission1.type, o.dailyMission2.type, o.dailyMission3.type }.Distinct().Count());
+        }
+    }
+
+    [Fact]
+    public void DailyMissionsRollOverOnASixHourGrid()
+    {
+        using GameHost host = TestHost.Guest();
+        Profile p = Profile.Instance;
+        Objectives o = Objectives.Instance;
+        string old = o.dailyMission1.ToString() + o.dailyMission2 + o.dailyMission3;
+        p.dailyMissionClaimed = true;
+        p.dailyMissionstartTime = SetupManager.ServerTime.AddHours(-5.9).Ticks;
+        host.Run("frames 1");
+        Assert.True(p.dailyMissionClaimed);
+        Assert.Equal(0, p.dailyCounter.Hour);
+
+        p.dailyMissionstartTime = SetupManager.ServerTime.AddHours(-14).Ticks;
+        host.Run("frames 1");
+        Assert.False(p.dailyMissionClaimed);
+        Assert.NotEqual(old, o.dailyMission1.ToString() + o.dailyMission2 + o.dailyMission3);
+        host.Run("frames 1");
+        Assert.Equal(3, p.dailyCounter.Hour);
+    }
+
+    [Fact]
+    public void TrackMissionsRefreshOnTheHalfDay()
+    {
+        using GameHost host = TestHost.Guest();
+        System.DateTime start = new System.DateTime(ProtectedPlayerPrefs.GetLong("TMStartTime"));
+        Assert.True(start.Hour % 12 == 0 && start.Minute == 0 && start <= SetupManager.ServerTime && SetupManager.ServerTime - start < System.TimeSpan.FromHours(12));
+        TrackMission.trackMissions["Harbor Speedway"] = new TrackMission(6000, 4000, TrackMissionState.Received);
+        ProtectedPlayerPrefs.SetLong("TMStartTime", start.AddHours(-12).Ticks);
+        Assert.True(TrackMission.GetNextMissionTime().TotalSeconds <= 0);
+        Assert.Equal(start.Ticks, ProtectedPlayerPrefs.GetLong("TMStartTime"));
+        Assert.Equal(TrackMissionState.Incomplete, ((TrackMission)TrackMission.trackMissions["Harbor Speedway"]).State);
+        Assert.True(TrackMission.GetNextMissionTime() > System.TimeSpan.Zero);
+    }
+
+    [Fact]
+    public void EventDailyTiersFollowTheThresholdsAndKeepTheBestOfTheDay()
+    {
+        using GameHost host = TestHost.Guest();
+        SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
+        Assert.Equal(new float[] { 3000, 8000, 15000 }, evt.DailyRevardScores);
+        host.Run("frames 10");
+        evt.StartRuningEvent();
+        Assert.Empty(evt.FinishRuningEvent(2999));
+        Assert.Equal(0u, evt.DailyRewardLevel);
+        host.Run("frames 10");
+        evt.StartRuningEvent();
+        Assert.Equal(2, evt.FinishRuningEvent(8000).Count);
+        Assert.Equal(2u, evt.DailyRewardLevel);
+        host.Run("frames 10");
+        evt.StartRuningEvent();
+        Assert.Empty(evt.FinishRuningEvent(100));
+        Assert.Equal(2u, evt.DailyRewardLevel);
+        host.Run("frames 10");
+        evt.StartRuningEvent();
+        Assert.Single(evt.FinishRuningEvent(15000));
+        Assert.Equal(3u, evt.DailyRewardLevel);
+    }
+
+    [Fact]
+    public void RankTiersComeFromTheStoredScoresAtTheTablePlaces()
+    {
+        string data = TestHost.NewFolder();
+        Directory.CreateDirectory(Path.Combine(data, "server"));
+        string board = string.Join(",", Enumerable.Range(1, 12).Select(i => "\"p" + i + "\":{\"nickName\":\"P\",\"score\":" + i * 1000 + "}"));
+        File.WriteAllText(Path.Combine(data, "server", "database.json"), "{\"Leaderboards\":{\"Event_HarborNight\":{" + board + "}}}");
+        using GameHost host = TestHost.Guest(data);
+        SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
+        evt.StartRuningEvent();
+        evt.FinishRuningEvent(9500);
+        host.Run("frames 10");
+        System.Collections.Generic.List<float> tiers = null;
+        FirebaseManager.Instance.GetRankScores(evt.LeaderboardServerID, 0.75f, 0.4f, r => tiers = r);
+        host.Run("frames 10");
+        Assert.Equal(new float[] { 12000, 11000, 10000, 4000, 1000, 1000, 1000, 1000 }, tiers);
+        Tap(host, "MainMenuCanvas.ShowEventCanvas");
+        Tap(host, "EventCanvas.OnRewardPanelActivate");
+        host.Run("frames 10");
+        string screen = host.Screen();
+        int top10 = screen.IndexOf("TOP 10\n");
+        Assert.Contains("YOU ARE HERE", screen.Substring(top10, screen.IndexOf("TOP 100\n") - top10));
+    }
+}
