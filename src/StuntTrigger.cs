@@ -10,16 +10,16 @@ public class StuntTrigger : MonoBehaviour
     public CarControl owner;
 
     /// <summary>
-    /// The player hit owner: a car still under control spins out, the impact flings it forward and
-    /// off to the side it was hit on (so one hit is one contact), the hit is counted, and the
-    /// player's car takes one hit of damage.
+    /// The player hit owner: a car still under control spins out, the impact flings it up out of the
+    /// player's way (so one hit is one contact), the hit is counted, and the player's car takes one
+    /// hit of damage.
     /// </summary>
     public void StuntDone(float impactForce, Vector3 point, CarEngineSound sound, Vector3 impactDirection, Vector3 normal)
     {
         CarPhysics car = owner.GetComponent<CarPhysics>();
         if (owner.enabled)
             car.Crash(Mathf.Sign(impactDirection.x));
-        car.GetBody().AddForce(new Vector3(Mathf.Sign(impactDirection.x), 0f, 1f).normalized * impactForce, ForceMode.Impulse);
+        car.GetBody().AddForce(Vector3.up * impactForce, ForceMode.Impulse);
         GameMode.Instance.raceStats.hits++;
         GameMode.Instance.tuning.ApplyDamage(1f);
     }

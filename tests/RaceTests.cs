@@ -170,6 +170,7 @@ public class RaceTests
         Tuning.fuelBooster = -200f;
         Until(host, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None);
         Assert.Equal(GameMode.eGameOverReason.Gas, game.gameOverReasonTemp);
+        Tuning.fuelBooster = 0f;
         (int coins, float yards) = ((int)game.raceStats.coins, game.raceStats.YardDistance);
         EndRace(host);
 
