@@ -131,7 +131,7 @@ public class RaceTests
         Until(host, () => picked.Count > 0);
         Assert.Equal(new[] { pickup.myRewardType }, picked);
         Assert.True(game.raceStats.overtakes > 0);
-        Assert.Equal(game.LOOT_OVERTAKE * game.raceStats.overtakes, game.raceStats.coins);
+        Assert.Equal(game.LOOT_OVERTAKE * (game.raceStats.overtakes + game.raceStats.nearmiss), game.raceStats.coins);
 
         HUDCanvas hud = CanvasManager.Instance.HudCanvas;
         Assert.Equal(game.raceStats.YardDistance.ToString("N0"), hud.Distance.text);
@@ -329,7 +329,8 @@ public class RaceTests
         }
         Assert.Equal(expected, game.raceStats.overtakes);
         Assert.True(game.raceStats.hits > 0);
-        Assert.Equal(game.LOOT_OVERTAKE * expected, game.raceStats.coins);
+        // A near miss (brushing past while changing lanes) pays the same, instead.
+        Assert.Equal(game.LOOT_OVERTAKE * (expected + game.raceStats.nearmiss), game.raceStats.coins);
 
         // The next milestone began lap 2: overtakes pay double.
         Assert.Equal((1, 2f), (game.currentMileStone, game.currentMultiplier));
