@@ -44,6 +44,7 @@ public class DailyRewardPopup : MonoBehaviour
 		if (!Due)
 			return;
 		Profile profile = Profile.Instance;
+		Objectives.Instance.dailyRewardRedeemed = true;
 		DailyGift gift = TuningManager.DailyRewards[profile.currentDailyRewardDay % TuningManager.DailyRewards.Count];
 		switch (gift.giftType)
 		{

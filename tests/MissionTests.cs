@@ -104,7 +104,9 @@ public class MissionTests
         Tap(host, "PopupCanvas.PositiveEvent");
         Assert.Contains("enough gold", host.Screen());
         Assert.True(o.DailyMissionCompleted);
-        Tap(host, "CanvasManager.DestroyDailyMissionCanvas");
+        Tap(host, "PopupCanvas.NegativeEvent");
+        Tap(host, "DailyMissionCanvas.BackToMain");
+        Assert.Contains("[MISSIONS]", host.Screen());
         Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("BlisterForSC"));
     }
 
