@@ -51,6 +51,7 @@ public class GameMode : MonoBehaviour
 	/// </summary>
 	public Vector2 accidentAhead = new Vector2(150f, 400f);
 	public float accidentLength = 60f;
+	public float accidentBrake = 1f;
 	/// <summary>
 	/// Seconds of outro before a tap ends the race.
 	/// </summary>
@@ -258,6 +259,12 @@ public class GameMode : MonoBehaviour
 		accident_cars.RemoveAll(c => c == null);
 		float playerZ = car.transform.position.z;
 		closestAccidentCar = furthermostAccidentCar = null;
+		// The cars out of control (the pile-up, and those swerving out of the escape lane) skid to a halt.
+		foreach (CarPhysics c in spawnManager.traffic)
+		{
+			if (!c.carControl.enabled)
+				c.GetBody().drag = accidentBrake;
+		}
 		foreach (CarPhysics c in accident_cars)
 		{
 			float z = c.transform.position.z;
@@ -266,6 +273,11 @@ public class GameMode : MonoBehaviour
 			if (z >= playerZ && (closestAccidentCar == null || z < closestAccidentCar.transform.position.z))
 				closestAccidentCar = c;
 		}
+
+		// The accident zone goes along with the wrecks as they slide on and ends 10 past the last
+		// one, so the player is out of it before the accident is over.
+		if (furthermostAccidentCar != null)
+			AccidentCollider.transform.position = new Vector3(RoadMiddlePosition, 0f, furthermostAccidentCar.transform.position.z + 10f - AccidentCollider.GetComponent<BoxCollider>().size.z * 0.5f);
 
 		// Over once the player is 20 past the last car of the pile-up.
 		if (furthermostAccidentCar == null || furthermostAccidentCar.transform.position.z < playerZ - 20f)

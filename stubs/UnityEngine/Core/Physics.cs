@@ -14,6 +14,7 @@ namespace UnityEngine
 		public float mass { get; set; } = 1f;
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
+		public float drag { get; set; }
 		public Vector3 centerOfMass { get; set; }
 		public Vector3 inertiaTensor { get; set; } = Vector3.one;
 		Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
@@ -37,7 +38,7 @@ namespace UnityEngine
 		{
 			if (!isKinematic)
 			{
-				velocity += (force / mass + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
+				velocity = (velocity + (force / mass + (useGravity ? Physics.gravity : Vector3.zero)) * dt) / (1f + drag * dt);
 				angularVelocity = (angularVelocity + Div(torque, inertiaTensor) * dt) * (1f - 0.05f * dt); // Unity's default angular drag
 				transform.position += velocity * dt;
 				float w = angularVelocity.magnitude;
@@ -170,6 +171,14 @@ namespace UnityEngine
 		internal static readonly List<Collider> colliders = new List<Collider>();
 		internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
 		static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+		static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
+
+		/// <summary>The layer collision matrix of the project settings.</summary>
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			if (ignore) { ignoredLayers.Add((layer1, layer2)); ignoredLayers.Add((layer2, layer1)); }
+			else { ignoredLayers.Remove((layer1, layer2)); ignoredLayers.Remove((layer2, layer1)); }
+		}
 
 		/// <summary>The nearest collider box (triggers included, as Unity's default) hit within maxDistance.</summary>
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
@@ -230,10 +239,11 @@ namespace UnityEngine
 				{
 					Collider a = live[i], b = live[j];
 					Rigidbody ra = rbs[i], rb = rbs[j];
-					if ((ra is null && rb is null) || ReferenceEquals(ra, rb) || !Overlap(boxes[i], boxes[j]) || !a.Live || !b.Live) continue;
+					if ((ra is null && rb is null) || ReferenceEquals(ra, rb) || !Overlap(boxes[i], boxes[j]) || !a.Live || !b.Live || ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer))) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && (ra is null || ra.isKinematic) && (rb is null || rb.isKinematic)) continue;
 					now.Add((a, b));
+					if (!trigger && (ra is null) != (rb is null)) Rest(ra ?? rb, ra is null ? boxes[i] : boxes[j], ra is null ? boxes[j] : boxes[i]);
 					Contact(a, b, trigger, touching.Contains((a, b)) ? "Stay" : "Enter");
 				}
 			foreach (var p in touching)
@@ -250,6 +260,13 @@ namespace UnityEngine
 			}
 			Tell(a, "OnCollision" + phase, MakeCollision(a, b));
 			Tell(b, "OnCollision" + phase, MakeCollision(b, a));
+		}
+		// A body coming down onto a static collider stops on its top (the road holds a crashed car up).
+		static void Rest(Rigidbody body, Bounds ground, Bounds box)
+		{
+			if (body.isKinematic || body.velocity.y > 0 || box.min.y < ground.max.y - 0.5f) return;
+			body.transform.position += new Vector3(0, ground.max.y - box.min.y, 0);
+			body.velocity = new Vector3(body.velocity.x, 0, body.velocity.z);
 		}
 		static bool Overlap(Bounds a, Bounds b)
 			=> a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y && a.min.z <= b.max.z && b.min.z <= a.max.z;

@@ -1,0 +1,168 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
+
+[Collection("engine")]
+public class RaceEventsTests
+{
+    /// <summary>A guest (past the tutorials by the debug panel's cheat, unless a new player is
+    /// wanted) starts an endless race on the first track from the track list, taps to start and
+    /// drives on until the milestone has put the race in game.</summary>
+    static GameHost Race(bool tutorialsDone = true, int seed = 1)
+    {
+        GameHost host = TestHost.Guest();
+        if (tutorialsDone)
+        {
+            host.Run("press MainMenuCanvas.ShowDebugPanel");
+            host.Run("press DebugPanel.CompleteTutoriall");
+            host.Run("press DebugPanel.Close");
+        }
+        host.Run("press MainMenuCanvas.ShowEndlessCanvas");
+        host.Run("frames 2");
+        host.Run("press TrackSelectionCanvas.StartTrack");
+        Random.InitState(seed);
+        host.Run("frames 30");
+        host.Run("tap 540 960");
+        host.Run("frames 130");
+        Assert.Equal(GameMode.eState.ingame, GameMode.Instance.state);
+        return host;
+    }
+
+    /// <summary>Seconds until the player reaches the next car of that lane (1..3), a wreck as if it
+    /// stood.</summary>
+    static float Room(int lane)
+    {
+        GameMode game = GameMode.Instance;
+        float z = game.car.transform.position.z, v = game.car.GetBody().velocity.z;
+        return game.spawnManager.traffic.Where(c => Mathf.Abs(c.transform.position.x - game.allLanes[lane].position) < 2.5f && c.transform.position.z > z - 6f)
+            .Select(c => (c.transform.position.z - z - 5f) / Mathf.Max(1f, v - (c.IsCrashed() ? 0f : c.GetBody().velocity.z))).DefaultIfEmpty(99f).Min();
+    }
+
+    /// <summary>Drives by taps until `until`, as a player would: toward the lane with the most room
+    /// (lane `to`, or the signed escape lane in an accident, when it has room), one lane at a time
+    /// and only where there is room; to the pit lane (0) by a tap left from lane 1.</summary>
+    static void Drive(GameHost host, Func<bool> until, int to = -1)
+    {
+        GameMode game = GameMode.Instance;
+        for (int f = 0; !until(); f++)
+        {
+            Assert.True(f < 1500 && game.gameOverReasonTemp == GameMode.eGameOverReason.None, "the race did not get there: " + game.gameOverReasonTemp);
+            CarControl_Player control = game.carcontrol;
+            int lane = control.currentLane;
+            if (!control.laneChangeInProgress() && lane > 0)
+            {
+                int want = game.GetAccidentHeppening() ? game.escapeLane + 1 : to == 0 ? 1 : to;
+                int target = want > 0 && Room(want) > 0.5f ? want : Room(lane) > 3f ? lane : new[] { 1, 2, 3 }.OrderByDescending(Room).First();
+                if (to == 0 && lane == 1)
+                    target = 0;
+                int step = lane + Math.Sign(target - lane);
+                if (step != lane && Room(step) > 1f)
+                    host.Run(step < lane ? "touch 100 900 Began" : "touch 1000 900 Began");
+            }
+            host.Run("frames 1");
+        }
+    }
+
+    [Fact]
+    public void D3_PitEntranceOpensOnItsLapHeldButtonsFillTheGaugesAndThePitStopCountsTheLap()
+    {
+        using GameHost host = Race();
+        GameMode game = GameMode.Instance;
+        SplineModePIT pit = SplineModePIT.Instance;
+        // The debug panel's god mode keeps the long drive to the pit from ending in a crash.
+        DebugPanel.god_mode = true;
+        Tuning tuning = game.tuning;
+        CameraManager cameras = CameraManager.Instance;
+
+        // The pit opens on the lap the fuel use sets; the laps before it are skipped here.
+        int pitLap = pit.GetNextPitActivationLap();
+        Assert.True(pitLap > game.lap);
+        Assert.False(pit.firstCheckpoint.gameObject.activeSelf);
+        game.lap = pitLap;
+        host.Run("frames 1");
+        Assert.True(pit.firstCheckpoint.gameObject.activeSelf);
+        Assert.Equal(3, Object.FindObjectsOfType<PitSignsAdjust>().Length);
+
+        Drive(host, () => game.splinecar.GetPitInDistance() < 300f);
+        Assert.Contains("PIT IN", host.Screen());
+
+        // From the inside lane a tap left takes the car into the pit lane by the signs.
+        Drive(host, () => game.carcontrol.GetPit(), 0);
+        Assert.StartsWith("DriveInPitCamera", cameras.GetActiveCamera().name);
+        while (!game.IsInThePit())
+            host.Run("frames 1");
+        Assert.StartsWith("PitCamera", cameras.GetActiveCamera().name);
+        string screen = host.Screen();
+        Assert.Contains("FUEL", screen);
+        Assert.Contains("REPAIR", screen);
+
+        // Each held button fills its gauge at the tuning table's rate per second (set low as the
+        // pit lesson does).
+        tuning.SetGasStateForTutorial();
+        tuning.SetTireStateForTutorial();
+        tuning.SetBodyStateForTutorial();
+        float gas = tuning.gasState, tyres = tuning.tireState, body = tuning.damageState;
+        foreach (string button in new[] { "FuelButton", "TyresButton", "RepairButton" })
+        {
+            host.Run("hold " + button);
+            host.Run("frames 15");
+            host.Run("release " + button);
+            host.Run("frames 1");
+        }
+        TuningManager rates = TuningManager.Instance;
+        Assert.Equal(gas + 0.5f * rates.gasRefuelSpeed, tuning.gasState, 3);
+        Assert.Equal(tyres + 0.5f * rates.tireRepairSpeed, tuning.tireState, 3);
+        Assert.Equal(body + 0.5f * rates.damageRepair, tuning.damageState, 3);
+
+        // The car drives out, rejoins in the inside lane and the pit lane counts the lap.
+        while (game.splinecar.InPit())
+            host.Run("frames 1");
+        host.Run("frames 20");
+        Assert.Equal("RacingRig", cameras.GetActiveCamera().name);
+        Assert.Equal((pitLap + 1, 1, 1), (game.lap, game.raceStats.pit_lane_used, game.carcontrol.currentLane));
+        Assert.False(pit.firstCheckpoint.gameObject.activeSelf);
+        Assert.True(pit.GetNextPitActivationLap() > game.lap);
+    }
+
+    [Fact]
+    public void D4_AnAccidentAheadSignsTheEscapeLaneAndPassingThroughItIsSafe()
+    {
+        using GameHost host = Race();
+        GameMode game = GameMode.Instance;
+        RoadSignController signs = game.car.GetComponent<RoadSignController>();
+
+        // The accident lap is drawn before the pit lap; the lap before it is skipped here. The debug
+        // panel's god mode keeps a hit in the traffic from ending the race.
+        DebugPanel.god_mode = true;
+        game.SetNextAccidentActivation(1);
+        game.StepLapCounter(false);
+        host.Run("frames 2");
+        Assert.True(game.GetAccidentHeppening());
+        Assert.NotEmpty(game.accident_cars);
+        Assert.All(game.accident_cars, c => Assert.True(c.IsCrashed() && c.carControl.currentLane != game.escapeLane));
+        // The escape lane's sign is yellow (green once its way is clear), the others red (or green
+        // with it).
+        Assert.True(signs.ActiveAccidentSigns);
+        Assert.All(signs.roadsigns.Where((s, i) => i != game.escapeLane), s => Assert.NotEqual(RoadSignState.yellow, s.state));
+        Assert.NotEqual(RoadSignState.red, signs.roadsigns[game.escapeLane].state);
+
+        // Following the signs through the escape lane, no wreck is hit (outside it a wreck costs the
+        // engine, see the rules) and the accident is over once passed.
+        int wrecksHit = 0;
+        CarPhysics.accidentFailed += () => wrecksHit++;
+        bool entered = false, green = false;
+        Drive(host, () =>
+        {
+            entered |= game.AccidentCollider.inCollider;
+            green |= signs.roadsigns[game.escapeLane].state == RoadSignState.green;
+            return !game.GetAccidentHeppening();
+        });
+        Assert.True(entered && green);
+        Assert.Equal(0, wrecksHit);
+        host.Run("frames 2");
+        Assert.False(signs.ActiveAccidentSigns);
+    }
+}
