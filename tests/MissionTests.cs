@@ -6,60 +6,53 @@ using Xunit;
 [Collection("engine")]
 public class MissionTests
 {
-    /// <summary>A tap, then the frame it happens in (destroyed popups go at the frame's end).</summary>
-    static void Tap(GameHost host, string handler)
-    {
-        host.Run("press " + handler);
-        host.Run("frames 1");
-    }
-
     [Fact]
     public void MissionsRerollForCashCompleteForGoldAndStartARace()
     {
         using GameHost host = TestHost.Guest();
-        Tap(host, "MainMenuCanvas.MissionsMode");
+        host.Tap("MainMenuCanvas.MissionsMode");
         host.Run("frames 5");
         Objectives o = Objectives.Instance;
         Assert.Contains(o.easy.GetDescription(), host.Screen());
 
         eObjective old = o.hard.type;
-        Tap(host, "MissionCanvas.ShowMissionPopup Hard");
-        Tap(host, "MissionBuyPopup.SkipMissionButtonClick");
-        Tap(host, "PopupCanvas.PositiveEvent");
+        host.Tap("MissionCanvas.ShowMissionPopup Hard");
+        host.Tap("MissionBuyPopup.SkipMissionButtonClick");
+        host.Tap("PopupCanvas.PositiveEvent");
         Assert.NotEqual(old, o.hard.type);
         Assert.Equal(2000, Profile.Instance.CurrentSc);
         Assert.StartsWith(o.hard.name, ProtectedPlayerPrefs.GetString("Objectives_hard"));
 
-        Tap(host, "MissionCanvas.ShowMissionPopup Easy");
-        Tap(host, "MissionBuyPopup.BuyMissionButtonClick");
-        Tap(host, "PopupCanvas.PositiveEvent");
+        host.Tap("MissionCanvas.ShowMissionPopup Easy");
+        host.Tap("MissionBuyPopup.BuyMissionButtonClick");
+        host.Tap("PopupCanvas.PositiveEvent");
         Assert.Contains("enough gold", host.Screen());
         Assert.False(o.easy.completed);
         Profile.Instance.AddGold(200);
-        Tap(host, "MissionCanvas.ShowMissionPopup Easy");
-        Tap(host, "MissionBuyPopup.BuyMissionButtonClick");
-        Tap(host, "PopupCanvas.PositiveEvent");
+        host.Tap("MissionCanvas.ShowMissionPopup Easy");
+        host.Tap("MissionBuyPopup.BuyMissionButtonClick");
+        host.Tap("PopupCanvas.PositiveEvent");
         host.Run("frames 2");
         Assert.True(o.easy.completed);
         Assert.Equal(60, Profile.Instance.CurrentGold);
 
         o.medium.DebugComplated();
         o.hard.DebugComplated();
-        Tap(host, "MissionCanvas.StartMissionGameMode");
+        host.Tap("MissionCanvas.StartMissionGameMode");
         Assert.Contains("ALL MISSIONS DONE", host.Screen());
-        Tap(host, "MissionCanvas.ShowMissionPopup Hard");
-        Tap(host, "MissionBuyPopup.SkipMissionButtonClick");
-        Tap(host, "PopupCanvas.PositiveEvent");
-        Tap(host, "MissionCanvas.ShowMissionPopup Medium");
-        Tap(host, "MissionBuyPopup.SkipMissionButtonClick");
-        Tap(host, "PopupCanvas.PositiveEvent");
-        Tap(host, "MissionCanvas.ShowMissionPopup Hard");
-        Tap(host, "MissionBuyPopup.SkipMissionButtonClick");
-        Tap(host, "PopupCanvas.PositiveEvent");
+        host.Tap("MissionCanvas.ShowMissionPopup Hard");
+        host.Tap("MissionBuyPopup.SkipMissionButtonClick");
+        host.Tap("PopupCanvas.PositiveEvent");
+        host.Tap("MissionCanvas.ShowMissionPopup Medium");
+        host.Tap("MissionBuyPopup.SkipMissionButtonClick");
+        host.Tap("PopupCanvas.PositiveEvent");
+        host.Tap("MissionCanvas.ShowMissionPopup Hard");
+        host.Tap("MissionBuyPopup.SkipMissionButtonClick");
+        host.Tap("PopupCanvas.PositiveEvent");
         Assert.Contains("enough cash", host.Screen());
         Assert.Equal(500, Profile.Instance.CurrentSc);
-        Tap(host, "PopupCanvas.NegativeEvent");
-        Tap(host, "MissionCanvas.StartMissionGameMode");
+        host.Tap("PopupCanvas.NegativeEvent");
+        host.Tap("MissionCanvas.StartMissionGameMode");
         Assert.Equal(eGameMode.eGM_Mission, GameMode.gameMode);
         Assert.Equal("Harbor", TuningManager.currentTrack.PrefabName);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
@@ -69,15 +62,15 @@ public class MissionTests
     public void DailyActivitiesClaimRenewForGoldOrVideoAndCountDown()
     {
         using GameHost host = TestHost.Guest();
-        Tap(host, "MainMenuCanvas.ShowTasks");
+        host.Tap("MainMenuCanvas.ShowTasks");
         Objectives o = Objectives.Instance;
         Profile p = Profile.Instance;
         Assert.Contains(o.dailyMission1.GetDescription(), host.Screen());
         Assert.Contains("05:59:", host.Screen());
 
         string old = o.dailyMission1.ToString() + o.dailyMission2 + o.dailyMission3;
-        Tap(host, "DailyMissionWidget.NewDailyMissions");
-        Tap(host, "PopupCanvas.PositiveEvent");
+        host.Tap("DailyMissionWidget.NewDailyMissions");
+        host.Tap("PopupCanvas.PositiveEvent");
         Assert.Equal(55, p.CurrentGold);
         Assert.NotEqual(old, o.dailyMission1.ToString() + o.dailyMission2 + o.dailyMission3);
 
@@ -86,26 +79,26 @@ public class MissionTests
         o.dailyMission1.DebugComplated();
         o.dailyMission2.DebugComplated();
         o.dailyMission3.DebugComplated();
-        Tap(host, "DailyMissionWidget.NewDailyMissions");
+        host.Tap("DailyMissionWidget.NewDailyMissions");
         Assert.Equal(53000, p.CurrentSc);
         Assert.True(ProtectedPlayerPrefs.GetBool("dailyMissionClaim"));
         Assert.Contains("NEW REWARD IN: 05:59:", host.Screen());
 
-        Tap(host, "DailyMissionWidget.NewDailyMissionsVideo");
+        host.Tap("DailyMissionWidget.NewDailyMissionsVideo");
         Assert.False(p.dailyMissionClaimed);
         Assert.False(o.DailyMissionCompleted);
 
         o.dailyMission1.DebugComplated();
         o.dailyMission2.DebugComplated();
         o.dailyMission3.DebugComplated();
-        Tap(host, "DailyMissionWidget.NewDailyMissions");
+        host.Tap("DailyMissionWidget.NewDailyMissions");
         p.SpendGold(50);
-        Tap(host, "DailyMissionWidget.NewDailyMissions");
-        Tap(host, "PopupCanvas.PositiveEvent");
+        host.Tap("DailyMissionWidget.NewDailyMissions");
+        host.Tap("PopupCanvas.PositiveEvent");
         Assert.Contains("enough gold", host.Screen());
         Assert.True(o.DailyMissionCompleted);
-        Tap(host, "PopupCanvas.NegativeEvent");
-        Tap(host, "DailyMissionCanvas.BackToMain");
+        host.Tap("PopupCanvas.NegativeEvent");
+        host.Tap("DailyMissionCanvas.BackToMain");
         Assert.Contains("[MISSIONS]", host.Screen());
         Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("BlisterForSC"));
     }
@@ -116,7 +109,7 @@ public class MissionTests
         using GameHost host = TestHost.Guest();
         Profile p = Profile.Instance;
         TrackMission.trackMissions["Harbor Speedway"] = new TrackMission(6000, 4000, TrackMissionState.Complete);
-        Tap(host, "MainMenuCanvas.ShowEndlessCanvas");
+        host.Tap("MainMenuCanvas.ShowEndlessCanvas");
         host.Run("frames 1");
         Assert.Contains("Complete 10 more track tasks or unlock with gold.", host.Screen());
         System.IO.File.WriteAllText("/tmp/missions/screen.txt", host.Screen());
@@ -125,32 +118,32 @@ public class MissionTests
         Assert.Equal(TrackMissionState.Received, ((TrackMission)TrackMission.trackMissions["Harbor Speedway"]).State);
 
         host.Run("click PurchaseButton");
-        Tap(host, "PopupCanvas.PositiveEvent");
+        host.Tap("PopupCanvas.PositiveEvent");
         Assert.Equal(10, p.CurrentGold);
         Assert.True(TuningManager.Tracks[1].IsActive);
 
         ProtectedPlayerPrefs.SetString("ActiveTracks", "");
         ProtectedPlayerPrefs.SetInt("TMCounter", 10);
         TrackMission.Load();
-        Tap(host, "TrackSelectionCanvas.BackToMain");
-        Tap(host, "MainMenuCanvas.ShowEndlessCanvas");
+        host.Tap("TrackSelectionCanvas.BackToMain");
+        host.Tap("MainMenuCanvas.ShowEndlessCanvas");
         host.Run("frames 1");
         host.Run("click PurchaseButton");
-        Tap(host, "PopupCanvas.PositiveEvent");
+        host.Tap("PopupCanvas.PositiveEvent");
         Assert.Contains("enough cash", host.Screen());
-        Tap(host, "PopupCanvas.NegativeEvent");
+        host.Tap("PopupCanvas.NegativeEvent");
         p.AddSc(18000);
         host.Run("click PurchaseButton");
-        Tap(host, "PopupCanvas.PositiveEvent");
+        host.Tap("PopupCanvas.PositiveEvent");
         Assert.Equal(0, p.CurrentSc);
         Assert.True(TuningManager.Tracks[1].IsActive);
 
         Profile.Energy.Decrease(10);
-        Tap(host, "TrackSelectionCanvas.StartTrack");
+        host.Tap("TrackSelectionCanvas.StartTrack");
         Assert.Contains("OUT OF FUEL", host.Screen());
-        Tap(host, "PopupCanvas.NegativeEvent");
+        host.Tap("PopupCanvas.NegativeEvent");
         Profile.Energy.Increse(1);
-        Tap(host, "TrackSelectionCanvas.StartTrack");
+        host.Tap("TrackSelectionCanvas.StartTrack");
         Assert.Equal(0, Profile.Energy.Charge);
         Assert.Equal(eGameMode.eGM_Infinite, GameMode.gameMode);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
@@ -166,29 +159,29 @@ public class MissionTests
         using GameHost host = TestHost.Guest(data);
         Profile p = Profile.Instance;
         SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
-        Tap(host, "MainMenuCanvas.ShowEventCanvas");
+        host.Tap("MainMenuCanvas.ShowEventCanvas");
         host.Run("frames 10");
         string screen = host.Screen();
         Assert.Contains("Harbor Night Cup", screen);
         Assert.Contains("0 yd", screen);
         Assert.Contains(evt.DailyRewards[2].NameID + "\n", screen);
         Assert.Contains("15,000 yd", screen);
-        Tap(host, "EventCanvas.OnRewardPanelActivate");
+        host.Tap("EventCanvas.OnRewardPanelActivate");
         host.Run("frames 10");
         Assert.Contains("20,000 yd", host.Screen());
         Assert.Contains("12,000 yd", host.Screen());
 
-        Tap(host, "EventCanvas.OnRacePanelActivate");
-        Tap(host, "EventCanvas.OnDailyRewardClick 1");
+        host.Tap("EventCanvas.OnRacePanelActivate");
+        host.Tap("EventCanvas.OnDailyRewardClick 1");
         Assert.DoesNotContain("YOUR BEST", host.Screen());
         Assert.Contains(evt.DailyRewards[1].NameID, host.Screen());
-        Tap(host, "EventCanvas.OnCardPanelBack");
-        Tap(host, "EventCanvas.StartEvent");
+        host.Tap("EventCanvas.OnCardPanelBack");
+        host.Tap("EventCanvas.StartEvent");
         Assert.Contains("NO EVENT TICKETS", host.Screen());
-        Tap(host, "PopupCanvas.NegativeEvent");
+        host.Tap("PopupCanvas.NegativeEvent");
         p.monsterTickets = 1;
-        Tap(host, "EventCanvas.StartEvent");
-        Tap(host, "EventBoosterCanvas.AddPack 4");
+        host.Tap("EventCanvas.StartEvent");
+        host.Tap("EventBoosterCanvas.AddPack 4");
         Assert.Equal(0.05f, Tuning.fuelBooster);
         Assert.Contains("5,000", host.Screen());
         for (int i = 0; i < 12; i++)
@@ -214,7 +207,7 @@ public class MissionTests
             host.Run("press SetupManager.SaveProfile");
             host.Run("frames 10");
             Assert.Contains("\"score\":9000", host.Server.Read("Leaderboards/Event_HarborNight/" + FirebaseManager.Instance.UserID));
-            Tap(host, "MainMenuCanvas.ShowEventCanvas");
+            host.Tap("MainMenuCanvas.ShowEventCanvas");
             host.Run("frames 10");
             Assert.Contains("9,000 yd", host.Screen());
             Assert.Equal(2, host.Screen().Split("CLAIMED").Length - 1);
@@ -225,7 +218,7 @@ public class MissionTests
             host.Run("frames 60");
             Assert.Contains("EVENT RESULTS", host.Screen());
             Assert.Contains("LEADER", host.Screen());
-            Tap(host, "EventRewardPopup.Claim");
+            host.Tap("EventRewardPopup.Claim");
             Assert.Equal(110, Profile.Instance.CurrentGold);
             Assert.DoesNotContain("Event_HarborNight", ProtectedPlayerPrefs.GetString("notRewardedEvents"));
             Assert.DoesNotContain("EVENT RESULTS", host.Screen());
@@ -324,8 +317,8 @@ public class MissionTests
         FirebaseManager.Instance.GetRankScores(evt.LeaderboardServerID, 0.75f, 0.4f, r => tiers = r);
         host.Run("frames 10");
         Assert.Equal(new float[] { 12000, 11000, 10000, 4000, 1000, 1000, 1000, 1000 }, tiers);
-        Tap(host, "MainMenuCanvas.ShowEventCanvas");
-        Tap(host, "EventCanvas.OnRewardPanelActivate");
+        host.Tap("MainMenuCanvas.ShowEventCanvas");
+        host.Tap("EventCanvas.OnRewardPanelActivate");
         host.Run("frames 10");
         string screen = host.Screen();
         int top10 = screen.IndexOf("TOP 10\n");

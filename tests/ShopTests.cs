@@ -6,24 +6,17 @@ using Xunit;
 [Collection("engine")]
 public class ShopTests
 {
-    /// <summary>Presses a handler and lets the frame end (a replaced popup is destroyed then).</summary>
-    static void Press(GameHost host, string handler)
-    {
-        host.Run("press " + handler);
-        host.Run("frames 1");
-    }
-
     /// <summary>Answers yes to the open popup; returns the product id billing was asked for, if any.</summary>
     static string Confirm(GameHost host)
     {
-        string log = TestHost.Log(() => Press(host, "PopupCanvas.PositiveEvent"));
+        string log = TestHost.Log(() => host.Tap("PopupCanvas.PositiveEvent"));
         return Regex.Match(log, @"Billing\.BuyProduct: (\S+)").Groups[1].Value;
     }
 
     static GameHost Shop(string data = null)
     {
         GameHost host = TestHost.Guest(data);
-        Press(host, "MainMenuCanvas.ShowShopButton");
+        host.Tap("MainMenuCanvas.ShowShopButton");
         return host;
     }
 
@@ -41,26 +34,26 @@ public class ShopTests
     public void BillingGrantsOnlyWhatWasPaid()
     {
         using GameHost host = Shop();
-        Press(host, "ShopCanvas.BuyHC 1");
+        host.Tap("ShopCanvas.BuyHC 1");
         string id = Confirm(host);
         Assert.Equal(60, Saved("Current Gold"));
 
         Microtransactions.Billing.SetPaid(id);
-        Press(host, "ShopCanvas.BuyHC 1");
+        host.Tap("ShopCanvas.BuyHC 1");
         Confirm(host);
         Assert.Equal(260, Saved("Current Gold"));
 
-        Press(host, "ShopCanvas.BuyOffer StarterOffer");
+        host.Tap("ShopCanvas.BuyOffer StarterOffer");
         Microtransactions.Billing.SetPaid(Confirm(host));
         Assert.Equal(260, Saved("Current Gold"));
-        Press(host, "ShopCanvas.BuyOffer StarterOffer");
+        host.Tap("ShopCanvas.BuyOffer StarterOffer");
         Confirm(host);
         Assert.Equal((3260, 153000), (Saved("Current Gold"), Saved("totalcoins")));
         Assert.DoesNotContain("STARTER PACK", host.Screen());
 
         // A failed pack purchase lets go of the blocker too.
         FloatingNotificationCanvas.Instance.SetBlocker(true);
-        Press(host, "ShopCanvas.BuyOffer UltimateOffer");
+        host.Tap("ShopCanvas.BuyOffer UltimateOffer");
         Confirm(host);
         Assert.False(FloatingNotificationCanvas.Instance.transform.Find("Blocker").gameObject.activeSelf);
         Assert.Equal(3260, Saved("Current Gold"));
@@ -70,13 +63,13 @@ public class ShopTests
     public void GoldBuysCashAndShortGoldShowsItsPopup()
     {
         using GameHost host = Shop();
-        Press(host, "ShopCanvas.AddCoin 5");
+        host.Tap("ShopCanvas.AddCoin 5");
         Confirm(host);
         Assert.Contains("You don't have enough gold.", host.Screen());
         Assert.Equal(3000, Profile.Instance.CurrentSc);
 
         Profile.Instance.AddGold(200);
-        Press(host, "ShopCanvas.AddCoin 5");
+        host.Tap("ShopCanvas.AddCoin 5");
         Confirm(host);
         Assert.Equal((60, 13000), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
     }
@@ -88,18 +81,18 @@ public class ShopTests
         Profile.Instance.selectedDriver = 1;
         Profile.Instance.AddGold(200);
         Profile.Instance.AddSc(20000);
-        Press(host, "ShopCanvas.DropPilot 3");
+        host.Tap("ShopCanvas.DropPilot 3");
         Confirm(host);
-        Press(host, "ShopCanvas.DropPaintjob 3");
+        host.Tap("ShopCanvas.DropPaintjob 3");
         Confirm(host);
         // Tier 3 holds one driver and one paint job: each gets the pack's five pieces.
         Assert.Equal((5, 5), (Saved("PilotCardIvan Lowe"), Saved("PaintCardIvan Lowe Paint")));
         Assert.Equal((130, 10000), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
 
         // The welcome pack, paid, brings its driver and paint job whole.
-        Press(host, "ShopCanvas.BuyOffer WelcomeOffer");
+        host.Tap("ShopCanvas.BuyOffer WelcomeOffer");
         Microtransactions.Billing.SetPaid(Confirm(host));
-        Press(host, "ShopCanvas.BuyOffer WelcomeOffer");
+        host.Tap("ShopCanvas.BuyOffer WelcomeOffer");
         Confirm(host);
         Assert.Equal((20, 24), (Saved("PilotCardFinn Hayes"), Saved("PaintCardGus Morgan Paint")));
     }
@@ -123,13 +116,13 @@ public class ShopTests
     {
         using GameHost host = Shop();
         Profile.Energy.Decrease(Profile.Energy.Charge);
-        Press(host, "ShopCanvas.BuyFuel False");
-        Press(host, "ShopCanvas.MonsterTicket False");
-        Press(host, "ShopCanvas.BuyFragment 1");
+        host.Tap("ShopCanvas.BuyFuel False");
+        host.Tap("ShopCanvas.MonsterTicket False");
+        host.Tap("ShopCanvas.BuyFragment 1");
         Confirm(host);
-        Press(host, "ShopCanvas.BuyFuel True");
+        host.Tap("ShopCanvas.BuyFuel True");
         Confirm(host);
-        Press(host, "ShopCanvas.MonsterTicket True");
+        host.Tap("ShopCanvas.MonsterTicket True");
         Confirm(host);
         Assert.Contains("You don't have enough gold.", host.Screen());
         Assert.Equal((5, 1, 11, 20), (Profile.Energy.Charge, (int)Profile.Instance.monsterTickets, (int)Profile.Instance.Fragment, Profile.Instance.CurrentGold));
@@ -140,13 +133,13 @@ public class ShopTests
     public void GiftVideoPaysThreeTimesADay()
     {
         using GameHost host = Shop();
-        Press(host, "ShopCanvas.BuyOffer GiftOffer");
+        host.Tap("ShopCanvas.BuyOffer GiftOffer");
         Assert.Contains("Time until next gift: 0h 9m", host.Screen());
-        Press(host, "ShopCanvas.BuyOffer GiftOffer");
+        host.Tap("ShopCanvas.BuyOffer GiftOffer");
         Assert.Equal(70, Saved("Current Gold"));
-        Press(host, "ShopCanvas.Gift GiftOffer");
-        Press(host, "ShopCanvas.Gift GiftOffer");
-        Press(host, "ShopCanvas.Gift GiftOffer");
+        host.Tap("ShopCanvas.Gift GiftOffer");
+        host.Tap("ShopCanvas.Gift GiftOffer");
+        host.Tap("ShopCanvas.Gift GiftOffer");
         Assert.Contains("Come back tomorrow", host.Screen());
         Assert.Equal((90, 0), (Saved("Current Gold"), Saved("dailyShopGiftCount")));
     }
@@ -155,11 +148,11 @@ public class ShopTests
     public void RestoreBringsBackNoAds()
     {
         using GameHost host = Shop();
-        Press(host, "ShopCanvas.BuyNOADS");
+        host.Tap("ShopCanvas.BuyNOADS");
         string id = Confirm(host);
         Profile.Instance.noAds = false;
         Microtransactions.Billing.SetPaid(id);
-        Press(host, "ShopCanvas.RestorePurchase");
+        host.Tap("ShopCanvas.RestorePurchase");
         Assert.Contains("PURCHASES RESTORED", host.Screen());
         Assert.True(Profile.Instance.noAds);
     }
@@ -170,12 +163,12 @@ public class ShopTests
         string data = TestHost.NewFolder();
         using (GameHost host = Shop(data))
         {
-            Press(host, "ShopCanvas.BuyHC 7");
+            host.Tap("ShopCanvas.BuyHC 7");
             Microtransactions.Billing.SetPaid(Confirm(host));
-            Press(host, "ShopCanvas.BuyHC 7");
+            host.Tap("ShopCanvas.BuyHC 7");
             Confirm(host);
             Assert.Equal(140, Saved("Current Gold"));
-            Press(host, "ShopCanvas.BuyHC 7");
+            host.Tap("ShopCanvas.BuyHC 7");
             Assert.Contains("ALREADY ACTIVE", host.Screen());
         }
         using (GameHost host = Returning(data, 25))
@@ -189,16 +182,16 @@ public class ShopTests
         using (GameHost host = Shop(data))
         {
             Profile.Instance.CompleteTutorial();
-            Press(host, "ShopCanvas.BackToMenu");
+            host.Tap("ShopCanvas.BackToMenu");
             Assert.Contains("DAY 1: 500 CASH (TODAY)", host.Screen());
-            Press(host, "DailyRewardPopup.Claim");
+            host.Tap("DailyRewardPopup.Claim");
             Assert.Equal((3500, 1), (Saved("totalcoins"), Saved("Current Daily Reward Day")));
             // Opened again the same day, the calendar offers no claim.
-            Press(host, "MainMenuCanvas.ShowDailyRewardCalendar");
+            host.Tap("MainMenuCanvas.ShowDailyRewardCalendar");
             Assert.Contains("DAY 2: 5 FRAGMENTS (TOMORROW)", host.Screen());
             Assert.DoesNotContain("[CLAIM]", host.Screen());
-            Press(host, "DailyRewardPopup.Claim");
-            Press(host, "DailyRewardPopup.Close");
+            host.Tap("DailyRewardPopup.Claim");
+            host.Tap("DailyRewardPopup.Close");
             Assert.DoesNotContain("== DailyRewardPopup", host.Screen());
             Assert.Equal(3500, Saved("totalcoins"));
         }
@@ -207,14 +200,14 @@ public class ShopTests
             string screen = host.Screen();
             Assert.Contains("DAY 1: 500 CASH (TAKEN)", screen);
             Assert.Contains("DAY 2: 5 FRAGMENTS (TODAY)", screen);
-            Press(host, "DailyRewardPopup.Claim");
+            host.Tap("DailyRewardPopup.Claim");
             Assert.Equal(15, Saved("Fragment"));
 
             Profile.Instance.racesBettwenPopups = 1;
-            Press(host, "MainMenuCanvas.ShowShopButton");
-            Press(host, "ShopCanvas.BackToMenu");
+            host.Tap("MainMenuCanvas.ShowShopButton");
+            host.Tap("ShopCanvas.BackToMenu");
             Assert.Contains("100 GOLD AND 10000 CASH", host.Screen());
-            Press(host, "WelcomeGift.Claim");
+            host.Tap("WelcomeGift.Claim");
             Assert.Equal((160, 1), (Saved("Current Gold"), Saved("welcomaGiftDays")));
         }
     }
@@ -231,19 +224,19 @@ public class ShopTests
             Profile.Instance.selectedDriver = 1;
             Profile.Instance.AddGold(10000);
             Profile.Instance.AddSc(100000);
-            Press(host, "ShopCanvas.BuyOffer TimeLimitedOffer0");
+            host.Tap("ShopCanvas.BuyOffer TimeLimitedOffer0");
             Confirm(host);
             Assert.Contains("Time until next offer", host.Screen());
-            Press(host, "ShopCanvas.BackToMenu");
+            host.Tap("ShopCanvas.BackToMenu");
             // Opened on another page, the offers are never loaded and leave what they saved alone.
-            Press(host, "CanvasManager.ShowShop 3");
-            Press(host, "ShopCanvas.BackToMenu");
+            host.Tap("CanvasManager.ShowShop 3");
+            host.Tap("ShopCanvas.BackToMenu");
             Assert.True(ProtectedPlayerPrefs.GetBool("TimeLimitedOffer0_alreadyBought"));
             Assert.Equal(end, ProtectedPlayerPrefs.GetLong("TimeLimitedOffer0_End"));
         }
         using (GameHost host = Returning(data, 73))
         {
-            Press(host, "MainMenuCanvas.ShowShopButton");
+            host.Tap("MainMenuCanvas.ShowShopButton");
             Assert.Equal(new DateTime(end).AddHours(72).Ticks, ProtectedPlayerPrefs.GetLong("TimeLimitedOffer0_End"));
             Assert.False(ProtectedPlayerPrefs.GetBool("TimeLimitedOffer0_alreadyBought"));
         }

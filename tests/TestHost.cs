@@ -23,6 +23,13 @@ public static class TestHost
         return host;
     }
 
+    /// <summary>A press, then the frame it happens in (a replaced popup is destroyed at the frame's end).</summary>
+    public static void Tap(this GameHost host, string handler)
+    {
+        host.Run("press " + handler);
+        host.Run("frames 1");
+    }
+
     /// <summary>What the game logs while action runs.</summary>
     public static string Log(Action action)
     {
