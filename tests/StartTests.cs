@@ -73,10 +73,7 @@ public class StartTests
     public void SwitchingAccountKeepsOrLeavesTheProgress()
     {
         string data = TestHost.NewFolder();
-        using GameHost host = TestHost.Start(data, user: "player7");
-        host.Run("frames 5");
-        host.Run("press SetupManager.OnGuestButton");
-        host.Run("frames 60");
+        using GameHost host = TestHost.Guest(data, user: "player7");
         Profile.Instance.AddGold(40, false);
         host.Run("press SetupManager.ChangeConnectionMode Social True");
         host.Run("frames 60");

@@ -14,9 +14,9 @@ public static class TestHost
         => new GameHost(data ?? NewFolder(), configVersion, user, clockAhead);
 
     /// <summary>A new guest that has reached the main menu.</summary>
-    public static GameHost Guest(string data = null, double clockAhead = 0)
+    public static GameHost Guest(string data = null, double clockAhead = 0, string user = null)
     {
-        GameHost host = Start(data, clockAhead: clockAhead);
+        GameHost host = Start(data, user: user, clockAhead: clockAhead);
         host.Run("frames 5");
         host.Run("press SetupManager.OnGuestButton");
         host.Run("frames 60");
