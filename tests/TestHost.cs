@@ -14,13 +14,20 @@ public static class TestHost
         => new GameHost(data ?? NewFolder(), configVersion, user, clockAhead);
 
     /// <summary>A new guest that has reached the main menu.</summary>
-    public static GameHost Guest(string data = null, double clockAhead = 0)
+    public static GameHost Guest(string data = null, double clockAhead = 0, string user = null)
     {
-        GameHost host = Start(data, clockAhead: clockAhead);
+        GameHost host = Start(data, user: user, clockAhead: clockAhead);
         host.Run("frames 5");
         host.Run("press SetupManager.OnGuestButton");
         host.Run("frames 60");
         return host;
+    }
+
+    /// <summary>A press, then the frame it happens in (a replaced popup is destroyed at the frame's end).</summary>
+    public static void Tap(this GameHost host, string handler)
+    {
+        host.Run("press " + handler);
+        host.Run("frames 1");
     }
 
     /// <summary>What the game logs while action runs.</summary>
