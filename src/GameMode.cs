@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// One race: its state, the player car and the lanes, the distance, laps and loot, the accident
@@ -64,6 +65,11 @@ public class GameMode : MonoBehaviour
 	[HideInInspector] public GameObject playerCarGameObject;
 	[HideInInspector] public CarCamera carCam;
 	[HideInInspector] public List<FriendRecordElement> friendRecords = new List<FriendRecordElement>();
+	/// <summary>
+	/// Name and best distance of a Facebook friend, shown over the traffic car that will be where
+	/// that distance is when the player gets there (CarPhysics picks the car).
+	/// </summary>
+	public Canvas friendMarkerPrefab;
 
 	[HideInInspector] public List<LaneSetup> racingLanes;
 	[HideInInspector] public float RoadMiddlePosition;
@@ -92,6 +98,8 @@ public class GameMode : MonoBehaviour
 	[HideInInspector] public CarPhysics furthermostAccidentCar;
 
 	Dictionary<eRewardType, int> collectables = new Dictionary<eRewardType, int>();
+	FriendRecordsContainer friends = new FriendRecordsContainer();
+	List<FriendRecord> friendsInReach = new List<FriendRecord>();
 	int lastMileStone = -1;
 	float lastCarZ;
 	int accidentLap = -1;
@@ -131,6 +139,16 @@ public class GameMode : MonoBehaviour
 	void Start()
 	{
 		lastCarZ = car.transform.position.z;
+		// The friends' best distances came from the server before the race was started.
+		foreach (FacebookFriendStruct friend in FacebookManager.Instance.Friends)
+		{
+			if (!friend.itsMe && friend.score > 0)
+			{
+				friends.Add(friend.ID, friend.name, null, friend.image);
+				friends.AddRecordForTierByPlayerID(friend.ID, 0, friend.score);
+			}
+		}
+		friends.InitTier(0);
 	}
 
 	void OnDestroy()
@@ -162,6 +180,7 @@ public class GameMode : MonoBehaviour
 		}
 
 		UpdateAccident();
+		UpdateFriendMarkers();
 
 		if (state == eState.ingame && gameOverReasonTemp == eGameOverReason.None && gameMode == eGameMode.eGM_Mission
 			&& Objectives.Instance.easy.completed && Objectives.Instance.medium.completed && Objectives.Instance.hard.completed)
@@ -232,6 +251,27 @@ public class GameMode : MonoBehaviour
 		int count;
 		collectables.TryGetValue(type, out count);
 		collectables[type] = count + amount;
+	}
+
+	/// <summary>
+	/// A friend's best distance gets its marker once it comes within the traffic's reach ahead; the
+	/// marker rides over the car chosen for it and hides when there is none (passed).
+	/// </summary>
+	void UpdateFriendMarkers()
+	{
+		friends.GetRecords(raceStats.distance, raceStats.distance + spawnManager.spawnDistance, ref friendsInReach, 0);
+		foreach (FriendRecord record in friendsInReach)
+		{
+			Canvas marker = Instantiate(friendMarkerPrefab);
+			marker.GetComponentInChildren<Text>().text = record.friend.name + " " + ((int)record.value).ToString("N0") + " yd";
+			friendRecords.Add(new FriendRecordElement { record = record.value, name = record.friend.name, image = record.friend.photo, canvas = marker });
+		}
+		foreach (FriendRecordElement element in friendRecords)
+		{
+			element.canvas.gameObject.SetActive(element.closestEnemyCar != null);
+			if (element.closestEnemyCar != null)
+				element.canvas.transform.position = element.closestEnemyCar.position + Vector3.up * 3f;
+		}
 	}
 
 	/// <summary>

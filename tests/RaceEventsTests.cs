@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
@@ -9,24 +10,28 @@ using Random = UnityEngine.Random;
 public class RaceEventsTests
 {
     /// <summary>A guest (past the tutorials by the debug panel's cheat, unless a new player is
-    /// wanted) starts an endless race on the first track from the track list, taps to start and
-    /// drives on until the milestone has put the race in game.</summary>
-    static GameHost Race(bool tutorialsDone = true, int seed = 1)
+    /// wanted) starts an endless race on the first track from the track list (or a mission race
+    /// from the missions), taps to start and drives on until the milestone has put the race in
+    /// game. `before` runs in the main menu first.</summary>
+    static GameHost Race(bool tutorialsDone = true, int seed = 1, bool mission = false, string data = null, Action<GameHost> before = null)
     {
-        GameHost host = TestHost.Guest();
+        GameHost host = TestHost.Guest(data);
         if (tutorialsDone)
         {
             host.Run("press MainMenuCanvas.ShowDebugPanel");
             host.Run("press DebugPanel.CompleteTutoriall");
             host.Run("press DebugPanel.Close");
         }
-        host.Run("press MainMenuCanvas.ShowEndlessCanvas");
+        before?.Invoke(host);
+        host.Run(mission ? "press MainMenuCanvas.MissionsMode" : "press MainMenuCanvas.ShowEndlessCanvas");
         host.Run("frames 2");
-        host.Run("press TrackSelectionCanvas.StartTrack");
+        host.Run(mission ? "press MissionCanvas.StartMissionGameMode" : "press TrackSelectionCanvas.StartTrack");
         Random.InitState(seed);
         host.Run("frames 30");
         host.Run("tap 540 960");
         host.Run("frames 130");
+        for (int f = 0; f < 30 && GameMode.Instance.state != GameMode.eState.ingame; f++)
+            host.Run("frames 10");
         Assert.Equal(GameMode.eState.ingame, GameMode.Instance.state);
         return host;
     }
@@ -164,5 +169,87 @@ public class RaceEventsTests
         Assert.Equal(0, wrecksHit);
         host.Run("frames 2");
         Assert.False(signs.ActiveAccidentSigns);
+    }
+
+    [Fact]
+    public void D7_MissionObjectivesAdvanceAndNotifyAndAllThreeDoneFinishTheRace()
+    {
+        Objectives objectives = null;
+        using GameHost host = Race(mission: true, before: h =>
+        {
+            objectives = Objectives.Instance;
+            objectives.easy = new Objective { type = eObjective.lanechange, difficulty = eObjectiveDifficulty.easy, target = 2, format = "Change lanes {0} times" };
+            objectives.medium = new Objective { type = eObjective.overtake, difficulty = eObjectiveDifficulty.medium, target = 3, format = "Overtake {0} cars" };
+            objectives.hard = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.hard, target = 400, format = "Drive {0} yards" };
+        });
+        GameMode game = GameMode.Instance;
+        DebugPanel.god_mode = true;
+        Assert.Contains("Drive 400 yards (", host.Screen());
+        int completions = 0;
+        Objective.missionCompleted += () => completions++;
+
+        // The objectives advance with the race; each one done is announced.
+        string announced = "";
+        Drive(host, () =>
+        {
+            string screen = host.Screen();
+            if (screen.Contains("MISSION COMPLETED"))
+                announced += screen.Substring(screen.IndexOf("MISSION COMPLETED"));
+            return game.gameOverReasonTemp != GameMode.eGameOverReason.None;
+        });
+        Assert.Contains("Change lanes 2 times", announced);
+        Assert.True(objectives.easy.completed && objectives.medium.completed && objectives.hard.completed);
+        Assert.Equal(3, completions);
+
+        // All three done ends the mission race as finished.
+        Assert.Equal(GameMode.eGameOverReason.Finished, game.gameOverReasonTemp);
+        Assert.Contains("Drive 400 yards (400/400)", host.Screen());
+        host.Run("frames 200");
+        Assert.Contains("Overtake 3 cars", announced + host.Screen());
+    }
+
+    [Fact]
+    public void D7_EndlessRaceCompletesTheTrackTaskItReachesAndFriendMarkersShowTheNextFriend()
+    {
+        // Two of the Facebook stand-in's friends have best distances on the server.
+        string data = TestHost.NewFolder();
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "server"));
+        System.IO.File.WriteAllText(System.IO.Path.Combine(data, "server", "database.json"),
+            "{\"Leaderboards\":{\"facebook\":{\"100000000000002\":{\"nickName\":\"Anna Rider\",\"score\":700},\"100000000000003\":{\"nickName\":\"Ben Torque\",\"score\":300}}}}");
+        TrackMission task = new TrackMission(500, 1500, TrackMissionState.Incomplete);
+        using GameHost host = Race(data: data, before: h =>
+        {
+            h.Run("press FacebookManager.FBlogin");
+            h.Run("frames 5");
+            foreach (RaceTrack track in TuningManager.Tracks)
+                TrackMission.trackMissions[track.NameID] = task;
+        });
+        GameMode game = GameMode.Instance;
+        DebugPanel.god_mode = true;
+        Slider nextFriend = Object.FindObjectOfType<FacebookFriendProgress>().GetComponent<Slider>();
+
+        // The next friend up is marked on the road and on the HUD; passed, the next one is.
+        host.Run("frames 2");
+        Assert.Contains("Ben Torque 300 yd", host.Screen());
+        Assert.Equal(300f, nextFriend.maxValue);
+        Drive(host, () => game.raceStats.YardDistance > 320f);
+        host.Run("frames 1");
+        Assert.DoesNotContain("Ben Torque", host.Screen());
+        Assert.Contains("Anna Rider 700 yd", host.Screen());
+        Assert.Equal(700f, nextFriend.maxValue);
+
+        // Past the track task's distance, the race's end completes it and pays it out later.
+        Drive(host, () => game.raceStats.YardDistance > 520f);
+        Assert.Contains("Reach 500 yards (5", host.Screen());
+        DebugPanel.god_mode = false;
+        Tuning.fuelBooster = -200f;
+        host.Run("frames 20");
+        Assert.Equal(GameMode.eGameOverReason.Gas, game.gameOverReasonTemp);
+        Tuning.fuelBooster = 0f;
+        host.Run("frames 100");
+        host.Run("tap 540 960");
+        host.Run("frames 60");
+        Assert.Equal(TrackMissionState.Complete, task.State);
+        Assert.Contains("500:1500:" + (int)TrackMissionState.Complete, Protection.ProtectedPlayerPrefs.GetString("TM" + TuningManager.currentTrack.NameID));
     }
 }
