@@ -252,4 +252,92 @@ public class RaceEventsTests
         Assert.Equal(TrackMissionState.Complete, task.State);
         Assert.Contains("500:1500:" + (int)TrackMissionState.Complete, Protection.ProtectedPlayerPrefs.GetString("TM" + TuningManager.currentTrack.NameID));
     }
+
+    /// <summary>Plays as a new player until `until`: a paused lesson box is tapped away after its
+    /// second, the pit button a lesson names is held, the overtake lesson's arrows are followed,
+    /// and otherwise the car is driven as Drive does. Returns all the screens seen.</summary>
+    static string Learn(GameHost host, Func<bool> until, int to = -1)
+    {
+        GameMode game = GameMode.Instance;
+        string seen = "";
+        var held = new System.Collections.Generic.List<string>();
+        for (int f = 0; !until(); f++)
+        {
+            Assert.True(f < 2000, "the lesson did not get there");
+            string screen = host.Screen();
+            seen += screen;
+            foreach (var (icon, button) in new[] { ("FUEL icon", "FuelButton"), ("TIRE icon", "TyresButton"), ("REPAIR icon", "RepairButton") })
+            {
+                if (screen.Contains(icon) && !held.Contains(button))
+                {
+                    host.Run("hold " + button);
+                    held.Add(button);
+                }
+                else if (!screen.Contains(icon) && held.Remove(button))
+                    host.Run("release " + button);
+            }
+            if (Time.timeScale == 0f && held.Count == 0)
+            {
+                host.Run("frames 31");
+                host.Run("tap 540 960");
+            }
+            else if (screen.Contains("TAP LEFT") || screen.Contains("TAP RIGHT"))
+            {
+                if (!game.carcontrol.laneChangeInProgress())
+                    host.Run(screen.Contains("TAP LEFT") ? "touch 100 900 Began" : "touch 1000 900 Began");
+                host.Run("frames 1");
+            }
+            else
+            {
+                int frames = 0;
+                Drive(host, () => frames++ > 0, to);
+            }
+        }
+        return seen;
+    }
+
+    [Fact]
+    public void D8_ANewPlayerLearnsOvertakingAccidentsAndThePitThenGetsAHintAndSkipEndsTheLessons()
+    {
+        using GameHost host = Race(tutorialsDone: false);
+        GameMode game = GameMode.Instance;
+        Func<int, bool> flag = i => Profile.Instance.tutorials[i];
+        Assert.NotNull(CanvasManager.Instance.IngameTutorialCanvas);
+        // The debug panel's god mode keeps the lessons' drive from ending in a crash.
+        DebugPanel.god_mode = true;
+
+        // Overtaking: the lesson points left or right past the next car until five are overtaken.
+        host.Run("frames 5");
+        Assert.Matches("TAP (LEFT|RIGHT)", host.Screen());
+        Learn(host, () => flag(2));
+
+        // An accident (its lap skipped to): the lesson stops the race to explain the signs.
+        game.SetNextAccidentActivation(1);
+        game.StepLapCounter(false);
+        string seen = Learn(host, () => flag(3));
+        Assert.Contains("There is an accident in the red", seen);
+
+        // The pit (its lap skipped to, past the finish line and well before the entrance): the
+        // lesson shows the way in, then each button in turn.
+        Learn(host, () => game.splinecar.GetPitInDistance() is > 600f and < 1500f);
+        game.lap = SplineModePIT.Instance.GetNextPitActivationLap();
+        seen = Learn(host, () => flag(4) && !game.splinecar.InPit(), 0);
+        foreach (string lesson in new[] { "GREEN ARROWS", "FUEL icon", "TIRE icon", "REPAIR icon", "time you have for maintenance", "continue racing" })
+            Assert.Contains(lesson, seen);
+        Assert.Equal((true, true, true), (flag(2), flag(3), flag(4)));
+
+        // The first crash after the lessons brings its hint, which offers to skip the rest.
+        DebugPanel.god_mode = false;
+        Learn(host, () => Time.timeScale == 0f);
+        string screen = host.Screen();
+        Assert.Contains("Every hit damages your car", screen);
+        Assert.Contains("SKIP ALL TUTORIALS", screen);
+        Assert.True(Profile.Instance.collidingTutorial);
+        host.Run("press GuiTutorialManager.SkipTutorials");
+        host.Run("frames 2");
+        Assert.Null(CanvasManager.Instance.IngameTutorialCanvas);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.All(Profile.Instance.tutorials, Assert.True);
+        Assert.Equal(new string('1', 16), Protection.ProtectedPlayerPrefs.GetString("tutorials"));
+    }
 }
