@@ -340,4 +340,134 @@ public class RaceEventsTests
         Assert.All(Profile.Instance.tutorials, Assert.True);
         Assert.Equal(new string('1', 16), Protection.ProtectedPlayerPrefs.GetString("tutorials"));
     }
+
+    /// <summary>Taps over to that lane (1..3) and stays in it until `until`.</summary>
+    static void Keep(GameHost host, int lane, Func<bool> until)
+    {
+        CarControl_Player control = GameMode.Instance.carcontrol;
+        for (int f = 0; f < 900 && !until(); f++)
+        {
+            if (!control.laneChangeInProgress() && control.currentLane != lane)
+                host.Run(lane < control.currentLane ? "touch 100 900 Began" : "touch 1000 900 Began");
+            host.Run("frames 1");
+        }
+        Assert.True(until());
+    }
+
+    [Fact]
+    public void PitRatesAreTheTuningTablesPerSecondWithTheirBoostersUpToFullAndRunWhileTimeStands()
+    {
+        using GameHost host = Race();
+        Tuning tuning = GameMode.Instance.tuning;
+        TuningManager rates = TuningManager.Instance;
+        tuning.SetGasStateForTutorial();
+        tuning.SetTireStateForTutorial();
+        tuning.SetBodyStateForTutorial();
+        (float gas, float tyres, float body) = (tuning.gasState, tuning.tireState, tuning.damageState);
+
+        // A second of holding, with the race stopped (as the pit lesson stops it) and the refuel
+        // and repair boosters bought.
+        Time.timeScale = 0f;
+        Tuning.refuelBooster = 0.5f;
+        Tuning.repairBooster = 1f;
+        for (int f = 0; f < 30; f++)
+        {
+            host.Run("frames 1");
+            tuning.Refuel();
+            tuning.RepairTire();
+            tuning.RepairDamage();
+        }
+        Assert.Equal(gas + rates.gasRefuelSpeed * 1.5f, tuning.gasState, 3);
+        Assert.Equal(tyres + rates.tireRepairSpeed, tuning.tireState, 3);
+        Assert.Equal(body + rates.damageRepair * 2f, tuning.damageState, 3);
+
+        // Full is full: nothing more goes in.
+        for (int f = 0; f < 90; f++)
+        {
+            host.Run("frames 1");
+            tuning.Refuel();
+            tuning.RepairTire();
+            tuning.RepairDamage();
+        }
+        Assert.Equal((1f, 1f, 1f), (tuning.gasState, tuning.tireState, tuning.damageState));
+        Assert.Equal((0f, 0f, 0f), (tuning.refuelDelta, tuning.tirechangeDelta, tuning.repairDelta));
+        Tuning.ResetBoosters();
+        Time.timeScale = 1f;
+    }
+
+    [Fact]
+    public void TheEscapeLaneHoldsNoWreckAndAWreckHitOutsideItWrecksTheEngine()
+    {
+        using GameHost host = Race(seed: 2);
+        GameMode game = GameMode.Instance;
+        game.SetNextAccidentActivation(1);
+        game.StepLapCounter(false);
+        host.Run("frames 2");
+        CarPhysics first = game.accident_cars[0];
+        Assert.NotEqual(first.carControl.currentLane, game.escapeLane);
+        Assert.DoesNotContain(game.spawnManager.traffic, c => c.IsCrashed() && c.carControl.currentLane == game.escapeLane);
+
+        // Staying behind the first wreck instead: the hit costs the engine.
+        int wrecksHit = 0;
+        CarPhysics.accidentFailed += () => wrecksHit++;
+        Keep(host, first.carControl.currentLane + 1, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None);
+        Assert.Equal((GameMode.eGameOverReason.Piston, 1), (game.gameOverReasonTemp, wrecksHit));
+    }
+
+    [Fact]
+    public void AnObjectiveIsAnnouncedOnceStopsAtItsTargetAndAFailedOneStandsStill()
+    {
+        Objectives objectives = null;
+        using GameHost host = Race(mission: true, before: h =>
+        {
+            objectives = Objectives.Instance;
+            objectives.easy = new Objective { type = eObjective.overtake, difficulty = eObjectiveDifficulty.easy, target = 1, format = "Overtake {0} cars" };
+            objectives.medium = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.medium, target = 9000, format = "Drive {0} yards" };
+            objectives.hard = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.hard, target = 9000, format = "Drive {0} yards", failed = true };
+        });
+        GameMode game = GameMode.Instance;
+        DebugPanel.god_mode = true;
+        int completions = 0;
+        Objective.missionCompleted += () => completions++;
+        Drive(host, () => game.raceStats.overtakes >= 3);
+        host.Run("frames 30");
+        Assert.Equal((1f, 1), (objectives.easy.progress, completions));
+        Assert.Equal(1, host.Screen().Split("MISSION COMPLETED").Length - 1);
+        Assert.True(objectives.medium.progress > 0f);
+        Assert.Equal(0f, objectives.hard.progress);
+    }
+
+    [Fact]
+    public void LessonsComeUntilTheirFlagsAreSetAndAHintShowsOnlyOnce()
+    {
+        // A player who had the lessons but not yet the hints still races with the lesson canvas;
+        // none of the lessons starts again.
+        using GameHost host = Race(tutorialsDone: false, before: h => { bool[] t = Profile.Instance.tutorials; t[2] = t[3] = t[4] = true; });
+        GameMode game = GameMode.Instance;
+        IngameTutorial lessons = CanvasManager.Instance.IngameTutorialCanvas;
+        Assert.NotNull(lessons);
+        host.Run("frames 5");
+        Assert.Equal(IngameTutorial.eIngameTutorialSteps.eITS_Idle, lessons.GetStep());
+
+        // Behind the slow cars of the right lane: drafting, a near miss and crashing each bring
+        // their hint (with the race stopped) the first time only.
+        var hints = new System.Collections.Generic.List<string>();
+        int frames = 0;
+        Keep(host, 3, () =>
+        {
+            if (Time.timeScale == 0f)
+            {
+                string screen = host.Screen();
+                hints.Add(screen.Contains("drafting") ? "drafting" : screen.Contains("Every hit") ? "crash" : screen.Contains("Near Miss") ? "near miss" : screen);
+                host.Run("frames 31");
+                host.Run("tap 540 960");
+            }
+            return ++frames > 300 || game.gameOverReasonTemp != GameMode.eGameOverReason.None;
+        });
+        Assert.Equal(hints.Distinct(), hints);
+        Assert.Contains("crash", hints);
+        Assert.Contains("drafting", hints);
+        Assert.True(game.raceStats.hits > 1 && Profile.Instance.collidingTutorial && Profile.Instance.draftingTutorial);
+        Assert.Equal(IngameTutorial.eIngameTutorialSteps.eITS_Idle, lessons.GetStep());
+    }
 }
