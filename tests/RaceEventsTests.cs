@@ -252,4 +252,222 @@ public class RaceEventsTests
         Assert.Equal(TrackMissionState.Complete, task.State);
         Assert.Contains("500:1500:" + (int)TrackMissionState.Complete, Protection.ProtectedPlayerPrefs.GetString("TM" + TuningManager.currentTrack.NameID));
     }
+
+    /// <summary>Plays as a new player until `until`: a paused lesson box is tapped away after its
+    /// second, the pit button a lesson names is held, the overtake lesson's arrows are followed,
+    /// and otherwise the car is driven as Drive does. Returns all the screens seen.</summary>
+    static string Learn(GameHost host, Func<bool> until, int to = -1)
+    {
+        GameMode game = GameMode.Instance;
+        string seen = "";
+        var held = new System.Collections.Generic.List<string>();
+        for (int f = 0; !until(); f++)
+        {
+            Assert.True(f < 2000, "the lesson did not get there");
+            string screen = host.Screen();
+            seen += screen;
+            foreach (var (icon, button) in new[] { ("FUEL icon", "FuelButton"), ("TIRE icon", "TyresButton"), ("REPAIR icon", "RepairButton") })
+            {
+                if (screen.Contains(icon) && !held.Contains(button))
+                {
+                    host.Run("hold " + button);
+                    held.Add(button);
+                }
+                else if (!screen.Contains(icon) && held.Remove(button))
+                    host.Run("release " + button);
+            }
+            if (Time.timeScale == 0f && held.Count == 0)
+            {
+                host.Run("frames 31");
+                host.Run("tap 540 960");
+            }
+            else if (screen.Contains("TAP LEFT") || screen.Contains("TAP RIGHT"))
+            {
+                if (!game.carcontrol.laneChangeInProgress())
+                    host.Run(screen.Contains("TAP LEFT") ? "touch 100 900 Began" : "touch 1000 900 Began");
+                host.Run("frames 1");
+            }
+            else
+            {
+                int frames = 0;
+                Drive(host, () => frames++ > 0, to);
+            }
+        }
+        return seen;
+    }
+
+    [Fact]
+    public void D8_ANewPlayerLearnsOvertakingAccidentsAndThePitThenGetsAHintAndSkipEndsTheLessons()
+    {
+        using GameHost host = Race(tutorialsDone: false);
+        GameMode game = GameMode.Instance;
+        Func<int, bool> flag = i => Profile.Instance.tutorials[i];
+        Assert.NotNull(CanvasManager.Instance.IngameTutorialCanvas);
+        // The debug panel's god mode keeps the lessons' drive from ending in a crash.
+        DebugPanel.god_mode = true;
+
+        // Overtaking: the lesson points left or right past the next car until five are overtaken.
+        host.Run("frames 5");
+        Assert.Matches("TAP (LEFT|RIGHT)", host.Screen());
+        Learn(host, () => flag(2));
+
+        // An accident (its lap skipped to): the lesson stops the race to explain the signs.
+        game.SetNextAccidentActivation(1);
+        game.StepLapCounter(false);
+        string seen = Learn(host, () => flag(3));
+        Assert.Contains("There is an accident in the red", seen);
+
+        // The pit (its lap skipped to, past the finish line and well before the entrance): the
+        // lesson shows the way in, then each button in turn.
+        Learn(host, () => game.splinecar.GetPitInDistance() is > 600f and < 1500f);
+        game.lap = SplineModePIT.Instance.GetNextPitActivationLap();
+        seen = Learn(host, () => flag(4) && !game.splinecar.InPit(), 0);
+        foreach (string lesson in new[] { "GREEN ARROWS", "FUEL icon", "TIRE icon", "REPAIR icon", "time you have for maintenance", "continue racing" })
+            Assert.Contains(lesson, seen);
+        Assert.Equal((true, true, true), (flag(2), flag(3), flag(4)));
+
+        // The first crash after the lessons brings its hint, which offers to skip the rest.
+        DebugPanel.god_mode = false;
+        Learn(host, () => Time.timeScale == 0f);
+        string screen = host.Screen();
+        Assert.Contains("Every hit damages your car", screen);
+        Assert.Contains("SKIP ALL TUTORIALS", screen);
+        Assert.True(Profile.Instance.collidingTutorial);
+        host.Run("press GuiTutorialManager.SkipTutorials");
+        host.Run("frames 2");
+        Assert.Null(CanvasManager.Instance.IngameTutorialCanvas);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.All(Profile.Instance.tutorials, Assert.True);
+        Assert.Equal(new string('1', 16), Protection.ProtectedPlayerPrefs.GetString("tutorials"));
+    }
+
+    /// <summary>Taps over to that lane (1..3) and stays in it until `until`.</summary>
+    static void Keep(GameHost host, int lane, Func<bool> until)
+    {
+        CarControl_Player control = GameMode.Instance.carcontrol;
+        for (int f = 0; f < 900 && !until(); f++)
+        {
+            if (!control.laneChangeInProgress() && control.currentLane != lane)
+                host.Run(lane < control.currentLane ? "touch 100 900 Began" : "touch 1000 900 Began");
+            host.Run("frames 1");
+        }
+        Assert.True(until());
+    }
+
+    [Fact]
+    public void PitRatesAreTheTuningTablesPerSecondWithTheirBoostersUpToFullAndRunWhileTimeStands()
+    {
+        using GameHost host = Race();
+        Tuning tuning = GameMode.Instance.tuning;
+        TuningManager rates = TuningManager.Instance;
+        tuning.SetGasStateForTutorial();
+        tuning.SetTireStateForTutorial();
+        tuning.SetBodyStateForTutorial();
+        (float gas, float tyres, float body) = (tuning.gasState, tuning.tireState, tuning.damageState);
+
+        // A second of holding, with the race stopped (as the pit lesson stops it) and the refuel
+        // and repair boosters bought.
+        Time.timeScale = 0f;
+        Tuning.refuelBooster = 0.5f;
+        Tuning.repairBooster = 1f;
+        for (int f = 0; f < 30; f++)
+        {
+            host.Run("frames 1");
+            tuning.Refuel();
+            tuning.RepairTire();
+            tuning.RepairDamage();
+        }
+        Assert.Equal(gas + rates.gasRefuelSpeed * 1.5f, tuning.gasState, 3);
+        Assert.Equal(tyres + rates.tireRepairSpeed, tuning.tireState, 3);
+        Assert.Equal(body + rates.damageRepair * 2f, tuning.damageState, 3);
+
+        // Full is full: nothing more goes in.
+        for (int f = 0; f < 90; f++)
+        {
+            host.Run("frames 1");
+            tuning.Refuel();
+            tuning.RepairTire();
+            tuning.RepairDamage();
+        }
+        Assert.Equal((1f, 1f, 1f), (tuning.gasState, tuning.tireState, tuning.damageState));
+        Assert.Equal((0f, 0f, 0f), (tuning.refuelDelta, tuning.tirechangeDelta, tuning.repairDelta));
+        Tuning.ResetBoosters();
+        Time.timeScale = 1f;
+    }
+
+    [Fact]
+    public void TheEscapeLaneHoldsNoWreckAndAWreckHitOutsideItWrecksTheEngine()
+    {
+        using GameHost host = Race(seed: 2);
+        GameMode game = GameMode.Instance;
+        game.SetNextAccidentActivation(1);
+        game.StepLapCounter(false);
+        host.Run("frames 2");
+        CarPhysics first = game.accident_cars[0];
+        Assert.NotEqual(first.carControl.currentLane, game.escapeLane);
+        Assert.DoesNotContain(game.spawnManager.traffic, c => c.IsCrashed() && c.carControl.currentLane == game.escapeLane);
+
+        // Staying behind the first wreck instead: the hit costs the engine.
+        int wrecksHit = 0;
+        CarPhysics.accidentFailed += () => wrecksHit++;
+        Keep(host, first.carControl.currentLane + 1, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None);
+        Assert.Equal((GameMode.eGameOverReason.Piston, 1), (game.gameOverReasonTemp, wrecksHit));
+    }
+
+    [Fact]
+    public void AnObjectiveIsAnnouncedOnceStopsAtItsTargetAndAFailedOneStandsStill()
+    {
+        Objectives objectives = null;
+        using GameHost host = Race(mission: true, before: h =>
+        {
+            objectives = Objectives.Instance;
+            objectives.easy = new Objective { type = eObjective.overtake, difficulty = eObjectiveDifficulty.easy, target = 1, format = "Overtake {0} cars" };
+            objectives.medium = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.medium, target = 9000, format = "Drive {0} yards" };
+            objectives.hard = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.hard, target = 9000, format = "Drive {0} yards", failed = true };
+        });
+        GameMode game = GameMode.Instance;
+        DebugPanel.god_mode = true;
+        int completions = 0;
+        Objective.missionCompleted += () => completions++;
+        Drive(host, () => game.raceStats.overtakes >= 3);
+        host.Run("frames 30");
+        Assert.Equal((1f, 1), (objectives.easy.progress, completions));
+        Assert.Equal(1, host.Screen().Split("MISSION COMPLETED").Length - 1);
+        Assert.True(objectives.medium.progress > 0f);
+        Assert.Equal(0f, objectives.hard.progress);
+    }
+
+    [Fact]
+    public void LessonsComeUntilTheirFlagsAreSetAndAHintShowsOnlyOnce()
+    {
+        // A player who had the lessons but not yet the hints still races with the lesson canvas;
+        // none of the lessons starts again.
+        using GameHost host = Race(tutorialsDone: false, before: h => { bool[] t = Profile.Instance.tutorials; t[2] = t[3] = t[4] = true; });
+        GameMode game = GameMode.Instance;
+        IngameTutorial lessons = CanvasManager.Instance.IngameTutorialCanvas;
+        Assert.NotNull(lessons);
+        host.Run("frames 5");
+        Assert.Equal(IngameTutorial.eIngameTutorialSteps.eITS_Idle, lessons.GetStep());
+
+        // Behind the slow cars of the right lane: drafting, a near miss and crashing each bring
+        // their hint (with the race stopped) the first time only.
+        var hints = new System.Collections.Generic.List<string>();
+        int frames = 0;
+        Keep(host, 3, () =>
+        {
+            if (Time.timeScale == 0f)
+            {
+                string screen = host.Screen();
+                hints.Add(screen.Contains("drafting") ? "drafting" : screen.Contains("Every hit") ? "crash" : screen.Contains("Near Miss") ? "near miss" : screen);
+                host.Run("frames 31");
+                host.Run("tap 540 960");
+            }
+            return ++frames > 300 || game.gameOverReasonTemp != GameMode.eGameOverReason.None;
+        });
+        Assert.Equal(hints.Distinct(), hints);
+        Assert.Contains("crash", hints);
+        Assert.Contains("drafting", hints);
+        Assert.True(game.raceStats.hits > 1 && Profile.Instance.collidingTutorial && Profile.Instance.draftingTutorial);
+        Assert.Equal(IngameTutorial.eIngameTutorialSteps.eITS_Idle, lessons.GetStep());
+    }
 }
