@@ -1,5 +1,6 @@
 // A new start in the same process (tests start the host many times): puts every static field of the
-// game and of the package stand-ins back to the value its initializer gave, as a new process would.
+// game and of the package stand-ins back to the value its initializer gave, as a new process would
+// (the engine's random generator is seeded again by EngineHost.Reset).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,7 +25,7 @@ public static class FreshProcess
             {
                 RuntimeHelpers.RunClassConstructor(t.TypeHandle);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsLiteral && !f.IsInitOnly) initial.Add((f, Copy(f.GetValue(null))));
+                    if (!f.IsLiteral && !f.IsInitOnly && f.FieldType != typeof(Random)) initial.Add((f, Copy(f.GetValue(null))));
             }
             return;
         }

@@ -353,6 +353,7 @@ namespace UnityEngine
 			objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroys.Clear();
 			HasQuit = buildingAsset = inFrame = false;
 			Time.Reset();
+			Random.InitState(0);
 			Input.EndFrame();
 			Physics.Reset();
 			SceneManager.Reset();
