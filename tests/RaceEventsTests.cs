@@ -242,8 +242,8 @@ public class RaceEventsTests
         Drive(host, () => game.raceStats.YardDistance > 520f);
         Assert.Contains("Reach 500 yards (5", host.Screen());
         DebugPanel.god_mode = false;
-        Tuning.fuelBooster = -200f;
-        host.Run("frames 20");
+        Tuning.fuelBooster = -5000f;
+        host.Run("frames 3");
         Assert.Equal(GameMode.eGameOverReason.Gas, game.gameOverReasonTemp);
         Tuning.fuelBooster = 0f;
         host.Run("frames 100");
@@ -306,16 +306,27 @@ public class RaceEventsTests
         // The debug panel's god mode keeps the lessons' drive from ending in a crash.
         DebugPanel.god_mode = true;
 
-        // Overtaking: the lesson points left or right past the next car until five are overtaken.
-        host.Run("frames 5");
-        Assert.Matches("TAP (LEFT|RIGHT)", host.Screen());
-        Learn(host, () => flag(2));
+        // Overtaking: the lesson points left or right past the next car until five are overtaken,
+        // on both sides.
+        string seen = Learn(host, () => flag(2));
+        Assert.Contains("TAP LEFT", seen);
+        Assert.Contains("TAP RIGHT", seen);
 
-        // An accident (its lap skipped to): the lesson stops the race to explain the signs.
-        game.SetNextAccidentActivation(1);
-        game.StepLapCounter(false);
-        string seen = Learn(host, () => flag(3));
-        Assert.Contains("There is an accident in the red", seen);
+        // An accident (its lap skipped to): the lesson explains the signs (it stops the race for
+        // that unless the player is already in the green escape lane) and is done once the
+        // escape lane has led past; an accident passed otherwise leaves it for the next one.
+        bool accident = false, taught = false;
+        for (int tries = 0; !flag(3) && tries < 3; tries++, accident = false)
+        {
+            game.SetNextAccidentActivation(1);
+            game.StepLapCounter(false);
+            Learn(host, () =>
+            {
+                taught |= CanvasManager.Instance.IngameTutorialCanvas.GetStep() == IngameTutorial.eIngameTutorialSteps.eITS_Accident;
+                return flag(3) || ((accident |= game.GetAccidentHeppening()) && !game.GetAccidentHeppening());
+            });
+        }
+        Assert.True(taught && flag(3));
 
         // The pit (its lap skipped to, past the finish line and well before the entrance): the
         // lesson shows the way in, then each button in turn.
