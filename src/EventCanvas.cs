@@ -284,8 +284,8 @@ public class EventCanvas : MonoBehaviour
             for (int idx = 0; idx < 3; ++idx)
             {
                 ImageSet set = idx == 0 ? reward_1 : (idx == 1 ? reward_2 : reward_3);
-                set.driverImage.sprite = rewards[idx].Type == eTuningType.Pilot ? ((DriverTuning)rewards[idx]).DriverImage : null;
-                set.driverRacenumberImage.sprite = rewards[idx].Type == eTuningType.Pilot ? ((DriverTuning)rewards[idx]).RaceNumberImage : null;
+                set.driverImage.sprite = rewards[idx].Type == eTuningType.Driver ? ((DriverTuning)rewards[idx]).DriverImage : null;
+                set.driverRacenumberImage.sprite = rewards[idx].Type == eTuningType.Driver ? ((DriverTuning)rewards[idx]).RaceNumberImage : null;
                 set.carPaint.sprite = rewards[idx].Type == eTuningType.Paint ? ((PaintjobTuning)rewards[idx]).PaintJobImage : null;
                 set.Type = rewards[idx].Type;
                 set.driverName.text = rewards[idx].NameID;

@@ -135,7 +135,7 @@ public class HUDCanvas : MonoBehaviour
         tyreAnim   = TiresGauge.GetComponent<Animator>();
         Missions.SetActive(GameMode.gameMode == eGameMode.eGM_Mission);
 
-        if (GameMode.gameMode == eGameMode.eGM_Infinite)
+        if (GameMode.gameMode == eGameMode.eGM_Track)
         {
             trackMission = TrackMission.trackMissions[TuningManager.currentTrack.NameID] as TrackMission;
             if (trackMission != null)
@@ -357,7 +357,7 @@ public class HUDCanvas : MonoBehaviour
             }
             else if (trackMission != null)
             {
-                // Any state other than Active is shown as reached.
+                // Any state other than Incomplete is shown as reached.
                 if (trackMission.State != TrackMissionState.Incomplete)
                 {
                     mission2.color = Color.green;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Facebook.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

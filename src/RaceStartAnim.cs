@@ -11,7 +11,7 @@ public class RaceStartAnim : MonoBehaviour {
 		// The static route index outlives the scene, so it is cleared here.
 		CameraRout.current = -1;
 
-		if ( GameMode.gameMode == eGameMode.eGM_Infinite )
+		if ( GameMode.gameMode == eGameMode.eGM_Endless )
 		{
 			mode = eMode.eInf;
 		}

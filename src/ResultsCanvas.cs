@@ -181,7 +181,7 @@ public class ResultsCanvas : MonoBehaviour
 		{
 			rewards.SetActive(false);
 		}
-		if (GameMode.gameMode == eGameMode.eGM_Mission)
+		if (GameMode.gameMode == eGameMode.Campaign)
 		{
 			// The buttons are hidden when the boost item is active, because that case is doubled
 			// automatically below.
@@ -195,7 +195,7 @@ public class ResultsCanvas : MonoBehaviour
 		TuningManager.Instance.mediumCrate.UpdateTime();
 		TuningManager.Instance.heavyCrate.UpdateTime();
 		// This adds coins + bonus to the profile once more and doubles the displayed total.
-		if (profile.scSubscriptionActive || (profile.newSubscriptionItemActive && GameMode.gameMode == eGameMode.eGM_Mission))
+		if (profile.scSubscriptionActive || (profile.newSubscriptionItemActive && GameMode.gameMode == eGameMode.Campaign))
 		{
 			DoubleCoinsMounth();
 		}

@@ -293,16 +293,16 @@ public class SponsorEvent
         runningEventData = new RunningEventData(dayOfYear, UserLeaderboardEntry, GetAvailableRewards(dayOfYear));
     }
 
-    private void UpdateLeaderboard(float score, int tries = 3)
+    private void UpdateLeaderboard(float score)
     {
-        // A null entry sends the same score again, up to tries times in all.
+        // A null entry sends the same score again.
         FirebaseManager.Instance.UpdateUserScore(LeaderboardServerID, score, delegate (LeaderboardEntry entry)
         {
             if (entry != null)
             {
                 UserLeaderboardEntry = entry;
             }
-            else if (tries > 1) UpdateLeaderboard(score, tries - 1);
+            else UpdateLeaderboard(score);
         });
     }
 

@@ -17,7 +17,8 @@ public class ConfigTests
         FreshProcess.Restore();
         Prefabs.RegisterAll(Path.Combine(GameHost.Root, "src", "Resources"));
         Object.Instantiate(Prefabs.Get("TuningManager"));
-        string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Application.persistentDataPath = TestHost.NewFolder();
+        string file = Path.Combine(Application.persistentDataPath, "config");
         var tables = new[] { "tuning", "dailyRewards", "tracks", "pilots", "paintjobs" };
         var entries = tables.ToDictionary(t => t, t => Encoding.UTF8.GetBytes(Table(t)));
         entries["Version"] = System.BitConverter.GetBytes(1);

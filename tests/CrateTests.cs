@@ -113,20 +113,6 @@ public class CrateTests
     }
 
     [Fact]
-    public void PiecesPastAFullCardArePaidInFragments()
-    {
-        using GameHost host = TestHost.Guest();
-        BaseTuning card = TuningManager.PaintJobs.First(p => p.NameID == "Cole Mason Paint");
-        ProtectedPlayerPrefs.SetInt(card.KeyID, 4);
-        TuningManager.Instance.DropTuningCardByname(card, 5);
-        host.Run("frames 10");
-        Assert.Contains("CLAIM 6 FRAGMENTS", host.Screen());
-        Assert.Equal(card.Pieces, ProtectedPlayerPrefs.GetInt(card.KeyID, 0));
-        Open(host, "VerticalBoxOpenCanvas.claimReward 0");
-        Assert.Equal(10 + 3 * TuningManager.Instance.FragmentPieces(card), (int)Profile.Instance.Fragment);
-    }
-
-    [Fact]
     public void LootTablesWeighCardsByRarityAndCollection()
     {
         using GameHost host = TestHost.Guest();

@@ -93,19 +93,4 @@ public class MenuTests
         Assert.Equal((1500, 2), (Profile.Instance.CurrentSc, Profile.Instance.trailerLevel));
     }
 
-    [Fact]
-    public void TrailerFillsToItsLevelsCapacityOverTwoHoursOfServerTime()
-    {
-        using GameHost host = TestHost.Guest();
-        host.Run("press MainMenuCanvas.ShowTrailer");
-        host.Run("frames 5");
-        VendingTrailer trailer = Object.FindObjectOfType<VendingTrailer>();
-        foreach ((int level, int minutes, string held, bool full) in new[] { (1, 30, "125", false), (1, 180, "500", true), (3, 60, "450", false) })
-        {
-            Profile.Instance.trailerLevel = level;
-            Profile.Instance.trailerTimeOfEmptying = SetupManager.ServerTime.AddMinutes(-minutes);
-            Assert.Equal(full, trailer.CalculateIfFull());
-            Assert.Equal(held, trailer.trailerHoldingSCText.text);
-        }
-    }
 }

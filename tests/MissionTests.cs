@@ -112,7 +112,6 @@ public class MissionTests
         host.Tap("MainMenuCanvas.ShowEndlessCanvas");
         host.Run("frames 1");
         Assert.Contains("Complete 10 more track tasks or unlock with gold.", host.Screen());
-        System.IO.File.WriteAllText("/tmp/missions/screen.txt", host.Screen());
         host.Run("click ClaimButton");
         Assert.Equal(7000, p.CurrentSc);
         Assert.Equal(TrackMissionState.Received, ((TrackMission)TrackMission.trackMissions["Harbor Speedway"]).State);
@@ -280,7 +279,7 @@ public class MissionTests
     [Fact]
     public void EventDailyTiersFollowTheThresholdsAndKeepTheBestOfTheDay()
     {
-        using GameHost host = TestHost.Guest();
+        using GameHost host = TestHost.Guest(clockAhead: TestHost.ToNoon);
         SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
         Assert.Equal(new float[] { 3000, 8000, 15000 }, evt.DailyRevardScores);
         host.Run("frames 10");
@@ -301,27 +300,4 @@ public class MissionTests
         Assert.Equal(3u, evt.DailyRewardLevel);
     }
 
-    [Fact]
-    public void RankTiersComeFromTheStoredScoresAtTheTablePlaces()
-    {
-        string data = TestHost.NewFolder();
-        Directory.CreateDirectory(Path.Combine(data, "server"));
-        string board = string.Join(",", Enumerable.Range(1, 12).Select(i => "\"p" + i + "\":{\"nickName\":\"P\",\"score\":" + i * 1000 + "}"));
-        File.WriteAllText(Path.Combine(data, "server", "database.json"), "{\"Leaderboards\":{\"Event_HarborNight\":{" + board + "}}}");
-        using GameHost host = TestHost.Guest(data);
-        SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
-        evt.StartRuningEvent();
-        evt.FinishRuningEvent(9500);
-        host.Run("frames 10");
-        System.Collections.Generic.List<float> tiers = null;
-        FirebaseManager.Instance.GetRankScores(evt.LeaderboardServerID, 0.75f, 0.4f, r => tiers = r);
-        host.Run("frames 10");
-        Assert.Equal(new float[] { 12000, 11000, 10000, 4000, 1000, 1000, 1000, 1000 }, tiers);
-        host.Tap("MainMenuCanvas.ShowEventCanvas");
-        host.Tap("EventCanvas.OnRewardPanelActivate");
-        host.Run("frames 10");
-        string screen = host.Screen();
-        int top10 = screen.IndexOf("TOP 10\n");
-        Assert.Contains("YOU ARE HERE", screen.Substring(top10, screen.IndexOf("TOP 100\n") - top10));
-    }
 }

@@ -13,9 +13,9 @@ public class ShopTests
         return Regex.Match(log, @"Billing\.BuyProduct: (\S+)").Groups[1].Value;
     }
 
-    static GameHost Shop(string data = null)
+    static GameHost Shop(string data = null, double clockAhead = 0)
     {
-        GameHost host = TestHost.Guest(data);
+        GameHost host = TestHost.Guest(data, clockAhead);
         host.Tap("MainMenuCanvas.ShowShopButton");
         return host;
     }
@@ -132,7 +132,7 @@ public class ShopTests
     [Fact]
     public void GiftVideoPaysThreeTimesADay()
     {
-        using GameHost host = Shop();
+        using GameHost host = Shop(clockAhead: TestHost.ToNoon);
         host.Tap("ShopCanvas.BuyOffer GiftOffer");
         Assert.Contains("Time until next gift: 0h 9m", host.Screen());
         host.Tap("ShopCanvas.BuyOffer GiftOffer");

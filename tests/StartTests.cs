@@ -119,10 +119,10 @@ public class StartTests
         string local = Path.Combine(data, "device", "android_config");
         TestHost.Guest(data).Dispose();
         File.SetLastWriteTimeUtc(local, new System.DateTime(2020, 1, 1));
-        TestHost.Start(data).Run("frames 60");
+        using (GameHost again = TestHost.Start(data)) again.Run("frames 60");
         Assert.Equal(new System.DateTime(2020, 1, 1), File.GetLastWriteTimeUtc(local));
         File.WriteAllText(local, "stale");
-        TestHost.Start(data).Run("frames 60");
+        using (GameHost third = TestHost.Start(data)) third.Run("frames 60");
         Assert.NotEqual("stale", File.ReadAllText(local));
     }
 

@@ -3,12 +3,24 @@ using System.IO;
 using Xunit;
 
 [CollectionDefinition("engine", DisableParallelization = true)]
-public class EngineCollection { }
+public class EngineCollection : ICollectionFixture<TestFolders> { }
+
+/// <summary>Removes the run's temporary folder once the tests are done.</summary>
+public sealed class TestFolders : IDisposable
+{
+    public void Dispose() => Directory.Delete(TestHost.Root, true);
+}
 
 /// <summary>Starts the host in-process over a fresh data folder, as `dotnet run --project host` does.</summary>
 public static class TestHost
 {
-    public static string NewFolder() => Directory.CreateTempSubdirectory("game-test-").FullName;
+    public static readonly string Root = Directory.CreateTempSubdirectory("game-test-").FullName;
+
+    public static string NewFolder() => Directory.CreateDirectory(Path.Combine(Root, Path.GetRandomFileName())).FullName;
+
+    /// <summary>How far ahead the server clock must run to stand at the next noon (UTC): a test that
+    /// counts server days does not cross midnight.</summary>
+    public static double ToNoon => (36 - DateTime.UtcNow.TimeOfDay.TotalHours) % 24;
 
     public static GameHost Start(string data = null, int configVersion = 1, string user = null, double clockAhead = 0)
         => new GameHost(data ?? NewFolder(), configVersion, user, clockAhead);

@@ -22,19 +22,6 @@ namespace UnityEngine
 			return new Quaternion(a.x * s, a.y * s, a.z * s, MathF.Cos(h));
 		}
 
-		// Shortest rotation taking the direction of from onto the direction of to.
-		public static Quaternion FromToRotation(Vector3 from, Vector3 to)
-		{
-			Vector3 a = from.normalized, b = to.normalized, c = Vector3.Cross(a, b);
-			float d = Vector3.Dot(a, b);
-			if (d < -0.999999f)
-			{
-				Vector3 axis = Vector3.Cross(Vector3.right, a);
-				return AngleAxis(180f, axis.sqrMagnitude < 1e-6f ? Vector3.Cross(Vector3.up, a) : axis);
-			}
-			return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
-		}
-
 		public Vector3 eulerAngles
 		{
 			get

@@ -52,11 +52,10 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
-		static readonly HashSet<string> keywords = new HashSet<string>();
-		static readonly Dictionary<string, float> globals = new Dictionary<string, float>();
-		public static void SetGlobalFloat(string name, float value) => globals[name] = value;
-		public static void EnableKeyword(string keyword) => keywords.Add(keyword);
-		public static void DisableKeyword(string keyword) => keywords.Remove(keyword);
+		// Nothing is drawn: shader state has no reader.
+		public static void SetGlobalFloat(string name, float value) { }
+		public static void EnableKeyword(string keyword) { }
+		public static void DisableKeyword(string keyword) { }
 	}
 
 	public class Mesh : Object
@@ -64,24 +63,13 @@ namespace UnityEngine
 		public Vector3[] vertices = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
 		public int[][] subMeshTriangles = { new int[0] };
-		Vector3[] normals = new Vector3[0];
 
 		public Mesh() { }
 		internal Mesh(Mesh m) { vertices = (Vector3[])m.vertices.Clone(); uv = (Vector2[])m.uv.Clone(); subMeshTriangles = m.subMeshTriangles; name = m.name; }
 		public int[] GetTriangles(int submesh) => submesh < subMeshTriangles.Length ? (int[])subMeshTriangles[submesh].Clone() : new int[0];
 		public void SetUVs(int channel, List<Vector2> uvs) => uv = uvs.ToArray();
-		// Each vertex normal is the normalized sum of the face normals of the triangles that use it.
-		public void RecalculateNormals()
-		{
-			normals = new Vector3[vertices.Length];
-			foreach (var t in subMeshTriangles)
-				for (int i = 0; i + 2 < t.Length; i += 3)
-				{
-					var n = Vector3.Cross(vertices[t[i + 1]] - vertices[t[i]], vertices[t[i + 2]] - vertices[t[i]]);
-					normals[t[i]] += n; normals[t[i + 1]] += n; normals[t[i + 2]] += n;
-				}
-			for (int i = 0; i < normals.Length; i++) normals[i] = normals[i].normalized;
-		}
+		// Normals only light what is drawn, and nothing is drawn.
+		public void RecalculateNormals() { }
 	}
 
 	public class MeshFilter : Component

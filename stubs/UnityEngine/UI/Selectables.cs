@@ -32,11 +32,10 @@ namespace UnityEngine.UI
 
 	public class Slider : Selectable
 	{
-		float min, max = 1f, v;
+		float max = 1f, v;
 		public UnityEvent<float> onValueChanged = new UnityEvent<float>();
-		public float minValue { get => min; set { min = value; this.value = v; } }
 		public float maxValue { get => max; set { max = value; this.value = v; } }
-		public float value { get => v; set { float c = Mathf.Clamp(value, min, max); if (c == v) return; v = c; onValueChanged.Invoke(v); } }
+		public float value { get => v; set { float c = Mathf.Clamp(value, 0f, max); if (c == v) return; v = c; onValueChanged.Invoke(v); } }
 	}
 
 	public class Dropdown : Selectable
