@@ -22,8 +22,9 @@ public static class TestHost
     /// counts server days does not cross midnight.</summary>
     public static double ToNoon => (36 - DateTime.UtcNow.TimeOfDay.TotalHours) % 24;
 
-    public static GameHost Start(string data = null, int configVersion = 1, string user = null, double clockAhead = 0)
-        => new GameHost(data ?? NewFolder(), configVersion, user, clockAhead);
+    /// <summary>A start whose random draws repeat (seeded).</summary>
+    public static GameHost Start(string data = null, int configVersion = 1, string user = null, double clockAhead = 0, string facebookUser = null)
+        => new GameHost(data ?? NewFolder(), configVersion, user, clockAhead, facebookUser, seed: 0);
 
     /// <summary>A new guest that has reached the main menu.</summary>
     public static GameHost Guest(string data = null, double clockAhead = 0, string user = null)

@@ -1,4 +1,5 @@
-// Stand-in for the Facebook SDK (service not available here): a local sign-in given by settings, friends from friends.json, Graph answers built from them.
+// Stand-in for the Facebook SDK (service not available here): a local sign-in given by settings, kept on the device as
+// the SDK keeps its token; the people of friends.json are each other's friends; Graph answers built from them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,19 +44,20 @@ namespace Facebook.Unity
 
 	public static class FB
 	{
-		// The local user that a login signs in; an empty id makes logins come back cancelled.
+		// The local user that a login signs in (named as in friends.json); an empty id makes logins come back cancelled.
 		public static string LocalUserId = "100000000000001";
-		public static string LocalUserName = "Local Player";
 		// A JSON list of {"id", "name"}; null: stubs/Facebook/friends.json found upward from the
 		// working folder or the program's folder.
 		public static string FriendsFile;
 
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
+		static string TokenFile => Path.Combine(Application.persistentDataPath, "facebook-token.txt");
 
 		public static void Init(Action onInitComplete)
 		{
 			IsInitialized = true;
+			if (File.Exists(TokenFile)) AccessToken.CurrentAccessToken = new AccessToken { UserId = File.ReadAllText(TokenFile) };
 			onInitComplete?.Invoke();
 		}
 
@@ -65,12 +67,16 @@ namespace Facebook.Unity
 			if (!r.Cancelled)
 			{
 				AccessToken.CurrentAccessToken = new AccessToken { UserId = LocalUserId };
+				File.WriteAllText(TokenFile, LocalUserId);
 				r.RawResult = Json.Serialize(new Dictionary<string, object> { { "user_id", LocalUserId }, { "granted_permissions", new List<string>(permissions) } });
 			}
 			callback?.Invoke(r);
 		}
 
-		public static void LogOut() => AccessToken.CurrentAccessToken = null;
+		public static void LogOut() { AccessToken.CurrentAccessToken = null; File.Delete(TokenFile); }
+
+		static List<object> People() => (List<object>)Json.Deserialize(File.ReadAllText(FriendsFile ?? FindFriendsFile()));
+		static string Id(object person) => (string)((Dictionary<string, object>)person)["id"];
 
 		// Answers "me", "me/friends" and "<id>/picture" (a blank texture) for the signed-in user.
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
@@ -80,10 +86,11 @@ namespace Facebook.Unity
 			if (!IsLoggedIn)
 				r.Error = "An active access token must be used to query information about the current user.";
 			else if (path == "me")
-				r.RawResult = Json.Serialize(new Dictionary<string, object> { { "id", LocalUserId }, { "name", LocalUserName } });
+				r.RawResult = Json.Serialize(People().Find(p => Id(p) == AccessToken.CurrentAccessToken.UserId)
+					?? new Dictionary<string, object> { { "id", AccessToken.CurrentAccessToken.UserId }, { "name", AccessToken.CurrentAccessToken.UserId } });
 			else if (path == "me/friends")
 			{
-				var friends = (List<object>)Json.Deserialize(File.ReadAllText(FriendsFile ?? FindFriendsFile()));
+				var friends = People().FindAll(p => Id(p) != AccessToken.CurrentAccessToken.UserId);
 				r.RawResult = Json.Serialize(new Dictionary<string, object> { { "data", friends }, { "summary", new Dictionary<string, object> { { "total_count", friends.Count } } } });
 			}
 			else if (path.EndsWith("/picture"))

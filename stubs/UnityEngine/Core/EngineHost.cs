@@ -196,9 +196,9 @@ namespace UnityEngine
 		{
 			for (var t = src.GetType(); !EngineBase(t); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (Copy(f.GetValue(src), map, out var v)) f.SetValue(dst, v);
+					if (!f.IsNotSerialized && Copy(f.GetValue(src), map, out var v)) f.SetValue(dst, v);
 		}
-		// Unity's rules: values and strings copied, Objects inside the copy remapped, lists/arrays and [Serializable]
+		// Unity's rules: [NonSerialized] fields keep the copy's own value; values and strings copied, Objects inside the copy remapped, lists/arrays and [Serializable]
 		// classes copied; other references (dictionaries, delegates...) are not serialized: the copy keeps its own.
 		static bool Copy(object v, Dictionary<object, object> map, out object r)
 		{
@@ -353,7 +353,7 @@ namespace UnityEngine
 			objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroys.Clear();
 			HasQuit = buildingAsset = inFrame = false;
 			Time.Reset();
-			Random.InitState(0);
+			Random.InitState(Environment.TickCount);
 			Input.EndFrame();
 			Physics.Reset();
 			SceneManager.Reset();

@@ -1,9 +1,9 @@
-// Stand-in for UnityEngine's Random (engine not available here): one seedable generator, fixed seed at start so runs repeat.
+// Stand-in for UnityEngine's Random (engine not available here): one generator, seeded from the clock at start as Unity does; InitState seeds it.
 namespace UnityEngine
 {
 	public static class Random
 	{
-		static System.Random rng = new System.Random(0);
+		static System.Random rng = new System.Random(System.Environment.TickCount);
 
 		public static void InitState(int seed) => rng = new System.Random(seed);
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI's Selectable, Button, Toggle, Slider, Dropdown and ScrollRect (engine not available here):
-// values and events as in Unity (a changed value calls onValueChanged); the host presses a control by calling its handler.
+// values and events as in Unity (a changed value calls onValueChanged, a tap on a Button its onClick).
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -21,7 +21,12 @@ namespace UnityEngine.UI
 		protected bool IsPressed() => isActiveAndEnabled && interactable && pressed;
 	}
 
-	public class Button : Selectable { public UnityEvent onClick = new UnityEvent(); }
+	public class Button : Selectable
+	{
+		public UnityEvent onClick = new UnityEvent();
+		// A tap: runs the bound calls and the listeners, if the button is active and interactable.
+		public virtual void OnPointerClick(PointerEventData eventData) { if (isActiveAndEnabled && interactable) onClick.Invoke(); }
+	}
 
 	public class Toggle : Selectable
 	{
