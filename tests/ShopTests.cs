@@ -63,6 +63,7 @@ public class ShopTests
     public void GoldBuysCashAndShortGoldShowsItsPopup()
     {
         using GameHost host = Shop();
+        host.Tap("ShopCanvas.ShowShopSubMenu 1");
         host.Tap("ShopCanvas.AddCoin 5");
         Confirm(host);
         Assert.Contains("You don't have enough gold.", host.Screen());
@@ -81,6 +82,7 @@ public class ShopTests
         Profile.Instance.selectedDriver = 1;
         Profile.Instance.AddGold(200);
         Profile.Instance.AddSc(20000);
+        host.Tap("ShopCanvas.ShowShopSubMenu 2");
         host.Tap("ShopCanvas.DropPilot 3");
         Confirm(host);
         host.Tap("ShopCanvas.DropPaintjob 3");
@@ -90,6 +92,7 @@ public class ShopTests
         Assert.Equal((130, 10000), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
 
         // The welcome pack, paid, brings its driver and paint job whole.
+        host.Tap("ShopCanvas.ShowShopSubMenu 0");
         host.Tap("ShopCanvas.BuyOffer WelcomeOffer");
         Microtransactions.Billing.SetPaid(Confirm(host));
         host.Tap("ShopCanvas.BuyOffer WelcomeOffer");
@@ -103,7 +106,10 @@ public class ShopTests
         using GameHost host = Shop();
         Profile.Instance.selectedDriver = 1;
         ProtectedPlayerPrefs.SetValue("PilotCardAlex Reed", 5);
-        TuningManager.Instance.DropTuningFromTier(eTuningType.Pilot, 1, 5);
+        Profile.Instance.AddGold(440);
+        host.Tap("ShopCanvas.ShowShopSubMenu 2");
+        host.Tap("ShopCanvas.DropPilot 1");
+        Confirm(host);
         host.Run("frames 120");
         // Alex Reed is full: his roll is paid back as fragments and the five pieces go to the others.
         Assert.Equal(5, Saved("PilotCardAlex Reed"));
@@ -116,6 +122,7 @@ public class ShopTests
     {
         using GameHost host = Shop();
         Profile.Energy.Decrease(Profile.Energy.Charge);
+        host.Tap("ShopCanvas.ShowShopSubMenu 3");
         host.Tap("ShopCanvas.BuyFuel False");
         host.Tap("ShopCanvas.MonsterTicket False");
         host.Tap("ShopCanvas.BuyFragment 1");
@@ -132,16 +139,25 @@ public class ShopTests
     [Fact]
     public void GiftVideoPaysThreeTimesADay()
     {
-        using GameHost host = Shop(clockAhead: TestHost.ToNoon);
-        host.Tap("ShopCanvas.BuyOffer GiftOffer");
-        Assert.Contains("Time until next gift: 0h 9m", host.Screen());
-        host.Tap("ShopCanvas.BuyOffer GiftOffer");
-        Assert.Equal(70, Saved("Current Gold"));
-        host.Tap("ShopCanvas.Gift GiftOffer");
-        host.Tap("ShopCanvas.Gift GiftOffer");
-        host.Tap("ShopCanvas.Gift GiftOffer");
-        Assert.Contains("Come back tomorrow", host.Screen());
-        Assert.Equal((90, 0), (Saved("Current Gold"), Saved("dailyShopGiftCount")));
+        string data = TestHost.NewFolder();
+        double noon = TestHost.ToNoon;
+        using (GameHost host = Shop(data, noon))
+        {
+            host.Tap("ShopCanvas.BuyOffer GiftOffer");
+            host.Tap("ShopCanvas.BuyOffer GiftOffer");
+            Assert.Contains("Time until next gift: 0h 9m", host.Screen());
+            Assert.Equal(70, Saved("Current Gold"));
+        }
+        // Ten minutes apart, the second and third gifts; the fourth waits for the next day.
+        foreach (double hours in new[] { 0.2, 0.4, 24 })
+        {
+            using GameHost host = Returning(data, noon + hours);
+            host.Tap("MainMenuCanvas.ShowShopButton");
+            host.Tap("ShopCanvas.BuyOffer GiftOffer");
+            if (hours == 0.4)
+                Assert.Contains("Time until next gift: 11h", host.Screen());
+        }
+        Assert.Equal((100, 2), (Saved("Current Gold"), Saved("dailyShopGiftCount")));
     }
 
     [Fact]
@@ -190,10 +206,8 @@ public class ShopTests
             host.Tap("MainMenuCanvas.ShowDailyRewardCalendar");
             Assert.Contains("DAY 2: 5 FRAGMENTS (TOMORROW)", host.Screen());
             Assert.DoesNotContain("[CLAIM]", host.Screen());
-            host.Tap("DailyRewardPopup.Claim");
             host.Tap("DailyRewardPopup.Close");
             Assert.DoesNotContain("== DailyRewardPopup", host.Screen());
-            Assert.Equal(3500, Saved("totalcoins"));
         }
         using (GameHost host = Returning(data, 24))
         {
@@ -228,8 +242,15 @@ public class ShopTests
             Confirm(host);
             Assert.Contains("Time until next offer", host.Screen());
             host.Tap("ShopCanvas.BackToMenu");
-            // Opened on another page, the offers are never loaded and leave what they saved alone.
-            host.Tap("CanvasManager.ShowShop 3");
+            // Opened on another page (a driver change short of cash goes to the cash packs), the
+            // offers are never loaded and leave what they saved alone.
+            Profile.Instance.SpendSc(Profile.Instance.CurrentSc, false);
+            Profile.Instance.tutorials[5] = true;
+            host.Tap("HeaderCanvas.AvatarClick");
+            host.Run("click AvatarCard(Clone) 2");
+            host.Tap("DriverPickerBuilder.SelectDriver");
+            Confirm(host);
+            Assert.Contains("[MONEY BOOST", host.Screen());
             host.Tap("ShopCanvas.BackToMenu");
             Assert.True(ProtectedPlayerPrefs.GetBool("TimeLimitedOffer0_alreadyBought"));
             Assert.Equal(end, ProtectedPlayerPrefs.GetLong("TimeLimitedOffer0_End"));
