@@ -35,14 +35,25 @@ public class CrateTests
     public void AlbumFiltersCardsShowsOneAndUpgradesASkillWithFragments()
     {
         using GameHost host = TestHost.Guest();
-        Assert.Contains("Cole Mason Paint", Open(host, "MainMenuCanvas.ShowAlbum"));
-        string tier2Paints = Open(host, "Album.Filter Paint 2");
-        Assert.Contains("Gus Morgan Paint", tier2Paints);
-        Assert.DoesNotContain("Cole Mason", tier2Paints);
-        Assert.Equal(4, tier2Paints.Split('\n').Count(l => l.EndsWith(" Paint")));
-        Assert.Single(Open(host, "AlbumItem.View").Split('\n'), l => l.EndsWith(" Paint"));
-        Open(host, "AlbumItem.QuitLargeView");
-        Open(host, "SkillCard.View");
+        Profile.Instance.tutorials[11] = true;
+        TuningManager.PaintJobs.First(p => p.NameID == "Gus Morgan Paint").SetTuning("speed", 0);
+        Assert.Contains("[Cole Mason Paint]", Open(host, "MainMenuCanvas.ShowAlbum"));
+        host.Run("select TypeFilter 2");
+        host.Run("select TierFilter 2");
+        string tier2Paints = host.Screen();
+        Assert.Contains("[Eli Brooks Paint]", tier2Paints);
+        Assert.DoesNotContain("[Cole Mason", tier2Paints);
+        Assert.Equal(4, tier2Paints.Split('\n').Count(l => l.EndsWith(" Paint]")));
+        host.Run("click SPEED");
+        Assert.DoesNotContain("[Gus Morgan Paint]", host.Screen());
+        Assert.Contains("[Cole Mason]", host.Screen());
+        host.Run("click SPEED");
+        Assert.Contains("[Gus Morgan Paint]", host.Screen());
+
+        host.Run("click Eli Brooks Paint");
+        Assert.Equal("Eli Brooks Paint", Assert.Single(host.Screen().Split('\n'), l => l.Contains(" Paint")).Trim());
+        host.Run("click Back");
+        host.Run("click DRIVER SKILLS");
 
         Assert.Contains("Not enough fragments", Open(host, "SkillCardLarge.ShowUpgradeSpellPopup 0"));
         Profile.Instance.Fragment = 60;
@@ -56,16 +67,38 @@ public class CrateTests
     }
 
     [Fact]
-    public void CompletedAchievementPaysItsRewardOnce()
+    public void AlbumShowsItsHelpOnTheFirstVisitOnly()
+    {
+        using GameHost host = TestHost.Guest();
+        Open(host, "MainMenuCanvas.ShowAlbum");
+        foreach (string step in new[] { "Tap a card to see it large", "one card type, one tier", "the cards you own" })
+        {
+            Assert.Contains(step, host.Screen());
+            host.Run("key Escape");
+            host.Run("frames 1");
+        }
+        string album = host.Screen();
+        Assert.DoesNotContain("GuiTutorialCanvas", album);
+        Assert.Contains("[Cole Mason Paint]", album);
+        Assert.Contains("[SPEED]", album);
+        host.Run("key Escape");
+        host.Run("frames 2");
+        Assert.DoesNotContain("GuiTutorialCanvas", Open(host, "MainMenuCanvas.ShowAlbum"));
+    }
+
+    [Fact]
+    public void CompletedAchievementsPayTheirRewardsOnce()
     {
         using GameHost host = TestHost.Guest();
         SocialManager.Instance.AchievementSetActualStep("Social Friend", 1);
+        SocialManager.Instance.AchievementSetActualStep("Watch Out!", 1);
         string list = Open(host, "MainMenuCanvas.ShowAchievements");
         Assert.Contains("Log in with Facebook 1 time", list);
-        Assert.Single(list.Split('\n'), l => l.Contains("[COLLECT]"));
+        Assert.Equal(2, list.Split('\n').Count(l => l.Contains("[COLLECT]")));
 
+        Open(host, "AchiCard.CollectReward", 5);
         Assert.Contains("COMPLETED", Open(host, "AchiCard.CollectReward", 5));
-        Assert.Equal(70, Profile.Instance.CurrentGold);
+        Assert.Equal(75, Profile.Instance.CurrentGold);
         Open(host, "AchievementCanvas.BackToMain");
         Assert.DoesNotContain("[COLLECT]", Open(host, "MainMenuCanvas.ShowAchievements"));
         Assert.Equal(2, ProtectedPlayerPrefs.GetInt("Achievement_Social Friend", 0));
