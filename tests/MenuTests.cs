@@ -1,7 +1,6 @@
 using System;
 using Protection;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -25,26 +24,72 @@ public class MenuTests
         Assert.Equal(12.0, Math.Acos(Vector3.Dot(before, wheel.localRotation * Vector3.up)) * 180 / Math.PI, 1);
     }
 
-    /// <summary>A tap on a driver card: the handler bound in the card (SelectDriver) and the picker's listener.</summary>
-    static void TapCard(int index)
+    [Fact]
+    public void MainMenuOpensEachSectionEscapeComesBackBadgesFollowTheProfileAndEscapeAsksBeforeQuitting()
     {
-        AvatarCard card = Object.FindObjectsOfType<AvatarCard>()[index];
-        card.SelectDriver(true);
-        card.GetComponent<Button>().onClick.Invoke();
+        using GameHost host = TestHost.Guest();
+        foreach (string section in new[] { "MISSIONS", "ENDLESS RACE", "SPONSORED EVENT", "DAILY ACTIVITIES", "ALBUM", "SHOP", "VENDING TRAILER", "ACHIEVEMENTS", "CARD GAME", "OPTIONS" })
+        {
+            host.Run("click " + section);
+            host.Run("frames 3");
+            Assert.DoesNotContain("MainMenuCanvas", host.Screen());
+            host.Run("key Escape");
+            host.Run("frames 3");
+            Assert.Contains("[" + section + "]", host.Screen());
+        }
+
+        Assert.DoesNotContain("[DAILY ACTIVITIES]\n    (!)", host.Screen());
+        host.Run("click DEBUG");
+        host.Run("click COMPLETE ACTIVITIES");
+        host.Run("click ADD SMALL CRATE");
+        host.Run("click CLOSE");
+        host.Run("frames 1");
+        Assert.Contains("[DAILY ACTIVITIES]\n    (!)", host.Screen());
+        Assert.Contains("[MISSIONS]\n    (!)", host.Screen());
+
+        host.Run("key Escape");
+        host.Run("frames 1");
+        Assert.Contains("Do you want to quit the game?", host.Screen());
+        host.Run("click CANCEL");
+        host.Run("frames 1");
+        Assert.DoesNotContain("quit the game", host.Screen());
+        host.Run("key Escape");
+        host.Run("frames 1");
+        host.Run("click YES");
+        Assert.True(EngineHost.HasQuit);
+    }
+
+    [Fact]
+    public void HeaderCountsTheCurrenciesUpAndLeadsToTheShopAndTheAlbum()
+    {
+        using GameHost host = TestHost.Guest();
+        Profile.Instance.AddGold(1000, false);
+        host.Run("frames 15");
+        Assert.DoesNotContain("1,060", host.Screen());
+        host.Run("frames 20");
+        Assert.Contains("1,060", host.Screen());
+        host.Run("click ENDLESS RACE");
+        host.Run("frames 2");
+        host.Run("click 5/5");
+        host.Run("frames 2");
+        Assert.NotNull(Object.FindObjectOfType<ShopCanvas>());
+        host.Run("click PERFORMANCE");
+        host.Run("frames 2");
+        Assert.NotNull(Object.FindObjectOfType<AlbumCanvas>());
     }
 
     [Fact]
     public void DriverPickerPreviewsADriverAndTheFirstConfirmIsFreeAndStartsTheFirstMission()
     {
         using GameHost host = TestHost.Guest();
-        host.Run("press HeaderCanvas.AvatarClick");
+        host.Run("click DRIVERS");
         host.Run("frames 5");
-        TapCard(2);
+        host.Run("click AvatarCard(Clone) 2");
         host.Run("frames 5");
         Assert.Contains("[SELECT]", host.Screen());
-        Assert.Contains("Cole", host.Screen());
+        Assert.Equal("Cole", CanvasManager.Instance.headerCanvas.fname.text);
         Assert.StartsWith("Racecar_Toyota_menu", Menu3d.Instance.playerCarPrefabTR.name);
-        host.Run("press DriverPickerBuilder.SelectDriver");
+        host.Run("click SELECT");
         host.Run("frames 5");
         Assert.Equal(3000, Profile.Instance.CurrentSc);
         Assert.Equal(3, ProtectedPlayerPrefs.GetInt("selectedDriver", -1));
@@ -57,19 +102,19 @@ public class MenuTests
     {
         using GameHost host = TestHost.Guest();
         Profile.Instance.tutorials[5] = true;
-        host.Run("press HeaderCanvas.AvatarClick");
+        host.Run("click DRIVERS");
         host.Run("frames 5");
-        TapCard(1);
-        host.Run("press DriverPickerBuilder.SelectDriver");
+        host.Run("click AvatarCard(Clone) 1");
+        host.Run("click SELECT");
         Assert.Equal((1000, 2), (Profile.Instance.CurrentSc, ProtectedPlayerPrefs.GetInt("selectedDriver", -1)));
-        TapCard(3);
-        host.Run("press DriverPickerBuilder.SelectDriver");
+        host.Run("click AvatarCard(Clone) 3");
+        host.Run("click SELECT");
         host.Run("frames 5");
         Assert.Contains("[GO TO SHOP]", host.Screen());
         Assert.Equal(1000, Profile.Instance.CurrentSc);
-        host.Run("press HeaderCanvas.AvatarClick");
+        host.Run("click BACK");
         Assert.Equal(2, Profile.Instance.selectedDriver);
-        Assert.Contains("Ben", host.Screen());
+        Assert.Equal("Ben", CanvasManager.Instance.headerCanvas.fname.text);
     }
 
     [Fact]

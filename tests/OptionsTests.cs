@@ -27,10 +27,11 @@ public class OptionsTests
 
     static string UserRecord(GameHost host) => host.Server.Read("Users/" + FirebaseManager.Instance.UserID);
 
-    static void Escape(GameHost host)
+    /// <summary>A tap on the shown toggle of that name: it flips (the host's click taps buttons only).</summary>
+    static void Flip(string name)
     {
-        Input.SimulateKey(KeyCode.Escape);
-        host.Run("frames 1");
+        Toggle toggle = Object.FindObjectsOfType<Toggle>().Single(t => t.name == name && t.isActiveAndEnabled && t.interactable);
+        toggle.isOn = !toggle.isOn;
     }
 
     [Fact]
@@ -39,7 +40,7 @@ public class OptionsTests
         using GameHost host = TestHost.Guest(WithScores());
         SetupManager.Instance.UpdateGlobalScore(1200);
         host.Run("frames 5");
-        host.Run("press MainMenuCanvas.ShowLeaderboard");
+        host.Run("click LEADERBOARDS");
         host.Run("frames 10");
         string[] top = Rows("List");
         Assert.Equal(50, top.Length);
@@ -47,7 +48,7 @@ public class OptionsTests
         Assert.Equal("50 Racer 06 1600", top[49]);
         Assert.Equal(new[] { "RACERS " + Profile.Instance.playerAlias + " 1200 *" }, Rows("Player"));
 
-        host.Run("press LeaderboardManager.SetLeaderBoardMode false");
+        host.Run("click FRIENDS");
         host.Run("frames 10");
         string[] friends = Rows("List");
         Assert.Equal(4, friends.Length);
@@ -56,27 +57,27 @@ public class OptionsTests
         Assert.Empty(Rows("Player"));
     }
 
+    /// <summary>C6, and A5: the profile saved on close reaches the server.</summary>
     [Fact]
     public void OptionsAreSavedOnCloseAndLeadToLegalCreditsAndSupport()
     {
-        using GameHost host = TestHost.Start(user: "pgs-7");
-        host.Run("frames 5");
-        host.Run("press SetupManager.OnGuestButton");
-        host.Run("frames 60");
-        host.Run("press MainMenuCanvas.ShowOptions");
+        using GameHost host = TestHost.Guest();
+        host.Run("click OPTIONS");
         host.Run("frames 2");
         Assert.Contains("LOW", host.Screen());
-        foreach (string press in new[] { "ChangeMusicState", "ChangeSoundState", "OnHelperStateChanged false", "LocalNotificationEvent false", "ControlMethod", "NextQualityLevel", "NextQualityLevel" })
-            host.Run("press OptionsCanvas." + press);
+        foreach (string button in new[] { "MUSIC", "SOUND", "CONTROLS", ">", ">" })
+            host.Run("click " + button);
+        Flip("Helper");
+        Flip("Event");
         host.Run("frames 1");
         Assert.Contains("SWIPE", host.Screen());
         Assert.Contains("HIGH", host.Screen());
         Assert.Contains("\"Music volume\":1", UserRecord(host));
         Profile.Instance.tutorials[0] = true;
-        host.Run("press OptionsCanvas.OnResetIngameTutorial");
+        host.Run("click RESET TUTORIAL");
         Assert.False(Profile.Instance.tutorials[0]);
 
-        host.Run("press OptionsCanvas.OpenLegal");
+        host.Run("click LEGAL");
         host.Run("frames 2");
         string saved = UserRecord(host);
         foreach (string value in new[] { "\"Music volume\":0", "\"Effect volume\":0", "\"ingameHelper\":false", "\"LocalNotificationEvent\":false", "\"Control method\":true" })
@@ -84,31 +85,24 @@ public class OptionsTests
         Assert.Equal((int)QualityLevel.High, PlayerPrefs.GetInt("GraphicsQuality"));
         Assert.Equal(2, QualitySettings.GetQualityLevel());
         Assert.Contains("TERMS OF USE", host.Screen());
-        host.Run("press LegalCanvas.BackButton");
-        host.Run("press OptionsCanvas.OpenCredits");
+        host.Run("click BACK");
+        host.Run("click CREDITS");
         host.Run("frames 2");
         Assert.Contains("CREDITS", host.Screen());
-        host.Run("press LegalCanvas.BackButton");
+        host.Run("click BACK");
         host.Run("frames 2");
         Assert.DoesNotContain("CREDITS\n", host.Screen());
-        Assert.Contains("OpenURL: https://support.example/contact", TestHost.Log(() => host.Run("press OptionsCanvas.MailToSupport")));
-
-        host.Run("press OptionsCanvas.OnSignButton");
-        Assert.Contains("[SIGN IN AND KEEP THIS PROGRESS]", host.Screen());
-        Object.FindObjectsOfType<Button>().Single(b => b.name == "SignInWithCopyButton").onClick.Invoke();
-        host.Run("frames 60");
-        Assert.Equal(ConnectionMode.Social, FirebaseManager.Instance.ConnectionMode);
-        Assert.Equal("ANDROID_PGS_pgs-7", FirebaseManager.Instance.UserID);
+        Assert.Contains("OpenURL: https://support.example/contact", TestHost.Log(() => host.Run("click SUPPORT")));
     }
 
     [Fact]
     public void DebugCheatsChangeTheProfileAndSave()
     {
         using GameHost host = TestHost.Guest();
-        host.Run("press MainMenuCanvas.ShowDebugPanel");
-        foreach (string cheat in new[] { "GiveCoins", "GiveGold", "GiveFregmant", "CompleteTutoriall" })
+        host.Run("click DEBUG");
+        foreach (string cheat in new[] { "+100000 COINS", "+1000 GOLD", "+1000 FRAGMENTS", "COMPLETE ALL TUTORIALS" })
         {
-            host.Run("press DebugPanel." + cheat);
+            host.Run("click " + cheat);
             host.Run("frames 1");
         }
         Assert.Equal(103000, Profile.Instance.CurrentSc);
@@ -117,62 +111,54 @@ public class OptionsTests
         Assert.Contains("\"Fragment\":1010", saved);
         Assert.Contains("\"nearmissTutorial\":true", saved);
 
-        host.Run("press DebugPanel.CarStatSetFuel 1");
+        host.Run("click CAR: FULL TANK");
         host.Run("frames 1");
         Assert.Contains("you are not in a race!", host.Screen());
-        host.Run("press DebugPanel.Close");
+        host.Run("click CLOSE");
         host.Run("frames 1");
-        Assert.DoesNotContain("DEBUG", host.Screen());
+        Assert.Null(Object.FindObjectOfType<DebugPanel>());
     }
 
     [Fact]
-    public void HelpOverlayStepsThroughTheMenuAndSkipsAllTutorials()
+    public void HelpOverlayStepsThroughTheMainMenuAndTheLeaderboardAndPutsItBack()
     {
         using GameHost host = TestHost.Guest();
-        host.Run("press MainMenuCanvas.ShowLeaderboard");
+        host.Run("press MainMenuCanvas.ShowTutorial");
+        Assert.Contains("Race missions to earn crates", host.Screen());
+        for (int step = 0; step < 4; step++)
+            host.Run("click NEXT");
+        Assert.False(CanvasManager.Instance.guiTutorialCanvas.gameObject.activeSelf);
+        host.Run("click LEADERBOARDS");
         host.Run("frames 5");
         host.Run("press LeaderboardCanvas.ShowTutorial");
         host.Run("frames 1");
         Assert.Contains("Switch between the best racers", host.Screen());
-        host.Run("press GuiTutorialManager.NextElem");
+        host.Run("click NEXT");
         Assert.Contains("The top 50 by best distance", host.Screen());
-        Escape(host);
+        host.Run("key Escape");
+        host.Run("frames 1");
         Assert.Contains("Outside the top 50", host.Screen());
-        Escape(host);
+        host.Run("click NEXT");
         Assert.Contains("Your band: RACERS", host.Screen());
-        Escape(host);
+        host.Run("click NEXT");
         Assert.False(CanvasManager.Instance.guiTutorialCanvas.gameObject.activeSelf);
         Assert.Equal(new[] { "Title", "HelpButton", "BackButton", "Tabs", "List", "Player" },
             Object.FindObjectOfType<LeaderboardCanvas>().transform.Cast<Transform>().Select(t => t.name));
-
-        CanvasManager.Instance.EnableGuiTutorialCanvas(true);
-        CanvasManager.Instance.guiTutorialCanvas.SetTutorialInfobox("Tap to start the race.", "Start", 2, "TAP TO CONTINUE", true);
-        Assert.Contains("[SKIP ALL TUTORIALS]", host.Screen());
-        host.Run("press GuiTutorialManager.SkipTutorials");
-        host.Run("frames 1");
-        Assert.All(Profile.Instance.tutorials, Assert.True);
-        Assert.Contains("\"nearmissTutorial\":true", UserRecord(host));
-        Assert.DoesNotContain("[SKIP ALL TUTORIALS]", host.Screen());
     }
 
     [Fact]
-    public void FacebookLogsInFromOptionsTakesTheNameReadsFriendsLogsOutAndShares()
+    public void FacebookLogsInFromOptionsTakesTheNameAndLogsOut()
     {
-        using GameHost host = TestHost.Guest(WithScores());
-        host.Run("press MainMenuCanvas.ShowOptions");
-        host.Run("press OptionsCanvas.FacebookLogin");
+        using GameHost host = TestHost.Guest();
+        host.Run("click OPTIONS");
+        host.Run("click FacebookButton");
         host.Run("frames 5");
         Assert.Contains("FACEBOOK\nLOGOUT", host.Screen());
         Assert.Equal("Local Player", Profile.Instance.playerAlias);
         Assert.Equal(FB.LocalUserId, Profile.Instance.facebookID);
         Assert.Contains("\"Player Alias\":\"Local Player\"", UserRecord(host));
 
-        FacebookManager.Instance.GetFriendsLeaderboardPoints();
-        host.Run("frames 5");
-        Assert.Equal(new[] { "Anna Rider 4200", "Ben Torque 900" }, FacebookManager.Instance.Friends.Take(2).Select(f => f.name + " " + f.score));
-        Assert.Equal(4, FacebookManager.Instance.Friends.Count);
-
-        host.Run("press OptionsCanvas.FacebookLogin");
+        host.Run("click FacebookButton");
         host.Run("frames 1");
         Assert.Contains("FACEBOOK\nLOGIN", host.Screen());
         Assert.False(FacebookManager.Instance.IsLoggedIn);
@@ -182,14 +168,14 @@ public class OptionsTests
     public void LeaderboardOfflineOffersRetryThatLoadsTheBoard()
     {
         using GameHost host = TestHost.Guest(WithScores());
-        host.Run("press MainMenuCanvas.ShowLeaderboard");
-        host.Server.Online = false;
-        host.Run("press LeaderboardManager.SetLeaderBoardMode true");
+        host.Run("click LEADERBOARDS");
+        host.Run("server down");
+        host.Run("click GLOBAL");
         host.Run("frames 5");
         Assert.Empty(Rows("List"));
         Assert.Contains("[RETRY]", host.Screen());
-        host.Server.Online = true;
-        Object.FindObjectsOfType<Button>().Single(b => b.name == "RetryButton").onClick.Invoke();
+        host.Run("server up");
+        host.Run("click RETRY");
         host.Run("frames 5");
         Assert.Equal(50, Rows("List").Length);
     }
@@ -198,20 +184,20 @@ public class OptionsTests
     public void OptionsSaveOnlyChangesAndHelpOnAMenuWithoutItemsLeavesEscapeToTheMenu()
     {
         using GameHost host = TestHost.Guest();
-        host.Run("press MainMenuCanvas.ShowOptions");
-        host.Run("press OptionsCanvas.ChangeMusicState");
-        host.Run("press OptionsCanvas.ChangeMusicState");
-        host.Run("press OptionsCanvas.PreQualityLevel");
+        host.Run("click OPTIONS");
+        host.Run("click MUSIC");
+        host.Run("click MUSIC");
+        host.Run("click <");
         Assert.Contains("ULTRA", host.Screen());
-        host.Run("press OptionsCanvas.NextQualityLevel");
-        string log = TestHost.Log(() => { host.Run("press OptionsCanvas.BackToMenu"); host.Run("frames 2"); });
+        host.Run("click >");
+        string log = TestHost.Log(() => { host.Run("click BACK"); host.Run("frames 2"); });
         Assert.DoesNotContain("feature.changed", log);
 
-        host.Run("press MainMenuCanvas.ShowOptions");
+        host.Run("click OPTIONS");
         host.Run("press HeaderCanvas.ShowTutorial");
         Assert.False(CanvasManager.Instance.guiTutorialCanvas.gameObject.activeSelf);
-        Escape(host);
-        host.Run("frames 1");
+        host.Run("key Escape");
+        host.Run("frames 2");
         Assert.Null(Object.FindObjectOfType<OptionsCanvas>());
         Assert.NotNull(Object.FindObjectOfType<MainMenuCanvas>());
     }

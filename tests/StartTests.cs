@@ -59,46 +59,41 @@ public class StartTests
     }
 
     [Fact]
-    public void SavedProfileReachesTheServer()
-    {
-        string data = TestHost.NewFolder();
-        using GameHost host = TestHost.Guest(data);
-        Profile.Instance.AddGold(15, false);
-        host.Run("press SetupManager.SaveProfile");
-        host.Run("frames 5");
-        Assert.Contains("\"Current Gold\":75", ServerProfile(data));
-    }
-
-    [Fact]
-    public void SwitchingAccountKeepsOrLeavesTheProgress()
+    public void SwitchingAccountFromOptionsCopiesTheProgressOrLoadsTheOtherAccounts()
     {
         string data = TestHost.NewFolder();
         using GameHost host = TestHost.Guest(data, user: "player7");
         Profile.Instance.AddGold(40, false);
-        host.Run("press SetupManager.ChangeConnectionMode Social True");
+        host.Run("click OPTIONS");
+        host.Run("click SIGN IN");
+        host.Run("click SIGN IN AND KEEP THIS PROGRESS");
         host.Run("frames 60");
         Assert.Contains("[MISSIONS]", host.Screen());
         Assert.Equal(100, Profile.Instance.CurrentGold);
         Assert.Contains("ANDROID_PGS_player7", ServerProfile(data));
 
-        host.Run("press SetupManager.ChangeConnectionMode Guest False");
+        Profile.Instance.AddGold(5, false);
+        host.Run("click OPTIONS");
+        host.Run("click SIGN OUT");
+        host.Run("click SignInButton");
         host.Run("frames 60");
+        Assert.Contains("[MISSIONS]", host.Screen());
         Assert.Equal(100, Profile.Instance.CurrentGold);
         Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt(SetupManager.connectionMode, -1));
     }
 
     [Fact]
-    public void ServerErrorPanelRetriesAndUpdatePanelStopsAnOldApp()
+    public void ServerErrorPanelRetriesAndUpdatePanelStopsAnOldAppAndLeadsToTheStore()
     {
         using (GameHost host = TestHost.Start())
         {
-            host.Server.Online = false;
+            host.Run("server down");
             host.Run("frames 5");
-            host.Run("press SetupManager.OnGuestButton");
+            host.Run("click PLAY AS GUEST");
             host.Run("frames 30");
             Assert.Contains("[RETRY]", host.Screen());
-            host.Server.Online = true;
-            host.Run("click RetryButton");
+            host.Run("server up");
+            host.Run("click RETRY");
             host.Run("frames 60");
             Assert.Contains("[MISSIONS]", host.Screen());
         }
@@ -109,6 +104,7 @@ public class StartTests
             host.Run("frames 60");
             Assert.Contains("A NEW VERSION IS AVAILABLE", host.Screen());
             Assert.DoesNotContain("[MISSIONS]", host.Screen());
+            Assert.Contains("OpenURL: https://store.example/app", TestHost.Log(() => host.Run("click UPDATE")));
         }
     }
 
