@@ -27,13 +27,6 @@ public class OptionsTests
 
     static string UserRecord(GameHost host) => host.Server.Read("Users/" + FirebaseManager.Instance.UserID);
 
-    /// <summary>A tap on the shown toggle of that name: it flips (the host's click taps buttons only).</summary>
-    static void Flip(string name)
-    {
-        Toggle toggle = Object.FindObjectsOfType<Toggle>().Single(t => t.name == name && t.isActiveAndEnabled && t.interactable);
-        toggle.isOn = !toggle.isOn;
-    }
-
     [Fact]
     public void LeaderboardShowsTheTop50TheOwnRowAndTheFriends()
     {
@@ -67,8 +60,8 @@ public class OptionsTests
         Assert.Contains("LOW", host.Screen());
         foreach (string button in new[] { "MUSIC", "SOUND", "CONTROLS", ">", ">" })
             host.Run("click " + button);
-        Flip("Helper");
-        Flip("Event");
+        host.Run("click Helper");
+        host.Run("click Event");
         host.Run("frames 1");
         Assert.Contains("SWIPE", host.Screen());
         Assert.Contains("HIGH", host.Screen());

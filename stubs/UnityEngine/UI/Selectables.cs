@@ -33,6 +33,8 @@ namespace UnityEngine.UI
 		bool on;
 		public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
 		public bool isOn { get => on; set { if (on == value) return; on = value; onValueChanged.Invoke(on); } }
+		// A tap flips it, if it is active and interactable.
+		public virtual void OnPointerClick(PointerEventData eventData) { if (isActiveAndEnabled && interactable) isOn = !isOn; }
 	}
 
 	public class Slider : Selectable
