@@ -19,6 +19,7 @@ public class CrateTests
         Objectives.Instance.CreatTutorialMissions();
         Objectives.Instance.easy.progress = Objectives.Instance.easy.target;
         Open(host, "MainMenuCanvas.MissionsMode");
+        MissionTests.Help(host);
         Assert.Contains("00:59:", Open(host, "MissionWidget.GetCrate"));
         Assert.Contains("[WATCH VIDEO TO OPEN]", Open(host, "MissionCanvas.ShowBoxPopup SmallCrate"));
 
@@ -87,15 +88,27 @@ public class CrateTests
         string data = TestHost.NewFolder();
         using (GameHost host = TestHost.Guest(data))
         {
+            Objectives o = Objectives.Instance;
+            o.easy.DebugComplated();
+            o.medium.DebugComplated();
+            o.hard.DebugComplated();
             Open(host, "MainMenuCanvas.MissionsMode");
-            for (int slot = 0; slot < 3; slot++)
-                host.Run("press MissionCanvas.AddCrateToSlot " + slot);
+            MissionTests.Help(host);
+            foreach (string tile in new[] { "EASY CRATE", "MEDIUM CRATE", "HARD CRATE" })
+                host.Run("click " + tile);
             TuningManager tm = TuningManager.Instance;
             Assert.Equal(new[] { 1.0, 2, 4 }, new[] { tm.lowCrate, tm.mediumCrate, tm.heavyCrate }.Select(c => c.Timer.TotalHours));
-            Assert.Contains("SLOT FULL", Open(host, "MissionCanvas.AddCrateToSlot 0"));
+            o.easy.DebugComplated();
+            Open(host, "MissionCanvas.BackToMenu");
+            MissionTests.Help(host);
+            Open(host, "MainMenuCanvas.MissionsMode");
+            Assert.Contains("SLOT FULL", Open(host, "MissionWidget.GetCrate"));
+            Open(host, "PopupCanvas.PositiveEvent");
 
             Assert.Contains("[10]", Open(host, "MissionCanvas.ShowBoxPopup SmallCrate"));
+            Open(host, "CratePopup.Hide");
             Assert.Contains("[OPEN FOR 3000 CASH]", Open(host, "MissionCanvas.ShowBoxPopup MediumCrate"));
+            Open(host, "CratePopup.Hide");
             Assert.Contains("[50]", Open(host, "MissionCanvas.ShowBoxPopup LargeCrate"));
             Open(host, "CratePopup.OpenCrateButtonClick 2");
             Assert.Contains("== VerticalBoxOpenCanvas", Open(host, "PopupCanvas.PositiveEvent", 10));

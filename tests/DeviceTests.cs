@@ -18,8 +18,10 @@ public class DeviceTests
         string start = File.ReadAllLines(Path.Combine(GameHost.Root, "src", "Config", "events.txt"))[2].Split('\t')[3];
         DateTime next = DateTime.Parse(start, CultureInfo.InvariantCulture);
         using GameHost host = TestHost.Guest(clockAhead: (next.AddDays(-14) - DateTime.UtcNow).TotalHours);
-        host.Run("press CanvasManager.CreateMissionCanvas");
-        host.Run("press MissionCanvas.AddCrateToSlot 1");
+        Objectives.Instance.medium.DebugComplated();
+        host.Tap("MainMenuCanvas.MissionsMode");
+        MissionTests.Help(host);
+        host.Run("click MEDIUM CRATE");
         Profile.Energy.Decrease(1); // what a race start spends
         host.Run("frames 2");
         string log = TestHost.Log(() => host.Run("pause"));

@@ -81,6 +81,7 @@ public class MenuTests
         host.Run("frames 60");
         host.Run("press MainMenuCanvas.ShowTrailer");
         host.Run("frames 5");
+        MissionTests.Help(host);
         host.Run("press VendingTrailer.Claim");
         Assert.Equal(3500, Profile.Instance.CurrentSc);
         host.Run("press VendingTrailer.Upgrade");

@@ -6,30 +6,45 @@ using Xunit;
 [Collection("engine")]
 public class MissionTests
 {
+    /// <summary>Steps through the help a screen shows on its first visit (as the back key does);
+    /// returns the screens it showed.</summary>
+    internal static string Help(GameHost host)
+    {
+        string seen = "";
+        for (int i = 0; i < 10 && CanvasManager.Instance.guiTutorialCanvas.gameObject.activeSelf; i++)
+        {
+            seen += host.Screen();
+            host.Run("key Escape");
+            host.Run("frames 1");
+        }
+        return seen;
+    }
+
     [Fact]
     public void MissionsRerollForCashCompleteForGoldAndStartARace()
     {
         using GameHost host = TestHost.Guest();
         host.Tap("MainMenuCanvas.MissionsMode");
-        host.Run("frames 5");
+        Help(host);
         Objectives o = Objectives.Instance;
         Assert.Contains(o.easy.GetDescription(), host.Screen());
 
         eObjective old = o.hard.type;
-        host.Tap("MissionCanvas.ShowMissionPopup Hard");
+        host.Run("click HARD CRATE");
         host.Tap("MissionBuyPopup.SkipMissionButtonClick");
         host.Tap("PopupCanvas.PositiveEvent");
         Assert.NotEqual(old, o.hard.type);
         Assert.Equal(2000, Profile.Instance.CurrentSc);
         Assert.StartsWith(o.hard.name, ProtectedPlayerPrefs.GetString("Objectives_hard"));
 
-        host.Tap("MissionCanvas.ShowMissionPopup Easy");
+        host.Run("click EASY CRATE");
         host.Tap("MissionBuyPopup.BuyMissionButtonClick");
         host.Tap("PopupCanvas.PositiveEvent");
         Assert.Contains("enough gold", host.Screen());
         Assert.False(o.easy.completed);
+        host.Tap("PopupCanvas.NegativeEvent");
         Profile.Instance.AddGold(200);
-        host.Tap("MissionCanvas.ShowMissionPopup Easy");
+        host.Run("click EASY CRATE");
         host.Tap("MissionBuyPopup.BuyMissionButtonClick");
         host.Tap("PopupCanvas.PositiveEvent");
         host.Run("frames 2");
@@ -40,15 +55,13 @@ public class MissionTests
         o.hard.DebugComplated();
         host.Tap("MissionCanvas.StartMissionGameMode");
         Assert.Contains("ALL MISSIONS DONE", host.Screen());
-        host.Tap("MissionCanvas.ShowMissionPopup Hard");
-        host.Tap("MissionBuyPopup.SkipMissionButtonClick");
         host.Tap("PopupCanvas.PositiveEvent");
-        host.Tap("MissionCanvas.ShowMissionPopup Medium");
-        host.Tap("MissionBuyPopup.SkipMissionButtonClick");
-        host.Tap("PopupCanvas.PositiveEvent");
-        host.Tap("MissionCanvas.ShowMissionPopup Hard");
-        host.Tap("MissionBuyPopup.SkipMissionButtonClick");
-        host.Tap("PopupCanvas.PositiveEvent");
+        foreach (string tile in new[] { "HARD CRATE", "MEDIUM CRATE", "HARD CRATE" })
+        {
+            host.Run("click " + tile);
+            host.Tap("MissionBuyPopup.SkipMissionButtonClick");
+            host.Tap("PopupCanvas.PositiveEvent");
+        }
         Assert.Contains("enough cash", host.Screen());
         Assert.Equal(500, Profile.Instance.CurrentSc);
         host.Tap("PopupCanvas.NegativeEvent");
@@ -104,13 +117,13 @@ public class MissionTests
     }
 
     [Fact]
-    public void TrackListBuysTracksClaimsATaskAndStartsAnEndlessRace()
+    public void TrackListBuysTracksClaimsATaskAndRacesTheBoughtTrack()
     {
         using GameHost host = TestHost.Guest();
         Profile p = Profile.Instance;
         TrackMission.trackMissions["Harbor Speedway"] = new TrackMission(6000, 4000, TrackMissionState.Complete);
         host.Tap("MainMenuCanvas.ShowEndlessCanvas");
-        host.Run("frames 1");
+        Help(host);
         Assert.Contains("Complete 10 more track tasks or unlock with gold.", host.Screen());
         host.Run("click ClaimButton");
         Assert.Equal(7000, p.CurrentSc);
@@ -142,10 +155,13 @@ public class MissionTests
         Assert.Contains("OUT OF FUEL", host.Screen());
         host.Tap("PopupCanvas.NegativeEvent");
         Profile.Energy.Increse(1);
+        host.Run("click Deselected");
         host.Tap("TrackSelectionCanvas.StartTrack");
+        host.Run("frames 30");
         Assert.Equal(0, Profile.Energy.Charge);
         Assert.Equal(eGameMode.eGM_Infinite, GameMode.gameMode);
-        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
+        Assert.Equal("Canyon", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.NotNull(GameMode.Instance);
     }
 
     [Fact]
@@ -160,11 +176,11 @@ public class MissionTests
         SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
         host.Tap("MainMenuCanvas.ShowEventCanvas");
         host.Run("frames 10");
+        Help(host);
         string screen = host.Screen();
         Assert.Contains("Harbor Night Cup", screen);
         Assert.Contains("0 yd", screen);
-        Assert.Contains(evt.DailyRewards[2].NameID + "\n", screen);
-        Assert.Contains("15,000 yd", screen);
+        Assert.Contains("[" + evt.DailyRewards[2].NameID + "]", screen);
         host.Tap("EventCanvas.OnRewardPanelActivate");
         host.Run("frames 10");
         Assert.Contains("20,000 yd", host.Screen());
@@ -203,13 +219,14 @@ public class MissionTests
             evt.StartRuningEvent();
             Assert.Equal(2, evt.FinishRuningEvent(9000).Count);
             Profile.Instance.notRewardedEvents += evt.LeaderboardID + ";";
-            host.Run("press SetupManager.SaveProfile");
+            SetupManager.Instance.SaveProfile();
             host.Run("frames 10");
             Assert.Contains("\"score\":9000", host.Server.Read("Leaderboards/Event_HarborNight/" + FirebaseManager.Instance.UserID));
             host.Tap("MainMenuCanvas.ShowEventCanvas");
             host.Run("frames 10");
+            Help(host);
             Assert.Contains("9,000 yd", host.Screen());
-            Assert.Equal(2, host.Screen().Split("CLAIMED").Length - 1);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<ImageSet>().Count(r => r.transform.Find("Claimed").gameObject.activeSelf));
         }
         double hours = (new System.DateTime(2036, 1, 2) - System.DateTime.UtcNow).TotalHours;
         using (GameHost host = TestHost.Start(data, clockAhead: hours))
@@ -221,6 +238,27 @@ public class MissionTests
             Assert.Equal(110, Profile.Instance.CurrentGold);
             Assert.DoesNotContain("Event_HarborNight", ProtectedPlayerPrefs.GetString("notRewardedEvents"));
             Assert.DoesNotContain("EVENT RESULTS", host.Screen());
+        }
+    }
+
+    [Fact]
+    public void MissionTrackEventAndTrailerScreensShowTheirHelpOnTheFirstVisitOnly()
+    {
+        using GameHost host = TestHost.Guest();
+        foreach ((string open, string back, string help) in new[] {
+            ("MissionsMode", "MissionCanvas.BackToMenu", "Career mode|Finish these missions|A crate opens"),
+            ("ShowEndlessCanvas", "TrackSelectionCanvas.BackToMain", "Challenge Mode|Tap a track|Every track has a task|costs one fuel"),
+            ("ShowEventCanvas", "EventCanvas.BackToMenu", "Event game mode|Your best distance|Reach these distances|what each rank wins"),
+            ("ShowTrailer", "VendingTrailer.BackToMain", "Trailer|fills with cash|Upgrade the trailer") })
+        {
+            host.Tap("MainMenuCanvas." + open);
+            string seen = Help(host);
+            Assert.All(help.Split('|'), text => Assert.Contains(text, seen));
+            host.Tap(back);
+            Help(host);
+            host.Tap("MainMenuCanvas." + open);
+            Assert.Empty(Help(host));
+            host.Tap(back);
         }
     }
 
