@@ -181,6 +181,7 @@ public class MissionTests
         Assert.Contains("Harbor Night Cup", screen);
         Assert.Contains("0 yd", screen);
         Assert.Contains("[" + evt.DailyRewards[2].NameID + "]", screen);
+        Assert.Contains("15,000 yd", UnityEngine.Object.FindObjectsOfType<ImageSet>().Select(r => r.distanceText.text));
         host.Tap("EventCanvas.OnRewardPanelActivate");
         host.Run("frames 10");
         Assert.Contains("20,000 yd", host.Screen());
