@@ -19,7 +19,7 @@ public class CrateTests
         Objectives.Instance.CreatTutorialMissions();
         Objectives.Instance.easy.progress = Objectives.Instance.easy.target;
         Open(host, "MainMenuCanvas.MissionsMode");
-        MissionTests.Help(host);
+        host.Help();
         Assert.Contains("00:59:", Open(host, "MissionWidget.GetCrate"));
         Assert.Contains("[WATCH VIDEO TO OPEN]", Open(host, "MissionCanvas.ShowBoxPopup SmallCrate"));
 
@@ -126,14 +126,14 @@ public class CrateTests
             o.medium.DebugComplated();
             o.hard.DebugComplated();
             Open(host, "MainMenuCanvas.MissionsMode");
-            MissionTests.Help(host);
+            host.Help();
             foreach (string tile in new[] { "EASY CRATE", "MEDIUM CRATE", "HARD CRATE" })
                 host.Run("click " + tile);
             TuningManager tm = TuningManager.Instance;
             Assert.Equal(new[] { 1.0, 2, 4 }, new[] { tm.lowCrate, tm.mediumCrate, tm.heavyCrate }.Select(c => c.Timer.TotalHours));
             o.easy.DebugComplated();
             Open(host, "MissionCanvas.BackToMenu");
-            MissionTests.Help(host);
+            host.Help();
             Open(host, "MainMenuCanvas.MissionsMode");
             Assert.Contains("SLOT FULL", Open(host, "MissionWidget.GetCrate"));
             Open(host, "PopupCanvas.PositiveEvent");

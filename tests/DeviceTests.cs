@@ -20,7 +20,7 @@ public class DeviceTests
         using GameHost host = TestHost.Guest(clockAhead: (next.AddDays(-14) - DateTime.UtcNow).TotalHours);
         Objectives.Instance.medium.DebugComplated();
         host.Tap("MainMenuCanvas.MissionsMode");
-        MissionTests.Help(host);
+        host.Help();
         host.Run("click MEDIUM CRATE");
         Profile.Energy.Decrease(1); // what a race start spends
         host.Run("frames 2");

@@ -32,9 +32,11 @@ public class MenuTests
         {
             host.Run("click " + section);
             host.Run("frames 3");
+            host.Help();
             Assert.DoesNotContain("MainMenuCanvas", host.Screen());
             host.Run("key Escape");
             host.Run("frames 3");
+            host.Help();
             Assert.Contains("[" + section + "]", host.Screen());
         }
 
@@ -126,7 +128,7 @@ public class MenuTests
         host.Run("frames 60");
         host.Run("press MainMenuCanvas.ShowTrailer");
         host.Run("frames 5");
-        MissionTests.Help(host);
+        host.Help();
         host.Run("press VendingTrailer.Claim");
         Assert.Equal(3500, Profile.Instance.CurrentSc);
         host.Run("press VendingTrailer.Upgrade");

@@ -6,26 +6,12 @@ using Xunit;
 [Collection("engine")]
 public class MissionTests
 {
-    /// <summary>Steps through the help a screen shows on its first visit (as the back key does);
-    /// returns the screens it showed.</summary>
-    internal static string Help(GameHost host)
-    {
-        string seen = "";
-        for (int i = 0; i < 10 && CanvasManager.Instance.guiTutorialCanvas.gameObject.activeSelf; i++)
-        {
-            seen += host.Screen();
-            host.Run("key Escape");
-            host.Run("frames 1");
-        }
-        return seen;
-    }
-
     [Fact]
     public void MissionsRerollForCashCompleteForGoldAndStartARace()
     {
         using GameHost host = TestHost.Guest();
         host.Tap("MainMenuCanvas.MissionsMode");
-        Help(host);
+        host.Help();
         Objectives o = Objectives.Instance;
         Assert.Contains(o.easy.GetDescription(), host.Screen());
 
@@ -123,7 +109,7 @@ public class MissionTests
         Profile p = Profile.Instance;
         TrackMission.trackMissions["Harbor Speedway"] = new TrackMission(6000, 4000, TrackMissionState.Complete);
         host.Tap("MainMenuCanvas.ShowEndlessCanvas");
-        Help(host);
+        host.Help();
         Assert.Contains("Complete 10 more track tasks or unlock with gold.", host.Screen());
         host.Run("click ClaimButton");
         Assert.Equal(7000, p.CurrentSc);
@@ -176,7 +162,7 @@ public class MissionTests
         SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
         host.Tap("MainMenuCanvas.ShowEventCanvas");
         host.Run("frames 10");
-        Help(host);
+        host.Help();
         string screen = host.Screen();
         Assert.Contains("Harbor Night Cup", screen);
         Assert.Contains("0 yd", screen);
@@ -225,7 +211,7 @@ public class MissionTests
             Assert.Contains("\"score\":9000", host.Server.Read("Leaderboards/Event_HarborNight/" + FirebaseManager.Instance.UserID));
             host.Tap("MainMenuCanvas.ShowEventCanvas");
             host.Run("frames 10");
-            Help(host);
+            host.Help();
             Assert.Contains("9,000 yd", host.Screen());
             Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<ImageSet>().Count(r => r.transform.Find("Claimed").gameObject.activeSelf));
         }
@@ -253,12 +239,12 @@ public class MissionTests
             ("ShowTrailer", "VendingTrailer.BackToMain", "Trailer|fills with cash|Upgrade the trailer") })
         {
             host.Tap("MainMenuCanvas." + open);
-            string seen = Help(host);
+            string seen = host.Help();
             Assert.All(help.Split('|'), text => Assert.Contains(text, seen));
             host.Tap(back);
-            Help(host);
+            host.Help();
             host.Tap("MainMenuCanvas." + open);
-            Assert.Empty(Help(host));
+            Assert.Empty(host.Help());
             host.Tap(back);
         }
     }

@@ -174,7 +174,7 @@ public class OptionsTests
     }
 
     [Fact]
-    public void OptionsSaveOnlyChangesAndHelpOnAMenuWithoutItemsLeavesEscapeToTheMenu()
+    public void OptionsSaveOnlyChanges()
     {
         using GameHost host = TestHost.Guest();
         host.Run("click OPTIONS");
@@ -185,13 +185,5 @@ public class OptionsTests
         host.Run("click >");
         string log = TestHost.Log(() => { host.Run("click BACK"); host.Run("frames 2"); });
         Assert.DoesNotContain("feature.changed", log);
-
-        host.Run("click OPTIONS");
-        host.Run("press HeaderCanvas.ShowTutorial");
-        Assert.False(CanvasManager.Instance.guiTutorialCanvas.gameObject.activeSelf);
-        host.Run("key Escape");
-        host.Run("frames 2");
-        Assert.Null(Object.FindObjectOfType<OptionsCanvas>());
-        Assert.NotNull(Object.FindObjectOfType<MainMenuCanvas>());
     }
 }

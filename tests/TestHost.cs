@@ -43,6 +43,20 @@ public static class TestHost
         host.Run("frames 1");
     }
 
+    /// <summary>Steps through the help a screen shows on its first visit (as the back key does);
+    /// returns the screens it showed.</summary>
+    public static string Help(this GameHost host)
+    {
+        string seen = "";
+        for (int i = 0; i < 10 && CanvasManager.Instance.guiTutorialCanvas.gameObject.activeSelf; i++)
+        {
+            seen += host.Screen();
+            host.Run("key Escape");
+            host.Run("frames 1");
+        }
+        return seen;
+    }
+
     /// <summary>What the game logs while action runs.</summary>
     public static string Log(Action action)
     {
