@@ -57,6 +57,7 @@ public class CrateTests
         host.Run("click DRIVER SKILLS");
 
         Assert.Contains("Not enough fragments", Open(host, "SkillCardLarge.ShowUpgradeSpellPopup 0"));
+        host.Tap("PopupCanvas.NegativeEvent");
         Profile.Instance.Fragment = 60;
         Assert.Contains("Raise this skill", Open(host, "SkillCardLarge.ShowUpgradeSpellPopup 0"));
         Assert.Contains("[1]", Open(host, "PopupCanvas.PositiveEvent"));

@@ -114,6 +114,7 @@ public class MenuTests
         host.Run("frames 5");
         Assert.Contains("[GO TO SHOP]", host.Screen());
         Assert.Equal(1000, Profile.Instance.CurrentSc);
+        host.Tap("PopupCanvas.NegativeEvent");
         host.Run("click BACK");
         Assert.Equal(2, Profile.Instance.selectedDriver);
         Assert.Equal("Ben", CanvasManager.Instance.headerCanvas.fname.text);

@@ -30,6 +30,13 @@ public class ShopTests
 
     static int Saved(string key) => ProtectedPlayerPrefs.GetInt(key);
 
+    /// <summary>Claims the revealed cards once the reveal shows its claim.</summary>
+    static void Claim(GameHost host)
+    {
+        host.Run("frames 120");
+        host.Tap("VerticalBoxOpenCanvas.claimReward 0");
+    }
+
     [Fact]
     public void BillingGrantsOnlyWhatWasPaid()
     {
@@ -68,6 +75,8 @@ public class ShopTests
         Confirm(host);
         Assert.Contains("You don't have enough gold.", host.Screen());
         Assert.Equal(3000, Profile.Instance.CurrentSc);
+        host.Run("key Escape");
+        host.Run("frames 1");
 
         Profile.Instance.AddGold(200);
         host.Tap("ShopCanvas.AddCoin 5");
@@ -85,8 +94,10 @@ public class ShopTests
         host.Tap("ShopCanvas.ShowShopSubMenu 2");
         host.Tap("ShopCanvas.DropPilot 3");
         Confirm(host);
+        Claim(host);
         host.Tap("ShopCanvas.DropPaintjob 3");
         Confirm(host);
+        Claim(host);
         // Tier 3 holds one driver and one paint job: each gets the pack's five pieces.
         Assert.Equal((5, 5), (Saved("PilotCardIvan Lowe"), Saved("PaintCardIvan Lowe Paint")));
         Assert.Equal((130, 10000), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
@@ -241,6 +252,7 @@ public class ShopTests
             host.Tap("ShopCanvas.BuyOffer TimeLimitedOffer0");
             Confirm(host);
             Assert.Contains("Time until next offer", host.Screen());
+            Claim(host);
             host.Tap("ShopCanvas.BackToMenu");
             // Opened on another page (a driver change short of cash goes to the cash packs), the
             // offers are never loaded and leave what they saved alone.

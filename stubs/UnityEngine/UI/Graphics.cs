@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-	public class Canvas : Behaviour { public Camera worldCamera; }
+	public class Canvas : Behaviour { public Camera worldCamera; public int sortingOrder; }
 }
 
 namespace UnityEngine.UI
