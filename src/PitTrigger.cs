@@ -1,22 +1,17 @@
 using UnityEngine;
 
 /// <summary>
-/// A pit checkpoint trigger, marked as entrance or exit. Driving into the pit itself is done by
-/// CarControl_Player (lane 0 at the open entrance) and SplineCar (the pit phases), which also
-/// counts the pit stop and its lap when the car rejoins.
+/// A pit checkpoint trigger. Driving into the pit itself is done by CarControl_Player (lane 0 at
+/// the open entrance) and SplineCar (the pit phases), which also counts the pit stop and its lap
+/// when the car rejoins.
 /// </summary>
 public class PitTrigger : MonoBehaviour
 {
-    private bool entrance;
-    private bool exit;
-
     public void SetEntrance(bool value)
     {
-        entrance = value;
     }
 
     public void SetExit(bool value)
     {
-        exit = value;
     }
 }

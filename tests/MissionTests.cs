@@ -112,7 +112,6 @@ public class MissionTests
         host.Tap("MainMenuCanvas.ShowEndlessCanvas");
         host.Run("frames 1");
         Assert.Contains("Complete 10 more track tasks or unlock with gold.", host.Screen());
-        System.IO.File.WriteAllText("/tmp/missions/screen.txt", host.Screen());
         host.Run("click ClaimButton");
         Assert.Equal(7000, p.CurrentSc);
         Assert.Equal(TrackMissionState.Received, ((TrackMission)TrackMission.trackMissions["Harbor Speedway"]).State);
