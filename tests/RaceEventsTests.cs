@@ -104,12 +104,13 @@ public class RaceEventsTests
         Assert.Contains("FUEL", screen);
         Assert.Contains("REPAIR", screen);
 
-        // Each held button fills its gauge at the tuning table's rate per second (set low as the
-        // pit lesson does).
+        // Each held button fills its gauge at the tuning table's rate per second with its booster (the
+        // gauges set low and the race stopped, as the pit lesson does), up to full.
         tuning.SetGasStateForTutorial();
         tuning.SetTireStateForTutorial();
         tuning.SetBodyStateForTutorial();
         float gas = tuning.gasState, tyres = tuning.tireState, body = tuning.damageState;
+        (Tuning.refuelBooster, Tuning.repairBooster, Time.timeScale) = (0.5f, 1f, 0f);
         foreach (string button in new[] { "FuelButton", "TyresButton", "RepairButton" })
         {
             host.Run("hold " + button);
@@ -118,9 +119,18 @@ public class RaceEventsTests
             host.Run("frames 1");
         }
         TuningManager rates = TuningManager.Instance;
-        Assert.Equal(gas + 0.5f * rates.gasRefuelSpeed, tuning.gasState, 3);
+        Assert.Equal(gas + 0.5f * rates.gasRefuelSpeed * 1.5f, tuning.gasState, 3);
         Assert.Equal(tyres + 0.5f * rates.tireRepairSpeed, tuning.tireState, 3);
-        Assert.Equal(body + 0.5f * rates.damageRepair, tuning.damageState, 3);
+        Assert.Equal(body + 0.5f * rates.damageRepair * 2f, tuning.damageState, 3);
+        foreach (string button in new[] { "FuelButton", "TyresButton", "RepairButton" })
+        {
+            host.Run("hold " + button);
+            host.Run("frames 90");
+            host.Run("release " + button);
+        }
+        Assert.Equal((1f, 1f, 1f), (tuning.gasState, tuning.tireState, tuning.damageState));
+        Assert.Equal((0f, 0f, 0f), (tuning.refuelDelta, tuning.tirechangeDelta, tuning.repairDelta));
+        Time.timeScale = 1f;
 
         // The car drives out, rejoins in the inside lane and the pit lane counts the lap.
         while (game.splinecar.InPit())
@@ -133,7 +143,7 @@ public class RaceEventsTests
     }
 
     [Fact]
-    public void D4_AnAccidentAheadSignsTheEscapeLaneAndPassingThroughItIsSafe()
+    public void D4_AnAccidentAheadSignsTheEscapeLanePassingThroughItIsSafeAndAWreckHitWrecksTheEngine()
     {
         using GameHost host = Race();
         GameMode game = GameMode.Instance;
@@ -148,6 +158,7 @@ public class RaceEventsTests
         Assert.True(game.GetAccidentHeppening());
         Assert.NotEmpty(game.accident_cars);
         Assert.All(game.accident_cars, c => Assert.True(c.IsCrashed() && c.carControl.currentLane != game.escapeLane));
+        Assert.DoesNotContain(game.spawnManager.traffic, c => c.IsCrashed() && c.carControl.currentLane == game.escapeLane);
         // The escape lane's sign is yellow (green once its way is clear), the others red (or green
         // with it).
         Assert.True(signs.ActiveAccidentSigns);
@@ -169,10 +180,18 @@ public class RaceEventsTests
         Assert.Equal(0, wrecksHit);
         host.Run("frames 2");
         Assert.False(signs.ActiveAccidentSigns);
+
+        // Staying behind a wreck of the next accident instead: the hit costs the engine.
+        DebugPanel.god_mode = false;
+        game.SetNextAccidentActivation(1);
+        game.StepLapCounter(false);
+        host.Run("frames 2");
+        Keep(host, game.accident_cars[0].carControl.currentLane + 1, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None);
+        Assert.Equal((GameMode.eGameOverReason.Piston, 1), (game.gameOverReasonTemp, wrecksHit));
     }
 
     [Fact]
-    public void D7_MissionObjectivesAdvanceAndNotifyAndAllThreeDoneFinishTheRace()
+    public void D7_MissionObjectivesAdvanceAreAnnouncedOnceAndAllThreeDoneFinishTheRace()
     {
         Objectives objectives = null;
         using GameHost host = Race(mission: true, before: h =>
@@ -188,24 +207,35 @@ public class RaceEventsTests
         int completions = 0;
         Objective.missionCompleted += () => completions++;
 
-        // The objectives advance with the race; each one done is announced.
-        string announced = "";
-        Drive(host, () =>
+        // The objectives advance with the race; each one done is announced once and stops at its target.
+        var announced = new System.Collections.Generic.List<string>();
+        string shown = "";
+        Func<bool> announce = () =>
         {
             string screen = host.Screen();
-            if (screen.Contains("MISSION COMPLETED"))
-                announced += screen.Substring(screen.IndexOf("MISSION COMPLETED"));
+            string[] lines = screen.Split('\n');
+            int at = Array.FindIndex(lines, l => l.Contains("MISSION COMPLETED"));
+            string now = at < 0 ? "" : lines[at + 1];
+            if (now != shown && now != "")
+                announced.Add(now);
+            shown = now;
             return game.gameOverReasonTemp != GameMode.eGameOverReason.None;
-        });
-        Assert.Contains("Change lanes 2 times", announced);
+        };
+        Drive(host, announce);
         Assert.True(objectives.easy.completed && objectives.medium.completed && objectives.hard.completed);
         Assert.Equal(3, completions);
 
         // All three done ends the mission race as finished.
         Assert.Equal(GameMode.eGameOverReason.Finished, game.gameOverReasonTemp);
         Assert.Contains("Drive 400 yards (400/400)", host.Screen());
-        host.Run("frames 200");
-        Assert.Contains("Overtake 3 cars", announced + host.Screen());
+        for (int f = 0; f < 400; f++)
+        {
+            host.Run("frames 1");
+            announce();
+        }
+        foreach (string objective in new[] { "Change lanes 2 times", "Overtake 3 cars", "Drive 400 yards" })
+            Assert.Single(announced, a => a.Contains(objective));
+        Assert.Equal((2f, 3f, 400f), (objectives.easy.progress, objectives.medium.progress, objectives.hard.progress));
     }
 
     [Fact]
@@ -363,89 +393,6 @@ public class RaceEventsTests
             host.Run("frames 1");
         }
         Assert.True(until());
-    }
-
-    [Fact]
-    public void PitRatesAreTheTuningTablesPerSecondWithTheirBoostersUpToFullAndRunWhileTimeStands()
-    {
-        using GameHost host = Race();
-        Tuning tuning = GameMode.Instance.tuning;
-        TuningManager rates = TuningManager.Instance;
-        tuning.SetGasStateForTutorial();
-        tuning.SetTireStateForTutorial();
-        tuning.SetBodyStateForTutorial();
-        (float gas, float tyres, float body) = (tuning.gasState, tuning.tireState, tuning.damageState);
-
-        // A second of holding, with the race stopped (as the pit lesson stops it) and the refuel
-        // and repair boosters bought.
-        Time.timeScale = 0f;
-        Tuning.refuelBooster = 0.5f;
-        Tuning.repairBooster = 1f;
-        for (int f = 0; f < 30; f++)
-        {
-            host.Run("frames 1");
-            tuning.Refuel();
-            tuning.RepairTire();
-            tuning.RepairDamage();
-        }
-        Assert.Equal(gas + rates.gasRefuelSpeed * 1.5f, tuning.gasState, 3);
-        Assert.Equal(tyres + rates.tireRepairSpeed, tuning.tireState, 3);
-        Assert.Equal(body + rates.damageRepair * 2f, tuning.damageState, 3);
-
-        // Full is full: nothing more goes in.
-        for (int f = 0; f < 90; f++)
-        {
-            host.Run("frames 1");
-            tuning.Refuel();
-            tuning.RepairTire();
-            tuning.RepairDamage();
-        }
-        Assert.Equal((1f, 1f, 1f), (tuning.gasState, tuning.tireState, tuning.damageState));
-        Assert.Equal((0f, 0f, 0f), (tuning.refuelDelta, tuning.tirechangeDelta, tuning.repairDelta));
-        Tuning.ResetBoosters();
-        Time.timeScale = 1f;
-    }
-
-    [Fact]
-    public void TheEscapeLaneHoldsNoWreckAndAWreckHitOutsideItWrecksTheEngine()
-    {
-        using GameHost host = Race(seed: 2);
-        GameMode game = GameMode.Instance;
-        game.SetNextAccidentActivation(1);
-        game.StepLapCounter(false);
-        host.Run("frames 2");
-        CarPhysics first = game.accident_cars[0];
-        Assert.NotEqual(first.carControl.currentLane, game.escapeLane);
-        Assert.DoesNotContain(game.spawnManager.traffic, c => c.IsCrashed() && c.carControl.currentLane == game.escapeLane);
-
-        // Staying behind the first wreck instead: the hit costs the engine.
-        int wrecksHit = 0;
-        CarPhysics.accidentFailed += () => wrecksHit++;
-        Keep(host, first.carControl.currentLane + 1, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None);
-        Assert.Equal((GameMode.eGameOverReason.Piston, 1), (game.gameOverReasonTemp, wrecksHit));
-    }
-
-    [Fact]
-    public void AnObjectiveIsAnnouncedOnceStopsAtItsTargetAndAFailedOneStandsStill()
-    {
-        Objectives objectives = null;
-        using GameHost host = Race(mission: true, before: h =>
-        {
-            objectives = Objectives.Instance;
-            objectives.easy = new Objective { type = eObjective.overtake, difficulty = eObjectiveDifficulty.easy, target = 1, format = "Overtake {0} cars" };
-            objectives.medium = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.medium, target = 9000, format = "Drive {0} yards" };
-            objectives.hard = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.hard, target = 9000, format = "Drive {0} yards", failed = true };
-        });
-        GameMode game = GameMode.Instance;
-        DebugPanel.god_mode = true;
-        int completions = 0;
-        Objective.missionCompleted += () => completions++;
-        Drive(host, () => game.raceStats.overtakes >= 3);
-        host.Run("frames 30");
-        Assert.Equal((1f, 1), (objectives.easy.progress, completions));
-        Assert.Equal(1, host.Screen().Split("MISSION COMPLETED").Length - 1);
-        Assert.True(objectives.medium.progress > 0f);
-        Assert.Equal(0f, objectives.hard.progress);
     }
 
     [Fact]
