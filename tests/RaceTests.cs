@@ -81,7 +81,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void D2_LanesTrafficOvertakesPickupsCollisionsAndTheHud()
+    public void D2_LanesTrafficOvertakesCollisionsAndTheHud()
     {
         using GameHost host = Race();
         Go(host);
@@ -121,16 +121,9 @@ public class RaceTests
         Until(host, () => game.raceStats.hits > hits);
         Assert.Equal(body - TuningManager.Instance.damageRate * (game.raceStats.hits - hits), tuning.damageState, 3);
 
-        // With the debug panel's god mode on, steer into the first pickup's lane; on the way cars
-        // are overtaken, each paying its loot.
+        // On a long drive (the debug panel's god mode keeps the car whole), passed cars pay their loot.
         DebugPanel.god_mode = true;
-        var picked = new System.Collections.Generic.List<eRewardType>();
-        PickupItem.itemPickedUp += picked.Add;
-        PickupItem pickup = Object.FindObjectOfType<PickupItem>();
-        Steer(host, game.carcontrol.GetClosestLane(pickup.transform.position.x));
-        Until(host, () => picked.Count > 0);
-        Assert.Equal(new[] { pickup.myRewardType }, picked);
-        Assert.True(game.raceStats.overtakes > 0);
+        Until(host, () => game.raceStats.overtakes > 0);
         Assert.Equal(game.LOOT_OVERTAKE * (game.raceStats.overtakes + game.raceStats.nearmiss), game.raceStats.coins);
 
         HUDCanvas hud = CanvasManager.Instance.HudCanvas;
@@ -166,6 +159,7 @@ public class RaceTests
         PickupItem pickup = Object.FindObjectOfType<PickupItem>();
         Steer(host, game.carcontrol.GetClosestLane(pickup.transform.position.x));
         Until(host, () => picked.Count > 0);
+        Assert.Equal(new[] { pickup.myRewardType }, picked);
         DebugPanel.god_mode = false;
         Tuning.fuelBooster = -200f;
         Until(host, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None);
