@@ -116,10 +116,18 @@ public class RaceTests
             Assert.Equal(Mathf.Lerp(p.minSpeed, p.maxSpeed, 1f - car.carControl.currentLane / 2f), car.GetBody().velocity.z, 2);
         }
 
-        // A hit damages the car.
+        // A hit (in the slow right lane) costs one hit of the body: the hit car goes up out of the way and
+        // falls behind, untouched by the player again.
+        Steer(host, 3);
+        int wrecksHit = 0;
+        CarPhysics.accidentFailed += () => wrecksHit++;
         (int hits, float body) = (game.raceStats.hits, tuning.damageState);
         Until(host, () => game.raceStats.hits > hits);
         Assert.Equal(body - TuningManager.Instance.damageRate * (game.raceStats.hits - hits), tuning.damageState, 3);
+        CarPhysics hit = game.spawnManager.traffic.Where(c => c.IsCrashed()).OrderBy(c => Mathf.Abs(c.transform.position.z - game.car.transform.position.z)).First();
+        host.Run("frames 30");
+        Assert.True(hit.transform.position.z < game.car.transform.position.z - 5f);
+        Assert.Equal(0, wrecksHit);
 
         // On a long drive (the debug panel's god mode keeps the car whole), passed cars pay their loot.
         DebugPanel.god_mode = true;
@@ -156,15 +164,17 @@ public class RaceTests
         var picked = new System.Collections.Generic.List<eRewardType>();
         PickupItem.itemPickedUp += picked.Add;
         Until(host, () => Object.FindObjectOfType<PickupItem>() != null);
-        PickupItem pickup = Object.FindObjectOfType<PickupItem>();
-        Steer(host, game.carcontrol.GetClosestLane(pickup.transform.position.x));
+        Steer(host, game.carcontrol.GetClosestLane(Object.FindObjectOfType<PickupItem>().transform.position.x));
         Until(host, () => picked.Count > 0);
-        Assert.Equal(new[] { pickup.myRewardType }, picked);
+        PickupItem pickup = game.spawnManager.pickupPrefabs.Single(p => p.myRewardType == Assert.Single(picked));
         DebugPanel.god_mode = false;
         Tuning.fuelBooster = -200f;
         Until(host, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None);
         Assert.Equal(GameMode.eGameOverReason.Gas, game.gameOverReasonTemp);
         Tuning.fuelBooster = 0f;
+        // (No more pickups on the car's way out: one picked up in the outro pays too.)
+        foreach (PickupItem other in Object.FindObjectsOfType<PickupItem>())
+            other.gameObject.SetActive(false);
         (int coins, float yards) = ((int)game.raceStats.coins, game.raceStats.YardDistance);
         EndRace(host);
 
@@ -346,6 +356,9 @@ public class RaceTests
         Assert.Equal((GameMode.eGameOverReason.Piston, 4, 0f), (game.gameOverReasonTemp, game.raceStats.hits - hits, game.tuning.damageState));
         Assert.Equal(GameMode.eState.outro, game.state);
         float yards = game.raceStats.YardDistance;
+
+        // The wreck slides on and stops, as a body with friction on the road would.
+        Until(host, () => game.car.GetBody().velocity.magnitude < 0.01f, 1500);
 
         // Out of gas as well now: nothing changes, and the distance stays where the race ended.
         Tuning.fuelBooster = -200f;

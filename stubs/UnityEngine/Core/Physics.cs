@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine's 3D physics (engine not available here), plainly: Rigidbody velocity integrated each
-// fixed step; overlapping collider bounds raise trigger and collision messages; raycasts against those bounds.
+// Stand-in for UnityEngine's 3D physics (engine not available here), plainly: forces and impulses added to a Rigidbody
+// accumulate and apply in the next fixed step; overlapping collider boxes (as turned) raise trigger and collision
+// messages; a body resting on a static collider has friction; raycasts against the boxes' bounds.
 using System;
 using System.Collections.Generic;
 
@@ -9,7 +10,7 @@ namespace UnityEngine
 
 	public class Rigidbody : Component
 	{
-		Vector3 force, torque, angularVelocity;
+		Vector3 force, impulse, torque, angularVelocity;
 		public Vector3 velocity { get; set; }
 		public float mass { get; set; } = 1f;
 		public bool useGravity { get; set; } = true;
@@ -25,7 +26,7 @@ namespace UnityEngine
 			{
 				case ForceMode.Force: force += f; break;
 				case ForceMode.Acceleration: force += f * mass; break;
-				default: velocity += f / mass; break;
+				default: impulse += f; break;
 			}
 		}
 		public void AddTorque(Vector3 t) => torque += t;
@@ -38,13 +39,13 @@ namespace UnityEngine
 		{
 			if (!isKinematic)
 			{
-				velocity = (velocity + (force / mass + (useGravity ? Physics.gravity : Vector3.zero)) * dt) / (1f + drag * dt);
+				velocity = (velocity + impulse / mass + (force / mass + (useGravity ? Physics.gravity : Vector3.zero)) * dt) / (1f + drag * dt);
 				angularVelocity = (angularVelocity + Div(torque, inertiaTensor) * dt) * (1f - 0.05f * dt); // Unity's default angular drag
 				transform.position += velocity * dt;
 				float w = angularVelocity.magnitude;
 				if (w > 0) transform.rotation = Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, angularVelocity / w) * transform.rotation;
 			}
-			force = torque = Vector3.zero;
+			force = impulse = torque = Vector3.zero;
 		}
 	}
 
@@ -79,6 +80,14 @@ namespace UnityEngine
 			}
 		}
 		internal abstract Bounds LocalBox();
+		// The collider's box in the world: its center and the three half-extent vectors along its own axes.
+		internal Vector3[] WorldBox()
+		{
+			var local = LocalBox();
+			var e = local.extents;
+			return new[] { transform.TransformPoint(local.center), transform.TransformVector(new Vector3(e.x, 0, 0)),
+				transform.TransformVector(new Vector3(0, e.y, 0)), transform.TransformVector(new Vector3(0, 0, e.z)) };
+		}
 		public Vector3 ClosestPoint(Vector3 position)
 		{
 			var b = bounds;
@@ -239,11 +248,11 @@ namespace UnityEngine
 				{
 					Collider a = live[i], b = live[j];
 					Rigidbody ra = rbs[i], rb = rbs[j];
-					if ((ra is null && rb is null) || ReferenceEquals(ra, rb) || !Overlap(boxes[i], boxes[j]) || !a.Live || !b.Live || ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer))) continue;
+					if ((ra is null && rb is null) || ReferenceEquals(ra, rb) || !Overlap(boxes[i], boxes[j]) || !Touch(a, b) || !a.Live || !b.Live || ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer))) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && (ra is null || ra.isKinematic) && (rb is null || rb.isKinematic)) continue;
 					now.Add((a, b));
-					if (!trigger && (ra is null) != (rb is null)) Rest(ra ?? rb, ra is null ? boxes[i] : boxes[j], ra is null ? boxes[j] : boxes[i]);
+					if (!trigger && (ra is null) != (rb is null)) Rest(ra ?? rb, ra is null ? a : b, ra is null ? b : a, ra is null ? boxes[i] : boxes[j], ra is null ? boxes[j] : boxes[i]);
 					Contact(a, b, trigger, touching.Contains((a, b)) ? "Stay" : "Enter");
 				}
 			foreach (var p in touching)
@@ -261,12 +270,31 @@ namespace UnityEngine
 			Tell(a, "OnCollision" + phase, MakeCollision(a, b));
 			Tell(b, "OnCollision" + phase, MakeCollision(b, a));
 		}
-		// A body coming down onto a static collider stops on its top (the road holds a crashed car up).
-		static void Rest(Rigidbody body, Bounds ground, Bounds box)
+		// A body coming down onto a static collider stops on its top (the road holds a crashed car up), and friction
+		// slows its sliding: the push that stopped its fall times the friction of the two materials (averaged, Unity's
+		// default combine).
+		static void Rest(Rigidbody body, Collider groundCollider, Collider bodyCollider, Bounds ground, Bounds box)
 		{
 			if (body.isKinematic || body.velocity.y > 0 || box.min.y < ground.max.y - 0.5f) return;
 			body.transform.position += new Vector3(0, ground.max.y - box.min.y, 0);
-			body.velocity = new Vector3(body.velocity.x, 0, body.velocity.z);
+			var slide = new Vector3(body.velocity.x, 0, body.velocity.z);
+			float slowed = -body.velocity.y * (groundCollider.material.dynamicFriction + bodyCollider.material.dynamicFriction) * 0.5f;
+			body.velocity = slide.magnitude <= slowed ? Vector3.zero : slide - slide.normalized * slowed;
+		}
+		// The two boxes as they are turned (separating axes): a turned car's world box is wider than the car.
+		static bool Touch(Collider a, Collider b)
+		{
+			Vector3[] p = a.WorldBox(), q = b.WorldBox();
+			var axes = new List<Vector3>();
+			for (int i = 1; i < 4; i++) { axes.Add(p[i]); axes.Add(q[i]); for (int j = 1; j < 4; j++) axes.Add(Vector3.Cross(p[i], q[j])); }
+			foreach (var l in axes)
+			{
+				if (l.sqrMagnitude < 1e-8f) continue;
+				float r = 0;
+				for (int i = 1; i < 4; i++) r += Math.Abs(Vector3.Dot(p[i], l)) + Math.Abs(Vector3.Dot(q[i], l));
+				if (Math.Abs(Vector3.Dot(q[0] - p[0], l)) > r * 1.00001f) return false;
+			}
+			return true;
 		}
 		static bool Overlap(Bounds a, Bounds b)
 			=> a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y && a.min.z <= b.max.z && b.min.z <= a.max.z;
