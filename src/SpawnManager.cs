@@ -31,6 +31,7 @@ public class SpawnManager : MonoBehaviour
 	public float pickupYards = 1500f;
 
 	[HideInInspector] public List<CarPhysics> traffic = new List<CarPhysics>();
+	readonly Dictionary<int, float> laneGaps = new Dictionary<int, float>();
 	readonly List<PickupItem> pickups = new List<PickupItem>();
 	readonly List<float> nextPickupYard = new List<float>();
 
@@ -79,8 +80,9 @@ public class SpawnManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Adds at most one car a frame behind the furthest one of the lane. The lane is read from x,
-	/// because a new car sets its lane only in Start.
+	/// Adds at most one car a frame behind the furthest one of the lane, at the lane's next gap
+	/// (drawn once, so it is not drawn again each frame until a short one fits). The lane is read
+	/// from x, because a new car sets its lane only in Start.
 	/// </summary>
 	void FillLane(int lane, float playerZ)
 	{
@@ -90,9 +92,13 @@ public class SpawnManager : MonoBehaviour
 			if (car.carControl.GetClosestLane(car.transform.position.x) == lane)
 				last = Mathf.Max(last, car.transform.position.z);
 		}
-		float z = last + carGap * Random.Range(1f, 2f);
+		float gap;
+		if (!laneGaps.TryGetValue(lane, out gap))
+			gap = laneGaps[lane] = carGap * Random.Range(1f, 2f);
+		float z = last + gap;
 		if (z < playerZ + spawnDistance)
 		{
+			laneGaps.Remove(lane);
 			List<GameObject> opponents = GameMode.Instance.itemPrefabs.opponents;
 			Vector3 position = new Vector3(GameMode.Instance.racingLanes[lane].position, 0f, z);
 			GameObject go = Instantiate(opponents[Random.Range(0, opponents.Count)], position, Quaternion.identity);

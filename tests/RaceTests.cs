@@ -66,6 +66,8 @@ public class RaceTests
         host.Run("frames 50");
         Assert.Equal(GameMode.eState.ingame, game.state);
         Assert.Equal((0, 1), (game.currentMileStone, game.lap));
+        // The road ahead was clear for the start: nothing was hit before the player could steer.
+        Assert.Equal((0, 1f), (game.raceStats.hits, game.tuning.damageState));
         Assert.Contains("[PAUSE]", host.Screen());
     }
 
@@ -133,6 +135,12 @@ public class RaceTests
         DebugPanel.god_mode = true;
         Until(host, () => game.raceStats.overtakes > 0);
         Assert.Equal(game.LOOT_OVERTAKE * (game.raceStats.overtakes + game.raceStats.nearmiss), game.raceStats.coins);
+        // The cars of a lane all drive at its speed, so they keep their gaps.
+        foreach (var lane in game.spawnManager.traffic.Where(c => c.carControl.enabled).GroupBy(c => c.carControl.currentLane))
+        {
+            float[] z = lane.Select(c => c.transform.position.z).OrderBy(v => v).ToArray();
+            Assert.All(z.Skip(1).Zip(z), g => Assert.True(g.First - g.Second > game.spawnManager.carGap - 1f));
+        }
 
         HUDCanvas hud = CanvasManager.Instance.HudCanvas;
         Assert.Equal(game.raceStats.YardDistance.ToString("N0"), hud.Distance.text);
