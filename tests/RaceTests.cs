@@ -83,7 +83,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void D2_LanesTrafficOvertakesCollisionsAndTheHud()
+    public void D2_LanesTrafficOvertakesNearMissesCollisionsAndTheHud()
     {
         using GameHost host = Race();
         Go(host);
@@ -131,16 +131,21 @@ public class RaceTests
         Assert.True(hit.transform.position.z < game.car.transform.position.z - 5f);
         Assert.Equal(0, wrecksHit);
 
-        // On a long drive (the debug panel's god mode keeps the car whole), passed cars pay their loot.
+        // On a long drive (the debug panel's god mode keeps the car whole): a car passed closely in the
+        // next lane is a near miss, and passed cars pay their loot.
         DebugPanel.god_mode = true;
-        Until(host, () => game.raceStats.overtakes > 0);
-        Assert.Equal(game.LOOT_OVERTAKE * (game.raceStats.overtakes + game.raceStats.nearmiss), game.raceStats.coins);
+        CarPhysics missed = null;
+        NearMissTrigger.nearmissFeedback += () => missed = game.spawnManager.traffic.Where(c => c.carControl.nearmissed && c.carControl.enabled)
+            .OrderBy(c => Mathf.Abs(c.transform.position.z - game.car.transform.position.z)).First();
+        Until(host, () => missed != null && game.raceStats.overtakes > 0, 1200);
+        Assert.InRange(Mathf.Abs(missed.transform.position.x - game.car.transform.position.x), 2.5f, 4f);
         // The cars of a lane all drive at its speed, so they keep their gaps.
         foreach (var lane in game.spawnManager.traffic.Where(c => c.carControl.enabled).GroupBy(c => c.carControl.currentLane))
         {
             float[] z = lane.Select(c => c.transform.position.z).OrderBy(v => v).ToArray();
             Assert.All(z.Skip(1).Zip(z), g => Assert.True(g.First - g.Second > game.spawnManager.carGap - 1f));
         }
+        Assert.Equal(game.LOOT_OVERTAKE * (game.raceStats.overtakes + game.raceStats.nearmiss), game.raceStats.coins);
 
         HUDCanvas hud = CanvasManager.Instance.HudCanvas;
         Assert.Equal(game.raceStats.YardDistance.ToString("N0"), hud.Distance.text);
@@ -347,9 +352,9 @@ public class RaceTests
         // The next milestone began lap 2: overtakes pay double.
         Assert.Equal((1, 2f), (game.currentMileStone, game.currentMultiplier));
         float coins = game.raceStats.coins;
-        int overtakes = game.raceStats.overtakes;
+        (int overtakes, int nearmiss) = (game.raceStats.overtakes, game.raceStats.nearmiss);
         Until(host, () => game.raceStats.overtakes > overtakes);
-        Assert.Equal(coins + 2 * game.LOOT_OVERTAKE * (game.raceStats.overtakes - overtakes), game.raceStats.coins);
+        Assert.Equal(coins + 2 * game.LOOT_OVERTAKE * (game.raceStats.overtakes - overtakes + game.raceStats.nearmiss - nearmiss), game.raceStats.coins);
         Assert.Contains("2x", host.Screen());
     }
 
