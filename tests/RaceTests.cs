@@ -155,12 +155,15 @@ public class RaceTests
         Assert.Contains("$" + game.raceStats.coins, host.Screen());
     }
 
-    /// <summary>From the outro on: waits for "TAP TO END", taps, and lets the counters run up.</summary>
+    /// <summary>From the outro on: waits for "TAP TO END" (under the outro camera), taps, and lets the
+    /// counters run up (under the end camera).</summary>
     static void EndRace(GameHost host)
     {
         Until(host, () => host.Screen().Contains("TAP TO END"));
+        Assert.Equal("OutroCamera", CameraManager.Instance.GetActiveCamera().name);
         host.Run("tap 540 960");
         host.Run("frames 60");
+        Assert.Equal("EndCamera", CameraManager.Instance.GetActiveCamera().name);
     }
 
     [Fact]
