@@ -295,9 +295,11 @@ public class CanvasManager : MonoBehaviour
 
 	/// <summary>
 	/// The loading canvas moves the scene on; as a child of this object it outlives the old scene.
+	/// The lessons end with the race they are left in, while it is still there.
 	/// </summary>
 	public void CreateLoadingCanvas(RaceTrack track)
 	{
+		DestroyIngameTutorialCanvas();
 		loadingCanvas = CreatePage(loadingCanvasPrefab);
 		loadingCanvas.Init(track, transform);
 	}

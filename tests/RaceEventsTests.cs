@@ -396,6 +396,31 @@ public class RaceEventsTests
     }
 
     [Fact]
+    public void RestartFromALessonRaceStartsACleanRace()
+    {
+        using GameHost host = Race(tutorialsDone: false);
+        Tuning.fuelBooster = -5000f;
+        host.Run("frames 3");
+        Tuning.fuelBooster = 0f;
+        host.Run("frames 100");
+        host.Run("tap 540 960");
+        host.Run("frames 60");
+
+        // The last race's lessons end with it: nothing of them runs into the new race, and the start tap
+        // only starts it.
+        string log = TestHost.Log(() =>
+        {
+            host.Run("press ResultsCanvas.Restart");
+            host.Run("frames 20");
+            host.Run("tap 540 960");
+            host.Run("frames 30");
+        });
+        Assert.DoesNotContain("Exception", log);
+        Assert.Equal((GameMode.eState.intro, 2), (GameMode.Instance.state, GameMode.Instance.carcontrol.desiredLane));
+        Assert.NotNull(CanvasManager.Instance.IngameTutorialCanvas);
+    }
+
+    [Fact]
     public void LessonsComeUntilTheirFlagsAreSetAndAHintShowsOnlyOnce()
     {
         // A player who had the lessons but not yet the hints still races with the lesson canvas;

@@ -349,7 +349,10 @@ namespace UnityEngine
 		/// <summary>Destroys every object and clears the stand-in's static state, for a fresh run.</summary>
 		public static void Reset()
 		{
-			foreach (var g in objects.ToArray()) if (g.transform.parentT == null) DestroyNow(g);
+			// As the application ends: OnDisable to everything, then OnDestroy.
+			var roots = objects.FindAll(g => g.transform.parentT == null);
+			foreach (var g in roots) g.SetActive(false);
+			foreach (var g in roots) DestroyNow(g);
 			objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroys.Clear();
 			HasQuit = buildingAsset = inFrame = false;
 			Time.Reset();
