@@ -66,6 +66,8 @@ public class RaceTests
         host.Run("frames 50");
         Assert.Equal(GameMode.eState.ingame, game.state);
         Assert.Equal((0, 1), (game.currentMileStone, game.lap));
+        // The road ahead was clear for the start: nothing was hit before the player could steer.
+        Assert.Equal((0, 1f), (game.raceStats.hits, game.tuning.damageState));
         Assert.Contains("[PAUSE]", host.Screen());
     }
 
@@ -81,7 +83,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void D2_LanesTrafficOvertakesPickupsCollisionsAndTheHud()
+    public void D2_LanesTrafficOvertakesNearMissesCollisionsAndTheHud()
     {
         using GameHost host = Race();
         Go(host);
@@ -116,21 +118,33 @@ public class RaceTests
             Assert.Equal(Mathf.Lerp(p.minSpeed, p.maxSpeed, 1f - car.carControl.currentLane / 2f), car.GetBody().velocity.z, 2);
         }
 
-        // A hit damages the car.
+        // A hit (in the slow right lane) costs one hit of the body: the hit car goes up out of the way and
+        // falls behind, untouched by the player again.
+        Steer(host, 3);
+        int wrecksHit = 0;
+        CarPhysics.accidentFailed += () => wrecksHit++;
         (int hits, float body) = (game.raceStats.hits, tuning.damageState);
         Until(host, () => game.raceStats.hits > hits);
         Assert.Equal(body - TuningManager.Instance.damageRate * (game.raceStats.hits - hits), tuning.damageState, 3);
+        CarPhysics hit = game.spawnManager.traffic.Where(c => c.IsCrashed()).OrderBy(c => Mathf.Abs(c.transform.position.z - game.car.transform.position.z)).First();
+        host.Run("frames 30");
+        Assert.True(hit.transform.position.z < game.car.transform.position.z - 5f);
+        Assert.Equal(0, wrecksHit);
 
-        // With the debug panel's god mode on, steer into the first pickup's lane; on the way cars
-        // are overtaken, each paying its loot.
+        // On a long drive (the debug panel's god mode keeps the car whole): a car passed closely in the
+        // next lane is a near miss, and passed cars pay their loot.
         DebugPanel.god_mode = true;
-        var picked = new System.Collections.Generic.List<eRewardType>();
-        PickupItem.itemPickedUp += picked.Add;
-        PickupItem pickup = Object.FindObjectOfType<PickupItem>();
-        Steer(host, game.carcontrol.GetClosestLane(pickup.transform.position.x));
-        Until(host, () => picked.Count > 0);
-        Assert.Equal(new[] { pickup.myRewardType }, picked);
-        Assert.True(game.raceStats.overtakes > 0);
+        CarPhysics missed = null;
+        NearMissTrigger.nearmissFeedback += () => missed = game.spawnManager.traffic.Where(c => c.carControl.nearmissed && c.carControl.enabled)
+            .OrderBy(c => Mathf.Abs(c.transform.position.z - game.car.transform.position.z)).First();
+        Until(host, () => missed != null && game.raceStats.overtakes > 0, 1200);
+        Assert.InRange(Mathf.Abs(missed.transform.position.x - game.car.transform.position.x), 2.5f, 4f);
+        // The cars of a lane all drive at its speed, so they keep their gaps.
+        foreach (var lane in game.spawnManager.traffic.Where(c => c.carControl.enabled).GroupBy(c => c.carControl.currentLane))
+        {
+            float[] z = lane.Select(c => c.transform.position.z).OrderBy(v => v).ToArray();
+            Assert.All(z.Skip(1).Zip(z), g => Assert.True(g.First - g.Second > game.spawnManager.carGap - 1f));
+        }
         Assert.Equal(game.LOOT_OVERTAKE * (game.raceStats.overtakes + game.raceStats.nearmiss), game.raceStats.coins);
 
         HUDCanvas hud = CanvasManager.Instance.HudCanvas;
@@ -141,12 +155,15 @@ public class RaceTests
         Assert.Contains("$" + game.raceStats.coins, host.Screen());
     }
 
-    /// <summary>From the outro on: waits for "TAP TO END", taps, and lets the counters run up.</summary>
+    /// <summary>From the outro on: waits for "TAP TO END" (under the outro camera), taps, and lets the
+    /// counters run up (under the end camera).</summary>
     static void EndRace(GameHost host)
     {
         Until(host, () => host.Screen().Contains("TAP TO END"));
+        Assert.Equal("OutroCamera", CameraManager.Instance.GetActiveCamera().name);
         host.Run("tap 540 960");
         host.Run("frames 60");
+        Assert.Equal("EndCamera", CameraManager.Instance.GetActiveCamera().name);
     }
 
     [Fact]
@@ -163,14 +180,17 @@ public class RaceTests
         var picked = new System.Collections.Generic.List<eRewardType>();
         PickupItem.itemPickedUp += picked.Add;
         Until(host, () => Object.FindObjectOfType<PickupItem>() != null);
-        PickupItem pickup = Object.FindObjectOfType<PickupItem>();
-        Steer(host, game.carcontrol.GetClosestLane(pickup.transform.position.x));
+        Steer(host, game.carcontrol.GetClosestLane(Object.FindObjectOfType<PickupItem>().transform.position.x));
         Until(host, () => picked.Count > 0);
+        PickupItem pickup = game.spawnManager.pickupPrefabs.Single(p => p.myRewardType == Assert.Single(picked));
         DebugPanel.god_mode = false;
         Tuning.fuelBooster = -200f;
         Until(host, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None);
         Assert.Equal(GameMode.eGameOverReason.Gas, game.gameOverReasonTemp);
         Tuning.fuelBooster = 0f;
+        // (No more pickups on the car's way out: one picked up in the outro pays too.)
+        foreach (PickupItem other in Object.FindObjectsOfType<PickupItem>())
+            other.gameObject.SetActive(false);
         (int coins, float yards) = ((int)game.raceStats.coins, game.raceStats.YardDistance);
         EndRace(host);
 
@@ -335,9 +355,9 @@ public class RaceTests
         // The next milestone began lap 2: overtakes pay double.
         Assert.Equal((1, 2f), (game.currentMileStone, game.currentMultiplier));
         float coins = game.raceStats.coins;
-        int overtakes = game.raceStats.overtakes;
+        (int overtakes, int nearmiss) = (game.raceStats.overtakes, game.raceStats.nearmiss);
         Until(host, () => game.raceStats.overtakes > overtakes);
-        Assert.Equal(coins + 2 * game.LOOT_OVERTAKE * (game.raceStats.overtakes - overtakes), game.raceStats.coins);
+        Assert.Equal(coins + 2 * game.LOOT_OVERTAKE * (game.raceStats.overtakes - overtakes + game.raceStats.nearmiss - nearmiss), game.raceStats.coins);
         Assert.Contains("2x", host.Screen());
     }
 
@@ -352,6 +372,9 @@ public class RaceTests
         Assert.Equal((GameMode.eGameOverReason.Piston, 4, 0f), (game.gameOverReasonTemp, game.raceStats.hits - hits, game.tuning.damageState));
         Assert.Equal(GameMode.eState.outro, game.state);
         float yards = game.raceStats.YardDistance;
+
+        // The wreck slides on and stops, as a body with friction on the road would.
+        Until(host, () => game.car.GetBody().velocity.magnitude < 0.01f, 1500);
 
         // Out of gas as well now: nothing changes, and the distance stays where the race ended.
         Tuning.fuelBooster = -200f;
