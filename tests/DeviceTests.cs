@@ -58,12 +58,20 @@ public class DeviceTests
     }
 
     [Fact]
-    public void ShareFromTheResultsWritesAPngAndSendsIt()
+    public void ShareFromTheResultsWritesAPngAndClosesTheShareScreen()
     {
-        using GameHost host = TestHost.Guest();
-        host.Run("press CanvasManager.CreateResultsCanvas");
-        host.Run("press ResultsCanvas.ShareResults");
+        using GameHost host = RaceTests.Race();
+        RaceTests.Go(host);
+        Tuning.fuelBooster = -200f;
+        RaceTests.EndRace(host);
+        host.Run("click SHARE");
+        Assert.Contains("DISTANCE: ", host.Screen());
+        Assert.DoesNotContain("[RESTART]", host.Screen());
+        host.Run("click SHARE");
         host.Run("frames 2");
         Assert.Single(Directory.GetFiles(Application.persistentDataPath, "*.png"));
+        host.Run("click CLOSE");
+        Assert.Contains("[RESTART]", host.Screen());
+        Assert.Equal(1f, Time.timeScale);
     }
 }

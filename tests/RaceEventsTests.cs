@@ -236,6 +236,18 @@ public class RaceEventsTests
         foreach (string objective in new[] { "Change lanes 2 times", "Overtake 3 cars", "Drive 400 yards" })
             Assert.Single(announced, a => a.Contains(objective));
         Assert.Equal((2f, 3f, 400f), (objectives.easy.progress, objectives.medium.progress, objectives.hard.progress));
+
+        // Its results offer to double the total it paid: the money boost is not paid for, so nothing
+        // changes; a watched video doubles it.
+        host.Run("tap 540 960");
+        host.Run("frames 90");
+        int paid = Profile.Instance.CurrentSc;
+        int won = int.Parse(System.Text.RegularExpressions.Regex.Match(host.Screen(), @"TOTAL\n\s+([\d,]+)").Groups[1].Value.Replace(",", ""));
+        host.Tap("ResultsCanvas.BuyCoinDublerItem");
+        Assert.Equal(paid, Profile.Instance.CurrentSc);
+        host.Tap("ResultsCanvas.DoubleCoins");
+        Assert.Equal(paid + won, Profile.Instance.CurrentSc);
+        Assert.DoesNotContain("[DOUBLE CASH (VIDEO)]", host.Screen());
     }
 
     [Fact]
@@ -249,8 +261,12 @@ public class RaceEventsTests
         TrackMission task = new TrackMission(500, 1500, TrackMissionState.Incomplete);
         using GameHost host = Race(data: data, before: h =>
         {
-            h.Run("press FacebookManager.FBlogin");
+            h.Run("click OPTIONS");
+            h.Run("click FacebookButton");
             h.Run("frames 5");
+            h.Run("click BACK");
+            h.Run("frames 2");
+            h.Tap("DailyRewardPopup.Close");
             foreach (RaceTrack track in TuningManager.Tracks)
                 TrackMission.trackMissions[track.NameID] = task;
         });

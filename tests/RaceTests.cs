@@ -7,7 +7,7 @@ public class RaceTests
 {
     /// <summary>A guest past the tutorials (the debug panel's cheat) starts an endless race on the
     /// first track from the track list; the race scene stands at its intro.</summary>
-    static GameHost Race(int seed = 1)
+    internal static GameHost Race(int seed = 1)
     {
         GameHost host = TestHost.Guest();
         host.Run("press MainMenuCanvas.ShowDebugPanel");
@@ -22,7 +22,7 @@ public class RaceTests
     }
 
     /// <summary>Tap to start, then on until the milestone has put the race in game.</summary>
-    static void Go(GameHost host)
+    internal static void Go(GameHost host)
     {
         host.Run("tap 540 960");
         host.Run("frames 130");
@@ -157,7 +157,7 @@ public class RaceTests
 
     /// <summary>From the outro on: waits for "TAP TO END" (under the outro camera), taps, and lets the
     /// counters run up (under the end camera).</summary>
-    static void EndRace(GameHost host)
+    internal static void EndRace(GameHost host)
     {
         Until(host, () => host.Screen().Contains("TAP TO END"));
         Assert.Equal("OutroCamera", CameraManager.Instance.GetActiveCamera().name);
@@ -167,7 +167,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void D5_GameOverResultsPayoutDoubleCashBoostRestartAndMenu()
+    public void D5_GameOverResultsPayoutRestartAndMenu()
     {
         using GameHost host = Race();
         Go(host);
@@ -207,13 +207,8 @@ public class RaceTests
         Assert.Equal(yards, Protection.ProtectedPlayerPrefs.GetFloat("survival best"));
         Assert.Equal(paid, Protection.ProtectedPlayerPrefs.GetInt("totalcoins"));
 
-        // A watched video doubles the cash; the money boost is not paid for, so nothing changes.
-        host.Run("press ResultsCanvas.DoubleCoins");
-        Assert.Equal(paid + coins, profile.CurrentSc);
-        host.Run("press ResultsCanvas.BuyCoinDublerItem");
-        host.Run("frames 5");
-        Assert.Equal(paid + coins, profile.CurrentSc);
-        Assert.False(profile.newSubscriptionItemActive);
+        // Doubling the cash is offered after a mission race only.
+        Assert.DoesNotContain("[DOUBLE CASH (VIDEO)]", screen);
 
         // Restart costs one energy and loads the track again.
         int energy = Profile.Energy.Charge;
@@ -253,6 +248,11 @@ public class RaceTests
         string screen = host.Screen();
         Assert.Contains("PAUSED", screen);
         Assert.DoesNotContain("HUDCanvas", screen);
+        host.Run("click DEBUG");
+        host.Run("frames 1");
+        Assert.Contains("[COMPLETE ALL TUTORIALS]", host.Screen());
+        host.Run("click CLOSE");
+        host.Run("frames 1");
 
         // Music off and the next detail level; both are kept when the pause closes.
         int quality = PlayerPrefs.GetInt("GraphicsQuality");
