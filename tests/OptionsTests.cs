@@ -162,6 +162,7 @@ public class OptionsTests
     {
         using GameHost host = TestHost.Guest(WithScores());
         host.Run("click LEADERBOARDS");
+        host.Run("frames 5");
         host.Run("server down");
         host.Run("click GLOBAL");
         host.Run("frames 5");
