@@ -1,6 +1,6 @@
 // The transitions of the animator controllers whose states the scripts wait for, as the controllers
 // hold them (the stand-in Animator moves by these tables): the crate reveal's box, card pack and card,
-// and the reward and counter glows.
+// and the reward and counter glows; the clip of the event HUD's reward popup, which hides it when it ends.
 using UnityEngine;
 
 public static class Animators
@@ -16,5 +16,6 @@ public static class Animators
             ("Box_Opening", "Opened_Idle"), ("Pack_Tearing", "Pack_Idle_NO_CapB"), ("SingleCard_In", "SingleCard_Idle"),
             ("SingleCard_Out", "New State"), ("Glow", "Idle") })
             Animator.StateExits[from] = to;
+        Animator.ClipEvents["RewardReached"] = (2f, "OnAnimationEnd");
     }
 }

@@ -29,7 +29,7 @@ public class CrateTests
         Assert.DoesNotContain("VerticalBoxOpenCanvas", Open(host, "VerticalBoxOpenCanvas.claimReward 0"));
         Assert.True(TuningManager.Instance.lowCrate.crateEmpty);
         Assert.Equal(1, TuningManager.PaintJobs.Sum(p => ProtectedPlayerPrefs.GetInt(p.KeyID, 0)));
-        Assert.Equal(4000, Profile.Instance.CurrentSc);
+        Assert.Equal(4500, Profile.Instance.CurrentSc);
     }
 
     [Fact]
@@ -42,6 +42,7 @@ public class CrateTests
         host.Run("select TypeFilter 2");
         host.Run("select TierFilter 2");
         string tier2Paints = host.Screen();
+        Assert.Contains("PAINT JOBS\n        TIER 2\n", tier2Paints);
         Assert.Contains("[Eli Brooks Paint]", tier2Paints);
         Assert.DoesNotContain("[Cole Mason", tier2Paints);
         Assert.Equal(4, tier2Paints.Split('\n').Count(l => l.EndsWith(" Paint]")));

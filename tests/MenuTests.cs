@@ -72,6 +72,7 @@ public class MenuTests
         Assert.Contains("1,060", host.Screen());
         host.Run("click ENDLESS RACE");
         host.Run("frames 2");
+        host.Help();
         host.Run("click 5/5");
         host.Run("frames 2");
         Assert.NotNull(Object.FindObjectOfType<ShopCanvas>());
@@ -81,11 +82,18 @@ public class MenuTests
     }
 
     [Fact]
-    public void DriverPickerPreviewsADriverAndTheFirstConfirmIsFreeAndStartsTheFirstMission()
+    public void ANewPlayerIsWelcomedToTheDriverPickerWhoseFirstPickIsFreeAndStartsTheFirstMission()
     {
-        using GameHost host = TestHost.Guest();
-        host.Run("click DRIVERS");
+        using GameHost host = TestHost.Start();
         host.Run("frames 5");
+        host.Run("press SetupManager.OnGuestButton");
+        host.Run("frames 60");
+        // The welcome keeps the player in the picker: no way back, to the shop or the menu.
+        string screen = host.Screen();
+        Assert.Contains("SELECT TO CONTINUE", screen);
+        Assert.Contains("CHOOSE YOUR DRIVER", screen);
+        foreach (string away in new[] { "[BACK]", "[SHOP]", "[DRIVERS]", "[PERFORMANCE]", "MainMenuCanvas" })
+            Assert.DoesNotContain(away, screen);
         host.Run("click AvatarCard(Clone) 2");
         host.Run("frames 5");
         Assert.Contains("[SELECT]", host.Screen());
@@ -103,17 +111,16 @@ public class MenuTests
     public void ADriverChangeCosts2000AfterTheFirstAndIsRefusedWithoutTheCash()
     {
         using GameHost host = TestHost.Guest();
-        Profile.Instance.tutorials[5] = true;
         host.Run("click DRIVERS");
         host.Run("frames 5");
         host.Run("click AvatarCard(Clone) 1");
         host.Run("click SELECT");
-        Assert.Equal((1000, 2), (Profile.Instance.CurrentSc, ProtectedPlayerPrefs.GetInt("selectedDriver", -1)));
+        Assert.Equal((1500, 2), (Profile.Instance.CurrentSc, ProtectedPlayerPrefs.GetInt("selectedDriver", -1)));
         host.Run("click AvatarCard(Clone) 3");
         host.Run("click SELECT");
         host.Run("frames 5");
         Assert.Contains("[GO TO SHOP]", host.Screen());
-        Assert.Equal(1000, Profile.Instance.CurrentSc);
+        Assert.Equal(1500, Profile.Instance.CurrentSc);
         host.Tap("PopupCanvas.NegativeEvent");
         host.Run("click BACK");
         Assert.Equal(2, Profile.Instance.selectedDriver);
@@ -131,15 +138,15 @@ public class MenuTests
         host.Run("frames 5");
         host.Help();
         host.Run("press VendingTrailer.Claim");
-        Assert.Equal(3500, Profile.Instance.CurrentSc);
+        Assert.Equal(4000, Profile.Instance.CurrentSc);
         host.Run("press VendingTrailer.Upgrade");
         host.Run("frames 60");
-        Assert.Equal((1500, 2), (Profile.Instance.CurrentSc, ProtectedPlayerPrefs.GetInt("VendingTrailerLevel", 1)));
+        Assert.Equal((2000, 2), (Profile.Instance.CurrentSc, ProtectedPlayerPrefs.GetInt("VendingTrailerLevel", 1)));
         Assert.Contains("900/ 2h", host.Screen());
         Assert.True(Vendor3d.Instance.transform.Find("Props/Sign").gameObject.activeSelf);
         host.Run("press VendingTrailer.Upgrade");
         Assert.Contains("[GO TO SHOP]", host.Screen());
-        Assert.Equal((1500, 2), (Profile.Instance.CurrentSc, Profile.Instance.trailerLevel));
+        Assert.Equal((2000, 2), (Profile.Instance.CurrentSc, Profile.Instance.trailerLevel));
     }
 
 }

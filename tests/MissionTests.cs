@@ -20,7 +20,7 @@ public class MissionTests
         host.Tap("MissionBuyPopup.SkipMissionButtonClick");
         host.Tap("PopupCanvas.PositiveEvent");
         Assert.NotEqual(old, o.hard.type);
-        Assert.Equal(2000, Profile.Instance.CurrentSc);
+        Assert.Equal(2500, Profile.Instance.CurrentSc);
         Assert.StartsWith(o.hard.name, ProtectedPlayerPrefs.GetString("Objectives_hard"));
 
         host.Run("click EASY CRATE");
@@ -42,14 +42,14 @@ public class MissionTests
         host.Tap("MissionCanvas.StartMissionGameMode");
         Assert.Contains("ALL MISSIONS DONE", host.Screen());
         host.Tap("PopupCanvas.PositiveEvent");
-        foreach (string tile in new[] { "HARD CRATE", "MEDIUM CRATE", "HARD CRATE" })
+        foreach (string tile in new[] { "HARD CRATE", "MEDIUM CRATE", "HARD CRATE", "MEDIUM CRATE" })
         {
             host.Run("click " + tile);
             host.Tap("MissionBuyPopup.SkipMissionButtonClick");
             host.Tap("PopupCanvas.PositiveEvent");
         }
         Assert.Contains("enough cash", host.Screen());
-        Assert.Equal(500, Profile.Instance.CurrentSc);
+        Assert.Equal(0, Profile.Instance.CurrentSc);
         host.Tap("PopupCanvas.NegativeEvent");
         host.Tap("MissionCanvas.StartMissionGameMode");
         Assert.Equal(eGameMode.eGM_Mission, GameMode.gameMode);
@@ -79,7 +79,7 @@ public class MissionTests
         o.dailyMission2.DebugComplated();
         o.dailyMission3.DebugComplated();
         host.Tap("DailyMissionWidget.NewDailyMissions");
-        Assert.Equal(53000, p.CurrentSc);
+        Assert.Equal(53500, p.CurrentSc);
         Assert.True(ProtectedPlayerPrefs.GetBool("dailyMissionClaim"));
         Assert.Contains("NEW REWARD IN: 05:59:", host.Screen());
 
@@ -112,7 +112,7 @@ public class MissionTests
         host.Help();
         Assert.Contains("Complete 10 more track tasks or unlock with gold.", host.Screen());
         host.Run("click ClaimButton");
-        Assert.Equal(7000, p.CurrentSc);
+        Assert.Equal(7500, p.CurrentSc);
         Assert.Equal(TrackMissionState.Received, ((TrackMission)TrackMission.trackMissions["Harbor Speedway"]).State);
 
         host.Run("click PurchaseButton");
@@ -130,7 +130,7 @@ public class MissionTests
         host.Tap("PopupCanvas.PositiveEvent");
         Assert.Contains("enough cash", host.Screen());
         host.Tap("PopupCanvas.NegativeEvent");
-        p.AddSc(18000);
+        p.AddSc(17500);
         host.Run("click PurchaseButton");
         host.Tap("PopupCanvas.PositiveEvent");
         Assert.Equal(0, p.CurrentSc);
@@ -167,7 +167,7 @@ public class MissionTests
         Assert.Contains("Harbor Night Cup", screen);
         Assert.Contains("0 yd", screen);
         Assert.Contains("[" + evt.DailyRewards[2].NameID + "]", screen);
-        Assert.Contains("15,000 yd", UnityEngine.Object.FindObjectsOfType<ImageSet>().Select(r => r.distanceText.text));
+        Assert.Contains("15,000 yd", screen);
         host.Tap("EventCanvas.OnRewardPanelActivate");
         host.Run("frames 10");
         Assert.Contains("20,000 yd", host.Screen());
@@ -191,7 +191,7 @@ public class MissionTests
         host.Run("frames 1");
         Assert.Equal(eGameMode.eGM_Event, GameMode.gameMode);
         Assert.Equal(0, (int)p.monsterTickets);
-        Assert.Equal(1000, p.CurrentSc);
+        Assert.Equal(1500, p.CurrentSc);
         Assert.NotNull(evt.RunningEventData);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
     }
@@ -213,7 +213,7 @@ public class MissionTests
             host.Run("frames 10");
             host.Help();
             Assert.Contains("9,000 yd", host.Screen());
-            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<ImageSet>().Count(r => r.transform.Find("Claimed").gameObject.activeSelf));
+            Assert.Equal(2, host.Screen().Split('\n').Count(l => l.Trim() == "CLAIMED"));
         }
         double hours = (new System.DateTime(2036, 1, 2) - System.DateTime.UtcNow).TotalHours;
         using (GameHost host = TestHost.Start(data, clockAhead: hours))
@@ -229,11 +229,11 @@ public class MissionTests
     }
 
     [Fact]
-    public void MissionTrackEventAndTrailerScreensShowTheirHelpOnTheFirstVisitOnly()
+    public void TrackEventAndTrailerScreensShowTheirHelpOnTheFirstVisitOnly()
     {
+        // The missions showed theirs in the first run.
         using GameHost host = TestHost.Guest();
         foreach ((string open, string back, string help) in new[] {
-            ("MissionsMode", "MissionCanvas.BackToMenu", "Career mode|Finish these missions|A crate opens"),
             ("ShowEndlessCanvas", "TrackSelectionCanvas.BackToMain", "Challenge Mode|Tap a track|Every track has a task|costs one fuel"),
             ("ShowEventCanvas", "EventCanvas.BackToMenu", "Event game mode|Your best distance|Reach these distances|what each rank wins"),
             ("ShowTrailer", "VendingTrailer.BackToMain", "Trailer|fills with cash|Upgrade the trailer") })

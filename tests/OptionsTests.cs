@@ -98,7 +98,7 @@ public class OptionsTests
             host.Run("click " + cheat);
             host.Run("frames 1");
         }
-        Assert.Equal(103000, Profile.Instance.CurrentSc);
+        Assert.Equal(103500, Profile.Instance.CurrentSc);
         Assert.Equal(1060, Profile.Instance.CurrentGold);
         string saved = UserRecord(host);
         Assert.Contains("\"Fragment\":1010", saved);

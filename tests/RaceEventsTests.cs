@@ -11,9 +11,9 @@ public class RaceEventsTests
 {
     /// <summary>A guest (past the tutorials by the debug panel's cheat, unless a new player is
     /// wanted) starts an endless race on the first track from the track list (or a mission race
-    /// from the missions), taps to start and drives on until the milestone has put the race in
-    /// game. `before` runs in the main menu first.</summary>
-    static GameHost Race(bool tutorialsDone = true, int seed = 1, bool mission = false, string data = null, Action<GameHost> before = null)
+    /// from the missions, or an event race with a ticket from the event screen), taps to start and drives on
+    /// until the milestone has put the race in game. `before` runs in the main menu first.</summary>
+    static GameHost Race(bool tutorialsDone = true, int seed = 1, bool mission = false, string data = null, Action<GameHost> before = null, bool sponsored = false)
     {
         GameHost host = TestHost.Guest(data);
         if (tutorialsDone)
@@ -23,9 +23,12 @@ public class RaceEventsTests
             host.Run("press DebugPanel.Close");
         }
         before?.Invoke(host);
-        host.Run(mission ? "press MainMenuCanvas.MissionsMode" : "press MainMenuCanvas.ShowEndlessCanvas");
-        host.Run("frames 2");
-        host.Run(mission ? "press MissionCanvas.StartMissionGameMode" : "press TrackSelectionCanvas.StartTrack");
+        host.Run(mission ? "press MainMenuCanvas.MissionsMode" : sponsored ? "press MainMenuCanvas.ShowEventCanvas" : "press MainMenuCanvas.ShowEndlessCanvas");
+        host.Run("frames 10");
+        host.Help();
+        host.Run(mission ? "press MissionCanvas.StartMissionGameMode" : sponsored ? "press EventCanvas.StartEvent" : "press TrackSelectionCanvas.StartTrack");
+        for (int i = 0; sponsored && i < 12; i++)
+            host.Run("press EventBoosterCanvas.StepTime");
         Random.InitState(seed);
         host.Run("frames 30");
         host.Run("tap 540 960");
@@ -266,7 +269,6 @@ public class RaceEventsTests
             h.Run("frames 5");
             h.Run("click BACK");
             h.Run("frames 2");
-            h.Tap("DailyRewardPopup.Close");
             foreach (RaceTrack track in TuningManager.Tracks)
                 TrackMission.trackMissions[track.NameID] = task;
         });
@@ -366,7 +368,7 @@ public class RaceEventsTests
         {
             game.SetNextAccidentActivation(1);
             game.StepLapCounter(false);
-            Learn(host, () =>
+            seen += Learn(host, () =>
             {
                 taught |= CanvasManager.Instance.IngameTutorialCanvas.GetStep() == IngameTutorial.eIngameTutorialSteps.eITS_Accident;
                 return flag(3) || ((accident |= game.GetAccidentHeppening()) && !game.GetAccidentHeppening());
@@ -375,10 +377,11 @@ public class RaceEventsTests
         Assert.True(taught && flag(3));
 
         // The pit (its lap skipped to, past the finish line and well before the entrance): the
-        // lesson shows the way in, then each button in turn.
-        Learn(host, () => game.splinecar.GetPitInDistance() is > 600f and < 1500f);
+        // lesson shows the way in (on the first pit lap it meets, which a lap skipped to for an
+        // accident may be), then each button in turn.
+        seen += Learn(host, () => game.splinecar.GetPitInDistance() is > 600f and < 1500f);
         game.lap = SplineModePIT.Instance.GetNextPitActivationLap();
-        seen = Learn(host, () => flag(4) && !game.splinecar.InPit(), 0);
+        seen += Learn(host, () => flag(4) && !game.splinecar.InPit(), 0);
         foreach (string lesson in new[] { "GREEN ARROWS", "FUEL icon", "TIRE icon", "REPAIR icon", "time you have for maintenance", "continue racing" })
             Assert.Contains(lesson, seen);
         Assert.Equal((true, true, true), (flag(2), flag(3), flag(4)));
@@ -396,6 +399,56 @@ public class RaceEventsTests
         Assert.Equal(1f, Time.timeScale);
         Assert.All(Profile.Instance.tutorials, Assert.True);
         Assert.Equal(new string('1', 16), Protection.ProtectedPlayerPrefs.GetString("tutorials"));
+    }
+
+    [Fact]
+    public void D8_AnObjectiveDoneWhileNoLessonRunsShowsTheMissionsPanelOnceUntilATap()
+    {
+        using GameHost host = Race(tutorialsDone: false, mission: true, before: h =>
+        {
+            bool[] t = Profile.Instance.tutorials;
+            t[2] = t[4] = true;
+            Objectives.Instance.easy = new Objective { type = eObjective.lanechange, difficulty = eObjectiveDifficulty.easy, target = 1, format = "Change lanes {0} times" };
+        });
+        Transform missions = CanvasManager.Instance.HudCanvas.transform.Find("Holder/Missions");
+        string log = TestHost.Log(() =>
+        {
+            host.Run("touch 100 900 Began");
+            for (int f = 0; f < 60 && Time.timeScale > 0f; f++)
+                host.Run("frames 1");
+            Assert.Contains("These are your missions", host.Screen());
+            Assert.Equal("GreyPanel", missions.parent.name);
+            host.Run("frames 45");
+            host.Run("tap 540 960");
+            host.Run("frames 40");
+        });
+        Assert.DoesNotContain("Exception", log);
+        Assert.DoesNotContain("These are your missions", host.Screen());
+        Assert.Equal(("Holder", 1f), (missions.parent.name, Time.timeScale));
+        Assert.True(Profile.Instance.tutorials[6]);
+        host.Tap("HUDCanvas.ShowPause");
+        host.Tap("PauseCanvas.BackToMenu");
+        host.Run("click YES");
+        host.Run("frames 5");
+        Assert.Equal('1', Protection.ProtectedPlayerPrefs.GetString("tutorials")[6]);
+    }
+
+    [Fact]
+    public void C4_AnEventRaceShowsTheNextRewardCardItsYardsAndTheCardPassed()
+    {
+        using GameHost host = Race(sponsored: true, before: h => Profile.Instance.monsterTickets = 1);
+        BaseTuning[] rewards = SponsoredEventManager.Instance.CurrentEvent.DailyRewards;
+        DebugPanel.god_mode = true;
+        Drive(host, () => GameMode.Instance.raceStats.YardDistance > 10f);
+        string screen = host.Screen();
+        Assert.Contains("NEXT REWARD AT\n        3,000\n        " + rewards[0].NameID + "\n", screen);
+        Drive(host, () => GameMode.Instance.raceStats.YardDistance > 3000f);
+        host.Run("frames 1");
+        screen = host.Screen();
+        Assert.Contains("8,000\n        " + rewards[1].NameID + "\n", screen);
+        Assert.Contains("REWARD REACHED\n        " + rewards[0].NameID + "\n", screen);
+        host.Run("frames 61");
+        Assert.DoesNotContain("REWARD REACHED", host.Screen());
     }
 
     /// <summary>Taps over to that lane (1..3) and stays in it until `until`.</summary>

@@ -55,7 +55,7 @@ public class ShopTests
         Assert.Equal(260, Saved("Current Gold"));
         host.Tap("ShopCanvas.BuyOffer StarterOffer");
         Confirm(host);
-        Assert.Equal((3260, 153000), (Saved("Current Gold"), Saved("totalcoins")));
+        Assert.Equal((3260, 153500), (Saved("Current Gold"), Saved("totalcoins")));
         Assert.DoesNotContain("STARTER PACK", host.Screen());
 
         // A failed pack purchase lets go of the blocker too.
@@ -74,14 +74,14 @@ public class ShopTests
         host.Tap("ShopCanvas.AddCoin 5");
         Confirm(host);
         Assert.Contains("You don't have enough gold.", host.Screen());
-        Assert.Equal(3000, Profile.Instance.CurrentSc);
+        Assert.Equal(3500, Profile.Instance.CurrentSc);
         host.Run("key Escape");
         host.Run("frames 1");
 
         Profile.Instance.AddGold(200);
         host.Tap("ShopCanvas.AddCoin 5");
         Confirm(host);
-        Assert.Equal((60, 13000), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
+        Assert.Equal((60, 13500), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
     }
 
     [Fact]
@@ -100,7 +100,7 @@ public class ShopTests
         Claim(host);
         // Tier 3 holds one driver and one paint job: each gets the pack's five pieces.
         Assert.Equal((5, 5), (Saved("PilotCardIvan Lowe"), Saved("PaintCardIvan Lowe Paint")));
-        Assert.Equal((130, 10000), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
+        Assert.Equal((130, 10500), (Profile.Instance.CurrentGold, Profile.Instance.CurrentSc));
 
         // The welcome pack, paid, brings its driver and paint job whole.
         host.Tap("ShopCanvas.ShowShopSubMenu 0");
@@ -163,6 +163,8 @@ public class ShopTests
         foreach (double hours in new[] { 0.2, 0.4, 24 })
         {
             using GameHost host = Returning(data, noon + hours);
+            if (hours == 24)
+                host.Tap("DailyRewardPopup.Close");
             host.Tap("MainMenuCanvas.ShowShopButton");
             host.Tap("ShopCanvas.BuyOffer GiftOffer");
             if (hours == 0.4)
@@ -206,14 +208,10 @@ public class ShopTests
     public void DailyRewardAndWelcomeGiftOnANewDay()
     {
         string data = TestHost.NewFolder();
-        using (GameHost host = Shop(data))
+        using (GameHost host = TestHost.Guest(data))
         {
-            Profile.Instance.CompleteTutorial();
-            host.Tap("ShopCanvas.BackToMenu");
-            Assert.Contains("DAY 1: 500 CASH (TODAY)", host.Screen());
-            host.Tap("DailyRewardPopup.Claim");
+            // The first run took day 1's cash; opened again the same day, the calendar offers no claim.
             Assert.Equal((3500, 1), (Saved("totalcoins"), Saved("Current Daily Reward Day")));
-            // Opened again the same day, the calendar offers no claim.
             host.Tap("MainMenuCanvas.ShowDailyRewardCalendar");
             Assert.Contains("DAY 2: 5 FRAGMENTS (TOMORROW)", host.Screen());
             Assert.DoesNotContain("[CLAIM]", host.Screen());
@@ -257,7 +255,6 @@ public class ShopTests
             // Opened on another page (a driver change short of cash goes to the cash packs), the
             // offers are never loaded and leave what they saved alone.
             Profile.Instance.SpendSc(Profile.Instance.CurrentSc, false);
-            Profile.Instance.tutorials[5] = true;
             host.Tap("HeaderCanvas.AvatarClick");
             host.Run("click AvatarCard(Clone) 2");
             host.Tap("DriverPickerBuilder.SelectDriver");
@@ -269,6 +266,7 @@ public class ShopTests
         }
         using (GameHost host = Returning(data, 73))
         {
+            host.Tap("DailyRewardPopup.Close");
             host.Tap("MainMenuCanvas.ShowShopButton");
             Assert.Equal(new DateTime(end).AddHours(72).Ticks, ProtectedPlayerPrefs.GetLong("TimeLimitedOffer0_End"));
             Assert.False(ProtectedPlayerPrefs.GetBool("TimeLimitedOffer0_alreadyBought"));

@@ -22,11 +22,13 @@ public class StartTests
     {
         string data = TestHost.NewFolder();
         using GameHost host = TestHost.Guest(data);
-        Assert.Equal((3000, 60), (Profile.Instance.CurrentSc, Profile.Instance.CurrentGold));
+        // The new profile's 3000 cash and 60 gold, and the first day's 500 cash.
+        Assert.Equal((3500, 60), (Profile.Instance.CurrentSc, Profile.Instance.CurrentGold));
         Assert.Equal(16, TuningManager.Pilots.Count);
         Assert.NotNull(SponsoredEventManager.Instance.CurrentEvent);
+        host.Run("frames 40");
         string screen = host.Screen();
-        Assert.Contains("3,000", screen);
+        Assert.Contains("3,500", screen);
         Assert.Contains("[MISSIONS]", screen);
         Assert.DoesNotContain("SetupCanvas", screen);
         Assert.Contains("\"ANDROID_", ServerProfile(data));
@@ -40,7 +42,7 @@ public class StartTests
         host.Run("frames 5");
         host.Run("press SetupManager.OnSignInButton");
         host.Run("frames 60");
-        Assert.Contains("[MISSIONS]", host.Screen());
+        Assert.Contains("CHOOSE YOUR DRIVER", host.Screen());
         Assert.Equal("player42", Profile.Instance.playerAlias);
         Assert.Contains("ANDROID_PGS_player42", ServerProfile(data));
     }
@@ -95,7 +97,7 @@ public class StartTests
             host.Run("server up");
             host.Run("click RETRY");
             host.Run("frames 60");
-            Assert.Contains("[MISSIONS]", host.Screen());
+            Assert.Contains("CHOOSE YOUR DRIVER", host.Screen());
         }
         string data = TestHost.NewFolder();
         TestHost.Guest(data).Dispose();

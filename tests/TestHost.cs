@@ -26,14 +26,36 @@ public static class TestHost
     public static GameHost Start(string data = null, int configVersion = 1, string user = null, double clockAhead = 0, string facebookUser = null)
         => new GameHost(data ?? NewFolder(), configVersion, user, clockAhead, facebookUser, seed: 0);
 
-    /// <summary>A new guest that has reached the main menu.</summary>
+    /// <summary>A guest that has reached the main menu: a new one past its first run.</summary>
     public static GameHost Guest(string data = null, double clockAhead = 0, string user = null)
     {
         GameHost host = Start(data, user: user, clockAhead: clockAhead);
         host.Run("frames 5");
         host.Run("press SetupManager.OnGuestButton");
         host.Run("frames 60");
+        if (!Profile.Instance.tutorials[5]) host.FirstRun();
         return host;
+    }
+
+    /// <summary>The first run: the welcome's driver pick starts the first mission race, which the player
+    /// leaves from the pause screen; back from the missions to the main menu, past the help of each, where the
+    /// day's login reward is claimed (500 cash): else the calendar greets each return to the menu that day.</summary>
+    public static void FirstRun(this GameHost host)
+    {
+        host.Run("click AvatarCard(Clone)");
+        host.Run("click SELECT");
+        host.Run("frames 40");
+        host.Run("tap 540 960");
+        host.Run("frames 100");
+        host.Tap("HUDCanvas.ShowPause");
+        host.Tap("PauseCanvas.BackToMenu");
+        host.Run("click YES");
+        host.Run("frames 60");
+        host.Help();
+        host.Tap("MissionCanvas.BackToMenu");
+        host.Help();
+        host.Tap("MainMenuCanvas.ShowDailyRewardCalendar");
+        host.Tap("DailyRewardPopup.Claim");
     }
 
     /// <summary>A press, then the frame it happens in (a replaced popup is destroyed at the frame's end).</summary>

@@ -20,6 +20,8 @@ namespace UnityEngine
 		// "trigger" -> state (from any state); and state -> the state that follows once it has played (one frame).
 		public static readonly Dictionary<string, string> TriggerStates = new Dictionary<string, string>();
 		public static readonly Dictionary<string, string> StateExits = new Dictionary<string, string>();
+		// Animation events: a state's clip that calls a method of the object's scripts at its end, and its length in seconds.
+		public static readonly Dictionary<string, (float length, string method)> ClipEvents = new Dictionary<string, (float, string)>();
 		static readonly Dictionary<int, string> names = new Dictionary<int, string>();
 
 		// The state the controller starts in (set by the host as the controller holds it), and the state it is in now.
@@ -30,6 +32,7 @@ namespace UnityEngine
 		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 		readonly List<string> triggers = new List<string>();
 		int entered, updated;
+		float played;
 
 		public static int StringToHash(string name) { int h = (int)Png.Crc(System.Text.Encoding.UTF8.GetBytes(name)); names[h] = name; return h; }
 		public void SetTrigger(string name) { Advance(); if (!triggers.Contains(name)) triggers.Add(name); }
@@ -39,6 +42,14 @@ namespace UnityEngine
 		public void Rebind() { current = null; parameters.Clear(); triggers.Clear(); entered = updated = Time.frameCount; }
 		public void Play(string stateName) { Advance(); entered = Time.frameCount; CurrentState = stateName; }
 		public void Play(int stateNameHash) => Play(names.TryGetValue(stateNameHash, out var n) ? n : stateNameHash.ToString());
+
+		// The clip plays from its start each time the object is shown.
+		void OnEnable() => played = 0f;
+		void Update()
+		{
+			if (ClipEvents.TryGetValue(CurrentState, out var e) && played < e.length && (played += Time.deltaTime) >= e.length)
+				foreach (var c in go.comps.ToArray()) if (c is MonoBehaviour script) EngineHost.Send(script, e.method);
+		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { Advance(); return new AnimatorStateInfo { shortNameHash = StringToHash(CurrentState) }; }
 

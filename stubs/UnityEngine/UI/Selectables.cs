@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI's Selectable, Button, Toggle, Slider, Dropdown and ScrollRect (engine not available here):
 // values and events as in Unity (a changed value calls onValueChanged, a tap on a Button its onClick).
+using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -47,9 +48,13 @@ namespace UnityEngine.UI
 
 	public class Dropdown : Selectable
 	{
+		[System.Serializable] public class OptionData { public string text; }
 		int v;
+		public List<OptionData> options = new List<OptionData>();
+		// The caption shows the picked option.
+		public Text captionText;
 		public UnityEvent<int> onValueChanged = new UnityEvent<int>();
-		public int value { get => v; set { if (v == value) return; v = value; onValueChanged.Invoke(v); } }
+		public int value { get => v; set { if (v == value) return; v = value; if (captionText != null) captionText.text = options[v].text; onValueChanged.Invoke(v); } }
 	}
 
 	public class ScrollRect : UIBehaviour
