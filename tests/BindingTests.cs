@@ -3,11 +3,38 @@ using System.Text.RegularExpressions;
 using Protection;
 using Xunit;
 
-/// <summary>The buttons of issue 17 item 4, tapped as shown: the debug panel's other cheats and the DEBUG
-/// buttons on the race HUD and the album's large card.</summary>
+/// <summary>The buttons of issue 17 item 4, tapped as shown: each screen's help button, the debug panel's
+/// other cheats and the DEBUG buttons on the race HUD and the album's large card.</summary>
 [Collection("engine")]
 public class BindingTests
 {
+    [Fact]
+    public void EachScreensHelpStepsThroughItsItems()
+    {
+        using GameHost host = TestHost.Guest();
+        foreach (var (open, help, header, first) in new[] {
+            ("MainMenuCanvas.ShowAchievements", "AchievementCanvas.ShowTutorial", "Achievements", "Each goal fills its bar"),
+            ("MainMenuCanvas.ShowAlbum", "Album.ShowTutorial", "Album", "Your skill card, then"),
+            ("MainMenuCanvas.ShowEventCanvas", "EventCanvas.ShowTutorial", "Event game mode", "Your best distance in the event"),
+            ("MainMenuCanvas.MissionsMode", "MissionCanvas.ShowTutorial", "Career mode", "Finish these missions"),
+            ("MainMenuCanvas.ShowEndlessCanvas", "TrackSelectionCanvas.ShowTutorial", "Challenge Mode", "Tap a track to pick it"),
+            ("MainMenuCanvas.ShowTrailer", "VendingTrailer.ShowTutorial", "Trailer", "The trailer fills with cash"),
+            ("HeaderCanvas.AvatarClick", "HeaderCanvas.ShowTutorial", "Avatar selector", "Tap a driver to see them") })
+        {
+            host.Run("press " + open);
+            host.Run("frames 5");
+            host.Help();
+            host.Tap(help);
+            string seen = host.Help();
+            Assert.Contains(header + "\n", seen);
+            Assert.Contains(first, seen);
+            Assert.False(CanvasManager.Instance.guiTutorialCanvas.gameObject.activeSelf);
+            host.Run("key Escape");
+            host.Run("frames 3");
+            host.Help();
+        }
+    }
+
     [Fact]
     public void DebugCheatsOpenACrateUnlockACardAndCompleteTheAchievements()
     {
