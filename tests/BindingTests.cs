@@ -3,8 +3,8 @@ using System.Text.RegularExpressions;
 using Protection;
 using Xunit;
 
-/// <summary>The buttons of issue 17 item 4, tapped as shown: each screen's help button, the debug panel's
-/// other cheats and the DEBUG buttons on the race HUD and the album's large card.</summary>
+/// <summary>The buttons of issue 17 item 4, tapped as shown: each screen's help and options buttons, the
+/// debug panel's other cheats and the DEBUG buttons on the race HUD and the album's large card.</summary>
 [Collection("engine")]
 public class BindingTests
 {
@@ -32,6 +32,26 @@ public class BindingTests
             host.Run("key Escape");
             host.Run("frames 3");
             host.Help();
+        }
+    }
+
+    [Fact]
+    public void OptionsFromTheAlbumTheEventAndTheShopComeBackToThatScreen()
+    {
+        using GameHost host = TestHost.Guest();
+        foreach (var (open, screen) in new[] { ("ShowAlbum", "AlbumCanvas"), ("ShowEventCanvas", "EventCanvas"), ("ShowShopButton", "ShopCanvas") })
+        {
+            host.Run("press MainMenuCanvas." + open);
+            host.Run("frames 5");
+            host.Help();
+            host.Tap(screen + ".ShowOptions");
+            Assert.Contains("== OptionsCanvas", host.Screen());
+            host.Tap("OptionsCanvas.BackToMenu");
+            host.Run("frames 2");
+            Assert.Matches("== " + screen + @"\(Clone\)", host.Screen());
+            Assert.DoesNotContain("== OptionsCanvas", host.Screen());
+            host.Run("key Escape");
+            host.Run("frames 3");
         }
     }
 
