@@ -9,7 +9,7 @@ using Xunit;
 public class BindingTests
 {
     [Fact]
-    public void EachScreensHelpStepsThroughItsItems()
+    public void EachScreensHelpStepsThroughItsItemsAndATapOutsideTheDriverMenuClosesIt()
     {
         using GameHost host = TestHost.Guest();
         foreach (var (open, help, header, first) in new[] {
@@ -33,6 +33,13 @@ public class BindingTests
             host.Run("frames 3");
             host.Help();
         }
+
+        // A tap on the menu behind the driver menu (the header's full-screen background) closes it.
+        host.Run("click DRIVERS");
+        Assert.Contains("CHOOSE YOUR DRIVER", host.Screen());
+        host.Run("click Background");
+        host.Run("frames 1");
+        Assert.DoesNotContain("CHOOSE YOUR DRIVER", host.Screen());
     }
 
     [Fact]
