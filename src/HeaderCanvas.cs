@@ -368,7 +368,7 @@ public class HeaderCanvas : MonoBehaviour
 
 	private void HideHeaderMenu(){
 		Avatar.SetActive(false);
-		CanvasManager.Instance.escapeDelegates.Remove(HideHeaderMenu);
+		CanvasManager.Instance.escapeDelegates.Remove(AvatarClick);
         // Restores the 3D menu state saved when the avatar menu was opened.
         CanvasManager.Instance.EnableMenu3d(menu3Dstate);
 		if(DriverPickerBuilder.AvatarChanged)
