@@ -305,8 +305,12 @@ public class CanvasManager : MonoBehaviour
 	}
 	void DestroyLoadingCanvas() { Kill(loadingCanvas); loadingCanvas = null; }
 
+	/// <summary>
+	/// One reveal at a time, as with the popups: a new one replaces the one shown.
+	/// </summary>
 	public void CreateCratePopupCanvas(Lootinfo[] loots, eCrateType type)
 	{
+		DestroyCratePopupCanvas();
 		cratePopupCanvas = Create(cratePopupCanvasPrefab);
 		cratePopupCanvas.Init(loots, type);
 	}
