@@ -18,13 +18,17 @@ public class SpawnManager : MonoBehaviour
 	public List<PickupItem> pickupPrefabs;
 
 	/// <summary>
-	/// Traffic is kept up to spawnDistance ahead, never appears closer than minAhead, keeps one to
-	/// two carGap between cars of a lane, and goes once removeDistance behind.
+	/// Traffic is kept ahead as far as the player meets it within the time it takes to close
+	/// spawnDistance on the fastest lane, never appears closer than minAhead, keeps one to two
+	/// carGap between cars of a lane, and goes once removeDistance behind. No car is put where the
+	/// player would meet cars of all the other lanes within passTime of it (the time to cross the
+	/// road between them, two lane changes and a car's length before and after, with room to spare).
 	/// </summary>
 	public float spawnDistance = 400f;
 	public float minAhead = 60f;
 	public float carGap = 40f;
 	public float removeDistance = 50f;
+	public float passTime = 2f;
 	/// <summary>
 	/// Yards from one pickup of a type to the next; the first ones come pickupYards apart.
 	/// </summary>
@@ -59,10 +63,7 @@ public class SpawnManager : MonoBehaviour
 			if (traffic[i].transform.position.z < playerZ - removeDistance)
 				removeObject(traffic[i]);
 		}
-		for (int lane = 0; lane < GameMode.Instance.racingLanes.Count; lane++)
-		{
-			FillLane(lane, playerZ);
-		}
+		FillLanes(playerZ);
 		SpawnPickups(playerZ);
 
 		foreach (CarPhysics car in traffic)
@@ -80,31 +81,71 @@ public class SpawnManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Adds at most one car a frame behind the furthest one of the lane, at the lane's next gap
-	/// (drawn once, so it is not drawn again each frame until a short one fits). The lane is read
-	/// from x, because a new car sets its lane only in Start.
+	/// Adds at most one car a frame: of the lanes' next cars, the one the player meets first, once
+	/// it is met within the time it takes to close spawnDistance on the fastest lane (so the lanes
+	/// are filled in the order their cars are met, and none appears nearer than spawnDistance). A
+	/// lane's next car comes at its next gap behind the furthest one of the lane (drawn once, so it
+	/// is not drawn again each frame until a short one fits), or further on while it would close
+	/// the road. Lanes are read from x, because a new car sets its lane only in Start.
 	/// </summary>
-	void FillLane(int lane, float playerZ)
+	void FillLanes(float playerZ)
 	{
-		float last = playerZ + minAhead - carGap;
-		foreach (CarPhysics car in traffic)
+		int next = -1;
+		float nextTime = spawnDistance / Closing(0);
+		for (int lane = 0; lane < GameMode.Instance.racingLanes.Count; lane++)
 		{
-			if (car.carControl.GetClosestLane(car.transform.position.x) == lane)
-				last = Mathf.Max(last, car.transform.position.z);
+			float last = playerZ + minAhead - carGap;
+			foreach (CarPhysics car in traffic)
+			{
+				if (car.carControl.GetClosestLane(car.transform.position.x) == lane)
+					last = Mathf.Max(last, car.transform.position.z);
+			}
+			float gap;
+			if (!laneGaps.TryGetValue(lane, out gap))
+				gap = laneGaps[lane] = carGap * Random.Range(1f, 2f);
+			float t = (last + gap - playerZ) / Closing(lane);
+			while (t < nextTime && ClosesRoad(lane, t, playerZ))
+				t += 0.1f;
+			if (t < nextTime)
+			{
+				next = lane;
+				nextTime = t;
+			}
 		}
-		float gap;
-		if (!laneGaps.TryGetValue(lane, out gap))
-			gap = laneGaps[lane] = carGap * Random.Range(1f, 2f);
-		float z = last + gap;
-		if (z < playerZ + spawnDistance)
+		if (next < 0)
+			return;
+		laneGaps.Remove(next);
+		List<GameObject> opponents = GameMode.Instance.itemPrefabs.opponents;
+		Vector3 position = new Vector3(GameMode.Instance.racingLanes[next].position, 0f, playerZ + nextTime * Closing(next));
+		GameObject go = Instantiate(opponents[Random.Range(0, opponents.Count)], position, Quaternion.identity);
+		Paint(go);
+		traffic.Add(go.GetComponent<CarPhysics>());
+	}
+
+	/// <summary>
+	/// How fast the player, at its base speed, closes in on the cars of a lane. Lanes run at their
+	/// own speeds, so cars of different lanes drift apart: they are compared by when the player
+	/// meets them, (z - playerZ) / Closing(lane) seconds from now.
+	/// </summary>
+	float Closing(int lane)
+	{
+		TrafficCarParams speeds = GameMode.Instance.itemPrefabs.opponents[0].GetComponent<TrafficCarParams>();
+		return TuningManager.Instance.baseSpeed - Mathf.Lerp(speeds.minSpeed, speeds.maxSpeed, 1f - (float)lane / (GameMode.Instance.racingLanes.Count - 1));
+	}
+
+	/// <summary>
+	/// Whether every other lane has a car that the player meets within passTime of time t.
+	/// </summary>
+	bool ClosesRoad(int lane, float t, float playerZ)
+	{
+		for (int other = 0; other < GameMode.Instance.racingLanes.Count; other++)
 		{
-			laneGaps.Remove(lane);
-			List<GameObject> opponents = GameMode.Instance.itemPrefabs.opponents;
-			Vector3 position = new Vector3(GameMode.Instance.racingLanes[lane].position, 0f, z);
-			GameObject go = Instantiate(opponents[Random.Range(0, opponents.Count)], position, Quaternion.identity);
-			Paint(go);
-			traffic.Add(go.GetComponent<CarPhysics>());
+			float closing = Closing(other);
+			if (other != lane && !traffic.Exists(car => car.carControl.GetClosestLane(car.transform.position.x) == other
+				&& Mathf.Abs((car.transform.position.z - playerZ) / closing - t) < passTime))
+				return false;
 		}
+		return true;
 	}
 
 	/// <summary>

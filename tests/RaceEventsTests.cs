@@ -300,8 +300,9 @@ public class RaceEventsTests
     }
 
     /// <summary>Plays as a new player until `until`: a paused lesson box is tapped away after its
-    /// second, the pit button a lesson names is held, the overtake lesson's arrows are followed,
-    /// and otherwise the car is driven as Drive does. Returns all the screens seen.</summary>
+    /// second, the pit button a lesson names is held, the overtake lesson's arrows are waited for
+    /// (the car keeps its lane unless a hit is half a second away) and followed, and otherwise the
+    /// car is driven as Drive does. Returns all the screens seen.</summary>
     static string Learn(GameHost host, Func<bool> until, int to = -1)
     {
         GameMode game = GameMode.Instance;
@@ -333,6 +334,8 @@ public class RaceEventsTests
                     host.Run(screen.Contains("TAP LEFT") ? "touch 100 900 Began" : "touch 1000 900 Began");
                 host.Run("frames 1");
             }
+            else if (CanvasManager.Instance.IngameTutorialCanvas.GetStep() == IngameTutorial.eIngameTutorialSteps.eITS_Overtake && Room(game.carcontrol.currentLane) > 0.5f)
+                host.Run("frames 1");
             else
             {
                 int frames = 0;
@@ -383,9 +386,10 @@ public class RaceEventsTests
             Assert.Contains(lesson, seen);
         Assert.Equal((true, true, true), (flag(2), flag(3), flag(4)));
 
-        // The first crash after the lessons brings its hint, which offers to skip the rest.
+        // The first crash after the lessons (kept in its lane into the next car) brings its hint,
+        // which offers to skip the rest.
         DebugPanel.god_mode = false;
-        Learn(host, () => Time.timeScale == 0f);
+        Keep(host, game.carcontrol.currentLane, () => Time.timeScale == 0f);
         string screen = host.Screen();
         Assert.Contains("Every hit damages your car", screen);
         Assert.Contains("SKIP ALL TUTORIALS", screen);

@@ -362,6 +362,37 @@ public class RaceTests
     }
 
     [Fact]
+    public void TrafficNeverClosesAllLanesTogether()
+    {
+        using GameHost host = Race();
+        Go(host);
+        GameMode game = GameMode.Instance;
+        SpawnManager spawn = game.spawnManager;
+        DebugPanel.god_mode = true;
+        int Lane(CarPhysics car) => car.carControl.GetClosestLane(car.transform.position.x);
+        // When the player, at its base speed, comes level with a car (which runs at its lane's speed).
+        float Meets(CarPhysics car)
+        {
+            TrafficCarParams p = car.GetComponent<TrafficCarParams>();
+            return (car.transform.position.z - game.car.transform.position.z) / (TuningManager.Instance.baseSpeed - Mathf.Lerp(p.minSpeed, p.maxSpeed, 1f - Lane(car) / 2f));
+        }
+        // No car is put on the road where the player meets it and a car of each other lane all
+        // within passTime (less a hundredth, for rounding) of one another.
+        bool Close(CarPhysics a, CarPhysics b) => Mathf.Abs(Meets(a) - Meets(b)) < spawn.passTime - 0.01f;
+        var seen = new System.Collections.Generic.HashSet<CarPhysics>(spawn.traffic);
+        for (int f = 0; f < 600; f++)
+        {
+            host.Run("frames 1");
+            foreach (CarPhysics car in spawn.traffic.Where(seen.Add).ToList())
+            {
+                var near = spawn.traffic.Where(c => Lane(c) != Lane(car) && Close(c, car)).ToList();
+                Assert.False(near.Any(a => near.Any(b => Lane(b) != Lane(a) && Close(a, b))), "frame " + f);
+            }
+        }
+        DebugPanel.god_mode = false;
+    }
+
+    [Fact]
     public void FourHitsWreckTheEngineAndTheFirstReasonStands()
     {
         using GameHost host = Race();
