@@ -357,7 +357,7 @@ public class HeaderCanvas : MonoBehaviour
 	public void CheckFromMainMenu()
 	{
 		if(Avatar.activeSelf){
-			HideHeaderMenu();
+			AvatarClick();
 		}
 	}
 

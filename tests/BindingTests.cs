@@ -39,7 +39,13 @@ public class BindingTests
         Assert.Contains("CHOOSE YOUR DRIVER", host.Screen());
         host.Run("click Background");
         host.Run("frames 1");
-        Assert.DoesNotContain("CHOOSE YOUR DRIVER", host.Screen());
+        // As its BACK does: the main menu shows again with its buttons, and its help is the main menu's.
+        string menu = host.Screen();
+        Assert.DoesNotContain("CHOOSE YOUR DRIVER", menu);
+        Assert.Contains("[MISSIONS]", menu);
+        Assert.Equal(mainMenuState.main, MainMenuCanvas.menuMode);
+        host.Run("click ?");
+        Assert.Contains("Main Menu\n", host.Help());
         // The back key no longer toggles it.
         host.Run("key Escape");
         host.Run("frames 1");

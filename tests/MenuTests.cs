@@ -88,11 +88,11 @@ public class MenuTests
         host.Run("frames 5");
         host.Run("press SetupManager.OnGuestButton");
         host.Run("frames 60");
-        // The welcome keeps the player in the picker: no way back, to the shop or the menu.
+        // The welcome keeps the player in the picker: no way back, to the shop or the menu, nor the picker's help.
         string screen = host.Screen();
         Assert.Contains("SELECT TO CONTINUE", screen);
         Assert.Contains("CHOOSE YOUR DRIVER", screen);
-        foreach (string away in new[] { "[BACK]", "[SHOP]", "[DRIVERS]", "[PERFORMANCE]", "MainMenuCanvas" })
+        foreach (string away in new[] { "[BACK]", "[SHOP]", "[DRIVERS]", "[PERFORMANCE]", "[?]", "MainMenuCanvas" })
             Assert.DoesNotContain(away, screen);
         host.Run("click AvatarCard(Clone) 2");
         host.Run("frames 5");
