@@ -151,9 +151,13 @@ public class AlbumItem : AlbumItemUpdater
 
 
             DriverTuning driver = (DriverTuning)TuningManager.Instance.GetDriverByUID(Tuning.UniqueID);
-            TeamCarsType type = TuningManager.Instance.GetCarsType(driver);
+            // A card whose id matches no driver (a paint job of its own) keeps its logo.
+            if (driver != null)
+            {
+                TeamCarsType type = TuningManager.Instance.GetCarsType(driver);
 
-            carLogo.sprite = TuningManager.Instance.GetCarLogo(type);
+                carLogo.sprite = TuningManager.Instance.GetCarLogo(type);
+            }
 
             if (Info != null && driver != null)
             {

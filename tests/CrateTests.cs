@@ -38,7 +38,11 @@ public class CrateTests
         using GameHost host = TestHost.Guest();
         Profile.Instance.tutorials[11] = true;
         TuningManager.PaintJobs.First(p => p.NameID == "Gus Morgan Paint").SetTuning("speed", 0);
-        Assert.Contains("[Cole Mason Paint]", Open(host, "MainMenuCanvas.ShowAlbum"));
+        // A paint job of its own: its id is no driver's.
+        TuningManager.PaintJobs.Add(new PaintjobTuning(40, "1\tc\tSolo Paint\t0.05\t0.05\t0.05\t0.05\t0.05\t0.05\t0.05\t0.05\t500\t3\t50\tSolo\t\tSolo_paint\t99".Split('\t')));
+        string album = Open(host, "MainMenuCanvas.ShowAlbum");
+        Assert.Contains("[Cole Mason Paint]", album);
+        Assert.Contains("[Solo Paint]", album);
         host.Run("select TypeFilter 2");
         host.Run("select TierFilter 2");
         string tier2Paints = host.Screen();
