@@ -10,13 +10,15 @@ public class LootTable
     private int maxProbability;
     private eCrateType type;
     public List<BaseTuning> Table = new List<BaseTuning>();
+    // The running total for each Table entry, kept here since cards are shared between tables.
+    public List<int> CumulativeProbability = new List<int>();
     public BaseTuning DroppedItem;
     public int SC = 0, HC = 0;
 
     /// <summary>
     /// A card is added once for each entry in rarities that equals its rarity, so a repeated rarity
-    /// adds it twice. Each entry stores the running total of (int)Chance: chances 10 and 30 give 10
-    /// and 40, and maxProbability ends as the total.
+    /// adds it twice. Each entry's running total of (int)Chance goes to CumulativeProbability: chances
+    /// 10 and 30 give 10 and 40, and maxProbability ends as the total.
     /// </summary>
     public LootTable(eRarity[] rarities, List<List<BaseTuning>> pools, eCrateType type)
     {
@@ -31,9 +33,7 @@ public class LootTable
                     {
                         maxProbability += (int) card.Chance;
                         Table.Add(card);
-                        // The total is written on the card object itself, so building another
-                        // table from the same cards overwrites it.
-                        Table[Table.Count - 1].CurrentCumulativeProbability = maxProbability;
+                        CumulativeProbability.Add(maxProbability);
                     }
                 }
             }
@@ -51,7 +51,7 @@ public class LootTable
                 {
                     maxProbability += (int)card.Chance;
                     Table.Add(card);
-                    Table[Table.Count - 1].CurrentCumulativeProbability = maxProbability;
+                    CumulativeProbability.Add(maxProbability);
                 }
             }
         }
@@ -171,7 +171,7 @@ public class LootTable
                 {
                     maxProbability += (int)rarityProbability[(int)pool[cardCount].Rarity];
                     Table.Add(pool[cardCount]);
-                    Table[Table.Count - 1].CurrentCumulativeProbability = maxProbability;
+                    CumulativeProbability.Add(maxProbability);
                 }
             }
         }        
@@ -197,7 +197,7 @@ public class LootTable
                 {
                     maxProbability += (int)rarityProbability[(int)pool[cardCount].Rarity];
                     Table.Add(pool[cardCount]);
-                    Table[Table.Count - 1].CurrentCumulativeProbability = maxProbability;
+                    CumulativeProbability.Add(maxProbability);
                 }
             }
         }
@@ -210,7 +210,7 @@ public class LootTable
                 {
                     maxProbability += (int)pool[cardCount].Chance;
                     Table.Add(pool[cardCount]);
-                    Table[Table.Count - 1].CurrentCumulativeProbability = maxProbability;
+                    CumulativeProbability.Add(maxProbability);
                 }               
             }
         }  
