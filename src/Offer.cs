@@ -51,9 +51,9 @@ public class Offer : MonoBehaviour
             for (int i = 0; i < 3; i++)
             {
                 offerName = "TimeLimitedOffer" + i;
-                // This overwrites alreadyBought for every slot checked. Load reads it again for
-                // the chosen slot.
-                alreadyBought = Protection.ProtectedPlayerPrefs.GetBool(offerName + "_alreadyBought", alreadyBought);
+                // This overwrites alreadyBought for every slot checked; a never-saved slot is not
+                // bought. Load reads it again for the chosen slot.
+                alreadyBought = Protection.ProtectedPlayerPrefs.GetBool(offerName + "_alreadyBought", false);
                 if (!alreadyBought)
                 {
                     numbers.Add(i);
@@ -177,9 +177,9 @@ public class Offer : MonoBehaviour
     {
         loaded = true;
         // endLimit is restored first because it decides how "_End" is read. A never-saved offer
-        // gets price -1 and starts now.
+        // keeps its inspector price and starts now.
         endLimit = (OffersEndType)Protection.ProtectedPlayerPrefs.GetInt(offerName + "_LimitType", (int)endLimit);
-        price = Protection.ProtectedPlayerPrefs.GetInt(offerName + "_Price", -1);
+        price = Protection.ProtectedPlayerPrefs.GetInt(offerName + "_Price", price);
         OfferStart = new DateTime(Protection.ProtectedPlayerPrefs.GetLong(offerName + "_Start", SetupManager.ServerTime.Ticks));
         alreadyBought = Protection.ProtectedPlayerPrefs.GetBool(offerName + "_alreadyBought", alreadyBought);
         timeLimitedType = (TimeLimitedOfferType)Protection.ProtectedPlayerPrefs.GetInt(offerName + "_timeLimitType", (int)timeLimitedType);

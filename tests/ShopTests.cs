@@ -252,6 +252,8 @@ public class ShopTests
             Assert.Contains("Time until next offer", host.Screen());
             Claim(host);
             host.Tap("ShopCanvas.BackToMenu");
+            // A never-saved card-limited offer saves its inspector price (none given: 0), not -1.
+            Assert.Equal(0, ProtectedPlayerPrefs.GetInt("StarterOffer_Price", -2));
             // Opened on another page (a driver change short of cash goes to the cash packs), the
             // offers are never loaded and leave what they saved alone.
             Profile.Instance.SpendSc(Profile.Instance.CurrentSc, false);
