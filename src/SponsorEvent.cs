@@ -47,7 +47,7 @@ public class RunningEventData
             {
                 Lootinfo li = TuningManager.Instance.DropTuningCard(r.Value, rarityLevel, false);
                 // Compensation adds fragment pieces × compensate straight to the profile.
-                if (li.compensate > 0) {
+                if (li != null && li.compensate > 0) {
                     Profile profile = Profile.Instance;
                     profile.Fragment = profile.Fragment + (TuningManager.Instance.FragmentPieces(li.info) * li.compensate);
                 }
