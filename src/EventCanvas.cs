@@ -219,7 +219,9 @@ public class EventCanvas : MonoBehaviour
                 if (count > i)
                     fragmentObjects[i].text = currEvent.Rewards[i].RewardFragment.ToString();
 
-            // If no track has the event's PrefabName, trackImage and trackInfo stay unset.
+            // If no track has the event's PrefabName, trackImage stays unset and trackInfo stays
+            // Tracks[0], the track StartEventMode races then.
+            trackInfo = TuningManager.Tracks[0];
             for (int i = 0; i < TuningManager.Tracks.Count; ++i)
             {
                 RaceTrack track = TuningManager.Tracks[i];
@@ -344,6 +346,9 @@ public class EventCanvas : MonoBehaviour
         eventRaceinfoPanel.gameObject.SetActive(false);
         eventRewardPanel.gameObject.SetActive(true);
 
+        // No event at Start: there are no rank tiers to fetch.
+        if (currEvent == null)
+            return;
         SetupManager.Instance.ShowPanel(ActivePanel.ConnectionPanel);
         FirebaseManager.Instance.GetRankScores(currEvent.LeaderboardServerID,
             0.75f, 0.4f,
@@ -450,18 +455,19 @@ public class EventCanvas : MonoBehaviour
     /// <summary>
     /// Checked in order. An active track with tickets opens the booster popup. Zero tickets opens
     /// the shop offer whether or not the track is active. An inactive track with tickets offers the
-    /// discounted purchase. A negative ticket count with an active track opens nothing.
+    /// discounted purchase. A negative ticket count with an active track, or tickets with no event
+    /// at Start (no track), opens nothing.
     /// </summary>
     public void StartEvent()
     {
-        if (trackInfo.IsActive && Profile.Instance.monsterTickets > 0)
+        if (trackInfo != null && trackInfo.IsActive && Profile.Instance.monsterTickets > 0)
             CanvasManager.Instance.CreateEventBoosterPopupCanvas();
         else if (Profile.Instance.monsterTickets == 0)
             CanvasManager.Instance.CreatePopupCanvas("Popup::Title_12", "Popup::Message_12", "Button::GoToShop", delegate ()
             {
                 CanvasManager.Instance.ShowShop(3, 5);
             }, new NegativeEventDelegate(CanvasManager.Instance.DestroyPopupCanvas));
-        else if(!trackInfo.IsActive)
+        else if(trackInfo != null && !trackInfo.IsActive)
             CanvasManager.Instance.CreatePopupCanvas(new PopupCanvasDesc
                                                      {
                                                          title = "Popup::Title_13",

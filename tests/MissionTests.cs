@@ -160,9 +160,20 @@ public class MissionTests
         using GameHost host = TestHost.Guest(data);
         Profile p = Profile.Instance;
         SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
+        // An event whose track is none of the tracks: its start still answers (the race falls back
+        // on the first track).
+        var trackName = typeof(SponsorEvent).GetField("trackName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        trackName.SetValue(evt, "Nowhere");
         host.Tap("MainMenuCanvas.ShowEventCanvas");
         host.Run("frames 10");
         host.Help();
+        host.Tap("EventCanvas.StartEvent");
+        Assert.Contains("NO EVENT TICKETS", host.Screen());
+        host.Tap("PopupCanvas.NegativeEvent");
+        host.Tap("EventCanvas.BackToMenu");
+        trackName.SetValue(evt, "Harbor");
+        host.Tap("MainMenuCanvas.ShowEventCanvas");
+        host.Run("frames 10");
         string screen = host.Screen();
         Assert.Contains("Harbor Night Cup", screen);
         Assert.Contains("0 yd", screen);
