@@ -113,6 +113,15 @@ public class LeaderboardManager : MonoBehaviour
 		FacebookManager.Instance.GetFriendsLeaderboardPoints(delegate (bool success)
 		{
 			SetupManager.Instance.ShowPanel(ActivePanel.None);
+			// The rows shown before (an earlier update's) are replaced, as on a mode switch.
+			foreach (Transform item in playerContainer)
+			{
+				Destroy(item.gameObject);
+			}
+			foreach (Transform item in Container)
+			{
+				Destroy(item.gameObject);
+			}
 			for (int i = 0; i < FacebookManager.Instance.Friends.Count; i++)
 			{
 				LeaderboardItem Item;

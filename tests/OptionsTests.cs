@@ -48,6 +48,10 @@ public class OptionsTests
         Assert.Equal(new[] { "1 Anna Rider 4200", "2 Ben Torque 900" }, friends.Take(2));
         Assert.Contains("Local Player 0 *", friends.Single(r => r.EndsWith("*")));
         Assert.Empty(Rows("Player"));
+        // The friends' data arrives again (a new login): the list is rebuilt, not added to.
+        FacebookManager.Instance.LeaderboardUpdate();
+        host.Run("frames 10");
+        Assert.Equal(friends, Rows("List"));
     }
 
     /// <summary>C6, and A5: the profile saved on close reaches the server.</summary>
