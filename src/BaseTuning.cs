@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -42,14 +43,14 @@ public abstract class BaseTuning : System.ICloneable
         // An empty name becomes "NOID_" plus the id, e.g. id 7 gives "NOID_7".
         nameID = (words[2].Length == 0) ? "NOID_" + id : (string)words[2];
         // Stats are clamped to 0..1, e.g. "1.4" gives 1 and "-0.2" gives 0.
-        fuelConsumption = Mathf.Clamp(float.Parse((words[3].Length == 0) ? "0" : (string)words[3]), 0, 1);
-        tireWear = Mathf.Clamp(float.Parse((words[4].Length == 0) ? "0" : (string)words[4]), 0, 1);
-        health = Mathf.Clamp(float.Parse((words[5].Length == 0) ? "0" : (string)words[5]), 0, 1);
-        refuelSpeed = Mathf.Clamp(float.Parse((words[6].Length == 0) ? "0" : (string)words[6]), 0, 1);
-        tireChangeSpeed = Mathf.Clamp(float.Parse((words[7].Length == 0) ? "0" : (string)words[7]), 0, 1);
-        repairSpeed = Mathf.Clamp(float.Parse((words[8].Length == 0) ? "0" : (string)words[8]), 0, 1);
-        speed = Mathf.Clamp(float.Parse((words[9].Length == 0) ? "0" : (string)words[9]), 0, 1);
-        laneChange = Mathf.Clamp(float.Parse((words[10].Length == 0) ? "0" : (string)words[10]), 0, 1);
+        fuelConsumption = Mathf.Clamp(float.Parse((words[3].Length == 0) ? "0" : (string)words[3], CultureInfo.InvariantCulture), 0, 1);
+        tireWear = Mathf.Clamp(float.Parse((words[4].Length == 0) ? "0" : (string)words[4], CultureInfo.InvariantCulture), 0, 1);
+        health = Mathf.Clamp(float.Parse((words[5].Length == 0) ? "0" : (string)words[5], CultureInfo.InvariantCulture), 0, 1);
+        refuelSpeed = Mathf.Clamp(float.Parse((words[6].Length == 0) ? "0" : (string)words[6], CultureInfo.InvariantCulture), 0, 1);
+        tireChangeSpeed = Mathf.Clamp(float.Parse((words[7].Length == 0) ? "0" : (string)words[7], CultureInfo.InvariantCulture), 0, 1);
+        repairSpeed = Mathf.Clamp(float.Parse((words[8].Length == 0) ? "0" : (string)words[8], CultureInfo.InvariantCulture), 0, 1);
+        speed = Mathf.Clamp(float.Parse((words[9].Length == 0) ? "0" : (string)words[9], CultureInfo.InvariantCulture), 0, 1);
+        laneChange = Mathf.Clamp(float.Parse((words[10].Length == 0) ? "0" : (string)words[10], CultureInfo.InvariantCulture), 0, 1);
         pieces = int.Parse((words[12].Length == 0) ? "0" : (string)words[12]);
         price = int.Parse((words[11].Length == 0) ? "0" : (string)words[11]);
         chance = int.Parse((words[13].Length == 0) ? "0" : (string)words[13]);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 using ProtectedPlayerPrefs = Protection.ProtectedPlayerPrefs;
@@ -380,8 +381,9 @@ public class TuningManager : MonoBehaviour {
     {
         if (str != null && str.Length > 0)
         {
-            // Commas become dots so decimal values use one separator before parsing. Commas inside
-            // text columns are changed as well.
+            // Commas become dots so decimal values use one separator before parsing, which reads
+            // them with the invariant culture, whatever the device's. Commas inside text columns
+            // are changed as well.
             str = str.Replace(",", ".");
             // Splitting only on '\n' can leave a trailing \r on each line. Parse accepts it as
             // trailing whitespace.
@@ -425,8 +427,8 @@ public class TuningManager : MonoBehaviour {
         string[] valuesLine = line.Split('\t');
         if (valuesLine.Length >= 3)
         {
-            v1 = float.Parse(valuesLine[1]);
-            v2 = float.Parse(valuesLine[2]);
+            v1 = float.Parse(valuesLine[1], CultureInfo.InvariantCulture);
+            v2 = float.Parse(valuesLine[2], CultureInfo.InvariantCulture);
         }
     }
 
@@ -546,7 +548,7 @@ public class TuningManager : MonoBehaviour {
                                 shortID = tracks.Count,
                                 enabled = (valuesLine[9] == "TRUE" ? true : false),
                                 NameID = valuesLine[0],
-                                Length = float.Parse(valuesLine[1]),
+                                Length = float.Parse(valuesLine[1], CultureInfo.InvariantCulture),
                                 unlockTaskCount = int.Parse(valuesLine[2]) * 5,
                                 purchasePriceSC = int.Parse(valuesLine[3]),
                                 purchasePriceHC = int.Parse(valuesLine[4]),

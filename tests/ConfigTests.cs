@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -27,8 +28,19 @@ public class ConfigTests
         Dictionary<string, byte[]> unpacked = Compress.DecompressToMemory(file);
         Assert.Equal(1, System.BitConverter.ToInt32(unpacked["Version"], 0));
         TunningManagerSetupType[] order = { TunningManagerSetupType.tuning, TunningManagerSetupType.dailyRewards, TunningManagerSetupType.tracks, TunningManagerSetupType.pilots, TunningManagerSetupType.paintjobs };
-        for (int i = 0; i < tables.Length; i++)
-            TuningManager.Instance.Setup(order[i], Encoding.UTF8.GetString(unpacked[tables[i]]));
+        // A device whose culture writes decimals with a comma (and groups with a dot).
+        var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        (culture.NumberFormat.NumberDecimalSeparator, culture.NumberFormat.NumberGroupSeparator) = (",", ".");
+        var deviceCulture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = culture;
+        try
+        {
+            for (int i = 0; i < tables.Length; i++)
+                TuningManager.Instance.Setup(order[i], Encoding.UTF8.GetString(unpacked[tables[i]]));
+        }
+        finally { CultureInfo.CurrentCulture = deviceCulture; }
+        Assert.Equal((0.025f, 0.015f, 2.5f), (TuningManager.Instance.tireAbrasion, TuningManager.Instance.minTireAbrasion, TuningManager.Tracks[0].Length));
+        Assert.Equal(0.2f, TuningManager.Pilots.First(p => p.NameID == "Alex Reed").Speed);
 
         Assert.Equal(new[] { "Harbor Speedway", "Canyon Superspeedway", "Mesa Short Track" }, TuningManager.Tracks.Select(t => t.NameID));
         Assert.False(TuningManager.Tracks[2].IsEnabled);
