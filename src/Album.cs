@@ -104,17 +104,21 @@ public class Album : MonoBehaviour
         }
     }
 
+    // Set once cardShrink has grown for iPhoneX, so a later OnValidate does not grow it again.
+    bool iPhoneXShrink;
+
     /// <summary>
-    /// On iPhoneX cardShrink grows by 32% (0.5 becomes 0.66) before the grid uses it. InitCards
-    /// reuses the same value for card scale, so this must run first.
+    /// On iPhoneX cardShrink grows by 32% (0.5 becomes 0.66), once, before the grid uses it.
+    /// InitCards reuses the same value for card scale, so this must run first.
     /// </summary>
     void InitCellParams()
     {
         var gridLayout = CardContainer.GetComponent<GridLayoutGroup>();
 
-        if (iPhoneXFix.IsiPhoneX)
+        if (iPhoneXFix.IsiPhoneX && !iPhoneXShrink)
         {
             cardShrink *= 1.32f;
+            iPhoneXShrink = true;
         }
 
         gridLayout.cellSize = cellSize * cardShrink;
