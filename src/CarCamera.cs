@@ -68,8 +68,8 @@ public class CarCamera : callbackOnDestroy {
 		rot = Quaternion.LookRotation(camFocusPoint2, Vector3.up);
 
 
-		transform.position = pos;
-		transform.rotation = Quaternion.Slerp(transform.rotation, rot, dt * rotationSpeed);
+		pos = camPos;
+		transform.rotation = rot;
 
 		if (Camera.main.fieldOfView != settings.FOV) {
 			Camera.main.fieldOfView = settings.FOV;

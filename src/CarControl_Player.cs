@@ -339,9 +339,9 @@ public class CarControl_Player : CarControl
 			ts += Mathf.Sign(slowDownTo - ts) * Time.fixedDeltaTime * 10;
 			ph.topSpeed =  ph.desiredSpeed = ts / CarPhysics.speedMultiplier;
 
-			if (ph.topSpeed < slowDownTo)
+			if (ts < slowDownTo)
 			{
-				ph.topSpeed =  ph.desiredSpeed = slowDownTo;
+				ph.topSpeed =  ph.desiredSpeed = slowDownTo / CarPhysics.speedMultiplier;
 			}
 		}
 	}

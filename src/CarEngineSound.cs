@@ -938,7 +938,7 @@ public class CarEngineSound : MonoBehaviour
                 _RPMSpinUpVOl = 0;
             }
             source.pitch += _RPMSpinUpPitch;
-            source.volume = source.volume * source.volume + _RPMSpinUpPitch;
+            source.volume = source.volume * source.volume + _RPMSpinUpVOl;
         }
         // pitMode overrides both volumes to 2, after all other volume math.
         if (pitMode)

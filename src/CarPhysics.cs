@@ -105,7 +105,7 @@ public class  CarPhysics : MonoBehaviour {
         carControl = gameObject.GetComponent<CarControl>();
 		if (centerOfMass)
         {
-			GetComponent<Rigidbody>().centerOfMass = centerOfMass.position;
+			GetComponent<Rigidbody>().centerOfMass = transform.InverseTransformPoint(centerOfMass.position);
 		}
         trans = transform;
         body = GetComponent<Rigidbody>();
@@ -251,7 +251,7 @@ public class  CarPhysics : MonoBehaviour {
 		Vector3 euler = new Vector3(fwheel_rotation_x,180,0);
 		fWheel.localRotation = Quaternion.Euler(euler);
 
-        anim = forward_speed / fwheel_d;
+        anim = forward_speed / rwheel_d;
         if (carControl.SmokeTire())
         {
             // A smoking tyre spins the rear wheel ten times faster. A doughnut drives it from the
@@ -356,7 +356,7 @@ public class  CarPhysics : MonoBehaviour {
             
 		}
 
-        if (this != GameMode.Instance.car || this.carControl.enabled == true)
+        if (this == GameMode.Instance.car && this.carControl.enabled == true)
 		    ChildCollisionEnter(collision, GetComponent<Rigidbody> (), gameObject.GetComponent<SplineCar> ()._testObject.transform, transform);
 
         if (this != GameMode.Instance.car && this.carControl.enabled == false && GameMode.Instance.state == GameMode.eState.ingame)
@@ -426,7 +426,7 @@ public class  CarPhysics : MonoBehaviour {
             {
                 if (target != null)
                 {
-                    sparkFire.transform.position = target.InverseTransformPoint(CollPoint(collision));
+                    sparkFire.transform.localPosition = target.InverseTransformPoint(CollPoint(collision));
                 }
                 else
                 
@@ -752,7 +752,8 @@ public class  CarPhysics : MonoBehaviour {
 
       carSound.SwitchEngineState(EngineState.stop);
 
-      splineCar.DamagePS.Crashed();
+      if (splineCar.DamagePS != null)
+          splineCar.DamagePS.Crashed();
 
     }
 

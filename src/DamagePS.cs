@@ -46,6 +46,7 @@ public class DamagePS : MonoBehaviour
     private bool repairing = false;
     private float dam = 0;
     private float nextDam = 0;
+    private float repairFrom = 0;
     [SerializeField]
     private bool useDistanseRate = true;
     [SerializeField]
@@ -126,7 +127,7 @@ public class DamagePS : MonoBehaviour
             if ( _repairFade > 0 )
             {
                 _repairFade -= Time.deltaTime;
-                dam = Mathf.Lerp(nextDam, damage, _repairFade / repairFade);
+                dam = Mathf.Lerp(nextDam, repairFrom, _repairFade / repairFade);
             }
             else
             {
@@ -199,6 +200,7 @@ public class DamagePS : MonoBehaviour
     { 
         // The target damage is the inverse of the tuning state, so a damageState of 0.8 gives 0.2.
         nextDam = 1 - GameMode.Instance.tuning.damageState;
+        repairFrom = damage;
         _repairFade = repairFade;
         repairing = true;
     }

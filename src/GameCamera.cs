@@ -48,6 +48,7 @@ public class GameCamera : MonoBehaviour {
 	private float shake;
 	private float goal_shake;
 	private float closestDistance = float.MaxValue;
+	private bool lifeTimeEnded;
 	#endregion
 
 	#region INTERNAL
@@ -67,6 +68,7 @@ public class GameCamera : MonoBehaviour {
 		reset = true;
 		goal_shake = shake = 0;
 		timer = 0;
+		lifeTimeEnded = false;
 
 		// With equal startTime and endTime this is zero, and fov_speed then divides by zero.
 		fov_time = endTime - startTime;
@@ -172,10 +174,11 @@ public class GameCamera : MonoBehaviour {
 		else
 			timer += Time.deltaTime;
 
-		if(lifeTime != -1 && timer > lifeTime) {
+		if(lifeTime != -1 && timer > lifeTime && !lifeTimeEnded) {
 			
-			// Listeners are removed after the call, so the event fires once although the timer
-			// stays past lifeTime.
+			// Fires once per enable although the timer stays past lifeTime (RemoveAllListeners
+			// leaves the inspector's listeners).
+			lifeTimeEnded = true;
 			LifeTimeEnded.Invoke();
 			LifeTimeEnded.RemoveAllListeners();
 		}

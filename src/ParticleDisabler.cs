@@ -33,8 +33,11 @@ public class ParticleDisabler : MonoBehaviour
         UnityEngine.Audio.AudioMixerGroup[] temp;
          // Switches to the SoundManager mixer group of the same name. At least one match is
          // needed.
-         temp = SoundManager.Instance.mixer.FindMatchingGroups(source.outputAudioMixerGroup.name);
-         source.outputAudioMixerGroup = temp[0];
+         if (source != null)
+         {
+             temp = SoundManager.Instance.mixer.FindMatchingGroups(source.outputAudioMixerGroup.name);
+             source.outputAudioMixerGroup = temp[0];
+         }
 
         mainPS = GetComponent<ParticleSystem>();
         ps.Add(mainPS);

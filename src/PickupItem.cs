@@ -121,7 +121,7 @@ public class PickupItem : MonoBehaviour
         source.clip = sfx.clips[Random.Range(0, sfx.clips.Length)];
         if (sfx.randomize)
         {
-            source.volume *= sfx.randomVolume;
+            source.volume = sfx.randomVolume;
             source.pitch = sfx.randomPitch;
         }
         if (source.clip != null)

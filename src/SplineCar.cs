@@ -402,10 +402,11 @@ public class SplineCar : MonoBehaviour {
 				degs *= 100.0f;
 			}
 			wheel_rotation[i] -= degs * Time.deltaTime;
+			// A step can pass 360 degrees here, so the angle is wrapped by the remainder.
 			if ( wheel_rotation[i] < -360.0f ) {
-				wheel_rotation[i] += 360.0f;
+				wheel_rotation[i] %= 360.0f;
 			} else if ( wheel_rotation[i] > 360.0f ) {
-				wheel_rotation[i] -= 360.0f;
+				wheel_rotation[i] %= 360.0f;
 			}
 			Vector3 dir = new Vector3(wheel_rotation[i], 180.0f, 0.0f);
 			playerCarWheels[i].localRotation = Quaternion.Euler(dir);
@@ -778,7 +779,8 @@ public class SplineCar : MonoBehaviour {
 			cp.carSound.SetPitMode(false);
 			// damagePS exists only for a player car with a prefab assigned. control must be a
 			// CarControl_Player for the cast below.
-			damagePS.Repair();
+			if ( damagePS != null )
+				damagePS.Repair();
 		}
 		( (CarControl_Player) control ).SetPit(value);
 	}
@@ -902,7 +904,8 @@ public class SplineCar : MonoBehaviour {
     public void StartFlashing( float time )
     {
 		flashingTimer = time;
-        damagePS.Repair();
+        if (damagePS != null)
+            damagePS.Repair();
     }
 
 	void Flashing()

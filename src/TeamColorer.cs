@@ -29,11 +29,13 @@ public class TeamColorer : MonoBehaviour
             MeshRenderer tempRend = renderers[i];
             Color tempColor = TuningManager.Instance.GetDriverColor(tempTun, usedColorType);
 
-            origMat = tempRend.materials[0];
+            Material[] mats = tempRend.sharedMaterials;
+            origMat = mats[0];
             // The new material copies only the shader, so other properties of the original
             // material are not carried over.
-            tempRend.materials[0] = new Material(origMat.shader);
-            tempMat = tempRend.materials[0];
+            mats[0] = new Material(origMat.shader);
+            tempRend.sharedMaterials = mats;
+            tempMat = mats[0];
             tempMat.name = "tempMat";
 
             tempMat.SetColor(shaderPropertyName, tempColor);

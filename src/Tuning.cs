@@ -245,7 +245,7 @@ public class Tuning : MonoBehaviour
         }
 
             refuelDelta = Time.unscaledDeltaTime * TuningManager.Instance.gasRefuelSpeed * rate * (1 + refuelBooster);
-        allRefuelDelta = refuelDelta;
+        allRefuelDelta += refuelDelta;
         _gasState += refuelDelta;
 
         if (_gasState > 1)
@@ -261,7 +261,7 @@ public class Tuning : MonoBehaviour
         }
 
         tirechangeDelta = Time.unscaledDeltaTime * TuningManager.Instance.tireRepairSpeed * rate * (1 + tireChangeBooster);
-        allTirechangeDelta = tirechangeDelta;
+        allTirechangeDelta += tirechangeDelta;
         _tireState += tirechangeDelta;
 
         if (_tireState > 1)
@@ -298,7 +298,8 @@ public class Tuning : MonoBehaviour
             _damageState = 1;
 
         // DamagePS receives the amount of damage taken, from 0 to 1.
-        GameMode.Instance.car.splineCar.DamagePS.Set(1 - damageState);
+        if (GameMode.Instance.car.splineCar.DamagePS != null)
+            GameMode.Instance.car.splineCar.DamagePS.Set(1 - damageState);
     }
 
     public void RepairDamage()
