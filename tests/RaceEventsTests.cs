@@ -125,6 +125,9 @@ public class RaceEventsTests
         Assert.Equal(gas + 0.5f * rates.gasRefuelSpeed * 1.5f, tuning.gasState, 3);
         Assert.Equal(tyres + 0.5f * rates.tireRepairSpeed, tuning.tireState, 3);
         Assert.Equal(body + 0.5f * rates.damageRepair * 2f, tuning.damageState, 3);
+        // The stop's totals add up what each held button gave.
+        Assert.Equal(tuning.gasState - gas, tuning.allRefuelDelta, 3);
+        Assert.Equal(tuning.tireState - tyres, tuning.allTirechangeDelta, 3);
         foreach (string button in new[] { "FuelButton", "TyresButton", "RepairButton" })
         {
             host.Run("hold " + button);

@@ -415,4 +415,26 @@ public class RaceTests
         Assert.Equal(GameMode.eGameOverReason.Piston, game.gameOverReason);
         Assert.Contains("CRASHED", host.Screen());
     }
+
+    [Fact]
+    public void AWreckWithoutADamageEffectAndACrashEffectWithoutASoundRaiseNoError()
+    {
+        using GameHost host = Race();
+        Go(host);
+        GameMode game = GameMode.Instance;
+        // A car whose prefab has no damage effect.
+        Object.Destroy(game.splinecar.DamagePS.gameObject);
+        typeof(SplineCar).GetField("damagePS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(game.splinecar, null);
+        ParticleSystem effect = null;
+        string log = TestHost.Log(() =>
+        {
+            Until(host, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None, 1200);
+            GameObject silent = new GameObject("SilentFX");
+            effect = silent.AddComponent<ParticleSystem>();
+            silent.AddComponent<ParticleDisabler>().PlayFX();
+        });
+        Assert.Equal((GameMode.eGameOverReason.Piston, GameMode.eState.outro), (game.gameOverReasonTemp, game.state));
+        Assert.True(effect.isPlaying);
+        Assert.DoesNotContain("Exception", log);
+    }
 }
