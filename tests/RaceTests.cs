@@ -404,6 +404,15 @@ public class RaceTests
         Assert.Equal(GameMode.eState.outro, game.state);
         float yards = game.raceStats.YardDistance;
 
+        // Its sparks, while it scrapes along, stay at the car as shown on the track.
+        var sparks = typeof(CarPhysics).GetField("sparkFire", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        (int seen, float far) = (0, 0f);
+        for (int f = 0; f < 60; f++, host.Run("frames 1"))
+            if (sparks.GetValue(game.car) is ParticleSystem spark)
+                (seen, far) = (seen + 1, Mathf.Max(far, Vector3.Distance(spark.transform.position, game.splinecar.getObject().transform.position)));
+        Assert.True(seen > 10);
+        Assert.InRange(far, 0f, 5f);
+
         // The wreck slides on and stops, as a body with friction on the road would.
         Until(host, () => game.car.GetBody().velocity.magnitude < 0.01f, 1500);
 
