@@ -404,6 +404,15 @@ public class RaceTests
         Assert.Equal(GameMode.eState.outro, game.state);
         float yards = game.raceStats.YardDistance;
 
+        // Its sparks, while it scrapes along, stay at the car as shown on the track.
+        var sparks = typeof(CarPhysics).GetField("sparkFire", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        (int seen, float far) = (0, 0f);
+        for (int f = 0; f < 60; f++, host.Run("frames 1"))
+            if (sparks.GetValue(game.car) is ParticleSystem spark)
+                (seen, far) = (seen + 1, Mathf.Max(far, Vector3.Distance(spark.transform.position, game.splinecar.getObject().transform.position)));
+        Assert.True(seen > 10);
+        Assert.InRange(far, 0f, 5f);
+
         // The wreck slides on and stops, as a body with friction on the road would.
         Until(host, () => game.car.GetBody().velocity.magnitude < 0.01f, 1500);
 
@@ -414,5 +423,27 @@ public class RaceTests
         EndRace(host);
         Assert.Equal(GameMode.eGameOverReason.Piston, game.gameOverReason);
         Assert.Contains("CRASHED", host.Screen());
+    }
+
+    [Fact]
+    public void AWreckWithoutADamageEffectAndACrashEffectWithoutASoundRaiseNoError()
+    {
+        using GameHost host = Race();
+        Go(host);
+        GameMode game = GameMode.Instance;
+        // A car whose prefab has no damage effect.
+        Object.Destroy(game.splinecar.DamagePS.gameObject);
+        typeof(SplineCar).GetField("damagePS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(game.splinecar, null);
+        ParticleSystem effect = null;
+        string log = TestHost.Log(() =>
+        {
+            Until(host, () => game.gameOverReasonTemp != GameMode.eGameOverReason.None, 1200);
+            GameObject silent = new GameObject("SilentFX");
+            effect = silent.AddComponent<ParticleSystem>();
+            silent.AddComponent<ParticleDisabler>().PlayFX();
+        });
+        Assert.Equal((GameMode.eGameOverReason.Piston, GameMode.eState.outro), (game.gameOverReasonTemp, game.state));
+        Assert.True(effect.isPlaying);
+        Assert.DoesNotContain("Exception", log);
     }
 }
