@@ -46,6 +46,7 @@ public class HeaderCanvas : MonoBehaviour
 	[SerializeField]
 	GameObject Picker;
 	bool menu3Dstate;
+	CurrencyMode lastCurrencyMode;
 	public Text fname;
 	public Text lname;
 	public Image teamImage;
@@ -350,6 +351,8 @@ public class HeaderCanvas : MonoBehaviour
 		CanvasManager.Instance.EnableMenu3d(false);
 
 		if(Avatar.activeSelf){
+			// The shop keeps the 3D menu off whatever it was when the avatar menu opened.
+			menu3Dstate = false;
 			HideHeaderMenu();
 		}
 	}
@@ -369,8 +372,9 @@ public class HeaderCanvas : MonoBehaviour
 	private void HideHeaderMenu(){
 		Avatar.SetActive(false);
 		CanvasManager.Instance.escapeDelegates.Remove(AvatarClick);
-        // Restores the 3D menu state saved when the avatar menu was opened.
+        // Restores the 3D menu state and the currency mode saved when the avatar menu was opened.
         CanvasManager.Instance.EnableMenu3d(menu3Dstate);
+		currencyMode = lastCurrencyMode;
 		if(DriverPickerBuilder.AvatarChanged)
 			DriverPickerBuilder.SelectedPilot.SelectDriver(false);
 		GuiColorer.Refresh();
@@ -445,6 +449,7 @@ public class HeaderCanvas : MonoBehaviour
 			CanvasManager.Instance.EnableMenu3d(true);
 			MainMenuCanvas.lastMenuMode = MainMenuCanvas.menuMode;
 			MainMenuCanvas.menuMode = mainMenuState.avatar;
+			lastCurrencyMode = currencyMode;
 			currencyMode = CurrencyMode.none;
 		}else{
 			CanvasManager.Instance.escapeDelegates.Remove(AvatarClick);

@@ -70,9 +70,19 @@ public class MenuTests
         Assert.DoesNotContain("1,060", host.Screen());
         host.Run("frames 20");
         Assert.Contains("1,060", host.Screen());
+        // The shop opened over the driver menu hides the 3D menu; back from the driver menu, the counters run again.
+        host.Run("click DRIVERS");
+        host.Run("frames 5");
+        host.Tap("HeaderCanvas.ShowShop");
+        Assert.False(CanvasManager.Instance.Menu3dState());
+        host.Tap("ShopCanvas.BackToMenu");
         host.Run("click ENDLESS RACE");
         host.Run("frames 2");
         host.Help();
+        host.Run("click DRIVERS");
+        host.Run("frames 5");
+        host.Run("click BACK");
+        Assert.Equal(CurrencyMode.energy, CanvasManager.Instance.headerCanvas.currencyMode);
         host.Run("click 5/5");
         host.Run("frames 2");
         Assert.NotNull(Object.FindObjectOfType<ShopCanvas>());
