@@ -120,7 +120,7 @@ public class Vendor3d : MonoBehaviour
         }
         else
         {
-            i = level - 1;
+            i = Mathf.Max(level - 1, 0);
         }
 
         int c = 0;
@@ -259,7 +259,7 @@ public class Vendor3d : MonoBehaviour
             driverImageGO.GetComponent<Renderer>().material.SetTexture("_MainTex", CreateTextureFromSpirte(driver.DriverImage));
             driverImageGO.GetComponent<Renderer>().material.SetTextureScale("_MainTex", new Vector2(5, 5));
         }
-        if (carImageGO != null && driver != null)
+        if (carImageGO != null && paint != null)
         {
             carImageGO.GetComponent<Renderer>().material.SetTexture("_MainTex", CreateTextureFromSpirte(paint.PaintJobImage));
             carImageGO.GetComponent<Renderer>().material.SetTextureScale("_MainTex", new Vector2(5, 8));
@@ -353,6 +353,7 @@ public class Vendor3d : MonoBehaviour
         }
         else
         {
+            gyroRotationVector = new Vector2(0, gyroRotationVector.y);
             gyroActive = false;
         }
         if (Mathf.Abs(yAxis) > minMaxGyroAngle.y)
@@ -362,7 +363,7 @@ public class Vendor3d : MonoBehaviour
         }
         else
         {
-            gyroActive = false;
+            gyroRotationVector = new Vector2(gyroRotationVector.x, 0);
         }
     }
 
@@ -371,9 +372,9 @@ public class Vendor3d : MonoBehaviour
         if (gyroActive)
         {
             // Each physics tick turns the camera 0.1 degrees against the gyro sign, clamped
-            // between the marker angles.
-            cam.transform.localEulerAngles = new Vector3(Mathf.Clamp(cam.transform.localEulerAngles.x + (0.1f * -gyroRotationVector.x), minVector.x, maxVector.x),
-                Mathf.Clamp(cam.transform.localEulerAngles.y + (0.1f * -gyroRotationVector.y), minVector.y, maxVector.y));
+            // between the marker angles, taken from -180 to 180 so limits around 0 (358 to 8) hold.
+            cam.transform.localEulerAngles = new Vector3(Mathf.Clamp(Mathf.DeltaAngle(0, cam.transform.localEulerAngles.x + (0.1f * -gyroRotationVector.x)), Mathf.DeltaAngle(0, minVector.x), Mathf.DeltaAngle(0, maxVector.x)),
+                Mathf.Clamp(Mathf.DeltaAngle(0, cam.transform.localEulerAngles.y + (0.1f * -gyroRotationVector.y)), Mathf.DeltaAngle(0, minVector.y), Mathf.DeltaAngle(0, maxVector.y)));
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Protection;
 using UnityEngine;
 using Xunit;
@@ -157,6 +158,16 @@ public class MenuTests
         host.Run("press VendingTrailer.Upgrade");
         Assert.Contains("[GO TO SHOP]", host.Screen());
         Assert.Equal((2000, 2), (Profile.Instance.CurrentSc, Profile.Instance.trailerLevel));
+        // A tilt about x alone turns the camera, held within look limits around 0 (358 to 8 degrees).
+        typeof(Vendor3d).GetField("minVector", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Vendor3d.Instance, new Vector2(358f, 0f));
+        typeof(Vendor3d).GetField("maxVector", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Vendor3d.Instance, new Vector2(8f, 0f));
+        Vendor3d.Instance.useGyro = true;
+        Input.gyro.rotationRateUnbiased = new Vector3(1f, 0f, 0f);
+        host.Run("frames 3");
+        Assert.InRange(Vendor3d.Instance.cam.transform.localEulerAngles.x, 359f, 359.95f);
+        host.Run("frames 30");
+        Assert.Equal(358f, Vendor3d.Instance.cam.transform.localEulerAngles.x, 0.05f);
+        Input.gyro.rotationRateUnbiased = Vector3.zero;
     }
 
 }
