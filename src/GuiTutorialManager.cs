@@ -221,8 +221,10 @@ public class GuiTutorialManager : MonoBehaviour
       SoundManager.Play(SfxArrayEnum.TutorialPopUP);
 
 
-      // Escape advances the tutorial like a tap. It is removed again after the last step.
-      CanvasManager.Instance.escapeDelegates.Add(NextElem);
+      // Escape advances the tutorial like a tap. It is removed again after the last step. A menu
+      // with no items has nothing to step, so the overlay closes at once.
+      if (menuItems.Count > 0) CanvasManager.Instance.escapeDelegates.Add(NextElem);
+      else CanvasManager.Instance.EnableGuiTutorialCanvas(false);
     }
 
     public void NextElem()

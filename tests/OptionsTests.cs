@@ -137,6 +137,20 @@ public class OptionsTests
         Assert.False(CanvasManager.Instance.guiTutorialCanvas.gameObject.activeSelf);
         Assert.Equal(new[] { "Title", "HelpButton", "BackButton", "Tabs", "List", "Player" },
             Object.FindObjectOfType<LeaderboardCanvas>().transform.Cast<Transform>().Select(t => t.name));
+        // The album opened from the driver menu is left in the driver menu's mode, which has no help items
+        // there: its help closes at once and the back key still leaves the album.
+        host.Run("key Escape");
+        host.Run("frames 1");
+        host.Run("click DRIVERS");
+        host.Run("click PERFORMANCE");
+        host.Run("frames 5");
+        host.Help();
+        host.Run("click BACK");
+        host.Run("click ?");
+        Assert.False(CanvasManager.Instance.guiTutorialCanvas.gameObject.activeSelf);
+        host.Run("key Escape");
+        host.Run("frames 1");
+        Assert.Null(Object.FindObjectOfType<AlbumCanvas>());
     }
 
     [Fact]
