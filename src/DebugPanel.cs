@@ -254,16 +254,15 @@ public class DebugPanel : MonoBehaviour
             int i = 0;
             foreach (var product in results.result)
             {
+                int index = i;
                 InAppManager.Instance.Microtransactions.ConsumeProduct(product.ProductId, (result) =>
                 {
                     if (result.success)
                     {
                         resettedItem = product.ProductId;
 
-                        // i is a single variable shared by every callback. Each callback compares
-                        // its value at the moment that callback runs, not the position of its own
-                        // product.
-                        if (i == results.result.Count - 1)
+                        // index is this product's own position, whenever its callback runs.
+                        if (index == results.result.Count - 1)
                         {
                             CanvasManager.Instance.CreatePopupCanvas("Reset INAPP", resettedItem, "OK", () =>
                              {

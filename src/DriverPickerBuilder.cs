@@ -219,9 +219,9 @@ public class DriverPickerBuilder : MonoBehaviour {
 
 	void LateUpdate () {
 		// Unscaled time, so the arrow timer also runs while the game is paused; it waits while the
-		// scroller is moving.
-		if(selectedPilot != null && timer > 0) {
-			if (!selectedPilot.IsSelecting()) {
+		// selected card is scrolling (none is selected during the tutorial).
+		if(timer > 0) {
+			if (selectedPilot == null || !selectedPilot.IsSelecting()) {
 				timer -= Time.unscaledDeltaTime;
 			}
 		}

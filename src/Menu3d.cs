@@ -437,7 +437,7 @@ public class Menu3d : MonoBehaviour
 	private Vector3 GetFixedGyro()
 	{
 		Vector3 b = new Vector3(-GetClampedValue(gyroOverride.x), GetClampedValue(gyroOverride.y), gyroOverride.z);
-		Vector3 vector = Vector3.Lerp(lastAxxis, b, Time.time * update);
+		Vector3 vector = Vector3.Lerp(lastAxxis, b, Time.deltaTime * update);
 		// At or above the upper height limit, negative pitch is dropped. At or below the lower
 		// limit, positive pitch is dropped. Tilt can then only bring the camera back inside
 		// camHeightMinMax.

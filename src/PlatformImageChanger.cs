@@ -15,6 +15,10 @@ public class PlatformImageChanger : MonoBehaviour
     void Awake()
     {
         Image image = GetComponent<Image>();
+#if UNITY_IOS
+        image.sprite = ios;
+#else
         image.sprite = android;
+#endif
     }
 }

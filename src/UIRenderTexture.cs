@@ -62,6 +62,7 @@ public class UIRenderTexture : MonoBehaviour
         else
         {
             DestroyImmediate(gameObject);
+            return;
         }
 
         if (cam == null)
@@ -162,6 +163,7 @@ public class UIRenderTexture : MonoBehaviour
         waveObject = null;
 
         flags = null;
+        rewards3D = null;
     }
 
     public IEnumerator MoveCam(Transform tr, float duration = -1)
@@ -223,8 +225,10 @@ public class UIRenderTexture : MonoBehaviour
             {
                 if (boxType == BoxType.None)
                 {
-                    Destroy(rewards3D.gameObject);
+                    if (rewards3D != null)
+                        Destroy(rewards3D.gameObject);
                     rewards3D = null;
+                    lastB = boxType;
                 }
                 else
                 {
@@ -237,8 +241,10 @@ public class UIRenderTexture : MonoBehaviour
             {
                 if (type == FlagTYpes.unknown)
                 {
-                    Destroy(flags.gameObject);
+                    if (flags != null)
+                        Destroy(flags.gameObject);
                     flags = null;
+                    lastF = type;
                 }
                 else
                 {
