@@ -210,6 +210,9 @@ public class Objectives : MonoBehaviour
             UpdateDailyMissions();
         }
 
+        // Only after every objective has seen this frame's hits.
+        if (GameMode.Instance != null)
+            lastHits = GameMode.Instance.raceStats.hits;
 
         // This must run after the objective updates. The game-over reasons saved here are what the
         // next frame compares against, so a new reason is seen only once. The tuning deltas are
@@ -579,16 +582,13 @@ public class Objectives : MonoBehaviour
                 break;
         }
 
-        // For noCollision objectives, a new hit since the last call zeroes progress unless the
+        // For noCollision objectives, a new hit since the last frame zeroes progress unless the
         // objective is already completed and not failed.
         if (GameMode.Instance != null && obj.noCollision && GameMode.Instance.raceStats.hits > lastHits)
         {
             if (!obj.completed || obj.failed)
                 obj.progress = 0;
         }
-
-        if (GameMode.Instance != null)
-            lastHits = GameMode.Instance.raceStats.hits;
     }
 
     /// <summary>
