@@ -146,7 +146,8 @@ public class OvertakeTutorial : TutorialScript
 			if (enemies[1].transform.position.z - car.transform.position.z < 60f) {
 
 				// A negative difference means that side's car is behind the middle car. Otherwise
-				// the larger gap is chosen, and a tie goes right.
+				// the larger gap is chosen, and a tie goes right. The middle car is the target of one
+				// side only: the side last shown.
 				float diffLeft = enemies[0].transform.position.z - enemies[1].transform.position.z;
 				float diffRight = enemies[2].transform.position.z - enemies[1].transform.position.z;
 				
@@ -158,21 +159,25 @@ public class OvertakeTutorial : TutorialScript
 				{
 					ShowControl (1); // right
 					rightOvertaking = enemies[1];
+					if (leftOvertaking == enemies[1]) leftOvertaking = null;
 				}
 				else if (diffRight < 0)
 				{
 					ShowControl (-1); // left
 					leftOvertaking = enemies[1];
+					if (rightOvertaking == enemies[1]) rightOvertaking = null;
 				}
 				else if(diffLeft > diffRight)
 				{
 					ShowControl (-1); // left
 					leftOvertaking = enemies[1];
+					if (rightOvertaking == enemies[1]) rightOvertaking = null;
 				}
 				else
 				{
 					ShowControl (1); // right
 					rightOvertaking = enemies[1];
+					if (leftOvertaking == enemies[1]) leftOvertaking = null;
 				}
 			}
 		}
