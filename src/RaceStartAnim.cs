@@ -132,7 +132,8 @@ public class RaceStartAnim : MonoBehaviour {
 			{
 				lookAt = startCar.position;
 			}
-			camera.transform.rotation = Quaternion.LookRotation(lookAt - camera.transform.position);
+			// Without a start car, lookAt holds the route's direction, not a point.
+			camera.transform.rotation = Quaternion.LookRotation(startCar ? lookAt - camera.transform.position : lookAt);
 		}
 
 		public void SetRoute(Vector3 start, Vector3 end, Vector3 lookDirection, float time = 10.0f, Transform startcar = null, Transform endcar = null)
