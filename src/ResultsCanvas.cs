@@ -368,16 +368,16 @@ public class ResultsCanvas : MonoBehaviour
 
 	public void ShareResults()
 	{
-		// The buttons are hidden so they stay out of the screenshot. They come back only if the
-		// capture succeeds.
+		// The buttons are hidden so they stay out of the screenshot. They come back once the
+		// capture is done; the share follows only if it succeeded.
 		closeShare.SetActive(false);
 		shareButton.SetActive(false);
 		SocialManager.Instance.CaptureScreenshot(delegate(bool result)
 		{
+			closeShare.SetActive(true);
+			shareButton.SetActive(true);
 			if (result)
 			{
-				closeShare.SetActive(true);
-				shareButton.SetActive(true);
 				SocialManager.Instance.ShareScreenShot();
 			}
 		});
