@@ -67,7 +67,7 @@ public class SplineCreator : MonoBehaviour
 
                 // Neighbours wrap around the loop. The last child stands in as the point before
                 // child 0.
-                if (i < transform.childCount - 2 && i > 0)
+                if (i < transform.childCount - 1 && i > 0)
                 {
                     temp = transform.GetChild(i + 1).position - transform.GetChild(i - 1).position;
 
@@ -104,7 +104,7 @@ public class SplineCreator : MonoBehaviour
                 spline.Add();
                 spline.ControlPoints[spline.ControlPointCount - 1].position = pos;
             }
-            else if ((tempCP.transform.position - spline.ControlPoints[0].position).sqrMagnitude > 1)
+            else if ((tempCP.transform.position - transform.GetChild(0).position).sqrMagnitude > 1)
             {
                 if (shift != 0)
                 {
