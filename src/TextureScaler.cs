@@ -9,12 +9,20 @@ public class TextureScaler : MonoBehaviour
 
     private bool oldSide;
 
+    // The mesh as first found on the filter, kept unshifted.
+    [SerializeField, HideInInspector]
+    private Mesh sourceMesh;
+
     void OnEnable()
     {
 
-            // Edits the shared mesh, also in edit mode, so every user of this mesh sees the
-            // change. The mesh must have a submesh 2.
-            Mesh mesh = GetComponent<MeshFilter>().sharedMesh;
+            // Edits a copy of the source mesh, also in edit mode, so other users of that mesh
+            // are left as they are and each enable starts again from its UVs. The mesh must have
+            // a submesh 2.
+            MeshFilter filter = GetComponent<MeshFilter>();
+            if (sourceMesh == null) sourceMesh = filter.sharedMesh;
+            Mesh mesh = Instantiate(sourceMesh);
+            filter.sharedMesh = mesh;
             // 1 - Get the UVs from the mesh
             List<Vector2> UVs = new List<Vector2>(mesh.uv);
             // 2 - Get the triangles from the mesh for submesh 2
@@ -27,9 +35,10 @@ public class TextureScaler : MonoBehaviour
             // 5 - loop through all the triangles and add them to the list
             for (int i = 0; i < triangles.Length; i++)
             {
-                // Indices repeat once per triangle that uses the vertex, so shared vertices are
-                // shifted once per appearance.
-                NewUV.Add(triangles[i]);
+                // Indices repeat once per triangle that uses the vertex; each vertex is kept once,
+                // so a shared vertex is shifted once.
+                if (!NewUV.Contains(triangles[i]))
+                    NewUV.Add(triangles[i]);
             }
             // 6 - Go through NewUV, shift the UVs and then update the UV set
             for (int i = 0; i < NewUV.Count; i++)
