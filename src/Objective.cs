@@ -341,6 +341,9 @@ public class Objective {
 				if (FloatingNotificationCanvas.Instance) {
 					FloatingNotificationCanvas.Instance.ShowMissionComplated(this);
 				}
+				if (missionCompleted != null) {
+					missionCompleted();
+				}
 				if (this.difficulty != eObjectiveDifficulty.daily) {
 					Objectives.Instance.missionCompleted = true;
 				}
