@@ -14,14 +14,6 @@ public class Scissor : MonoBehaviour {
 
     public void OnPreRender()
     {
-        // A zero or negative size puts back the camera's own rect and projection.
-        if ( this.scissorRect.width <= 0f || this.scissorRect.height <= 0f )
-        {
-            cam.rect = this.origRect;
-            cam.projectionMatrix = this.origMatrix;
-            return;
-        }
-
         // Clamping writes into the serialized field, so the trimmed rect is kept for later frames.
         if ( this.scissorRect.x < 0f )
         {
@@ -37,6 +29,15 @@ public class Scissor : MonoBehaviour {
 
         this.scissorRect.width = Mathf.Min( 1f - this.scissorRect.x, this.scissorRect.width );
         this.scissorRect.height = Mathf.Min( 1f - this.scissorRect.y, this.scissorRect.height );
+
+        // A zero or negative size once clamped to the viewport puts back the camera's own rect and
+        // projection.
+        if ( this.scissorRect.width <= 0f || this.scissorRect.height <= 0f )
+        {
+            cam.rect = this.origRect;
+            cam.projectionMatrix = this.origMatrix;
+            return;
+        }
 
         cam.rect = this.scissorRect;
         // For x=0.5 and width 0.5, scale gives 2x+1 and translation subtracts 2, giving 2x-1. The
