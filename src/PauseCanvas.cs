@@ -6,8 +6,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Pause screen. Settings apply immediately, but the profile save, the quality write, the analytics
-/// event and the unmute happen in CheckSave. CheckSave runs from ShowHUD or BackToMenu, not from
-/// OnDisable.
+/// event and the unmute happen in CheckSave. CheckSave runs from ShowHUD or ToMainMenu (the confirmed
+/// leave), not from OnDisable.
 /// </summary>
 public class PauseCanvas : MonoBehaviour
 {
@@ -273,15 +273,15 @@ public class PauseCanvas : MonoBehaviour
 
 	public void BackToMenu()
 	{
-		// CheckSave runs before the confirmation popup, so settings are saved and audio unmuted
-		// even if the player cancels.
-		CheckSave();
+		// CheckSave runs only once the player confirms, so a cancel leaves the pause screen as it was.
 		CanvasManager.Instance.CreatePopupCanvas("Popup::Title_26", "Popup::Message_29", "Button::Yes", ToMainMenu,
 			CanvasManager.Instance.DestroyPopupCanvas, false, true, string.Empty, false);
 	}
 
 	void ToMainMenu()
 	{
+		CheckSave();
+
 		if (Objectives.Instance)
 		{
 			Objectives.Instance.ResetSingleRaceObjectives();
