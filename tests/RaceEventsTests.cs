@@ -254,6 +254,26 @@ public class RaceEventsTests
     }
 
     [Fact]
+    public void D7_AHitStartsEveryNoCollisionObjectiveAgain()
+    {
+        Objectives objectives = null;
+        using GameHost host = Race(mission: true, before: h =>
+        {
+            objectives = Objectives.Instance;
+            objectives.easy = new Objective { type = eObjective.lanechange, difficulty = eObjectiveDifficulty.easy, target = 100, format = "Change lanes {0} times" };
+            objectives.medium = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.medium, target = 9000, noCollision = true, format = "Drive {0} yards without a hit" };
+            objectives.hard = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.hard, target = 9500, noCollision = true, format = "Drive {0} yards without any hit" };
+        });
+        GameMode game = GameMode.Instance;
+        // Kept in its lane, the car runs into the car ahead; both yards objectives start again.
+        for (int f = 0; f < 1200 && game.raceStats.hits == 0; f++)
+            host.Run("frames 1");
+        Assert.True(game.raceStats.hits > 0 && game.raceStats.YardDistance > 50f);
+        host.Run("frames 1");
+        Assert.True(objectives.medium.progress < 5f && objectives.hard.progress < 5f, objectives.medium.progress + " " + objectives.hard.progress);
+    }
+
+    [Fact]
     public void D7_EndlessRaceCompletesTheTrackTaskItReachesAndFriendMarkersShowTheNextFriend()
     {
         // Two of the Facebook stand-in's friends have best distances on the server.
