@@ -426,6 +426,35 @@ public class RaceEventsTests
     }
 
     [Fact]
+    public void D8_TheOvertakeLessonCountsAMiddleCarPassedOnceThoughItsHintChangedSides()
+    {
+        using GameHost host = Race(tutorialsDone: false);
+        GameMode game = GameMode.Instance;
+        DebugPanel.god_mode = true;
+        OvertakeTutorial lesson = null;
+        for (int f = 0; f < 300 && (lesson = Object.FindObjectOfType<OvertakeTutorial>()) == null; f++)
+            host.Run("frames 1");
+        Assert.Equal(2, game.carcontrol.currentLane);
+        // The next car in each lane, put ahead of the player in the middle lane: the side cars' gaps
+        // beyond the middle car swap order (the hint points left, then right), then the middle car
+        // falls behind: one overtake.
+        CarPhysics[] cars = Enumerable.Range(0, 3).Select(game.spawnManager.GetClosestInlane).ToArray();
+        Action<float, float, float> place = (left, middle, right) =>
+        {
+            float z = game.car.transform.position.z;
+            foreach ((CarPhysics car, float ahead) in cars.Zip(new[] { left, middle, right }))
+                car.transform.position = new Vector3(car.transform.position.x, car.transform.position.y, z + ahead);
+            host.Run("frames 1");
+        };
+        var overtakes = typeof(OvertakeTutorial).GetField("overtakes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        int before = (int)overtakes.GetValue(lesson);
+        place(50f, 40f, 45f);
+        place(50f, 40f, 55f);
+        place(50f, -10f, 55f);
+        Assert.Equal(before + 1, (int)overtakes.GetValue(lesson));
+    }
+
+    [Fact]
     public void D8_AnObjectiveDoneWhileNoLessonRunsShowsTheMissionsPanelOnceUntilATap()
     {
         using GameHost host = Race(tutorialsDone: false, mission: true, before: h =>
