@@ -393,6 +393,39 @@ public class RaceTests
     }
 
     [Fact]
+    public void TrackPiecesReadTheirSourceOnce()
+    {
+        using GameHost host = TestHost.Start();
+        host.Run("frames 5");
+        // A shifted closed track whose last child repeats the first gets no extra closing point.
+        var track = new GameObject("Track");
+        track.SetActive(false);
+        foreach (Vector3 p in new[] { Vector3.zero, new Vector3(100, 0, 0), new Vector3(100, 0, 100), new Vector3(0, 0, 100), Vector3.zero })
+        {
+            Transform point = new GameObject("Point").transform;
+            point.SetParent(track.transform, false);
+            point.position = p;
+        }
+        SplineCreator creator = track.AddComponent<SplineCreator>();
+        (creator.shift, creator.finishLinePosition) = (5f, track.transform);
+        track.SetActive(true);
+        Assert.Equal(4, creator.spline.ControlPointCount);
+
+        // The texture scaler shifts a vertex of two triangles once, and from the unshifted source
+        // mesh again when enabled again.
+        var mesh = new Mesh { uv = new[] { new Vector2(1.5f, 0.5f), Vector2.zero, Vector2.zero, Vector2.zero }, subMeshTriangles = new[] { new int[0], new int[0], new[] { 0, 1, 2, 0, 2, 3 } } };
+        var road = new GameObject("Road");
+        road.SetActive(false);
+        road.AddComponent<MeshFilter>().sharedMesh = mesh;
+        road.AddComponent<MeshRenderer>();
+        road.AddComponent<TextureScaler>();
+        road.SetActive(true);
+        road.SetActive(false);
+        road.SetActive(true);
+        Assert.Equal((2.5f, 1.5f), (road.GetComponent<MeshFilter>().sharedMesh.uv[0].x, mesh.uv[0].x));
+    }
+
+    [Fact]
     public void FourHitsWreckTheEngineAndTheFirstReasonStands()
     {
         using GameHost host = Race();
