@@ -257,6 +257,26 @@ public class RaceEventsTests
     }
 
     [Fact]
+    public void D7_AHitStartsEveryNoCollisionObjectiveAgain()
+    {
+        Objectives objectives = null;
+        using GameHost host = Race(mission: true, before: h =>
+        {
+            objectives = Objectives.Instance;
+            objectives.easy = new Objective { type = eObjective.lanechange, difficulty = eObjectiveDifficulty.easy, target = 100, format = "Change lanes {0} times" };
+            objectives.medium = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.medium, target = 9000, noCollision = true, format = "Drive {0} yards without a hit" };
+            objectives.hard = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.hard, target = 9500, noCollision = true, format = "Drive {0} yards without any hit" };
+        });
+        GameMode game = GameMode.Instance;
+        // Kept in its lane, the car runs into the car ahead; both yards objectives start again.
+        for (int f = 0; f < 1200 && game.raceStats.hits == 0; f++)
+            host.Run("frames 1");
+        Assert.True(game.raceStats.hits > 0 && game.raceStats.YardDistance > 50f);
+        host.Run("frames 1");
+        Assert.True(objectives.medium.progress < 5f && objectives.hard.progress < 5f, objectives.medium.progress + " " + objectives.hard.progress);
+    }
+
+    [Fact]
     public void D7_EndlessRaceCompletesTheTrackTaskItReachesAndFriendMarkersShowTheNextFriend()
     {
         // Two of the Facebook stand-in's friends have best distances on the server.
@@ -406,6 +426,35 @@ public class RaceEventsTests
         Assert.Equal(1f, Time.timeScale);
         Assert.All(Profile.Instance.tutorials, Assert.True);
         Assert.Equal(new string('1', 16), Protection.ProtectedPlayerPrefs.GetString("tutorials"));
+    }
+
+    [Fact]
+    public void D8_TheOvertakeLessonCountsAMiddleCarPassedOnceThoughItsHintChangedSides()
+    {
+        using GameHost host = Race(tutorialsDone: false);
+        GameMode game = GameMode.Instance;
+        DebugPanel.god_mode = true;
+        OvertakeTutorial lesson = null;
+        for (int f = 0; f < 300 && (lesson = Object.FindObjectOfType<OvertakeTutorial>()) == null; f++)
+            host.Run("frames 1");
+        Assert.Equal(2, game.carcontrol.currentLane);
+        // The next car in each lane, put ahead of the player in the middle lane: the side cars' gaps
+        // beyond the middle car swap order (the hint points left, then right), then the middle car
+        // falls behind: one overtake.
+        CarPhysics[] cars = Enumerable.Range(0, 3).Select(game.spawnManager.GetClosestInlane).ToArray();
+        Action<float, float, float> place = (left, middle, right) =>
+        {
+            float z = game.car.transform.position.z;
+            foreach ((CarPhysics car, float ahead) in cars.Zip(new[] { left, middle, right }))
+                car.transform.position = new Vector3(car.transform.position.x, car.transform.position.y, z + ahead);
+            host.Run("frames 1");
+        };
+        var overtakes = typeof(OvertakeTutorial).GetField("overtakes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        int before = (int)overtakes.GetValue(lesson);
+        place(50f, 40f, 45f);
+        place(50f, 40f, 55f);
+        place(50f, -10f, 55f);
+        Assert.Equal(before + 1, (int)overtakes.GetValue(lesson));
     }
 
     [Fact]
