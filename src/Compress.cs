@@ -11,11 +11,25 @@ using Unity.IO.Compression;
 /// </summary>
 public class Compress
 {
+	/// <summary>
+	/// Read may return fewer bytes than asked for before the end of the stream, so this reads
+	/// until count bytes are in or the stream ends, and returns how many came.
+	/// </summary>
+	private static int ReadFully(GZipStream zipStream, byte[] buffer, int count)
+	{
+		int total = 0, n;
+		while (total < count && (n = zipStream.Read(buffer, total, count - total)) > 0)
+		{
+			total += n;
+		}
+		return total;
+	}
+
 	private static bool DecompressFile(string sDir, GZipStream zipStream)
 	{
 		//Decompress file name
 		byte[] bytes = new byte[sizeof(Int32)];
-		int Readed = zipStream.Read(bytes, 0, sizeof(Int32));
+		int Readed = ReadFully(zipStream, bytes, sizeof(Int32));
 		// A short read of the name length is taken as the end of the archive, and returning false
 		// ends the caller's loop.
 		if (Readed < sizeof(Int32))
@@ -27,17 +41,17 @@ public class Compress
 		System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		for (int i = 0; i < iNameLen; i++)
 		{
-			zipStream.Read(bytes, 0, sizeof(Char));
+			ReadFully(zipStream, bytes, sizeof(Char));
 			char c = BitConverter.ToChar(bytes, 0);
 			sb.Append(c);
 		}
 		string sRelativePath = sb.ToString();
 		//Decompress file content
 		bytes = new byte[sizeof(Int32)];
-		zipStream.Read(bytes, 0, sizeof(Int32));
+		ReadFully(zipStream, bytes, sizeof(Int32));
 		int iFileLen = BitConverter.ToInt32(bytes, 0);
 		bytes = new byte[iFileLen];
-		zipStream.Read(bytes, 0, bytes.Length);
+		ReadFully(zipStream, bytes, bytes.Length);
 		// An empty or null directory means the current directory.
 		string baseDir = Path.GetFullPath(string.IsNullOrEmpty(sDir) ? "." : sDir);
 		// The trailing separator stops a sibling such as "out2" from passing the prefix check for
@@ -70,7 +84,7 @@ public class Compress
 	private static bool DecompressMemory(out string name, out byte[] data, GZipStream zipStream)
 	{
 		byte[] bytes = new byte[sizeof(Int32)];
-		int Readed = zipStream.Read(bytes, 0, sizeof(Int32));
+		int Readed = ReadFully(zipStream, bytes, sizeof(Int32));
 		if (Readed < sizeof(Int32))
 		{
 			name = null;
@@ -82,17 +96,17 @@ public class Compress
 		System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		for (int i = 0; i < iNameLen; i++)
 		{
-			zipStream.Read(bytes, 0, sizeof(Char));
+			ReadFully(zipStream, bytes, sizeof(Char));
 			char c = BitConverter.ToChar(bytes, 0);
 			sb.Append(c);
 		}
 		name = sb.ToString();
 		//Decompress file content
 		bytes = new byte[sizeof(Int32)];
-		zipStream.Read(bytes, 0, sizeof(Int32));
+		ReadFully(zipStream, bytes, sizeof(Int32));
 		int iFileLen = BitConverter.ToInt32(bytes, 0);
 		data = new byte[iFileLen];
-		zipStream.Read(data, 0, data.Length);
+		ReadFully(zipStream, data, data.Length);
 		return true;
 	}
 

@@ -38,6 +38,18 @@ public class ConfigTests
         Assert.Equal(16, TuningManager.PaintJobs.Count);
         Assert.All(TuningManager.PaintJobs, p => Assert.Contains(TuningManager.Pilots, d => d.UniqueID == p.UniqueID));
         Assert.Equal(3, TuningManager.Instance.maxPitCountCanBeReached);
+
+        // An entry larger than one read of the stream unpacks whole, and so does the entry after it.
+        var big = new byte[200000];
+        new System.Random(1).NextBytes(big);
+        File.WriteAllBytes(file, Compress.CompressFromMemory(new Dictionary<string, byte[]> { ["big"] = big, ["Version"] = System.BitConverter.GetBytes(2) }));
+        unpacked = Compress.DecompressToMemory(file);
+        Assert.True(unpacked["big"].SequenceEqual(big));
+        Assert.Equal(2, System.BitConverter.ToInt32(unpacked["Version"], 0));
+        string dir = TestHost.NewFolder();
+        Compress.DecompressToDirectory(file, dir);
+        Assert.True(File.ReadAllBytes(Path.Combine(dir, "big")).SequenceEqual(big));
+        Assert.Equal(2, System.BitConverter.ToInt32(File.ReadAllBytes(Path.Combine(dir, "Version")), 0));
         EngineHost.Reset();
     }
 }
