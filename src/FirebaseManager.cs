@@ -150,8 +150,8 @@ public class FirebaseManager : MonoBehaviour
                 var dict = MiniJSON.Json.Deserialize(postreq.downloadHandler.text) as Dictionary<string, object>;
                 IdToken = dict["idToken"] as string;
 
-                // Stops the routine stored by an earlier sign-in before replacing it with one for
-                // the new token.
+                // Stops the routine stored by an earlier sign-in (or by its latest refresh) before
+                // replacing it with one for the new token.
                 if (RefreshTokenRoutine != null)
                     StopCoroutine(RefreshTokenRoutine);
 
@@ -201,17 +201,20 @@ public class FirebaseManager : MonoBehaviour
             var dict = MiniJSON.Json.Deserialize(postreq.downloadHandler.text) as Dictionary<string, object>;
             IdToken = dict["id_token"] as string;
 
-            // Each successful refresh schedules the next one from the new expiry. This endpoint
-            // uses snake_case keys (id_token, refresh_token, expires_in), unlike the camelCase
-            // keys from verifyCustomToken.
-            StartCoroutine(RefreshToken(dict["refresh_token"] as string, time + float.Parse(dict["expires_in"] as string)));
+            // Each successful refresh schedules the next one from the new expiry, stored so a
+            // later sign-in stops it. This endpoint uses snake_case keys (id_token, refresh_token,
+            // expires_in), unlike the camelCase keys from verifyCustomToken.
+            RefreshTokenRoutine = RefreshToken(dict["refresh_token"] as string, time + float.Parse(dict["expires_in"] as string));
+            StartCoroutine(RefreshTokenRoutine);
         }
         else
         {
             LogError(postreq.responseCode);
             // On failure the old refresh token is kept and tried again one second after this
-            // attempt started. This repeats for as long as the refresh keeps failing.
-            StartCoroutine(RefreshToken(refToken, time + 1f));
+            // attempt started, stored as above. This repeats for as long as the refresh keeps
+            // failing.
+            RefreshTokenRoutine = RefreshToken(refToken, time + 1f);
+            StartCoroutine(RefreshTokenRoutine);
         }
     }
     #endregion

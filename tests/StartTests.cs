@@ -84,6 +84,34 @@ public class StartTests
         Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt(SetupManager.connectionMode, -1));
     }
 
+    static string IdToken() => (string)typeof(FirebaseManager).GetField("IdToken", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(FirebaseManager.Instance);
+
+    /// <summary>Frames of a minute each, as if the menu stayed open that long.</summary>
+    static void Minutes(GameHost host, int minutes)
+    {
+        UnityEngine.EngineHost.FrameTime = 60f;
+        try { host.Run("frames " + minutes); }
+        finally { UnityEngine.EngineHost.FrameTime = 1f / 30f; }
+    }
+
+    [Fact]
+    public void AnAccountSwitchAfterATokenRefreshKeepsTheNewAccountsToken()
+    {
+        using GameHost host = TestHost.Guest(user: "player8");
+        string guest = IdToken();
+        Minutes(host, 70);
+        Assert.NotEqual(guest, IdToken()); // the guest's token was refreshed after its hour
+        host.Run("click OPTIONS");
+        host.Run("click SIGN IN");
+        host.Run("click SIGN IN AND KEEP THIS PROGRESS");
+        host.Run("frames 60");
+        Assert.Contains("[MISSIONS]", host.Screen());
+        string player = IdToken();
+        // Past the hour of the guest's refreshed token, short of the player's.
+        Minutes(host, 55);
+        Assert.Equal(player, IdToken());
+    }
+
     [Fact]
     public void ServerErrorPanelRetriesAndUpdatePanelStopsAnOldAppAndLeadsToTheStore()
     {
