@@ -3,6 +3,7 @@ using Protection;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -488,7 +489,7 @@ public class FirebaseManager : MonoBehaviour
     #region Rank Scores
     IEnumerator GetRankScoresRoutine(string LeaderboardID, float rate1, float rate2, Action<List<float>> result)
     {
-        string url = getRankScoresURL + "?lbid=" + LeaderboardID + "&rate1=" + rate1 + "&rate2=" + rate2;
+        string url = getRankScoresURL + "?lbid=" + LeaderboardID + "&rate1=" + rate1.ToString(CultureInfo.InvariantCulture) + "&rate2=" + rate2.ToString(CultureInfo.InvariantCulture);
 
         var request = UnityWebRequest.Get(url);
         yield return request.SendWebRequest();
@@ -504,7 +505,7 @@ public class FirebaseManager : MonoBehaviour
             {
                 if (arr[i].Length > 0)
                 {
-                    list.Add(float.Parse(arr[i]));
+                    list.Add(float.Parse(arr[i], CultureInfo.InvariantCulture));
                 }
             }
 

@@ -66,8 +66,8 @@ public class LeaderboardEntry
     /// </summary>
     public string ToJson()
     {
-        string s = "{\"nickName\":\"" + nickName + "\",";
-        s += "\"score\":" + score + "}";
+        string s = "{\"nickName\":" + MiniJSON.Json.Serialize(nickName) + ",";
+        s += "\"score\":" + score.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}";
         return s;
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Protection;
@@ -194,6 +195,29 @@ public class MissionTests
         Assert.Equal(1500, p.CurrentSc);
         Assert.NotNull(evt.RunningEventData);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingCanvas>());
+    }
+
+    [Fact]
+    public void EventRankTiersReadTheServersScoresOnADecimalCommaDevice()
+    {
+        string data = TestHost.NewFolder();
+        Directory.CreateDirectory(Path.Combine(data, "server"));
+        File.WriteAllText(Path.Combine(data, "server", "database.json"), "{\"Leaderboards\":{\"Event_HarborNight\":{"
+            + "\"a\":{\"nickName\":\"A\",\"score\":20000.5},\"b\":{\"nickName\":\"B\",\"score\":12000.25}}}}");
+        using GameHost host = TestHost.Guest(data);
+        host.Tap("MainMenuCanvas.ShowEventCanvas");
+        host.Run("frames 10");
+        host.Help();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            host.Tap("EventCanvas.OnRewardPanelActivate");
+            host.Run("frames 10");
+            Assert.Contains("20.000 yd", host.Screen());
+            Assert.Contains("12.000 yd", host.Screen());
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
