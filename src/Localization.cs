@@ -120,16 +120,18 @@ public class Localization : MonoBehaviour
         if (Dictionary == null) {
             Dictionary = new Dictionary<string, string>();
         }
-        // The ID is the canvas name without parentheses plus the first 10 characters of the text
-        // without apostrophes, so missing must be at least 10 characters long.
-        string ID = CanvasManager.Instance.ActiveCanvas.gameObject.name.Replace("(", string.Empty).Replace(")", string.Empty) + missing.Substring(0, 10).Replace("'", string.Empty);
+        // The ID is the canvas name, which is its localization unit, and "::" as Load expects,
+        // plus the first 10 characters of the text (or all of a shorter one) without apostrophes.
+        string ID = CanvasManager.Instance.ActiveCanvas.gameObject.name + "::" + missing.Substring(0, System.Math.Min(10, missing.Length)).Replace("'", string.Empty);
+        // A string already recorded is not written again, since Load throws on a repeated key,
+        // and it takes one line of the file, so a newline in it is written as a space.
         if (!Dictionary.ContainsKey(ID)) {
             Dictionary.Add(ID, missing);
+            TextWriter tr = File.AppendText("./Assets/Localization/Resources/localization.csv");
+            tr.WriteLine(ID + '\t' + missing.Replace('\n', ' '));
+            tr.Flush();
+            tr.Close();
         }
-        TextWriter tr = File.AppendText("./Assets/Localization/Resources/localization.csv");
-        tr.WriteLine(ID + '\t' + missing);
-        tr.Flush();
-        tr.Close();
     }
 
     static void WriteMissingString(Text textui, string missing, Transform refObject = null, string userID = null)
@@ -192,10 +194,11 @@ public class Localization : MonoBehaviour
             Transform t = texts[i].transform;
             // build localization ID
             string ID = BuildID(t);
-            // Keys already present keep their text; only new ones are appended to the file.
+            // Keys already present keep their text; only new ones are appended to the file, each on
+            // one line, so a newline in the text is written as a space.
             if (ID != null && !Dictionary.ContainsKey(ID)) {
                 Dictionary.Add(ID, texts[i].text);
-                tr.WriteLine(ID + '\t' + texts[i].text);
+                tr.WriteLine(ID + '\t' + texts[i].text.Replace('\n', ' '));
             }
         }
         tr.Flush();
@@ -261,7 +264,7 @@ public class Localization : MonoBehaviour
         if (localizedID != null) {
             if (Dictionary.ContainsKey(localizedID)) {
                 // valid localization ID found
-                textui.text = string.Format(Dictionary[localizedID]);
+                textui.text = Dictionary[localizedID];
             }
             else {
                 textui.text = ID;
