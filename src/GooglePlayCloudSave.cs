@@ -100,7 +100,7 @@ public class GooglePlayCloudSave : CloudSave
 
 	private void SavedGameOpened(SavedGameRequestStatus status, ISavedGameMetadata game)
 	{
-		// Open failures are only logged; no callback is told.
+		// An open failure is logged and told to the callbacks of the save or load that asked.
 		if (status == SavedGameRequestStatus.Success)
 		{
 			if (m_saving)
@@ -120,6 +120,8 @@ public class GooglePlayCloudSave : CloudSave
 		else
 		{
 			Debug.LogWarning("Error opening game: " + status);
+			if (m_saving) OnSaveSnapshotFailed(status.ToString());
+			else OnLoadSnapshotFailed(status.ToString());
 		}
 	}
 

@@ -55,6 +55,19 @@ public class DeviceTests
         Assert.True(saved.success);
         Assert.Equal("progress", loaded.data.name);
         Assert.Equal(new byte[] { 1, 2, 3 }, loaded.data.data);
+
+        // A snapshot that fails to open fails the save and the load that asked.
+        GooglePlayGames.BasicApi.SavedGame.SavedGameClient.OpenStatus = GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus.TimeoutError;
+        try
+        {
+            saved = null;
+            loaded = null;
+            cloud.Save("progress", new CloudSaveData { name = "progress", data = new byte[] { 4 } }, r => saved = r);
+            Assert.False(saved.success);
+            cloud.Load("progress", r => loaded = r);
+            Assert.Null(loaded.data);
+        }
+        finally { GooglePlayGames.BasicApi.SavedGame.SavedGameClient.OpenStatus = GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus.Success; }
     }
 
     [Fact]

@@ -50,7 +50,7 @@ namespace GooglePlayGames.BasicApi
 
 namespace GooglePlayGames.BasicApi.SavedGame
 {
-	public enum SavedGameRequestStatus { Success = 1 }
+	public enum SavedGameRequestStatus { Success = 1, TimeoutError = -1 }
 
 	public enum ConflictResolutionStrategy { UseLongestPlaytime }
 
@@ -80,11 +80,14 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
 		static void Log(string message) { if (PlayGamesPlatform.DebugLogEnabled) Debug.Log("PlayGames: " + message); }
 
+		// What opening a saved game answers: Success, unless a test sets an error (the service not reached).
+		public static SavedGameRequestStatus OpenStatus = SavedGameRequestStatus.Success;
+
 		public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy, System.Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(PathOf(filename)));
 			Log("open " + filename);
-			callback(SavedGameRequestStatus.Success, new SavedGameMetadata { Filename = filename });
+			callback(OpenStatus, new SavedGameMetadata { Filename = filename });
 		}
 
 		// A saved game never written reads as no bytes.
