@@ -61,6 +61,8 @@ public class CameraScreenshotCreator : MonoBehaviour {
         screenShot = CaptureFromAllCamera ();
 
         SaveImage (screenShot);
+        // The capture is full size, so it is released once saved.
+        Destroy (screenShot);
         this.isTakingScreenshot = false;
     }
 

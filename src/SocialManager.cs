@@ -353,6 +353,8 @@ public class SocialManager : MonoBehaviour
         screenImage.Apply();
         //Encode to a PNG
         byte[] imageBytes = screenImage.EncodeToPNG();
+        // The texture is full screen, so it is released once encoded.
+        Destroy(screenImage);
         //Write out the PNG
         File.WriteAllBytes(screenShotPath, imageBytes);
 
