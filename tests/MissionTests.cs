@@ -7,6 +7,15 @@ using Xunit;
 [Collection("engine")]
 public class MissionTests
 {
+    /// <summary>A data folder whose server holds these scores on the event's leaderboard.</summary>
+    static string EventScores(string entries)
+    {
+        string data = TestHost.NewFolder();
+        Directory.CreateDirectory(Path.Combine(data, "server"));
+        File.WriteAllText(Path.Combine(data, "server", "database.json"), "{\"Leaderboards\":{\"Event_HarborNight\":{" + entries + "}}}");
+        return data;
+    }
+
     [Fact]
     public void MissionsRerollForCashCompleteForGoldAndStartARace()
     {
@@ -154,11 +163,7 @@ public class MissionTests
     [Fact]
     public void EventScreenShowsBestAndRankTiersAndStartsARaceWithBoosters()
     {
-        string data = TestHost.NewFolder();
-        Directory.CreateDirectory(Path.Combine(data, "server"));
-        File.WriteAllText(Path.Combine(data, "server", "database.json"), "{\"Leaderboards\":{\"Event_HarborNight\":{"
-            + "\"a\":{\"nickName\":\"A\",\"score\":20000},\"b\":{\"nickName\":\"B\",\"score\":12000},\"c\":{\"nickName\":\"C\",\"score\":7000}}}}");
-        using GameHost host = TestHost.Guest(data);
+        using GameHost host = TestHost.Guest(EventScores("\"a\":{\"nickName\":\"A\",\"score\":20000},\"b\":{\"nickName\":\"B\",\"score\":12000},\"c\":{\"nickName\":\"C\",\"score\":7000}"));
         Profile p = Profile.Instance;
         SponsorEvent evt = SponsoredEventManager.Instance.CurrentEvent;
         // An event whose track is none of the tracks: its start still answers (the race falls back
@@ -211,11 +216,7 @@ public class MissionTests
     [Fact]
     public void EventRankTiersReadTheServersScoresOnADecimalCommaDevice()
     {
-        string data = TestHost.NewFolder();
-        Directory.CreateDirectory(Path.Combine(data, "server"));
-        File.WriteAllText(Path.Combine(data, "server", "database.json"), "{\"Leaderboards\":{\"Event_HarborNight\":{"
-            + "\"a\":{\"nickName\":\"A\",\"score\":20000.5},\"b\":{\"nickName\":\"B\",\"score\":12000.25}}}}");
-        using GameHost host = TestHost.Guest(data);
+        using GameHost host = TestHost.Guest(EventScores("\"a\":{\"nickName\":\"A\",\"score\":20000.5},\"b\":{\"nickName\":\"B\",\"score\":12000.25}"));
         host.Tap("MainMenuCanvas.ShowEventCanvas");
         host.Run("frames 10");
         host.Help();

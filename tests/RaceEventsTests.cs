@@ -39,6 +39,10 @@ public class RaceEventsTests
         return host;
     }
 
+    /// <summary>A mission race with these three missions.</summary>
+    static GameHost MissionRace(Objective easy, Objective medium, Objective hard)
+        => Race(mission: true, before: h => (Objectives.Instance.easy, Objectives.Instance.medium, Objectives.Instance.hard) = (easy, medium, hard));
+
     /// <summary>Seconds until the player reaches the next car of that lane (1..3), a wreck as if it
     /// stood.</summary>
     static float Room(int lane)
@@ -199,14 +203,10 @@ public class RaceEventsTests
     [Fact]
     public void D7_MissionObjectivesAdvanceAreAnnouncedOnceAndAllThreeDoneFinishTheRace()
     {
-        Objectives objectives = null;
-        using GameHost host = Race(mission: true, before: h =>
-        {
-            objectives = Objectives.Instance;
-            objectives.easy = new Objective { type = eObjective.lanechange, difficulty = eObjectiveDifficulty.easy, target = 2, format = "Change lanes {0} times" };
-            objectives.medium = new Objective { type = eObjective.overtake, difficulty = eObjectiveDifficulty.medium, target = 3, format = "Overtake {0} cars" };
-            objectives.hard = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.hard, target = 400, format = "Drive {0} yards" };
-        });
+        using GameHost host = MissionRace(new Objective { type = eObjective.lanechange, difficulty = eObjectiveDifficulty.easy, target = 2, format = "Change lanes {0} times" },
+            new Objective { type = eObjective.overtake, difficulty = eObjectiveDifficulty.medium, target = 3, format = "Overtake {0} cars" },
+            new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.hard, target = 400, format = "Drive {0} yards" });
+        Objectives objectives = Objectives.Instance;
         GameMode game = GameMode.Instance;
         DebugPanel.god_mode = true;
         Assert.Contains("Drive 400 yards (", host.Screen());
@@ -259,14 +259,10 @@ public class RaceEventsTests
     [Fact]
     public void D7_AHitStartsEveryNoCollisionObjectiveAgain()
     {
-        Objectives objectives = null;
-        using GameHost host = Race(mission: true, before: h =>
-        {
-            objectives = Objectives.Instance;
-            objectives.easy = new Objective { type = eObjective.lanechange, difficulty = eObjectiveDifficulty.easy, target = 100, format = "Change lanes {0} times" };
-            objectives.medium = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.medium, target = 9000, noCollision = true, format = "Drive {0} yards without a hit" };
-            objectives.hard = new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.hard, target = 9500, noCollision = true, format = "Drive {0} yards without any hit" };
-        });
+        using GameHost host = MissionRace(new Objective { type = eObjective.lanechange, difficulty = eObjectiveDifficulty.easy, target = 100, format = "Change lanes {0} times" },
+            new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.medium, target = 9000, noCollision = true, format = "Drive {0} yards without a hit" },
+            new Objective { type = eObjective.distance, difficulty = eObjectiveDifficulty.hard, target = 9500, noCollision = true, format = "Drive {0} yards without any hit" });
+        Objectives objectives = Objectives.Instance;
         GameMode game = GameMode.Instance;
         // Kept in its lane, the car runs into the car ahead; both yards objectives start again.
         for (int f = 0; f < 1200 && game.raceStats.hits == 0; f++)
