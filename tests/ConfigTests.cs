@@ -31,14 +31,11 @@ public class ConfigTests
         // A device whose culture writes decimals with a comma (and groups with a dot).
         var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
         (culture.NumberFormat.NumberDecimalSeparator, culture.NumberFormat.NumberGroupSeparator) = (",", ".");
-        var deviceCulture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = culture;
-        try
+        TestHost.InCulture(culture, () =>
         {
             for (int i = 0; i < tables.Length; i++)
                 TuningManager.Instance.Setup(order[i], Encoding.UTF8.GetString(unpacked[tables[i]]));
-        }
-        finally { CultureInfo.CurrentCulture = deviceCulture; }
+        });
         Assert.Equal((0.025f, 0.015f, 2.5f), (TuningManager.Instance.tireAbrasion, TuningManager.Instance.minTireAbrasion, TuningManager.Tracks[0].Length));
         Assert.Equal(0.2f, TuningManager.Pilots.First(p => p.NameID == "Alex Reed").Speed);
 

@@ -220,16 +220,13 @@ public class MissionTests
         host.Tap("MainMenuCanvas.ShowEventCanvas");
         host.Run("frames 10");
         host.Help();
-        CultureInfo culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try
+        TestHost.InCulture(new CultureInfo("de-DE"), () =>
         {
             host.Tap("EventCanvas.OnRewardPanelActivate");
             host.Run("frames 10");
             Assert.Contains("20.000 yd", host.Screen());
             Assert.Contains("12.000 yd", host.Screen());
-        }
-        finally { CultureInfo.CurrentCulture = culture; }
+        });
     }
 
     [Fact]

@@ -41,10 +41,8 @@ public class OptionsTests
         Assert.Equal("1 Racer 55 6500", top[0]);
         Assert.Equal("50 Racer 06 1600", top[49]);
         Assert.Equal(new[] { "RACERS " + Profile.Instance.playerAlias + " 1200 *" }, Rows("Player"));
-        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        try { Assert.Equal("{\"nickName\":\"A\",\"score\":1200.5}", new LeaderboardEntry("u", 1200.5f, "A").ToJson()); }
-        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        TestHost.InCulture(new System.Globalization.CultureInfo("de-DE"),
+            () => Assert.Equal("{\"nickName\":\"A\",\"score\":1200.5}", new LeaderboardEntry("u", 1200.5f, "A").ToJson()));
 
         host.Run("click FRIENDS");
         host.Run("frames 10");

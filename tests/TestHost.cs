@@ -79,6 +79,14 @@ public static class TestHost
         return seen;
     }
 
+    /// <summary>Runs action on a device of that culture (decimal separator and all).</summary>
+    public static void InCulture(System.Globalization.CultureInfo culture, Action action)
+    {
+        var device = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = culture;
+        try { action(); } finally { System.Globalization.CultureInfo.CurrentCulture = device; }
+    }
+
     /// <summary>What the game logs while action runs.</summary>
     public static string Log(Action action)
     {
