@@ -26,21 +26,21 @@ public class GameController : MonoBehaviour {
     void LoadPrefabs()
     {
         // Spawned under this object, so these live and die with the controller.
-        GameMode mode = Instantiate(components.gameLogicPrefab, Vector3.zero, gameObject.transform.rotation) as GameMode;
+        GameMode mode = Instantiate(components.gameLogicPrefab, Vector3.zero, gameObject.transform.rotation);
         mode.transform.parent = gameObject.transform;
         mode.name = "GameLogic";
 
         // Only one SoundManager is created. Unlike the other prefabs it is left unparented.
         if(SoundManager.Instance == null)    {
-            SoundManager soundManager = Instantiate(components.soundManagerPrefab, Vector3.zero, gameObject.transform.rotation) as SoundManager;
+            SoundManager soundManager = Instantiate(components.soundManagerPrefab, Vector3.zero, gameObject.transform.rotation);
             soundManager.name = "SoundManager";
         }
       
 
-        DailyEventController dailyEventController = Instantiate(components.dailyEventControllerPrefab, Vector3.zero, gameObject.transform.rotation) as DailyEventController;
+        DailyEventController dailyEventController = Instantiate(components.dailyEventControllerPrefab, Vector3.zero, gameObject.transform.rotation);
         dailyEventController.transform.parent = gameObject.transform;
 
-        UIRenderTexture textureUI = Instantiate(components.uIRenderTexturePrefab, gameObject.transform) as UIRenderTexture;
+        UIRenderTexture textureUI = Instantiate(components.uIRenderTexturePrefab, gameObject.transform);
         textureUI.name = "UIRenderTexture";
 
         Logger.Log("Game Controller sikeresen betöltötte a prefabokat.");

@@ -91,7 +91,7 @@ public class Objective {
 		if (difficulty == eObjectiveDifficulty.daily) {
 			rateArray = new Vector2(multipliers.daily, multipliers.daily);
 		} else {
-			rateArray = ((int)difficulty == (int)eObjectiveDifficulty.easy ? multipliers.easy : (difficulty == eObjectiveDifficulty.medium) ? multipliers.medium : multipliers.hard);
+			rateArray = (difficulty == eObjectiveDifficulty.easy ? multipliers.easy : (difficulty == eObjectiveDifficulty.medium) ? multipliers.medium : multipliers.hard);
 		}
 		// Mathf.Lerp clamps cardRate to 0..1. Example: range (1, 2) with cardRate 0.5 gives rate
 		// 1.5.

@@ -431,8 +431,8 @@ public class Objectives : MonoBehaviour
 
                 case eObjective.collectXcoins:
 
-                    if (obj.counter < (float)GameMode.Instance.raceStats.coins)
-                        obj.UpdateProgress((float)GameMode.Instance.raceStats.coins - obj.counter);
+                    if (obj.counter < GameMode.Instance.raceStats.coins)
+                        obj.UpdateProgress(GameMode.Instance.raceStats.coins - obj.counter);
 
                     obj.counter = GameMode.Instance.raceStats.coins;
                     break;

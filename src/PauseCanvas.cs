@@ -155,7 +155,7 @@ public class PauseCanvas : MonoBehaviour
 	private void InitQuality()
 	{
 		qualityLevel = (QualityLevel) PlayerPrefs.GetInt("GraphicsQuality", (int) QualityManager.CalculateQualityLevel());
-		startQuality = (QualityLevel) qualityLevel;
+		startQuality = qualityLevel;
 		SetQuallityText(startQuality);
 	}
 	private void SetQuallityText(QualityLevel qLevel)

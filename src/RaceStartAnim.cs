@@ -194,7 +194,7 @@ public class RaceStartAnim : MonoBehaviour {
 		for ( int i = 0; i < 40; ++i)
 		{
 			AnimCar animCar = new AnimCar();
-			GameObject go = GameObject.Instantiate( GameMode.Instance.itemPrefabs.opponents[ Random.Range(0, GameMode.Instance.itemPrefabs.opponents.Count) ] ) as GameObject;			
+			GameObject go = GameObject.Instantiate( GameMode.Instance.itemPrefabs.opponents[ Random.Range(0, GameMode.Instance.itemPrefabs.opponents.Count) ] );			
 			
 			CarPaint CarPaint1 = go.GetComponent<CarPaint>();
 
@@ -409,7 +409,7 @@ public class RaceStartAnim : MonoBehaviour {
 		eventModeCamera.transform.position = cars[cars.Count-1].car.position + Vector3.up * 0.5f + cars[cars.Count-1].car.right * (-2.5f);
 		eventModeCamera.transform.rotation = Quaternion.LookRotation(-Vector3.forward - Vector3.right);
 		// Routes move this object, while cam is only linked through renderTransforms.
-		SplineCar scar = eventModeCamera.gameObject.AddComponent<SplineCar>() as SplineCar;
+		SplineCar scar = eventModeCamera.gameObject.AddComponent<SplineCar>();
 		scar.camera = true;
 		scar.renderTransforms.Add(cam.transform);
 
