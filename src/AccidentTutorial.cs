@@ -82,8 +82,7 @@ public class AccidentTutorial : TutorialScript
 				SetInfoText (string.Empty, false, null, 0);
 				step ++;
 				finished = true;
-				// Index 3 is eITS_Accident.
-				Profile.Instance.tutorials [3] = true;
+				Profile.Instance.tutorials [(int)IngameTutorial.eIngameTutorialSteps.eITS_Accident] = true;
 			}
 		}
 	}

@@ -110,8 +110,7 @@ public class IngameTutorial : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		// Index 1 is eITS_SelectControl in the enum order.
-		Profile.Instance.tutorials [1] = true;
+		Profile.Instance.tutorials [(int)eIngameTutorialSteps.eITS_SelectControl] = true;
 		step = eIngameTutorialSteps.eITS_Idle;
 
 		for (int i=0; i<TutorialStepGUI.Length; i++) {
@@ -164,8 +163,8 @@ public class IngameTutorial : MonoBehaviour
 			break;
 		}
 
-		// 16 is eIT_Finished, which has no GUI entry.
-		if ((int)step < 16) {
+		// eIT_Finished has no GUI entry.
+		if (step < eIngameTutorialSteps.eIT_Finished) {
 			if (TutorialStepGUI[tutorialIndex].IsFinished()) {
 				SetStep (eIngameTutorialSteps.eITS_Idle);
 			}
@@ -236,7 +235,7 @@ public class IngameTutorial : MonoBehaviour
 			&& Profile.Instance.collidingTutorial
 			&& Profile.Instance.draftingTutorial)
 		{
-			Profile.Instance.tutorials [0] = true;
+			Profile.Instance.tutorials [(int)eIngameTutorialSteps.eITS_Idle] = true;
 		}
 		
 		// Updated after the crash check, so the next frame compares against this frame's damage.
@@ -269,7 +268,7 @@ public class IngameTutorial : MonoBehaviour
 			currentStep.gameObject.SetActive (false);
 		
 		// eIT_Finished and above have no GUI, so currentStep becomes null.
-		if ((int)step < 16) {
+		if (step < eIngameTutorialSteps.eIT_Finished) {
 			currentStep = TutorialStepGUI [(int)step];
 			currentStep.gameObject.SetActive (false);
 		} else {
@@ -282,7 +281,7 @@ public class IngameTutorial : MonoBehaviour
 		step++;
 		
 		// Any value past eIT_Finished is clamped back to it.
-		if ((int)step > 16) {
+		if (step > eIngameTutorialSteps.eIT_Finished) {
 			step = eIngameTutorialSteps.eIT_Finished;
 		}
 		

@@ -255,8 +255,8 @@ public class Objective {
 				if (this.difficulty != eObjectiveDifficulty.daily) {
 					Objectives.Instance.missionCompleted = true;
 				}
-				// The tutorial hook runs only in mission mode while tutorials[6] is unset.
-				if (!Profile.Instance.tutorials[6] && GameMode.gameMode == eGameMode.eGM_Mission && Objectives.missionProgressTutorial != null) {
+				// The tutorial hook runs only in mission mode until the mission HUD lesson is done.
+				if (!Profile.Instance.tutorials[(int)IngameTutorial.eIngameTutorialSteps.eITS_HUDMission] && GameMode.gameMode == eGameMode.eGM_Mission && Objectives.missionProgressTutorial != null) {
 					Objectives.missionProgressTutorial();           // tutorial
 				}
 			}
@@ -286,7 +286,7 @@ public class Objective {
 				if (this.difficulty != eObjectiveDifficulty.daily) {
 					Objectives.Instance.missionCompleted = true;
 				}
-				if (!Profile.Instance.tutorials[6] && GameMode.gameMode == eGameMode.eGM_Mission && Objectives.missionProgressTutorial != null) {
+				if (!Profile.Instance.tutorials[(int)IngameTutorial.eIngameTutorialSteps.eITS_HUDMission] && GameMode.gameMode == eGameMode.eGM_Mission && Objectives.missionProgressTutorial != null) {
 					Objectives.missionProgressTutorial();           // tutorial
 				}
 			}
@@ -317,7 +317,7 @@ public class Objective {
 				if (this.difficulty != eObjectiveDifficulty.daily) {
 					Objectives.Instance.missionCompleted = true;
 				}
-				if (!Profile.Instance.tutorials[6] && GameMode.gameMode == eGameMode.eGM_Mission && Objectives.missionProgressTutorial != null) {
+				if (!Profile.Instance.tutorials[(int)IngameTutorial.eIngameTutorialSteps.eITS_HUDMission] && GameMode.gameMode == eGameMode.eGM_Mission && Objectives.missionProgressTutorial != null) {
 					Objectives.missionProgressTutorial();           // tutorial
 				}
 			}
@@ -347,7 +347,7 @@ public class Objective {
 				if (this.difficulty != eObjectiveDifficulty.daily) {
 					Objectives.Instance.missionCompleted = true;
 				}
-				if (!Profile.Instance.tutorials[6] && GameMode.gameMode == eGameMode.eGM_Mission && Objectives.missionProgressTutorial != null) {
+				if (!Profile.Instance.tutorials[(int)IngameTutorial.eIngameTutorialSteps.eITS_HUDMission] && GameMode.gameMode == eGameMode.eGM_Mission && Objectives.missionProgressTutorial != null) {
 					Objectives.missionProgressTutorial();           // tutorial
 				}
 			}

@@ -354,7 +354,7 @@ public class Objectives : MonoBehaviour
 
                         if (GameMode.Instance.AccidentCollider.hpChange == 0)
                         {
-                            Profile.Instance.tutorials[3] = true;
+                            Profile.Instance.tutorials[(int)IngameTutorial.eIngameTutorialSteps.eITS_Accident] = true;
                             obj.UpdateProgress(1f);
 
                             SocialManager.Instance.AchievementSetActualStep("Watch Out!", 1);
