@@ -48,7 +48,7 @@ public class IngameTutorial : MonoBehaviour
 	/// Set in Start. It is true only once both the accident and pit lessons are saved. It gates the
 	/// near-miss, pickup and drafting hints.
 	/// </summary>
-	bool kis_fis_fos_tutorial_fosok = false;
+	bool accidentAndPitLessonsDone = false;
 
 	/// <summary>
 	/// Bitmask of seen pickup types, one bit per reward type value 0, 1 or 2: 1 + 2 + 4 = 7.
@@ -124,16 +124,16 @@ public class IngameTutorial : MonoBehaviour
 
 		idleInfo.gameObject.SetActive(false);
 
-		kis_fis_fos_tutorial_fosok = Profile.Instance.tutorials[(int)eIngameTutorialSteps.eITS_Accident] && Profile.Instance.tutorials[(int)eIngameTutorialSteps.eITS_Pit];
+		accidentAndPitLessonsDone = Profile.Instance.tutorials[(int)eIngameTutorialSteps.eITS_Accident] && Profile.Instance.tutorials[(int)eIngameTutorialSteps.eITS_Pit];
 
 	
 		// Subscribed only while the hint is still unseen. The handler unsubscribes itself after
 		// the first popup.
-		if(!Profile.Instance.nearmissTutorial && kis_fis_fos_tutorial_fosok){
+		if(!Profile.Instance.nearmissTutorial && accidentAndPitLessonsDone){
 			NearMissTrigger.nearmissFeedback += NearmissFeedback;
 		}
 		
-		if(Profile.Instance.pickupItemTutorial != allcollected && kis_fis_fos_tutorial_fosok){
+		if(Profile.Instance.pickupItemTutorial != allcollected && accidentAndPitLessonsDone){
 			PickupItem.itemPickedUp += itemPickedUp;
 		}
 
@@ -190,7 +190,7 @@ public class IngameTutorial : MonoBehaviour
 				}
 
 				// if the player drafted for the first time
-				if(SlipStreamEffect.bestEffect > 0.15f && !Profile.Instance.draftingTutorial && kis_fis_fos_tutorial_fosok && GameMode.Instance.state == GameMode.eState.ingame){
+				if(SlipStreamEffect.bestEffect > 0.15f && !Profile.Instance.draftingTutorial && accidentAndPitLessonsDone && GameMode.Instance.state == GameMode.eState.ingame){
 					idleInfoTimer = 1f;
 					SetIdleInfo( Localization.GetString("HUDCanvas(Clone)::tutorialText.backgroundImage.TutorialObject.panel.TutorialCanvas(Clone).CanvasManager(Clone).DraftingTutorial"), true, "DraftingTutorial", 4);
 					Profile.Instance.draftingTutorial = true;
