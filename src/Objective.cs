@@ -86,16 +86,16 @@ public class Objective {
 		this.resetOnNewGame = other.resetOnNewGame;
 		this.target = other.target;
 		this.type = other.type;
-		Vector2 rateArray;
+		Vector2 rateRange;
 		// Daily uses one multiplier for both ends, so cardRate has no effect on it.
 		if (difficulty == eObjectiveDifficulty.daily) {
-			rateArray = new Vector2(multipliers.daily, multipliers.daily);
+			rateRange = new Vector2(multipliers.daily, multipliers.daily);
 		} else {
-			rateArray = (difficulty == eObjectiveDifficulty.easy ? multipliers.easy : (difficulty == eObjectiveDifficulty.medium) ? multipliers.medium : multipliers.hard);
+			rateRange = (difficulty == eObjectiveDifficulty.easy ? multipliers.easy : (difficulty == eObjectiveDifficulty.medium) ? multipliers.medium : multipliers.hard);
 		}
 		// Mathf.Lerp clamps cardRate to 0..1. Example: range (1, 2) with cardRate 0.5 gives rate
 		// 1.5.
-		float rate = Mathf.Lerp(rateArray.x, rateArray.y, cardRate);
+		float rate = Mathf.Lerp(rateRange.x, rateRange.y, cardRate);
 
 		switch (type) {
 			case eObjective.overtake:
@@ -125,8 +125,8 @@ public class Objective {
 				break;
 
 			case eObjective.driveXyardswithlessthenYhealth:
-				float targetWithoutMult = (target) * (rate);
-				target = Mathf.RoundToInt(targetWithoutMult + targetWithoutMult * UnityEngine.Random.Range(RND_RANGE_MIN, RND_RANGE_MAX));
+				float scaledTarget = (target) * (rate);
+				target = Mathf.RoundToInt(scaledTarget + scaledTarget * UnityEngine.Random.Range(RND_RANGE_MIN, RND_RANGE_MAX));
 				// The health limit shrinks as rate grows: rate 3 gives 1 - 0.3 = 0.7, shown as 70
 				// in the description. The clamp keeps the limit between 0.2 and 0.9.
 				this.circumstance = 1 - Mathf.Clamp((rate * RND_RANGE_MAX), RND_RANGE_MAX, 0.8f);
@@ -409,19 +409,19 @@ public class Objective {
 			case eObjective.donttakedamageintheXthlap:	// Don't take damage in the <xth> lap..
 			case eObjective.runoutoffuelintheXthlap:	// Run out of fuel in the <xth> lap.
 			case eObjective.wearouttiresinXthlap:	// Wear out your tires in the <xth> lap.
-                    string cir = string.Empty;
+                    string lapOrdinal = string.Empty;
 					// Ordinal suffix for the lap: 1st, 2nd, 3rd, otherwise the number plus "th" (4
 					// gives 4th).
 					if (this.circumstance == 1) {
-						cir = "1st";
+						lapOrdinal = "1st";
 					} else if (this.circumstance == 2) {
-						cir = "2nd";
+						lapOrdinal = "2nd";
 					} else if (this.circumstance == 3) {
-						cir = "3rd";
+						lapOrdinal = "3rd";
 					} else {
-						cir = string.Empty + this.circumstance + "th";
+						lapOrdinal = string.Empty + this.circumstance + "th";
 					}
-					formatString = string.Format(this.format, cir);
+					formatString = string.Format(this.format, lapOrdinal);
 				break;
 
 			case eObjective.driveXyardswithlessthenYhealth:	// Drive <xxx> yards with <xx> health.

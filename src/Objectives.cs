@@ -615,20 +615,20 @@ public class Objectives : MonoBehaviour
 
         // Share of cards collected, e.g. 30 of 120 gives 0.25. The casts avoid integer division;
         // before the card tables are loaded (a new profile) the share is 0.
-        float progress = TuningManager.CardCount > 0 ? (float)(TuningManager.CollectedCardCount) / (float)TuningManager.CardCount : 0f;
+        float cardRate = TuningManager.CardCount > 0 ? (float)(TuningManager.CollectedCardCount) / (float)TuningManager.CardCount : 0f;
 
         switch (difficulty)
         {
             case eObjectiveDifficulty.easy:
-                easy = new Objective(availables[UnityEngine.Random.Range(0, availables.Count)], difficulty, progress);
+                easy = new Objective(availables[UnityEngine.Random.Range(0, availables.Count)], difficulty, cardRate);
                 lastTypes.Add(easy.type);
                 break;
             case eObjectiveDifficulty.medium:
-                medium = new Objective(availables[UnityEngine.Random.Range(0, availables.Count)], difficulty, progress);
+                medium = new Objective(availables[UnityEngine.Random.Range(0, availables.Count)], difficulty, cardRate);
                 lastTypes.Add(medium.type);
                 break;
             case eObjectiveDifficulty.hard:
-                hard = new Objective(availables[UnityEngine.Random.Range(0, availables.Count)], difficulty, progress);
+                hard = new Objective(availables[UnityEngine.Random.Range(0, availables.Count)], difficulty, cardRate);
                 lastTypes.Add(hard.type);
                 break;
             case eObjectiveDifficulty.daily:
