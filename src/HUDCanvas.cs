@@ -25,7 +25,7 @@ public class HUDCanvas : MonoBehaviour
     public RectTransform ClockTransform;
     public float countdown = 0f; // countdown fot the clocking
     public float countdownMax = 0f; // max countdown for the clocking
-    float currentDamageDelta;
+    float lastDamageState;
     public Animator rightTap;
     public Selectable fuel;
     public Selectable tire;
@@ -173,12 +173,12 @@ public class HUDCanvas : MonoBehaviour
 
         if (Warning != null)
         {
-            Animator a = Warning.GetComponent<Animator>();
-            if (a)
+            Animator animator = Warning.GetComponent<Animator>();
+            if (animator)
             {
                 // The warning stays up for the length of the first clip on its animator. Without
                 // an Animator the 3 second default is used.
-                consumptionWarningTime = a.runtimeAnimatorController.animationClips[0].length;
+                consumptionWarningTime = animator.runtimeAnimatorController.animationClips[0].length;
             }
         }
     }
@@ -190,13 +190,13 @@ public class HUDCanvas : MonoBehaviour
         // they are never deactivated.
         for (int i = 0; i < hudHolder.childCount; i++)
         {
-            Transform owned = hudHolder.GetChild(i);
-            if (owned != tapToStart.transform)
+            Transform child = hudHolder.GetChild(i);
+            if (child != tapToStart.transform)
             {
-                visibilities.Add(owned.gameObject.activeSelf);
-                if (owned.gameObject.GetComponent<Camera>() == null)
+                visibilities.Add(child.gameObject.activeSelf);
+                if (child.gameObject.GetComponent<Camera>() == null)
                 {
-                    owned.gameObject.SetActive(false);
+                    child.gameObject.SetActive(false);
                 }
             }
         }
@@ -383,7 +383,7 @@ public class HUDCanvas : MonoBehaviour
             DamageGaugePit.value = GameMode.Instance.tuning.damageState;
             TiresGaugePit.value = GameMode.Instance.tuning.tireState;
         }
-        currentDamageDelta = GameMode.Instance.tuning.damageState;
+        lastDamageState = GameMode.Instance.tuning.damageState;
         Distance.text      = GameMode.Instance.raceStats.YardDistance.ToString("N0");
         Multiplier.text    = string.Format("{0:0}x", GameMode.Instance.currentMultiplier); 
         Score.text         = string.Format("${0:0}", GameMode.Instance.raceStats.coins);
@@ -415,10 +415,10 @@ public class HUDCanvas : MonoBehaviour
                 int j = 0;
                 for (int i = 0; i < hudHolder.childCount; i++)
                 {
-                    Transform owned = hudHolder.GetChild(i);
-                    if (owned != tapToStart.transform)
+                    Transform child = hudHolder.GetChild(i);
+                    if (child != tapToStart.transform)
                     {
-                        owned.gameObject.SetActive(visibilities[j]);
+                        child.gameObject.SetActive(visibilities[j]);
                         j++;
                     }
                 }
@@ -498,16 +498,16 @@ public class HUDCanvas : MonoBehaviour
                 {
                     signController.SetAccidentSigns(sign, RoadSignState.yellow);
                     
-                    CarPhysics ownCar = SpawnManager.Instance.GetClosestInlane(GameMode.Instance.escapeLane);
+                    CarPhysics escapeLaneCar = SpawnManager.Instance.GetClosestInlane(GameMode.Instance.escapeLane);
 
-                    if (ownCar && ownCar.IsCrashed())
+                    if (escapeLaneCar && escapeLaneCar.IsCrashed())
                     {
                         signController.SetAccidentSigns(sign, RoadSignState.green);
                         greenOn = true;
                         if (accTutor)
                             accTutor.TurnedGreen();
                     }
-                    else if (ownCar && (ownCar.IsAvoiding() || ownCar.IsSlowingDown()))
+                    else if (escapeLaneCar && (escapeLaneCar.IsAvoiding() || escapeLaneCar.IsSlowingDown()))
                     {
                         signController.SetAccidentSigns(sign, RoadSignState.green);
                         greenOn = true;
@@ -516,9 +516,9 @@ public class HUDCanvas : MonoBehaviour
                     }
                     else
                     {
-                        if (GameMode.Instance.furthermostAccidentCar && ownCar)
+                        if (GameMode.Instance.furthermostAccidentCar && escapeLaneCar)
                         {
-                            if (ownCar.transform.position.z > GameMode.Instance.furthermostAccidentCar.transform.position.z)
+                            if (escapeLaneCar.transform.position.z > GameMode.Instance.furthermostAccidentCar.transform.position.z)
                             {
                                 signController.SetAccidentSigns(sign, RoadSignState.green);
                                 greenOn = true;
