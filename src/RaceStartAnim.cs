@@ -47,10 +47,10 @@ public class RaceStartAnim : MonoBehaviour {
 		public float speed;
 		public Quaternion baseRot;
 	}
-	private float s;
+	private float introSpeed;
 	private List<AnimCar> cars = new List<AnimCar>();
 	private bool init = true;
-	private int last = -1;
+	private int lastLane = -1;
 	private int initPosition = 2;
 
 	private GameObject eventModeCamera;
@@ -196,9 +196,9 @@ public class RaceStartAnim : MonoBehaviour {
 			AnimCar animCar = new AnimCar();
 			GameObject go = GameObject.Instantiate( GameMode.Instance.itemPrefabs.opponents[ Random.Range(0, GameMode.Instance.itemPrefabs.opponents.Count) ] );			
 			
-			CarPaint CarPaint1 = go.GetComponent<CarPaint>();
+			CarPaint carPaint = go.GetComponent<CarPaint>();
 
-			if (CarPaint1)
+			if (carPaint)
 			{
 				// The paint list is picked by substring of the prefab name. Any name without
 				// "Chevrolet" or "Ford" falls through to the Toyota textures.
@@ -210,14 +210,14 @@ public class RaceStartAnim : MonoBehaviour {
 				else
 					textures = SpawnManager.Instance.enemyTexturesToyota;
 
-				int a=Random.Range(0, textures.Count);
+				int vinylIndex=Random.Range(0, textures.Count);
 				// Renderer.materials returns per-renderer instances, so each car keeps its own
 				// vinyl rather than sharing one.
-				for (int j = 0; j < CarPaint1.bodyRender.Length; j++) 
+				for (int j = 0; j < carPaint.bodyRender.Length; j++) 
 				{
-					for (int m = 0; m < CarPaint1.bodyRender[j].materials.Length; m++) 
+					for (int m = 0; m < carPaint.bodyRender[j].materials.Length; m++) 
 					{
-						CarPaint1.bodyRender[j].materials[m].SetTexture("_VinylTex", textures[a]);
+						carPaint.bodyRender[j].materials[m].SetTexture("_VinylTex", textures[vinylIndex]);
 					}
 				}
 			}
@@ -304,9 +304,9 @@ public class RaceStartAnim : MonoBehaviour {
 			int lane = Random.Range(0, GameMode.Instance.racingLanes.Count);
 			// Never puts two consecutive cars in the same lane. It needs at least two racing
 			// lanes, or this loop never exits.
-			while ( lane == last ) 
+			while ( lane == lastLane ) 
 				lane = Random.Range(0, GameMode.Instance.racingLanes.Count);
-			last = lane;
+			lastLane = lane;
 			position.x = GameMode.Instance.racingLanes[lane].position;
 			position.y = 0;
 			AnimCar t = cars[i];
@@ -330,15 +330,15 @@ public class RaceStartAnim : MonoBehaviour {
 
 	void InitCarsForEventMode()
 	{
-		float points = SplineCreator.Instance.spline.GetNearestPointTF(SplineModePIT.Instance.firstCheckpoint.transform.position);
+		float checkpointDistance = SplineCreator.Instance.spline.GetNearestPointTF(SplineModePIT.Instance.firstCheckpoint.transform.position);
 		// Converts the checkpoint's TF (0..1) into distance along the spline, used as the starting
 		// z.
-		points = SplineCreator.Instance.spline.Length * points;
+		checkpointDistance = SplineCreator.Instance.spline.Length * checkpointDistance;
 		for (int i = 0; i < cars.Count; ++i)
 		{
 			AnimCar car = cars[i];
 			Vector3 position;
-			position.z = i * 5 + points;
+			position.z = i * 5 + checkpointDistance;
 			position.x = GameMode.Instance.allLanes[0].position + Random.Range(-0.75f, 0.75f);
 			position.y = 0;
 			car.car.position = position;
@@ -417,8 +417,8 @@ public class RaceStartAnim : MonoBehaviour {
 	}
 	void InitCarsForMissionMode()
 	{
-		float points = SplineCreator.Instance.spline.GetNearestPointTF(SplineCreator.Instance.finishLinePosition.position);
-		points = SplineCreator.Instance.spline.Length * points;
+		float finishDistance = SplineCreator.Instance.spline.GetNearestPointTF(SplineCreator.Instance.finishLinePosition.position);
+		finishDistance = SplineCreator.Instance.spline.Length * finishDistance;
 		for (int i = 0; i < cars.Count; ++i)
 		{
 			Vector3 position;
@@ -436,7 +436,7 @@ public class RaceStartAnim : MonoBehaviour {
 			Vector3 position = cars[i].car.position;	
 			// Shifts the whole grid so the last car ends 4 units short of spline length plus the
 			// finish-line distance.
-			position.z+= SplineCreator.Instance.spline.Length - cars[cars.Count-1].car.position.z - 4 + points;
+			position.z+= SplineCreator.Instance.spline.Length - cars[cars.Count-1].car.position.z - 4 + finishDistance;
 			cars[i].car.position = position;
 			cars[i].scar.Update();
 		}
@@ -497,8 +497,8 @@ public class RaceStartAnim : MonoBehaviour {
 	{
 		// Endless cars stay put. Only the distance counter and the wheels advance, at a fixed 100
 		// units per second.
-		s = 100;
-		GameMode.Instance.allDistance += s * Time.deltaTime;
+		introSpeed = 100;
+		GameMode.Instance.allDistance += introSpeed * Time.deltaTime;
 
 		bool resetPos = cars[0].car.position.z > 900;
 
@@ -515,7 +515,7 @@ public class RaceStartAnim : MonoBehaviour {
 				t.car.position -= new Vector3(0,0,800);
 			}
 			CameraManager.Instance.RegisterDistance( cars[i].scar.getObject().transform.position );
-			cars[i].scar.RotateWheels(s);
+			cars[i].scar.RotateWheels(introSpeed);
 		}
 		FindCam();
 	}
@@ -570,11 +570,11 @@ public class RaceStartAnim : MonoBehaviour {
 	{
 		if ( eventModeEnd  )
 		{
-			// s starts at 0, so mission cars stand still until the tap, then ramp up at 5 per
+			// introSpeed starts at 0, so mission cars stand still until the tap, then ramp up at 5 per
 			// second to a cap of 100.
-			s += 5 * Time.deltaTime;
-			if ( s > 100)
-				s = 100;
+			introSpeed += 5 * Time.deltaTime;
+			if ( introSpeed > 100)
+				introSpeed = 100;
 
 			cameraRouts[ CameraRout.current ].Update();
 		}
@@ -594,9 +594,9 @@ public class RaceStartAnim : MonoBehaviour {
 			AnimCar t = cars[i];
 			t.car.rotation = Quaternion.Euler(0,0,0);
 			Vector3 fwd = t.car.position;
-			// Cars further back run faster. At s = 100, car 0 moves 10 units per second and car 39
+			// Cars further back run faster. At introSpeed = 100, car 0 moves 10 units per second and car 39
 			// moves 400.
-			float speed = s * (i+1) * 0.1f;
+			float speed = introSpeed * (i+1) * 0.1f;
 			fwd.z += speed*Time.deltaTime;
 			t.car.position = fwd;
 			CameraManager.Instance.RegisterDistance( cars[i].scar.transform.position );
@@ -721,24 +721,24 @@ public class RaceStartAnim : MonoBehaviour {
 
 	/// <summary>
 	/// Activates whichever camera is nearest to car 10, checked every frame. It needs at least one
-	/// camera, or prev stays -1.
+	/// camera, or nearest stays -1.
 	/// </summary>
 	private void FindCam()
 	{
 		float min = float.MaxValue;
-		int prev = -1;
+		int nearest = -1;
 		cars[10].scar.Update();
-		Transform t = cars[10].scar.getObject().transform;
+		Transform watchedCar = cars[10].scar.getObject().transform;
 		for ( int i = 0; i < cameras.Length; ++i)
 		{
-			float m = (cameras[i].transform.position - t.position).sqrMagnitude;
-			if ( m < min)
+			float sqrDistance = (cameras[i].transform.position - watchedCar.position).sqrMagnitude;
+			if ( sqrDistance < min)
 			{
-				prev = i;
-				min = m;
+				nearest = i;
+				min = sqrDistance;
 			}
 		}
-		CameraManager.Instance.MakeActivCamera(cameras[prev].gameObject, t);
+		CameraManager.Instance.MakeActivCamera(cameras[nearest].gameObject, watchedCar);
 	}
 
 	public bool IsIntroEnding()
