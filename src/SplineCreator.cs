@@ -60,29 +60,29 @@ public class SplineCreator : MonoBehaviour
         { 
             var tempCP = transform.GetChild(i);
             var pos = tempCP.position;
-            Vector3 tempshift = Vector3.right;
+            Vector3 shiftDirection = Vector3.right;
             if (shift != 0)
             {
-                Vector3 temp = Vector3.forward; // for sure there must be one control point
+                Vector3 chord = Vector3.forward; // for sure there must be one control point
 
                 // Neighbours wrap around the loop. The last child stands in as the point before
                 // child 0.
                 if (i < transform.childCount - 1 && i > 0)
                 {
-                    temp = transform.GetChild(i + 1).position - transform.GetChild(i - 1).position;
+                    chord = transform.GetChild(i + 1).position - transform.GetChild(i - 1).position;
 
                 }
                 else if (i == 0)
                 {
-                    temp = transform.GetChild(1).position - transform.GetChild(transform.childCount - 1).position;
+                    chord = transform.GetChild(1).position - transform.GetChild(transform.childCount - 1).position;
 
                 }
                 else {
-                    temp = transform.GetChild(0).position - transform.GetChild(transform.childCount - 2).position;
+                    chord = transform.GetChild(0).position - transform.GetChild(transform.childCount - 2).position;
                 }
                 // This is the horizontal perpendicular to the chord. For a chord along +z it is
                 // (-1,0,0), so a positive shift moves points to the left of travel.
-                tempshift = Vector3.Cross(temp, Vector3.up).normalized;
+                shiftDirection = Vector3.Cross(chord, Vector3.up).normalized;
 
             }
             // Every child except the last is always added.
@@ -91,7 +91,7 @@ public class SplineCreator : MonoBehaviour
                 if (shift != 0)
                 {
 
-                    pos = pos + tempshift * shift;
+                    pos = pos + shiftDirection * shift;
                     RaycastHit hit;
                     // Casts from 10 units above, 100 units down, against GroundForRay only. If
                     // nothing is hit, the shifted point keeps its original height.
@@ -108,7 +108,7 @@ public class SplineCreator : MonoBehaviour
             {
                 if (shift != 0)
                 {
-                    pos = pos + tempshift * shift;
+                    pos = pos + shiftDirection * shift;
                     RaycastHit hit;
                     if (Physics.Raycast(pos + new Vector3(0, 10, 0), -Vector3.up, out hit, 100, 1 << LayerMask.NameToLayer("GroundForRay")))
                     {
@@ -177,13 +177,13 @@ public class SplineCreator : MonoBehaviour
         {
             pitSpline.Refresh();
         }
-        float counterSpeed = GameMode.Instance.car.topSpeed * time;
+        float dropDistance = GameMode.Instance.car.topSpeed * time;
         dropTF = spline.GetNearestPointTF(finishLinePosition.position - spline.transform.position);
         // Distance covered at top speed is turned into TF by dividing by the lap length. Example:
         // topSpeed 50, time 2 gives 100 units; on a 2000-unit lap that is 0.05, so a finish at
         // 0.02 gives -0.03, which wraps to 0.97. Only one wrap is applied, so the distance must be
         // under one lap.
-        dropTF -= counterSpeed / spline.Length;
+        dropTF -= dropDistance / spline.Length;
         if (dropTF < 0)
         {
             dropTF = 1 + dropTF;
@@ -206,9 +206,9 @@ public class SplineCreator : MonoBehaviour
         {
             pitSpline.Refresh();
         }
-        float counterSpeed = GameMode.Instance.car.topSpeed * time;
+        float dropDistance = GameMode.Instance.car.topSpeed * time;
         float dropTF = spline.GetNearestPointTF(finishLinePosition.position - spline.transform.position);
-        dropTF -= counterSpeed / spline.Length;
+        dropTF -= dropDistance / spline.Length;
         if (dropTF < 0)
         {
             dropTF = 1 + dropTF;
