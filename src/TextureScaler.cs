@@ -28,7 +28,7 @@ public class TextureScaler : MonoBehaviour
             // 2 - Get the triangles from the mesh for submesh 2
             int[] triangles = mesh.GetTriangles(2);
             // 3 - store the vertex indices
-            List<int> NewUV = new List<int>();
+            List<int> vertexIndices = new List<int>();
             // 4 - store vertices
             Vector3[] positions = mesh.vertices;
 
@@ -37,13 +37,13 @@ public class TextureScaler : MonoBehaviour
             {
                 // Indices repeat once per triangle that uses the vertex; each vertex is kept once,
                 // so a shared vertex is shifted once.
-                if (!NewUV.Contains(triangles[i]))
-                    NewUV.Add(triangles[i]);
+                if (!vertexIndices.Contains(triangles[i]))
+                    vertexIndices.Add(triangles[i]);
             }
-            // 6 - Go through NewUV, shift the UVs and then update the UV set
-            for (int i = 0; i < NewUV.Count; i++)
+            // 6 - Go through vertexIndices, shift the UVs and then update the UV set
+            for (int i = 0; i < vertexIndices.Count; i++)
             {
-                Vector2 UV = UVs[NewUV[i]];
+                Vector2 UV = UVs[vertexIndices[i]];
                 Debug.Log(UV.x + " OLD");
                 Debug.Log(Mathf.CeilToInt(UV.x));
                 // u in (1,2] gets +1 (1.5 becomes 2.5). u in (0,1] and u ≤ 0 stay unchanged, and
@@ -61,7 +61,7 @@ public class TextureScaler : MonoBehaviour
 
                 Debug.Log(UV.x + " New");
                 Debug.Log("-------------------------------");
-                UVs[NewUV[i]] = UV;
+                UVs[vertexIndices[i]] = UV;
             }
             mesh.SetUVs(0, UVs);
 
