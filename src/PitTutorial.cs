@@ -11,7 +11,7 @@ public class PitTutorial : TutorialScript
 
 	float fillState = 0;
 
-	int progressbar = 1;
+	int pressesNeeded = 1;
 
 	// Use this for initialization
 	void Start () 
@@ -162,12 +162,12 @@ public class PitTutorial : TutorialScript
 			}
 		} else if (step == 13) {
 			timer -= Time.unscaledDeltaTime;
-			// progressbar starts at 1. A press drops it to 0, and only a release after that
+			// pressesNeeded starts at 1. A press drops it to 0, and only a release after that
 			// advances the step.
 			if (Input.GetMouseButtonDown(0)) {
-				progressbar--;
+				pressesNeeded--;
 			}
-			if (Input.GetMouseButtonUp(0) && progressbar == 0) {
+			if (Input.GetMouseButtonUp(0) && pressesNeeded == 0) {
 				step ++;
 				timer = 2f;
 
@@ -180,7 +180,7 @@ public class PitTutorial : TutorialScript
 				Profile.Instance.tutorials [(int)IngameTutorial.eIngameTutorialSteps.eITS_Pit] = true;
 				
 				// Reset so the next run needs a fresh press.
-				progressbar = 1;
+				pressesNeeded = 1;
 			}
 		} else if (step == 14) {
 			timer -= Time.unscaledDeltaTime;
