@@ -48,7 +48,7 @@ public class IngameTutorial : MonoBehaviour
 	/// Set in Start. It is true only once both the accident and pit lessons are saved. It gates the
 	/// near-miss, pickup and drafting hints.
 	/// </summary>
-	bool kis_fis_fos_tutorial_fosok = false;
+	bool accidentAndPitLessonsDone = false;
 
 	/// <summary>
 	/// Bitmask of seen pickup types, one bit per reward type value 0, 1 or 2: 1 + 2 + 4 = 7.
@@ -110,8 +110,7 @@ public class IngameTutorial : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		// Index 1 is eITS_SelectControl in the enum order.
-		Profile.Instance.tutorials [1] = true;
+		Profile.Instance.tutorials [(int)eIngameTutorialSteps.eITS_SelectControl] = true;
 		step = eIngameTutorialSteps.eITS_Idle;
 
 		for (int i=0; i<TutorialStepGUI.Length; i++) {
@@ -125,16 +124,16 @@ public class IngameTutorial : MonoBehaviour
 
 		idleInfo.gameObject.SetActive(false);
 
-		kis_fis_fos_tutorial_fosok = Profile.Instance.tutorials[(int)eIngameTutorialSteps.eITS_Accident] && Profile.Instance.tutorials[(int)eIngameTutorialSteps.eITS_Pit];
+		accidentAndPitLessonsDone = Profile.Instance.tutorials[(int)eIngameTutorialSteps.eITS_Accident] && Profile.Instance.tutorials[(int)eIngameTutorialSteps.eITS_Pit];
 
 	
 		// Subscribed only while the hint is still unseen. The handler unsubscribes itself after
 		// the first popup.
-		if(!Profile.Instance.nearmissTutorial && kis_fis_fos_tutorial_fosok){
+		if(!Profile.Instance.nearmissTutorial && accidentAndPitLessonsDone){
 			NearMissTrigger.nearmissFeedback += NearmissFeedback;
 		}
 		
-		if(Profile.Instance.pickupItemTutorial != allcollected && kis_fis_fos_tutorial_fosok){
+		if(Profile.Instance.pickupItemTutorial != allcollected && accidentAndPitLessonsDone){
 			PickupItem.itemPickedUp += itemPickedUp;
 		}
 
@@ -164,8 +163,8 @@ public class IngameTutorial : MonoBehaviour
 			break;
 		}
 
-		// 16 is eIT_Finished, which has no GUI entry.
-		if ((int)step < 16) {
+		// eIT_Finished has no GUI entry.
+		if (step < eIngameTutorialSteps.eIT_Finished) {
 			if (TutorialStepGUI[tutorialIndex].IsFinished()) {
 				SetStep (eIngameTutorialSteps.eITS_Idle);
 			}
@@ -191,7 +190,7 @@ public class IngameTutorial : MonoBehaviour
 				}
 
 				// if the player drafted for the first time
-				if(SlipStreamEffect.bestEffect > 0.15f && !Profile.Instance.draftingTutorial && kis_fis_fos_tutorial_fosok && GameMode.Instance.state == GameMode.eState.ingame){
+				if(SlipStreamEffect.bestEffect > 0.15f && !Profile.Instance.draftingTutorial && accidentAndPitLessonsDone && GameMode.Instance.state == GameMode.eState.ingame){
 					idleInfoTimer = 1f;
 					SetIdleInfo( Localization.GetString("HUDCanvas(Clone)::tutorialText.backgroundImage.TutorialObject.panel.TutorialCanvas(Clone).CanvasManager(Clone).DraftingTutorial"), true, "DraftingTutorial", 4);
 					Profile.Instance.draftingTutorial = true;
@@ -236,7 +235,7 @@ public class IngameTutorial : MonoBehaviour
 			&& Profile.Instance.collidingTutorial
 			&& Profile.Instance.draftingTutorial)
 		{
-			Profile.Instance.tutorials [0] = true;
+			Profile.Instance.tutorials [(int)eIngameTutorialSteps.eITS_Idle] = true;
 		}
 		
 		// Updated after the crash check, so the next frame compares against this frame's damage.
@@ -269,7 +268,7 @@ public class IngameTutorial : MonoBehaviour
 			currentStep.gameObject.SetActive (false);
 		
 		// eIT_Finished and above have no GUI, so currentStep becomes null.
-		if ((int)step < 16) {
+		if (step < eIngameTutorialSteps.eIT_Finished) {
 			currentStep = TutorialStepGUI [(int)step];
 			currentStep.gameObject.SetActive (false);
 		} else {
@@ -282,7 +281,7 @@ public class IngameTutorial : MonoBehaviour
 		step++;
 		
 		// Any value past eIT_Finished is clamped back to it.
-		if ((int)step > 16) {
+		if (step > eIngameTutorialSteps.eIT_Finished) {
 			step = eIngameTutorialSteps.eIT_Finished;
 		}
 		
