@@ -92,7 +92,7 @@ public class Menu3d : MonoBehaviour
 
 	public Transform camPos;
 
-	private float cT;
+	private float camTransitionTime;
 
 	private float camDist;
 
@@ -163,7 +163,7 @@ public class Menu3d : MonoBehaviour
 
 	private float wheelYTurn;
 
-	private int t;
+	private int startSetup;
 
 	private Vector3 gyroOverride;
 
@@ -390,15 +390,15 @@ public class Menu3d : MonoBehaviour
 		if (gyroMoveType == MoveType.delay)
 		{
 			ChangeCamUpdateMoveType(MoveType.delay);
-			float num = Mathf.Abs(cameraPositionsY.transform.localRotation.eulerAngles.y - origCameraPositionsY.y);
-			if (num > 0.01f)
+			float angleOffset = Mathf.Abs(cameraPositionsY.transform.localRotation.eulerAngles.y - origCameraPositionsY.y);
+			if (angleOffset > 0.01f)
 			{
-				cameraPositionsY.transform.localRotation = Quaternion.Lerp(cameraPositionsY.transform.localRotation, Quaternion.Euler(origCameraPositionsY), Time.deltaTime * Mathf.Clamp(returnCameraSpeed.x, returnCameraSpeed.y, num / 10f));
+				cameraPositionsY.transform.localRotation = Quaternion.Lerp(cameraPositionsY.transform.localRotation, Quaternion.Euler(origCameraPositionsY), Time.deltaTime * Mathf.Clamp(returnCameraSpeed.x, returnCameraSpeed.y, angleOffset / 10f));
 			}
-			num = Mathf.Abs(cameraPositionsX.transform.localRotation.eulerAngles.x - origCameraPositionsX.x);
-			if (num > 0.01f)
+			angleOffset = Mathf.Abs(cameraPositionsX.transform.localRotation.eulerAngles.x - origCameraPositionsX.x);
+			if (angleOffset > 0.01f)
 			{
-				cameraPositionsX.transform.localRotation = Quaternion.Lerp(cameraPositionsX.transform.localRotation, Quaternion.Euler(origCameraPositionsX), Time.deltaTime * Mathf.Clamp(returnCameraSpeed.x, returnCameraSpeed.y, num / 10f));
+				cameraPositionsX.transform.localRotation = Quaternion.Lerp(cameraPositionsX.transform.localRotation, Quaternion.Euler(origCameraPositionsX), Time.deltaTime * Mathf.Clamp(returnCameraSpeed.x, returnCameraSpeed.y, angleOffset / 10f));
 			}
 		}
 		// The yaw stays within [minMaxYTurnAngle.y, minMaxYTurnAngle.x], 140..220 by default.
@@ -425,9 +425,9 @@ public class Menu3d : MonoBehaviour
 	/// </summary>
 	private bool IsGyroActive()
 	{
-		float num = Mathf.Abs(gyroOverride.x);
-		float num2 = Mathf.Abs(gyroOverride.y);
-		if (num2 > minMaxGyroAngle.x || num > minMaxGyroAngle.x)
+		float rateX = Mathf.Abs(gyroOverride.x);
+		float rateY = Mathf.Abs(gyroOverride.y);
+		if (rateY > minMaxGyroAngle.x || rateX > minMaxGyroAngle.x)
 		{
 			return true;
 		}
@@ -436,21 +436,21 @@ public class Menu3d : MonoBehaviour
 
 	private Vector3 GetFixedGyro()
 	{
-		Vector3 b = new Vector3(-GetClampedValue(gyroOverride.x), GetClampedValue(gyroOverride.y), gyroOverride.z);
-		Vector3 vector = Vector3.Lerp(lastAxxis, b, Time.deltaTime * update);
+		Vector3 clampedRate = new Vector3(-GetClampedValue(gyroOverride.x), GetClampedValue(gyroOverride.y), gyroOverride.z);
+		Vector3 axis = Vector3.Lerp(lastAxxis, clampedRate, Time.deltaTime * update);
 		// At or above the upper height limit, negative pitch is dropped. At or below the lower
 		// limit, positive pitch is dropped. Tilt can then only bring the camera back inside
 		// camHeightMinMax.
-		if (cam.transform.position.y >= camHeightRafTrans.parent.TransformPoint(camHeightRafTrans.localPosition).y + camHeightMinMax.y && vector.x < 0f)
+		if (cam.transform.position.y >= camHeightRafTrans.parent.TransformPoint(camHeightRafTrans.localPosition).y + camHeightMinMax.y && axis.x < 0f)
 		{
-			vector.x = 0f;
+			axis.x = 0f;
 		}
-		else if (cam.transform.position.y <= camHeightRafTrans.parent.TransformPoint(camHeightRafTrans.localPosition).y + camHeightMinMax.x && vector.x > 0f)
+		else if (cam.transform.position.y <= camHeightRafTrans.parent.TransformPoint(camHeightRafTrans.localPosition).y + camHeightMinMax.x && axis.x > 0f)
 		{
-			vector.x = 0f;
+			axis.x = 0f;
 		}
-		lastAxxis = vector;
-		return vector;
+		lastAxxis = axis;
+		return axis;
 	}
 
 	/// <summary>
@@ -459,9 +459,9 @@ public class Menu3d : MonoBehaviour
 	/// </summary>
 	private float GetClampedValue(float value)
 	{
-		float num = ((!(value < 0f)) ? 1 : (-1));
-		float num2 = ((!(Mathf.Abs(value) < minMaxGyroAngle.y)) ? minMaxGyroAngle.y : Mathf.Abs(value));
-		return num2 * num;
+		float sign = ((!(value < 0f)) ? 1 : (-1));
+		float magnitude = ((!(Mathf.Abs(value) < minMaxGyroAngle.y)) ? minMaxGyroAngle.y : Mathf.Abs(value));
+		return magnitude * sign;
 	}
 
 	private void LateUpdate()
@@ -510,10 +510,10 @@ public class Menu3d : MonoBehaviour
 		// The camera takes the rotation that camPos was given on the previous frame, so the
 		// look-at is applied one frame later. The roll is forced to origCamZ.
 		cam.transform.rotation = camPos.rotation;
-		Quaternion quaternion = Quaternion.LookRotation(camTarget - cam.transform.position);
-		Vector3 eulerAngles = quaternion.eulerAngles;
-		Vector3 eulerAngles2 = new Vector3(eulerAngles.x, eulerAngles.y, origCamZ);
-		camPos.rotation = Quaternion.Euler(eulerAngles2);
+		Quaternion lookRotation = Quaternion.LookRotation(camTarget - cam.transform.position);
+		Vector3 eulerAngles = lookRotation.eulerAngles;
+		Vector3 fixedRollAngles = new Vector3(eulerAngles.x, eulerAngles.y, origCamZ);
+		camPos.rotation = Quaternion.Euler(fixedRollAngles);
 	}
 
 	/// <summary>
@@ -522,8 +522,7 @@ public class Menu3d : MonoBehaviour
 	/// </summary>
 	private float GetCameraZoomTime()
 	{
-		float num = 1f - cameraZoom / cameraZoomTime;
-		return num;
+		return 1f - cameraZoom / cameraZoomTime;
 	}
 
 	/// <summary>
@@ -534,14 +533,14 @@ public class Menu3d : MonoBehaviour
 	{
 		if (index < 0)
 		{
-			t = UnityEngine.Random.Range(0, cameraSetUps.Count);
+			startSetup = UnityEngine.Random.Range(0, cameraSetUps.Count);
 		}
 		else
 		{
-			t = index;
+			startSetup = index;
 		}
-		currentSetup = cameraSetUps[t];
-		lastSetUp = t;
+		currentSetup = cameraSetUps[startSetup];
+		lastSetUp = startSetup;
 		camPos.transform.position = currentSetup.cam.position;
 		origCamZ = currentSetup.axisZ;
 		_camTarget.position = currentSetup.focus.position;
@@ -571,14 +570,14 @@ public class Menu3d : MonoBehaviour
 		}
 		if (camMoveType == MoveType.move)
 		{
-			cT += Time.deltaTime * _camOffSetSpeed;
-			float num = cameraTransition.Evaluate(cT);
-			camPos.position = Vector3.Lerp(camPos.position, currentSetup.cam.position, num);
-			origCamZ = Mathf.Lerp(origCamZ, currentSetup.axisZ, num);
+			camTransitionTime += Time.deltaTime * _camOffSetSpeed;
+			float transition = cameraTransition.Evaluate(camTransitionTime);
+			camPos.position = Vector3.Lerp(camPos.position, currentSetup.cam.position, transition);
+			origCamZ = Mathf.Lerp(origCamZ, currentSetup.axisZ, transition);
 			// The curve value is used as the maximum step distance, not as a blend factor.
-			_camTarget.position = Vector3.MoveTowards(_camTarget.position, currentSetup.focus.position, num);
-			cam.fieldOfView = Mathf.Lerp(cam.fieldOfView, currentSetup.FOV, num);
-			if (num >= 1f)
+			_camTarget.position = Vector3.MoveTowards(_camTarget.position, currentSetup.focus.position, transition);
+			cam.fieldOfView = Mathf.Lerp(cam.fieldOfView, currentSetup.FOV, transition);
+			if (transition >= 1f)
 			{
 				ChangeCamMoveType(MoveType.delay);
 			}
@@ -610,14 +609,14 @@ public class Menu3d : MonoBehaviour
 			{
 				// Progress runs from 0 at the start to 1 at the target. With speedUp 2 and 0.5
 				// units left it is 0.75. Speed builds up frame by frame from that curve value.
-				float num = speedCurve.Evaluate(1f - Vector3.Distance(newPos, playerCarPos.transform.localPosition) / speedUp);
-				tempSpeed += num * _offSetSpeed * Time.deltaTime * Time.deltaTime;
+				float speedFactor = speedCurve.Evaluate(1f - Vector3.Distance(newPos, playerCarPos.transform.localPosition) / speedUp);
+				tempSpeed += speedFactor * _offSetSpeed * Time.deltaTime * Time.deltaTime;
 				playerCarPos.transform.localPosition = Vector3.MoveTowards(playerCarPos.transform.localPosition, newPos, tempSpeed);
 				// The sign of the sideways offset sets which way the car yaws. Front wheel
 				// steering follows the yaw deviation through frontWheelTurnCurve.
-				playerCarPos.transform.localEulerAngles = Vector3.Lerp(origRot, new Vector3(origRot.x, origRot.y + turn * -yRot, origRot.z), num);
-				float value = origRot.y - playerCarPos.transform.localRotation.eulerAngles.y;
-				wheelYTurn = frontWheelTurnCurve.Evaluate(Mathf.Abs(value));
+				playerCarPos.transform.localEulerAngles = Vector3.Lerp(origRot, new Vector3(origRot.x, origRot.y + turn * -yRot, origRot.z), speedFactor);
+				float yawDeviation = origRot.y - playerCarPos.transform.localRotation.eulerAngles.y;
+				wheelYTurn = frontWheelTurnCurve.Evaluate(Mathf.Abs(yawDeviation));
 			}
 		}
 		scrool += scrollSpeed * Time.deltaTime;
@@ -657,15 +656,15 @@ public class Menu3d : MonoBehaviour
 		if (moveT == MoveType.move)
 		{
 			tempSpeed = 0f;
-			float num = 0f;
+			float distance = 0f;
 			// Draws offsets until the target is at least minOffset away. offSetXY must allow such
 			// a point, or this loop never ends.
-			while (num < minOffset)
+			while (distance < minOffset)
 			{
 				newTempPos = new Vector2(UnityEngine.Random.Range(offSetXY.x, offSetXY.y), UnityEngine.Random.Range(offSetXY.z, offSetXY.w));
 				newPos = new Vector3(origPos.x + newTempPos.x, origPos.y, origPos.z + newTempPos.y);
 				yRot = newPos.x - playerCarPos.transform.localPosition.x;
-				num = Vector3.Distance(newPos, playerCarPos.transform.localPosition);
+				distance = Vector3.Distance(newPos, playerCarPos.transform.localPosition);
 			}
 			_offSetSpeed = UnityEngine.Random.Range(offSetSpeed.x, offSetSpeed.y);
 			speedUp = Vector3.Distance(newPos, playerCarPos.transform.localPosition);
@@ -684,14 +683,14 @@ public class Menu3d : MonoBehaviour
 		// loop never ends.
 		if (moveT == MoveType.move)
 		{
-			int num = -1;
-			cT = 0f;
-			while (num == lastSetUp || num < 0)
+			int setupIndex = -1;
+			camTransitionTime = 0f;
+			while (setupIndex == lastSetUp || setupIndex < 0)
 			{
-				num = UnityEngine.Random.Range(0, cameraSetUps.Count);
+				setupIndex = UnityEngine.Random.Range(0, cameraSetUps.Count);
 			}
-			lastSetUp = num;
-			currentSetup = cameraSetUps[num];
+			lastSetUp = setupIndex;
+			currentSetup = cameraSetUps[setupIndex];
 			camDist = Vector3.Distance(cam.transform.position, currentSetup.cam.position);
 			_camOffSetSpeed = UnityEngine.Random.Range(camOffSetSpeed.x, camOffSetSpeed.y);
 		}
