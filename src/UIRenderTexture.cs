@@ -23,7 +23,7 @@ public class UIRenderTexture : MonoBehaviour
     [SerializeField] private BoxType boxType;
 
     [SerializeField] private bool startCardPack;
-    private bool lastCP;
+    private bool lastStartCardPack;
 
     [Header("Cam positions")]
     [SerializeField] private  Camera cam;
@@ -45,8 +45,8 @@ public class UIRenderTexture : MonoBehaviour
     [SerializeField] private float cardPackFOV = 60f;
     Rewards3D rewards3D;
     GameObject waveObject;
-    BoxType lastB;
-    FlagTYpes lastF;
+    BoxType lastBoxType;
+    FlagTYpes lastFlagType;
 
     public static UIRenderTexture Instance
     {
@@ -221,39 +221,39 @@ public class UIRenderTexture : MonoBehaviour
     {
         if (debug)
         {
-            if (lastB != boxType)
+            if (lastBoxType != boxType)
             {
                 if (boxType == BoxType.None)
                 {
                     if (rewards3D != null)
                         Destroy(rewards3D.gameObject);
                     rewards3D = null;
-                    lastB = boxType;
+                    lastBoxType = boxType;
                 }
                 else
                 {
                     SetRewardBox(null, boxType, _cardCount);
-                    lastB = boxType;
+                    lastBoxType = boxType;
                 }
             }
 
-            if (lastF != type)
+            if (lastFlagType != type)
             {
                 if (type == FlagTYpes.unknown)
                 {
                     if (flags != null)
                         Destroy(flags.gameObject);
                     flags = null;
-                    lastF = type;
+                    lastFlagType = type;
                 }
                 else
                 {
                     SetFlag(null, type, pos, reparent, anim, waveSpeed);
-                    lastF = type;
+                    lastFlagType = type;
                 }
             }
 
-            if (lastCP != startCardPack)
+            if (lastStartCardPack != startCardPack)
             {
                 if (startCardPack)
                 {
@@ -263,7 +263,7 @@ public class UIRenderTexture : MonoBehaviour
                 {
                     Reset();
                 }
-                lastCP = startCardPack;
+                lastStartCardPack = startCardPack;
             }
         }
     }
