@@ -345,7 +345,7 @@ public class CanvasManager : MonoBehaviour
 	/// One popup at a time. The positive button closes the popup before its callback runs, so a
 	/// popup the callback opens stays; with no negative callback there is no negative button.
 	/// </summary>
-	public void CreatePopupCanvas(string title, string message, string button, PositiveEventDelegate ed = null, NegativeEventDelegate nd = null, bool answerPopup = false, bool localize = true, string the_prize_1 = "", bool showSkillButton = false, string messageLocalize = null)
+	public void CreatePopupCanvas(string title, string message, string button, PositiveEventDelegate positiveEvent = null, NegativeEventDelegate negativeEvent = null, bool answerPopup = false, bool localize = true, string prize = "", bool showSkillButton = false, string messageLocalize = null)
 	{
 		DestroyPopupCanvas();
 		PopupCanvas popup = popupCanvas = Create(popupCanvasPrefab);
@@ -353,23 +353,23 @@ public class CanvasManager : MonoBehaviour
 		string description = PopupText(message, localize);
 		popup.descrription.text = messageLocalize != null ? string.Format(description, messageLocalize) : description;
 		popup.positiveButtonText.text = PopupText(button, localize);
-		popup.prize.text = the_prize_1;
-		popup.prize.gameObject.SetActive(!string.IsNullOrEmpty(the_prize_1));
+		popup.prize.text = prize;
+		popup.prize.gameObject.SetActive(!string.IsNullOrEmpty(prize));
 		popup.answerPoup = answerPopup;
-		popup.NegativeButton.SetActive(nd != null);
-		popup.negativeEvent = nd;
+		popup.NegativeButton.SetActive(negativeEvent != null);
+		popup.negativeEvent = negativeEvent;
 		popup.positiveEvent = () =>
 		{
 			if (popupCanvas == popup)
 				DestroyPopupCanvas();
-			if (ed != null)
-				ed();
+			if (positiveEvent != null)
+				positiveEvent();
 		};
 	}
 
 	public void CreatePopupCanvas(PopupCanvasDesc desc, string prize)
 	{
-		CreatePopupCanvas(desc.title, desc.description, desc.positiveButtonText, desc.ed, desc.nd, false, desc.localize, prize);
+		CreatePopupCanvas(desc.title, desc.description, desc.positiveButtonText, desc.positiveEvent, desc.negativeEvent, false, desc.localize, prize);
 		popupCanvas.currenncy.gameObject.SetActive(desc.currencyIcon != eCurrency.None);
 		if (desc.currencyIcon == eCurrency.Soft)
 			popupCanvas.currenncy.sprite = SC;

@@ -475,8 +475,8 @@ public class EventCanvas : MonoBehaviour
                                                          positiveButtonText = "Button::Buy",
                                                          prize = currEvent.TrackDiscountPrize,
                                                          currencyIcon = eCurrency.Soft,
-                                                         ed = OnPurchaseWithDoscountSC,
-                                                         nd = delegate ()
+                                                         positiveEvent = OnPurchaseWithDoscountSC,
+                                                         negativeEvent = delegate ()
                                                                {
                                                                    CanvasManager.Instance.DestroyPopupCanvas();
                                                                }

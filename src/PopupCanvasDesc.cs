@@ -19,6 +19,6 @@ public class PopupCanvasDesc
     public PopupType type = PopupType.Default;
     public bool localize = true;
 
-    public PositiveEventDelegate ed;
-    public NegativeEventDelegate nd;
+    public PositiveEventDelegate positiveEvent;
+    public NegativeEventDelegate negativeEvent;
 }

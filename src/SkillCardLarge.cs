@@ -110,11 +110,11 @@ public class SkillCardLarge : MonoBehaviour
                     title = "Popup::Title_20",
                     description = "Popup::Message_20",
                     positiveButtonText = "Button::Yes",
-                    ed = () =>
+                    positiveEvent = () =>
                     {
                         UpgradeSpell(type, upgradePrice);
                     },
-                    nd = () =>
+                    negativeEvent = () =>
                     {
                         CanvasManager.Instance.DestroyPopupCanvas();
                     },
@@ -136,7 +136,7 @@ public class SkillCardLarge : MonoBehaviour
                 () =>
                 {
                     CanvasManager.Instance.DestroyPopupCanvas();
-                }, false, the_prize_1: (upgradePrice - (int)Profile.Instance.Fragment).ToString(), showSkillButton: false);
+                }, false, prize: (upgradePrice - (int)Profile.Instance.Fragment).ToString(), showSkillButton: false);
             }
 
         }
