@@ -71,7 +71,7 @@ public class DriverPickerBuilder : MonoBehaviour {
 	void Start () {
 		AvatarCard.selectScroller = autoScroller;
 
-		BaseTuning driver = TuningManager.Instance.GetDriverByUID(Profile.Instance.selectedDriver) as BaseTuning;
+		BaseTuning driver = TuningManager.Instance.GetDriverByUID(Profile.Instance.selectedDriver);
 		int id = TuningManager.Instance.GetPilotId(driver);
 		
 		// avatarCards keeps the order of Pilots, and avatarCards[id] relies on GetPilotId
@@ -155,14 +155,12 @@ public class DriverPickerBuilder : MonoBehaviour {
 	}
 
 	public void SelectDriver() {
-		Profile profile = Profile.Instance;
-
 		// The first pick during the tutorial is free; later picks run only if the soft currency is
 		// spent.
 		if (!avatarTutorialComplete || Profile.Instance.SpendSc(changePrice, true)) 
 		{
 			SetupManager.Instance.SaveProfile();
-			BaseTuning driver = TuningManager.Instance.GetDriverByUID(Profile.Instance.selectedDriver) as BaseTuning;
+			BaseTuning driver = TuningManager.Instance.GetDriverByUID(Profile.Instance.selectedDriver);
 			int id = TuningManager.Instance.GetPilotId(driver);
 			// SelectedPilot follows the driver stored in the profile, not the card passed to
 			// PickDriver.

@@ -206,7 +206,7 @@ public class HeaderCanvas : MonoBehaviour
 
 	public void SetLogo()
 	{
-		switch ((TeamCarsType)TuningManager.Instance.GetCarsType((DriverTuning)TuningManager.Instance.GetSelectedDriverTuning()))
+		switch (TuningManager.Instance.GetCarsType((DriverTuning)TuningManager.Instance.GetSelectedDriverTuning()))
 		{
 		case TeamCarsType.Ford:
 			teamImage.sprite = SetupManager.Instance.fordLogoSilhoutte;
