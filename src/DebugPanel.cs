@@ -327,8 +327,7 @@ public class DebugPanel : MonoBehaviour
     public void SetLiveForever()
     {
         // XOR with true flips the flag on each call.
-        bool toggle = true;
-        god_mode = god_mode ^ toggle;
+        god_mode = god_mode ^ true;
         info.text = "Immortality set " + (god_mode ? "on" : "off");
     }
 
@@ -428,11 +427,11 @@ public class DebugPanel : MonoBehaviour
 
     public void CompleteActivities()
     {
-        Objectives instance = Objectives.Instance;
+        Objectives objectives = Objectives.Instance;
         // Adds the remaining difference so progress lands exactly on target. A mission already at
         // target gets 0.
-        instance.dailyMission1.UpdateProgress(instance.dailyMission1.target - instance.dailyMission1.progress);
-        instance.dailyMission2.UpdateProgress(instance.dailyMission2.target - instance.dailyMission2.progress);
-        instance.dailyMission3.UpdateProgress(instance.dailyMission3.target - instance.dailyMission3.progress);
+        objectives.dailyMission1.UpdateProgress(objectives.dailyMission1.target - objectives.dailyMission1.progress);
+        objectives.dailyMission2.UpdateProgress(objectives.dailyMission2.target - objectives.dailyMission2.progress);
+        objectives.dailyMission3.UpdateProgress(objectives.dailyMission3.target - objectives.dailyMission3.progress);
     }
 }
