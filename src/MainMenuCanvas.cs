@@ -195,35 +195,35 @@ public class MainMenuCanvas : MonoBehaviour {
         {
             // Album progress is the performance of unlocked items over the performance of all
             // items. Pilots and paint jobs are added on top of the general skill sums.
-            float _maxValue = TuningManager.Instance.GetGeneralSkillSumValue();
+            float _unlockedValue = TuningManager.Instance.GetGeneralSkillSumValue();
             float _maxValueMax = TuningManager.Instance.GetGeneralSkillSumMaxValue();
 
             List<BaseTuning> _tunings = TuningManager.Pilots;
             foreach (BaseTuning tuning in _tunings)
             {
-                float sup = tuning.Performance;
-                _maxValueMax += sup;
+                float performance = tuning.Performance;
+                _maxValueMax += performance;
 
                 if (TuningManager.Instance.ItemUnlocked(tuning))
                 {
-                    _maxValue += sup;
+                    _unlockedValue += performance;
                 }
             }
 
             _tunings = TuningManager.PaintJobs;
             foreach (BaseTuning tuning in _tunings)
             {
-                float sup = tuning.Performance;
-                _maxValueMax += sup;
+                float performance = tuning.Performance;
+                _maxValueMax += performance;
 
                 if (TuningManager.Instance.ItemUnlocked(tuning))
                 {
-                    _maxValue += sup;
+                    _unlockedValue += performance;
                 }
             }
 
             albumProgress.MaxValue = _maxValueMax;
-            albumProgress.CurrentValue = _maxValue;
+            albumProgress.CurrentValue = _unlockedValue;
         }
     }
 
@@ -518,14 +518,14 @@ public class MainMenuCanvas : MonoBehaviour {
 
     private void IsVendingTrailerFull()
     {
-        DateTime _toeday = Profile.Instance.trailerTimeOfEmptying;
+        DateTime _emptiedAt = Profile.Instance.trailerTimeOfEmptying;
         int _trailerLevel = Profile.Instance.trailerLevel;
         // Capacity grows by 200 per level: level 1 holds 500 and level 3 holds 900. Filling always
         // takes 7200 s, whatever the level. Lerp clamps t to 1, so the count stops at the cap.
         // After 1 h at level 1 the count is 250, and the badge shows once 2 h have passed since
         // emptying.
         int _maxStorage = 500 + 200 * (_trailerLevel - 1);
-        TimeSpan _emptyTime = new TimeSpan(SetupManager.ServerTime.Subtract(_toeday).Ticks);
+        TimeSpan _emptyTime = new TimeSpan(SetupManager.ServerTime.Subtract(_emptiedAt).Ticks);
         int _sodaCount = (int)Mathf.Lerp(0, _maxStorage, (float)_emptyTime.TotalSeconds / 7200f);
         trailerNotifier.SetActive(_sodaCount >= _maxStorage);
     }
