@@ -28,22 +28,22 @@ public class ButtonActivationController : MonoBehaviour
     [Space(8)]
     [SerializeField]
     Color selectedTextColor = Color.black;
-    Color colorTemp = Color.white;
+    Color startTextColor = Color.white;
     [SerializeField]
     float selectedStateAlpha = 1f;
 
     void Awake()
     {
         // Needs a Text child. Its starting color is restored on deselect.
-        colorTemp = GetComponentInChildren<Text>().color;
+        startTextColor = GetComponentInChildren<Text>().color;
     }
 
     void OnEnable()
     {
         int count = 0;
-        for (int item = 0; item < actives.Count; item++)
+        for (int i = 0; i < actives.Count; i++)
         {
-            if (actives[item].GetComponent<ButtonActivationController>().group == group)
+            if (actives[i].GetComponent<ButtonActivationController>().group == group)
                 count ++;
         }
 
@@ -68,10 +68,10 @@ public class ButtonActivationController : MonoBehaviour
 
     void DeselectActiveItemFromGroup (int groupId)
     {
-        for (int item = 0; item < actives.Count; item++)
+        for (int i = 0; i < actives.Count; i++)
         {
-            if (actives[item].GetComponent<ButtonActivationController>().group == groupId)
-                actives[item].GetComponent<ButtonActivationController>().DeSelect();
+            if (actives[i].GetComponent<ButtonActivationController>().group == groupId)
+                actives[i].GetComponent<ButtonActivationController>().DeSelect();
         }
     }
 
@@ -95,7 +95,7 @@ public class ButtonActivationController : MonoBehaviour
     {
         isActive = false;
         if (textColoring)
-            GetComponentInChildren<Text>().color = colorTemp;
+            GetComponentInChildren<Text>().color = startTextColor;
         if (actives.Contains(gameObject))
             actives.Remove(gameObject);
 

@@ -315,9 +315,9 @@ public class DailyMissionWidget : MonoBehaviour
 
     public void Update()
     {
-        Profile instance = Profile.Instance;
+        Profile profile = Profile.Instance;
         // dailyCounter is shown as HH:MM:SS every frame.
-        timer.text = instance.dailyCounter.Hour.ToString("00") + ":" + instance.dailyCounter.Minute.ToString("00") + ":" + instance.dailyCounter.Second.ToString("00");
+        timer.text = profile.dailyCounter.Hour.ToString("00") + ":" + profile.dailyCounter.Minute.ToString("00") + ":" + profile.dailyCounter.Second.ToString("00");
         // The next-reward countdown replaces the label only after the current reward has been
         // claimed.
         if (Objectives.Instance.DailyMissionCompleted && Profile.Instance.dailyMissionClaimed)

@@ -242,7 +242,7 @@ public class FloatingNotificationCanvas : MonoBehaviour
         float scale = 0f;
 
         float timer = 0.0f;
-        float speed = 2f;
+        float duration = 2f;
 
         float t = 0.0f;
         float multiply = 1f;
@@ -251,12 +251,12 @@ public class FloatingNotificationCanvas : MonoBehaviour
 
         currency.SetActive(true);
 
-        while (timer < speed)
+        while (timer < duration)
         {
             multiply = multiply + 0.1f;
             timer += Time.unscaledDeltaTime * multiply;
 
-            t = timer / speed;
+            t = timer / duration;
 
             x = Mathf.Lerp(startPos.x, endPos.x, t);
             y = Mathf.Lerp(startPos.y, endPos.y, t);

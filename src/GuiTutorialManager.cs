@@ -48,13 +48,13 @@ public class TransformData
 
 public static class Extension
 {
-  public static void SetFromTransformData(this Transform source, TransformData et)
+  public static void SetFromTransformData(this Transform source, TransformData data)
   {
     // The parent is set first so the local values apply relative to it.
-    source.SetParent(et.Parent);
-    source.localPosition = et.LocalPosition;
-    source.localRotation = et.LocalRotation;
-    source.localScale = et.LocalScale;
+    source.SetParent(data.Parent);
+    source.localPosition = data.LocalPosition;
+    source.localRotation = data.LocalRotation;
+    source.localScale = data.LocalScale;
   }
 }
 

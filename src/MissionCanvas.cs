@@ -49,10 +49,10 @@ public class MissionCanvas : MonoBehaviour {
         popupMissionBuy.GetComponent<MissionBuyPopup>().Init(mission);
     }
 
-    public void ShowBoxPopup(CrateSlot mission)
+    public void ShowBoxPopup(CrateSlot crateSlot)
     {
         popupBoxOpen.SetActive(true);
-        popupBoxOpen.GetComponent<CratePopup>().Init(mission);
+        popupBoxOpen.GetComponent<CratePopup>().Init(crateSlot);
     }
 
     public void AddCrateToSlot(int dif)

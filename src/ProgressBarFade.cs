@@ -93,7 +93,7 @@ public class ProgressBarFade : ProgressBar
 
 	IEnumerator IFeadIn(float orig, float newValue, float delay, bool nullOut)
 	{
-    float temp = 0;
+    float elapsed = 0;
 
 		if (delay > 0)
 			yield return new WaitForSeconds(delay);
@@ -103,11 +103,11 @@ public class ProgressBarFade : ProgressBar
 
     // For example, a FadeInTime of 0.5 at 60 fps takes about 30 frames. The last step can push t
     // past 1, and Lerp clamps it.
-    while (temp < FadeInTime)
+    while (elapsed < FadeInTime)
     {
-      temp += Time.deltaTime;
+      elapsed += Time.deltaTime;
       
-      currenValue = Mathf.Lerp(orig, newValue, temp / FadeInTime);
+      currenValue = Mathf.Lerp(orig, newValue, elapsed / FadeInTime);
       OnValidate();
 
       yield return null;

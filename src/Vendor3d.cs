@@ -123,7 +123,7 @@ public class Vendor3d : MonoBehaviour
             i = Mathf.Max(level - 1, 0);
         }
 
-        int c = 0;
+        int camLevel = 0;
         while (i < level)
         {
             // Only one camera move runs at a time: a new one stops the previous one.
@@ -138,16 +138,16 @@ public class Vendor3d : MonoBehaviour
                 {
                     if (vendorAnimations[x].camPos != null)
                     {
-                        c = x;
+                        camLevel = x;
                     }
                 }
             }
 
             else if (vendorAnimations[i].camPos != null)
             {
-                c = i;
+                camLevel = i;
             }
-            current = SetCam(c);
+            current = SetCam(camLevel);
             StartCoroutine(current);
             foreach (var item in vendorAnimations[i].objects)
             {
