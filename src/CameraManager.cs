@@ -49,7 +49,7 @@ public class CameraManager : MonoBehaviour
         base_fov = mainCamera.fieldOfView;
 
         cameraSet = Resources.Load("CameraSet") as GameObject;
-        cameraSet = Instantiate( cameraSet ) as GameObject;
+        cameraSet = Instantiate( cameraSet );
         // The true argument includes inactive children. Each must carry a SplineCar, and each is
         // disabled so that only the selected one runs.
         CarCamera[] racCams = cameraSet.transform.GetComponentsInChildren<CarCamera>(true);
@@ -279,7 +279,7 @@ public class CameraManager : MonoBehaviour
         {
             case eStartCameraSetup.eCS_Ground_Inner:
             case eStartCameraSetup.eCS_Ground_Middle:
-                startCameraScript = startCamera.AddComponent<GameCamera>() as GameCamera;
+                startCameraScript = startCamera.AddComponent<GameCamera>();
                 startCameraScript.shaking = true;
                 startCameraScript.shake_by_distance = true;
                 startCameraScript.shake_by_closest_car = true;
@@ -311,7 +311,7 @@ public class CameraManager : MonoBehaviour
                 break;
             case eStartCameraSetup.eCS_Middle_Inner:
             case eStartCameraSetup.eCS_Middle_Outer:
-                startCameraScript = startCamera.AddComponent<GameCamera>() as GameCamera;
+                startCameraScript = startCamera.AddComponent<GameCamera>();
                 if ( setup == eStartCameraSetup.eCS_Middle_Outer)
                 {
                     startCameraScript.zooming = true;
@@ -341,7 +341,7 @@ public class CameraManager : MonoBehaviour
                 startCamera.transform.position = position;
                 break;
             case eStartCameraSetup.eCS_GoPro:
-                startCameraScript = startCamera.AddComponent<GameCameraGoPro>() as GameCamera;
+                startCameraScript = startCamera.AddComponent<GameCameraGoPro>();
                 startCameraScript.shaking = true;
                 startCameraScript.shake_intensity = 0.001f;
                 startCameraScript.shakeSpeed = 0.1f;
@@ -376,7 +376,7 @@ public class CameraManager : MonoBehaviour
 
         // The loop index maps straight onto ePitCameraSetup, so the count must match the five
         // moving setups.
-        for (int i = 0; i < 5; ++i)
+        for (int i = 0; i < (int)ePitCameraSetup.eCP_PitCameraSetupCount; ++i)
         {
             GameObject newCameraGO = new GameObject("PitCamera" + i.ToString());
 
@@ -390,7 +390,7 @@ public class CameraManager : MonoBehaviour
                 case ePitCameraSetup.eCP_MovingRearView:
                 case ePitCameraSetup.eCP_MovingFrontViewMovingUpward:
                 case ePitCameraSetup.eCP_MovingRandom:
-                    newCamera = newCameraGO.AddComponent<FollowCamera>() as GameCamera;
+                    newCamera = newCameraGO.AddComponent<FollowCamera>();
                     FollowCamera moovingCamera = newCamera as FollowCamera;
                     moovingCamera.move = true;
                     if( setup == ePitCameraSetup.eCP_MovingSideView )
@@ -483,7 +483,7 @@ public class CameraManager : MonoBehaviour
 
             GameCamera newCamera = null;
 
-            newCamera = newCameraGO.AddComponent<GameCamera>() as GameCamera;
+            newCamera = newCameraGO.AddComponent<GameCamera>();
             float height = UnityEngine.Random.Range(1f, 20f);
             // Even rigs sit 10 toward left, odd rigs 5 the other way, with ±5 along the track and
             // a random height of 1–20.
@@ -519,7 +519,7 @@ public class CameraManager : MonoBehaviour
 
             GameCamera newCamera = null;
 
-            newCamera = newCameraGO.AddComponent<GameCamera>() as GameCamera;
+            newCamera = newCameraGO.AddComponent<GameCamera>();
             // Placed 3–7 to the pit's right, 1–5 up and ±5 along it. No ground ray is cast.
             newCameraGO.transform.position = pit.position + new Vector3(0, UnityEngine.Random.Range(1f, 5f), 0) + pit.right * UnityEngine.Random.Range(3f, 7f) + pit.forward * UnityEngine.Random.Range(-5f, 5f);
             newCameraGO.SetActive(false);
@@ -544,7 +544,7 @@ public class CameraManager : MonoBehaviour
 
         ShareCamera newCamera = null;
 
-        newCamera = newCameraGO.AddComponent<ShareCamera>() as ShareCamera;
+        newCamera = newCameraGO.AddComponent<ShareCamera>();
         // Starts 10 units off the car on each axis, then is dropped to 2 above the ground when the
         // ray hits.
         Vector3 pos = GameMode.Instance.splinecar.getObject().transform.position + new Vector3(1f, 1f, 1f) * 10f;

@@ -124,9 +124,9 @@ public class  CarPhysics : MonoBehaviour {
 		// The presence of a traffic controller decides whether the AI or the player engine sound
 		// is used.
 		if (Traffic == null)
-			carSound = (CarEngineSound)Instantiate (GameComponents.Instance.carSoundPlayerPrefab);
+			carSound = Instantiate (GameComponents.Instance.carSoundPlayerPrefab);
 		else
-			carSound = (CarEngineSound)Instantiate (GameComponents.Instance.carSoundAIPrefab);
+			carSound = Instantiate (GameComponents.Instance.carSoundAIPrefab);
 
 		carSound.transform.parent = transform;
 		carSound.transform.localPosition = Vector3.zero;
