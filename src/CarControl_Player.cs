@@ -8,7 +8,7 @@ public class CarControl_Player : CarControl
 	/// <summary>
 	/// Contacts left before the hit sound may play again. It is re-rolled from maxColl, 5 to 10.
 	/// </summary>
-	private int _maxColl;
+	private int contactsBeforeHitSound;
 
 	private Vector2 maxColl = new Vector2(5, 10);
 
@@ -82,15 +82,15 @@ public class CarControl_Player : CarControl
 				// Only the first contact moves the countdown, so one collision counts once.
 				if (p.Equals(collision.contacts[0]))
 				{
-					if (_maxColl > 0)
+					if (contactsBeforeHitSound > 0)
 					{
-						_maxColl -= 1;
+						contactsBeforeHitSound -= 1;
 					}
 					else
 					{
 						if (UnityEngine.Random.value < 0.2f)
 							SoundManager.Play(SfxArrayEnum.Spot_Hit);
-						_maxColl = (int)UnityEngine.Random.Range(maxColl.x, maxColl.y);
+						contactsBeforeHitSound = (int)UnityEngine.Random.Range(maxColl.x, maxColl.y);
 					}
 				}
 			}

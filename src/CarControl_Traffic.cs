@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using Object = UnityEngine.Object;
 
 
 
@@ -28,7 +27,6 @@ public class CarControl_Traffic : CarControl
 	{
 		base.Awake();
 
-		Object gameObject = this.gameObject;
 		// The suffix keeps "Enemycar", which collision checks search for.
 		gameObject.name  = gameObject.name + " #" + UnityEngine.Random.Range(100, 999);
 
