@@ -1007,12 +1007,12 @@ public class CarEngineSound : MonoBehaviour
     {
         float result = 0f;
         FluffyUnderware.Curvy.CurvySpline spline = SplineCar.spline;
-        var controller = splineCar.GetSplineDistance();
-        var distance = controller + Offset;
+        var carDistance = splineCar.GetSplineDistance();
+        var distance = carDistance + Offset;
         if (distance > spline.Length)
             distance -= spline.Length;
-        float tX2 = spline.DistanceToTF(distance);
-        Vector3 rot = spline.GetOrientationFast(tX2).eulerAngles;
+        float tf = spline.DistanceToTF(distance);
+        Vector3 rot = spline.GetOrientationFast(tf).eulerAngles;
         result = rot.y;
         return result;
     }
