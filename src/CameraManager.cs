@@ -21,7 +21,7 @@ public class CameraManager : MonoBehaviour
     public float base_fov;
     public static CameraManager Instance;
 
-    private GameObject ActiveCamera = null;
+    private GameObject activeCameraObject = null;
     private GameCamera activeCamera = null;
     private GameObject cameraSet;
     private int activeRacingCamera;
@@ -138,7 +138,7 @@ public class CameraManager : MonoBehaviour
         if(pitEnterCamera.Count == 0)
             return;
         Debug.Log("Sqitch to pit enter camera");
-        Transform prevCamTr = ActiveCamera.transform;
+        Transform prevCamTr = activeCameraObject.transform;
         int index = Random.Range(0, pitEnterCamera.Count);
         ActivateCamera(pitEnterCamera[index].gameObject);
     }
@@ -147,7 +147,7 @@ public class CameraManager : MonoBehaviour
         if(pitExitCamera.Count == 0)
             return;
         Debug.Log("Sqitch to pit exit camera");
-        Transform prevCamTr = ActiveCamera.transform;
+        Transform prevCamTr = activeCameraObject.transform;
         int index = Random.Range(0 ,pitExitCamera.Count);
         ActivateCamera(pitExitCamera[index].gameObject);
     }
@@ -195,24 +195,24 @@ public class CameraManager : MonoBehaviour
     /// </summary>
     private void ActivateCamera( GameObject camera )
     {
-        if( ActiveCamera )
-            ActiveCamera.gameObject.SetActive(false);
+        if( activeCameraObject )
+            activeCameraObject.gameObject.SetActive(false);
 
-        ActiveCamera = camera;
-        ActiveCamera.gameObject.SetActive(true);
-        mainCamera.transform.parent = ActiveCamera.transform;
+        activeCameraObject = camera;
+        activeCameraObject.gameObject.SetActive(true);
+        mainCamera.transform.parent = activeCameraObject.transform;
 
-        if (ActiveCamera.GetComponent<CarCamera>() == null)
+        if (activeCameraObject.GetComponent<CarCamera>() == null)
         {
             mainCamera.transform.localPosition = Vector3.zero;
             mainCamera.transform.localRotation = Quaternion.Euler(0, 0, 0);
-            mainCamera.transform.position = ActiveCamera.transform.position;
-            mainCamera.transform.rotation = ActiveCamera.transform.rotation;
+            mainCamera.transform.position = activeCameraObject.transform.position;
+            mainCamera.transform.rotation = activeCameraObject.transform.rotation;
             mainCamera.fieldOfView = base_fov;
         }
 
         // A GameCamera is optional. Reset and RegisterDistance only reach it when it is present.
-        activeCamera = ActiveCamera.GetComponent<GameCamera>();
+        activeCamera = activeCameraObject.GetComponent<GameCamera>();
         if ( activeCamera )
             activeCamera.Reset(true);
     }
@@ -229,7 +229,7 @@ public class CameraManager : MonoBehaviour
     /// </summary>
     public void MakeActivCamera( GameObject camera, Transform target )
     {
-        if (ActiveCamera != camera)
+        if (activeCameraObject != camera)
         {
             ActivateCamera(camera);
             camera.GetComponent<GameCamera>().SetTarget(target);
@@ -239,7 +239,7 @@ public class CameraManager : MonoBehaviour
 
     public GameObject GetActiveCamera()
     {
-        return ActiveCamera;
+        return activeCameraObject;
     }
 
     /// <summary>
