@@ -138,9 +138,9 @@ public class SplineModePIT : MonoBehaviour
             // With spacing 50 and height 150, signs sit at tempend, +50 and +100.
             while (tempend2 <= ((physicalPiTriggerColl.height + tempend) - XYZOffset.z))
             {
-                Transform tempA = Instantiate(arrowSignPrefab, pitSignsParent.transform);
-                arrows.Add(tempA);
-                SetPitSign(tempA, tempend2);
+                Transform arrow = Instantiate(arrowSignPrefab, pitSignsParent.transform);
+                arrows.Add(arrow);
+                SetPitSign(arrow, tempend2);
                 tempend2 += XYZOffset.z;
                 i++;
             }
@@ -227,18 +227,18 @@ public class SplineModePIT : MonoBehaviour
     /// <summary>
     /// places the sign at it's real position 
     /// </summary>
-    /// <param name="tempA"></param>
+    /// <param name="arrow"></param>
     /// <param name="distance"></param>
-    private void SetPitSign(Transform tempA, float distance)
+    private void SetPitSign(Transform arrow, float distance)
     {
 
         float distanceTF = SplineCreator.Instance.spline.DistanceToTF(distance);
-        tempA.position = SplineCreator.Instance.spline.InterpolateFast(distanceTF);
+        arrow.position = SplineCreator.Instance.spline.InterpolateFast(distanceTF);
         Vector3 eulAngles = SplineCreator.Instance.spline.GetOrientationFast(distanceTF).eulerAngles;
-        tempA.rotation = Quaternion.Euler(eulAngles);
+        arrow.rotation = Quaternion.Euler(eulAngles);
         // Offset in the sign's local x/y. z is used only as spacing.
-        Vector3 tempF = tempA.transform.TransformVector(new Vector3(XYZOffset.x, XYZOffset.y, 0));
-        tempA.position = tempA.position + tempF;
+        Vector3 offset = arrow.transform.TransformVector(new Vector3(XYZOffset.x, XYZOffset.y, 0));
+        arrow.position = arrow.position + offset;
     }
     void Update()
     {
