@@ -336,7 +336,7 @@ public class CarEngineSound : MonoBehaviour
 
         if (GameMode.Instance && !Player && playerCar == null)
         {
-            playerCar = GameMode.Instance.car.splineCar._testObject.transform;
+            playerCar = GameMode.Instance.car.splineCar.SplineObject.transform;
         }
         if (GameMode.Instance && !Player)
         {

@@ -357,7 +357,7 @@ public class  CarPhysics : MonoBehaviour {
 		}
 
         if (this == GameMode.Instance.car && this.carControl.enabled == true)
-		    ChildCollisionEnter(collision, GetComponent<Rigidbody> (), gameObject.GetComponent<SplineCar> ()._testObject.transform, transform);
+		    ChildCollisionEnter(collision, GetComponent<Rigidbody> (), gameObject.GetComponent<SplineCar> ().SplineObject.transform, transform);
 
         if (this != GameMode.Instance.car && this.carControl.enabled == false && GameMode.Instance.state == GameMode.eState.ingame)
         {
@@ -366,13 +366,13 @@ public class  CarPhysics : MonoBehaviour {
         }
 
         if (this != GameMode.Instance.car)
-            ChildCollisionEnter(collision, GetComponent<Rigidbody>(), gameObject.GetComponent<SplineCar>()._testObject.transform, transform);
+            ChildCollisionEnter(collision, GetComponent<Rigidbody>(), gameObject.GetComponent<SplineCar>().SplineObject.transform, transform);
 
     }
 
     private void OnCollisionStay(Collision collision)
     {
-        ChildCollisionStay(collision, GetComponent<Rigidbody>(), gameObject.GetComponent<SplineCar>()._testObject.transform, transform);
+        ChildCollisionStay(collision, GetComponent<Rigidbody>(), gameObject.GetComponent<SplineCar>().SplineObject.transform, transform);
     }
 
     private void OnCollisionExit(Collision collision)

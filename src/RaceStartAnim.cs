@@ -311,8 +311,8 @@ public class RaceStartAnim : MonoBehaviour {
 			position.y = 0;
 			AnimCar t = cars[i];
 			t.car.position = position;
-			t.scar._testObject.GetComponentInChildren<CarEngineSound>().SwitchEngineState( EngineState.RPM );
-			t.scar._testObject.GetComponentInChildren<CarEngineSound>().SetRPMGear(true);
+			t.scar.SplineObject.GetComponentInChildren<CarEngineSound>().SwitchEngineState( EngineState.RPM );
+			t.scar.SplineObject.GetComponentInChildren<CarEngineSound>().SetRPMGear(true);
 		}
 		FindCam();
 	}
@@ -345,7 +345,7 @@ public class RaceStartAnim : MonoBehaviour {
 			car.car.rotation = Quaternion.LookRotation(new Vector3(1,0, 1.5f + Random.Range(-0.75f, 0.75f)));
 			// Kept so the outro can turn each car from this angle back to straight ahead.
 			car.baseRot = car.car.rotation;
-			car.car.GetComponent<SplineCar>()._testObject.GetComponentInChildren<CarEngineSound>().SwitchEngineState( EngineState.idle );
+			car.car.GetComponent<SplineCar>().SplineObject.GetComponentInChildren<CarEngineSound>().SwitchEngineState( EngineState.idle );
 			cars[i] = car;
 		}
 
@@ -427,7 +427,7 @@ public class RaceStartAnim : MonoBehaviour {
 			position.z = i * 4 + ((i+1)%2) * 1.5f + Random.Range(-0.5f, 0.5f);
 			position.x = GameMode.Instance.racingLanes[(i+1)%2].position - Random.Range(-0.25f, 0.25f);
 			position.y = 0;
-			cars[i].car.GetComponent<SplineCar>()._testObject.GetComponentInChildren<CarEngineSound>().SwitchEngineState( EngineState.idle );
+			cars[i].car.GetComponent<SplineCar>().SplineObject.GetComponentInChildren<CarEngineSound>().SwitchEngineState( EngineState.idle );
 			cars[i].car.position = position;
 		}
 
@@ -637,7 +637,7 @@ public class RaceStartAnim : MonoBehaviour {
 			{
 				for ( int i = 0; i < cars.Count; ++i)
 				{
-					cars[i].car.GetComponent<SplineCar>()._testObject.GetComponentInChildren<CarEngineSound>().SwitchEngineState( EngineState.RPM );
+					cars[i].car.GetComponent<SplineCar>().SplineObject.GetComponentInChildren<CarEngineSound>().SwitchEngineState( EngineState.RPM );
 				}
 
 				//if be in these modes then change something when press button or touch it
@@ -787,7 +787,7 @@ public class RaceStartAnim : MonoBehaviour {
 		// Destroy takes effect at the end of the frame, so these cars can still be reached here.
 		for ( int i = 0; i < cars.Count; ++i)
 		{
-			cars[i].car.GetComponent<SplineCar>()._testObject.GetComponentInChildren<CarEngineSound>().SwitchEngineState( EngineState.RPM );
+			cars[i].car.GetComponent<SplineCar>().SplineObject.GetComponentInChildren<CarEngineSound>().SwitchEngineState( EngineState.RPM );
 		}
 	}
 }

@@ -11,10 +11,10 @@ public class SplineCar : MonoBehaviour {
 	private	Vector3 splinePoint;
 	private Quaternion orientation;
 
-	private GameObject testObject;
-	public GameObject _testObject {
+	private GameObject splineObject;
+	public GameObject SplineObject {
 		get {
-			return testObject;
+			return splineObject;
 		}
 	}
 
@@ -109,7 +109,7 @@ public class SplineCar : MonoBehaviour {
     {
         // This object receives the render children, car sound and damage effect in Start, and is
         // destroyed in OnDestroy.
-        testObject = new GameObject(name + "_Spline");
+        splineObject = new GameObject(name + "_Spline");
 
         if (softShadowTransform)
         {
@@ -134,12 +134,12 @@ public class SplineCar : MonoBehaviour {
 
         // TransformVector on this object applies this scale, so the lane offset below is divided
         // by it first.
-        testObject.transform.localScale = transform.localScale;
+        splineObject.transform.localScale = transform.localScale;
 		for ( int i = 0; i < renderTransforms.Count; ++i ) {
 			Vector3 local_position = renderTransforms[i].localPosition;
 			// Reparenting keeps the old local position, so children sit on the spline object where
 			// they sat on the body.
-			renderTransforms[i].parent = testObject.transform;
+			renderTransforms[i].parent = splineObject.transform;
 			renderTransforms[i].localPosition = local_position;
 			renderTransforms[i].localRotation = Quaternion.Euler(0, 0, 0);
 			if ( !renderTransforms[i].gameObject.activeSelf ) {
@@ -147,11 +147,11 @@ public class SplineCar : MonoBehaviour {
 			}
 		}
 		if ( playerCar ) {
-			renderers = testObject.GetComponentsInChildren<Renderer>();
+			renderers = splineObject.GetComponentsInChildren<Renderer>();
 
 			if ( damagePSPrefab != null ) {
 				damagePS = Instantiate(damagePSPrefab);
-				damagePS.transform.parent = testObject.transform;
+				damagePS.transform.parent = splineObject.transform;
 				damagePS.transform.ResetTransform(false);
 			}
 		}
@@ -166,13 +166,13 @@ public class SplineCar : MonoBehaviour {
 		initialized = !playerCar;
 
 		if ( camera ) {
-			splineCamera = testObject;
+			splineCamera = splineObject;
 		}
 
 		cp = car = GetComponent<CarPhysics>();
 		if ( car ) {
 			GameObject carSound = car.carSound.gameObject;
-			carSound.transform.parent = testObject.transform;
+			carSound.transform.parent = splineObject.transform;
 			carSound.transform.localPosition = Vector3.zero;
 		}
 
@@ -261,7 +261,7 @@ public class SplineCar : MonoBehaviour {
     public bool PitAllowed()
     {
 		Vector3 offset = spline.transform.position;
-		float tfA = spline.GetNearestPointTF(testObject.transform.position - offset);
+		float tfA = spline.GetNearestPointTF(splineObject.transform.position - offset);
         float tfPit = spline.GetNearestPointTF(pit.lastCheckpioint.transform.position - offset);
         // Compares TFs directly with no wrap, so this is true only when the checkpoint's TF is
         // lower than the car's.
@@ -277,7 +277,7 @@ public class SplineCar : MonoBehaviour {
 	}
 	public float GetSplineDistance( Vector3 to ) {
 		Vector3 offset = spline.transform.position;
-		float tfA = spline.GetNearestPointTF(testObject.transform.position - offset);
+		float tfA = spline.GetNearestPointTF(splineObject.transform.position - offset);
 		float tfB = spline.GetNearestPointTF(to - offset);
 		if ( tfB < tfA ) {
 			tfB += 1.0f;
@@ -299,7 +299,7 @@ public class SplineCar : MonoBehaviour {
             cameraPlanes = GeometryUtility.CalculateFrustumPlanes(CameraManager.Instance.mainCamera);
         }
 
-        CameraManager.Instance.RegisterDistance(testObject.transform.position);
+        CameraManager.Instance.RegisterDistance(splineObject.transform.position);
 
 		if ( renderColl && !control.enabled && !renderColl.activeSelf ) {
 			renderColl.SetActive(true);
@@ -340,7 +340,7 @@ public class SplineCar : MonoBehaviour {
 			pitspeed = 24.5872f;
 		}
 
-		float nearestPoint = SplineModePIT.Instance.pitspline.GetNearestPointTF(testObject.transform.position);
+		float nearestPoint = SplineModePIT.Instance.pitspline.GetNearestPointTF(splineObject.transform.position);
 		// A nearest TF above 0.8 is reset to the start of the pit spline.
 		if ( nearestPoint > 0.8f ) {
 			nearestPoint = 0.0f;
@@ -352,8 +352,8 @@ public class SplineCar : MonoBehaviour {
 		// segments.
 		distance += pitspeed * Time.deltaTime * GameMode.Instance.baseSpeedMultiplier;
 		nearestPoint = SplineModePIT.Instance.pitspline.DistanceToTF(distance);
-		testObject.transform.position = SplineModePIT.Instance.pitspline.InterpolateByDistance(distance);
-		testObject.transform.rotation = SplineModePIT.Instance.pitspline.GetOrientationFast(nearestPoint);
+		splineObject.transform.position = SplineModePIT.Instance.pitspline.InterpolateByDistance(distance);
+		splineObject.transform.rotation = SplineModePIT.Instance.pitspline.GetOrientationFast(nearestPoint);
 
 		FitForGroudNoOrientation();
 
@@ -384,13 +384,13 @@ public class SplineCar : MonoBehaviour {
 			pitspeed = maxSpeed;
 		}
 
-		float nearestPoint = SplineModePIT.Instance.pitspline.GetNearestPointTF(testObject.transform.position);
+		float nearestPoint = SplineModePIT.Instance.pitspline.GetNearestPointTF(splineObject.transform.position);
 		float distance = SplineModePIT.Instance.pitspline.TFToDistance(nearestPoint);
 
 		distance += pitspeed * Time.deltaTime * GameMode.Instance.baseSpeedMultiplier;
 		nearestPoint = SplineModePIT.Instance.pitspline.DistanceToTF(distance);
-		testObject.transform.position = SplineModePIT.Instance.pitspline.InterpolateByDistance(distance);
-		testObject.transform.rotation = SplineModePIT.Instance.pitspline.GetOrientationFast(nearestPoint);
+		splineObject.transform.position = SplineModePIT.Instance.pitspline.InterpolateByDistance(distance);
+		splineObject.transform.rotation = SplineModePIT.Instance.pitspline.GetOrientationFast(nearestPoint);
 
 		FitForGroudNoOrientation();
 
@@ -416,15 +416,15 @@ public class SplineCar : MonoBehaviour {
 	private void FitForGroudNoOrientation() {
 		// Casts down from 10 units above, over 100 units, on the GroundForRay layer only. It keeps
 		// this body's y as ride height. A miss leaves the position unchanged.
-		if ( Physics.Raycast(testObject.transform.position + Vector3.up * 10.0f, -Vector3.up, out info, 100.0f, rayMask) ) {
-			testObject.transform.position = info.point + Vector3.up * transform.position.y;
+		if ( Physics.Raycast(splineObject.transform.position + Vector3.up * 10.0f, -Vector3.up, out info, 100.0f, rayMask) ) {
+			splineObject.transform.position = info.point + Vector3.up * transform.position.y;
 		}
 	}
 
 	RaycastHit info;
 	private void FitCameraForGroud(Transform trans = null) {
 		if ( trans == null ) {
-			trans = testObject.transform;
+			trans = splineObject.transform;
 		}
 		if ( Physics.Raycast(trans.position + Vector3.up * 10.0f, -Vector3.up, out info, 100.0f, rayMask) ) {
 			Transform main_car_transform = GameMode.Instance.splinecar.getObject().transform;
@@ -454,7 +454,7 @@ public class SplineCar : MonoBehaviour {
 	}
 	private void FitForGroud(Transform trans = null) {
 		if ( trans == null ) {
-			trans = testObject.transform;
+			trans = splineObject.transform;
 		}
 		Vector3 softShadowPos = Vector3.zero;
 		Vector3 softShadowUp = Vector3.up;
@@ -486,7 +486,7 @@ public class SplineCar : MonoBehaviour {
 
 	RaycastHit info2;
 	private void FitForGroudDoubleRaycast() {
-		Transform trans = testObject.transform;
+		Transform trans = splineObject.transform;
 		trans.rotation = orientation;
 
 		// Either +1 or -1. Forward (1,0,1) gives +1 and (-1,0,1) gives -1, which mirrors which
@@ -504,21 +504,21 @@ public class SplineCar : MonoBehaviour {
 		Vector3 softShadowPos = Vector3.zero;
 		Vector3 softShadowUp = Vector3.up;
 		if ( hitA && hitB ) {
-			testObject.transform.position = info.point + Vector3.up * transform.position.y;
+			splineObject.transform.position = info.point + Vector3.up * transform.position.y;
 			if ( !camera ) {
 				Vector3 posA2 = info.point;
 				Vector3 posB2 = info2.point;
-				testObject.transform.position = posA2 + ( posB2 - posA2 ) * 0.5f + Vector3.up * transform.position.y;
+				splineObject.transform.position = posA2 + ( posB2 - posA2 ) * 0.5f + Vector3.up * transform.position.y;
 				// Cross of the diagonal and forward gives the ground normal across the car. It is
 				// flipped so it always points up.
 				Vector3 cross = Vector3.Cross(( posB2 - posA2 ).normalized, trans.forward).normalized;
 				if ( cross.y < 0 ) {
 					cross = -cross;
 				}
-				float angle = Mathf.Acos(Vector3.Dot(cross, testObject.transform.up)) * Mathf.Rad2Deg;
-				testObject.transform.Rotate(tangent, angle);
+				float angle = Mathf.Acos(Vector3.Dot(cross, splineObject.transform.up)) * Mathf.Rad2Deg;
+				splineObject.transform.Rotate(tangent, angle);
 
-				orientation = testObject.transform.rotation;
+				orientation = splineObject.transform.rotation;
 
 				if ( softShadowTransform ) {
 					softShadowTransform.position = softShadowPos = posA2 + ( posB2 - posA2 ) * 0.5f;
@@ -531,7 +531,7 @@ public class SplineCar : MonoBehaviour {
 			return;
 		}
 		orientation *= transform.rotation;
-		testObject.transform.rotation = orientation;
+		splineObject.transform.rotation = orientation;
 
 		if ( !control || ( control && !control.enabled && softShadowTransform ) ) {
 			if ( softShadowTransform ) {
@@ -546,17 +546,17 @@ public class SplineCar : MonoBehaviour {
     void UpdateSoftShadow(Vector3 softShadowPos, Vector3 softShadowUp)
     {
         softShadowTransform.position = softShadowPos;
-        softShadowTransform.rotation = Quaternion.LookRotation(softShadowUp, testObject.transform.forward);
+        softShadowTransform.rotation = Quaternion.LookRotation(softShadowUp, splineObject.transform.forward);
         Vector3 softShadowScale = this.softShadowScale;
         // Shrinks the shadow along the axis tilted away from the ground, never below 20%. A dot of
         // 0.5 halves that axis.
         softShadowScale.x *= Mathf.Max(
                             0.2f,
-                                (1.0f - Mathf.Abs(Vector3.Dot(testObject.transform.right, softShadowUp)))
+                                (1.0f - Mathf.Abs(Vector3.Dot(splineObject.transform.right, softShadowUp)))
                             );
         softShadowScale.z *= Mathf.Max(
                             0.2f,
-                                (1.0f - Mathf.Abs(Vector3.Dot(testObject.transform.forward, softShadowUp)))
+                                (1.0f - Mathf.Abs(Vector3.Dot(splineObject.transform.forward, softShadowUp)))
                             );
         softShadowTransform.localScale = softShadowScale;
         // Fades linearly with ride height: y 1.5 gives half alpha, and y 3 or more gives none.
@@ -592,8 +592,8 @@ public class SplineCar : MonoBehaviour {
         directionVec = ( main_car_transform.right * directionVec.x ) + ( main_car_transform.up * directionVec.y ) + ( main_car_transform.forward * directionVec.z );
         distanceVec = ( main_car_transform.right * distanceVec.x ) + ( main_car_transform.up * distanceVec.y ) + ( main_car_transform.forward * distanceVec.z );
 
-        testObject.transform.position = main_car_transform.position + distanceVec;
-		testObject.transform.rotation = Quaternion.LookRotation(directionVec, rotVec);
+        splineObject.transform.position = main_car_transform.position + distanceVec;
+		splineObject.transform.rotation = Quaternion.LookRotation(directionVec, rotVec);
 	}
 	private void LateUpdate() {
 		// Runs in LateUpdate so the main car's spline object has already been placed this frame.
@@ -603,8 +603,8 @@ public class SplineCar : MonoBehaviour {
 	}
 	private void NotSoLateUpdate() {
 		if ( camera ) {
-			if ( renderTransforms[0].parent != testObject.transform ) {
-				renderTransforms[0].parent = testObject.transform;
+			if ( renderTransforms[0].parent != splineObject.transform ) {
+				renderTransforms[0].parent = splineObject.transform;
 				renderTransforms[0].localPosition = Vector3.zero;
 				renderTransforms[0].localRotation = Quaternion.Euler(0, 0, 0);
 			}
@@ -618,17 +618,17 @@ public class SplineCar : MonoBehaviour {
 				// Culled cars get only the bare spline pose. The early return also skips the
 				// renderColl sync below.
 				if ( !camera && !CheckVisibility() ) {
-					testObject.transform.rotation = orientation;
-					testObject.transform.position = splinePoint;
+					splineObject.transform.rotation = orientation;
+					splineObject.transform.position = splinePoint;
 					if ( !control || ( control && !control.enabled ) ) {
 						if ( softShadowTransform ) {
-							UpdateSoftShadow(splinePoint, -testObject.transform.up);
+							UpdateSoftShadow(splinePoint, -splineObject.transform.up);
 						}
 					}
 					return;
 				} else {
-					testObject.transform.rotation = orientation;
-					testObject.transform.position = splinePoint;
+					splineObject.transform.rotation = orientation;
+					splineObject.transform.position = splinePoint;
 				}
 
 				// z is dropped because distance along the track is already in splinePoint. x = 3.5
@@ -638,8 +638,8 @@ public class SplineCar : MonoBehaviour {
 				rel.z = 0.0f;
 				rel.x = ( transform.position.x - middleX ) / transform.localScale.x;
 				rel.y /= transform.localScale.y;
-				rel = testObject.transform.TransformVector(rel);
-				testObject.transform.position += rel;
+				rel = splineObject.transform.TransformVector(rel);
+				splineObject.transform.position += rel;
 
 				if ( playerCar || force_double_raycast ) {
 					FitForGroudDoubleRaycast();
@@ -708,17 +708,17 @@ public class SplineCar : MonoBehaviour {
 
 		if ( renderColl ) {
 			// The fence collider follows the rendered pose, not this body.
-			renderColl.transform.position = testObject.transform.position;
-			renderColl.transform.rotation = testObject.transform.rotation;
+			renderColl.transform.position = splineObject.transform.position;
+			renderColl.transform.rotation = splineObject.transform.rotation;
 		}
 
 		frames++;
 	}
 
 	private void OnDestroy() {
-		if ( testObject && testObject != null ) {
+		if ( splineObject && splineObject != null ) {
 			// Particle holders are deactivated before their parents are destroyed.
-			ParticleDisabler[] pds = testObject.GetComponentsInChildren<ParticleDisabler>();
+			ParticleDisabler[] pds = splineObject.GetComponentsInChildren<ParticleDisabler>();
 			for ( int i = 0; i < pds.Length; ++i ) {
 				pds[i].Deactivate();
 			}
@@ -731,8 +731,8 @@ public class SplineCar : MonoBehaviour {
 			}
 		}
 
-		if ( testObject ) {
-            Destroy(testObject.gameObject);
+		if ( splineObject ) {
+            Destroy(splineObject.gameObject);
         }
         if (renderColl)
         {
@@ -744,7 +744,7 @@ public class SplineCar : MonoBehaviour {
 	}
 
 	public GameObject getObject() {
-		return testObject;
+		return splineObject;
 	}
 	public Vector3 getSplinePoint() {
 		return splinePoint;
@@ -761,7 +761,7 @@ public class SplineCar : MonoBehaviour {
 			// Time in seconds to reach the pit's last checkpoint at top speed. Dividing by the
 			// total pit time sets the world speed multiplier: 450 units at 50 is 9 s, and over 9 s
 			// that gives 1.
-			float distanceToPit = GetSplineDistance(testObject.transform.position, pit.lastCheckpioint.transform.position) / GameMode.Instance.car.topSpeed;
+			float distanceToPit = GetSplineDistance(splineObject.transform.position, pit.lastCheckpioint.transform.position) / GameMode.Instance.car.topSpeed;
 			 
 			SplineModePIT.allPitTime = SplineModePIT.pitTimer = SplineModePIT.pitTime + SplineModePIT.driveInTime + SplineModePIT.driveOutTime;
 
@@ -803,23 +803,23 @@ public class SplineCar : MonoBehaviour {
 			pitModeCrossfade = false;
 			pitspeed = 0.0f;
 			float nearestPoint = SplineCreator.Instance.pitSpline.GetNearestPointTF(pit.stopPoint.position + Vector3.zero);
-			testObject.transform.position = SplineModePIT.Instance.pitspline.InterpolateFast(nearestPoint);
-			testObject.transform.rotation = SplineModePIT.Instance.pitspline.GetOrientationFast(nearestPoint);
+			splineObject.transform.position = SplineModePIT.Instance.pitspline.InterpolateFast(nearestPoint);
+			splineObject.transform.rotation = SplineModePIT.Instance.pitspline.GetOrientationFast(nearestPoint);
 
-			if ( Physics.Raycast(testObject.transform.position + Vector3.up * 10.0f, -Vector3.up, out info, 100.0f, rayMask) ) {
+			if ( Physics.Raycast(splineObject.transform.position + Vector3.up * 10.0f, -Vector3.up, out info, 100.0f, rayMask) ) {
 				// Placed directly on the ground, without the ride height used elsewhere.
-				testObject.transform.position = info.point;
+				splineObject.transform.position = info.point;
 
 				if ( !camera ) {
-					float angle = Mathf.Acos(Vector3.Dot(info.normal, testObject.transform.up)) * Mathf.Rad2Deg;
-					testObject.transform.Rotate(tangent, angle);
+					float angle = Mathf.Acos(Vector3.Dot(info.normal, splineObject.transform.up)) * Mathf.Rad2Deg;
+					splineObject.transform.Rotate(tangent, angle);
 
-					orientation = testObject.transform.rotation;
+					orientation = splineObject.transform.rotation;
 				}
 
 			}
 			orientation *= transform.rotation;
-			testObject.transform.rotation = orientation;
+			splineObject.transform.rotation = orientation;
 
 			
 		} else {
@@ -857,15 +857,15 @@ public class SplineCar : MonoBehaviour {
 		// Places the car at once with the two-probe fit, with no visibility check.
 		CalculateSplienPoint();
 
-		testObject.transform.rotation = orientation;
-		testObject.transform.position = splinePoint;
+		splineObject.transform.rotation = orientation;
+		splineObject.transform.position = splinePoint;
 
 		Vector3 rel = transform.position;
 		rel.z = 0.0f;
 		rel.x = ( transform.position.x - middleX ) / transform.localScale.x;
 		rel.y /= transform.localScale.y;
-		rel = testObject.transform.TransformVector(rel);
-		testObject.transform.position += rel;
+		rel = splineObject.transform.TransformVector(rel);
+		splineObject.transform.position += rel;
 
 		FitForGroudDoubleRaycast();
 	}
