@@ -27,7 +27,7 @@ public class AccidentParicle : MonoBehaviour
 	public float sizeOverTime = 0.1f;
 	private float timeElapsed = 1;
 	private float axle = 1;
-	private float mirrorForwar;
+	private float sideSpeed;
 	private float side;
 
 	[SerializeField] private float fade = 1;
@@ -98,9 +98,9 @@ public class AccidentParicle : MonoBehaviour
 			float v = body.velocity.sqrMagnitude;
 			// Speed along the car's right axis is the sideways skid speed. In donut mode it is not
 			// recomputed, so the last value is kept.
-			mirrorForwar = Vector3.Dot(car.transform.right, body.velocity);
+			sideSpeed = Vector3.Dot(car.transform.right, body.velocity);
 
-			if (v > 0 && mirrorForwar != 0) {
+			if (v > 0 && sideSpeed != 0) {
 				if (system.isPlaying) {
 					timeElapsed += Time.deltaTime * sizeOverTime;
 				}
@@ -129,10 +129,10 @@ public class AccidentParicle : MonoBehaviour
 			}
 		}
 		else {
-			if (!system.isPlaying && Mathf.Abs(mirrorForwar) > velMin) {
+			if (!system.isPlaying && Mathf.Abs(sideSpeed) > velMin) {
 				system.Play();
 			}
-			if (system.isPlaying && Mathf.Abs(mirrorForwar) < velMin) {
+			if (system.isPlaying && Mathf.Abs(sideSpeed) < velMin) {
 				system.Stop();
 			}
 			Vector3 dir = transform.position - playerRenderTransform.position;
@@ -147,7 +147,7 @@ public class AccidentParicle : MonoBehaviour
 		if (!skidSound && (body != null || car != null)) {
 			SetSkidSound(true);
 		}
-		if (skidSound && body == null && car == null || (!donut && skidSound && Mathf.Abs(mirrorForwar) < velMin)) {
+		if (skidSound && body == null && car == null || (!donut && skidSound && Mathf.Abs(sideSpeed) < velMin)) {
 			SetSkidSound(false);
 		}
 		if (skidSound) {
