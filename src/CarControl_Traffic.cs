@@ -96,10 +96,10 @@ public class CarControl_Traffic : CarControl
 
 	private float getLaneSpeed(int lane)
 	{
-		TrafficCarParams lp = this.gameObject.GetComponent<TrafficCarParams>();
+		TrafficCarParams carParams = this.gameObject.GetComponent<TrafficCarParams>();
 		// Lane 0 gets maxSpeed and the last lane minSpeed. With 4 lanes and speeds 20 to 40, lane
 		// 1 gets 33.3.
-		return Mathf.Lerp(lp.minSpeed, lp.maxSpeed, 1.0f - Mathf.Clamp01((float)lane / (float)(lanes.Count - 1)));
+		return Mathf.Lerp(carParams.minSpeed, carParams.maxSpeed, 1.0f - Mathf.Clamp01((float)lane / (float)(lanes.Count - 1)));
 	}
 
 	public void OnDisable()

@@ -30,13 +30,13 @@ public class ParticleDisabler : MonoBehaviour
     }
     public void Init()
     {
-        UnityEngine.Audio.AudioMixerGroup[] temp;
+        UnityEngine.Audio.AudioMixerGroup[] groups;
          // Switches to the SoundManager mixer group of the same name. At least one match is
          // needed.
          if (source != null)
          {
-             temp = SoundManager.Instance.mixer.FindMatchingGroups(source.outputAudioMixerGroup.name);
-             source.outputAudioMixerGroup = temp[0];
+             groups = SoundManager.Instance.mixer.FindMatchingGroups(source.outputAudioMixerGroup.name);
+             source.outputAudioMixerGroup = groups[0];
          }
 
         mainPS = GetComponent<ParticleSystem>();
