@@ -124,9 +124,9 @@ public class  CarPhysics : MonoBehaviour {
 		// The presence of a traffic controller decides whether the AI or the player engine sound
 		// is used.
 		if (Traffic == null)
-			carSound = (CarEngineSound)Instantiate (GameComponents.Instance.carSoundPlayerPrefab);
+			carSound = Instantiate (GameComponents.Instance.carSoundPlayerPrefab);
 		else
-			carSound = (CarEngineSound)Instantiate (GameComponents.Instance.carSoundAIPrefab);
+			carSound = Instantiate (GameComponents.Instance.carSoundAIPrefab);
 
 		carSound.transform.parent = transform;
 		carSound.transform.localPosition = Vector3.zero;
@@ -357,7 +357,7 @@ public class  CarPhysics : MonoBehaviour {
 		}
 
         if (this == GameMode.Instance.car && this.carControl.enabled == true)
-		    ChildCollisionEnter(collision, GetComponent<Rigidbody> (), gameObject.GetComponent<SplineCar> ()._testObject.transform, transform);
+		    ChildCollisionEnter(collision, GetComponent<Rigidbody> (), gameObject.GetComponent<SplineCar> ().SplineObject.transform, transform);
 
         if (this != GameMode.Instance.car && this.carControl.enabled == false && GameMode.Instance.state == GameMode.eState.ingame)
         {
@@ -366,13 +366,13 @@ public class  CarPhysics : MonoBehaviour {
         }
 
         if (this != GameMode.Instance.car)
-            ChildCollisionEnter(collision, GetComponent<Rigidbody>(), gameObject.GetComponent<SplineCar>()._testObject.transform, transform);
+            ChildCollisionEnter(collision, GetComponent<Rigidbody>(), gameObject.GetComponent<SplineCar>().SplineObject.transform, transform);
 
     }
 
     private void OnCollisionStay(Collision collision)
     {
-        ChildCollisionStay(collision, GetComponent<Rigidbody>(), gameObject.GetComponent<SplineCar>()._testObject.transform, transform);
+        ChildCollisionStay(collision, GetComponent<Rigidbody>(), gameObject.GetComponent<SplineCar>().SplineObject.transform, transform);
     }
 
     private void OnCollisionExit(Collision collision)
