@@ -141,7 +141,7 @@ public class SponsoredEventManager : MonoBehaviour
     /// </summary>
     public void GetNoneRewardedEventWithRank(Action<KeyValuePair<SponsorEvent, int>> resultEvent)
     {
-        bool paramFound = false;
+        bool eventFound = false;
 
         for (int index = 0; index < Instance.Events.Count; index++) {
             SponsorEvent Event = Instance.Events[index];
@@ -153,7 +153,7 @@ public class SponsoredEventManager : MonoBehaviour
                     if (success && Event.UserLeaderboardEntry != null && Event.UserLeaderboardEntry.Score > 0)
                     {
                         // sajat rank
-                        FirebaseManager.Instance.GetRankScores(Event.LeaderboardServerID, 0.75f, 0.4f, delegate (List<float> result)
+                        FirebaseManager.Instance.GetRankScores(Event.LeaderboardServerID, Profile.DRIVERS_SCORE_RATE, Profile.ROOKIES_SCORE_RATE, delegate (List<float> result)
                         {
                             if (result != null)
                             {
@@ -186,12 +186,12 @@ public class SponsoredEventManager : MonoBehaviour
                 });
                 // Set before the async callbacks fire, so the fallback below only covers the case
                 // where no event matched.
-                paramFound = true;
+                eventFound = true;
                 break;
             }
         }
 
-        if (!paramFound)
+        if (!eventFound)
             resultEvent(new KeyValuePair<SponsorEvent, int>(null, -1));
     }
 
