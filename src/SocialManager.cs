@@ -115,7 +115,7 @@ public class SocialManager : MonoBehaviour
                     // Ticks divided by 10,000,000 gives whole seconds, since a tick is 100 ns. For
                     // example, 90 minutes is 54,000,000,000 ticks, giving 5,400. A crate that is
                     // available, empty or at zero gets long.MaxValue so Min() passes over it.
-                    activationTimeTemp[0] = tm.lowCrate.crateTime.Ticks / 10000000L;
+                    activationTimeTemp[0] = tm.lowCrate.crateTime.Ticks / TimeSpan.TicksPerSecond;
                     if (activationTimeTemp[0] <= 0)
                         activationTimeTemp[0] = long.MaxValue;
                 }
@@ -124,7 +124,7 @@ public class SocialManager : MonoBehaviour
 
                 if (!tm.mediumCrate.CrateAvailable && !tm.mediumCrate.crateEmpty)
                 {
-                    activationTimeTemp[1] = tm.mediumCrate.crateTime.Ticks / 10000000L;
+                    activationTimeTemp[1] = tm.mediumCrate.crateTime.Ticks / TimeSpan.TicksPerSecond;
                     if (activationTimeTemp[1] <= 0)
                         activationTimeTemp[1] = long.MaxValue;
                 }
@@ -133,7 +133,7 @@ public class SocialManager : MonoBehaviour
 
                 if (!tm.heavyCrate.CrateAvailable && !tm.heavyCrate.crateEmpty)
                 {
-                    activationTimeTemp[2] = tm.heavyCrate.crateTime.Ticks / 10000000L;
+                    activationTimeTemp[2] = tm.heavyCrate.crateTime.Ticks / TimeSpan.TicksPerSecond;
                     if (activationTimeTemp[2] <= 0)
                         activationTimeTemp[2] = long.MaxValue;
                 }
@@ -161,9 +161,9 @@ public class SocialManager : MonoBehaviour
                 int calculatedCharge = Profile.Energy.ChargeLimit - Profile.Energy.Charge;
 
                 if (calculatedCharge == 1)
-                    activationTime = Profile.Energy.NextChargeTime.Ticks / 10000000L;
+                    activationTime = Profile.Energy.NextChargeTime.Ticks / TimeSpan.TicksPerSecond;
                 else if (calculatedCharge > 1)
-                    activationTime = (Profile.Energy.NextChargeTime.Ticks + TimeSpan.FromMinutes((calculatedCharge - 1) * Profile.Energy.ChargeTimeStep.Minutes).Ticks) / 10000000L;
+                    activationTime = (Profile.Energy.NextChargeTime.Ticks + TimeSpan.FromMinutes((calculatedCharge - 1) * Profile.Energy.ChargeTimeStep.Minutes).Ticks) / TimeSpan.TicksPerSecond;
                 else
                     activationTime = 0;
 
@@ -177,7 +177,7 @@ public class SocialManager : MonoBehaviour
             if (Profile.Instance.localNotificationActivities)
             {
                 // Zero or negative dailyCounter schedules nothing.
-                activationTime = Profile.Instance.dailyCounter.Ticks / 10000000L;
+                activationTime = Profile.Instance.dailyCounter.Ticks / TimeSpan.TicksPerSecond;
                 if (activationTime > 0)
                 {
                     subtitle = "New activities are available. Complete them for fine rewards!";
@@ -191,7 +191,7 @@ public class SocialManager : MonoBehaviour
             {
                 if (SponsoredEventManager.Instance.Events[SponsoredEventManager.Instance.eventIndex + 1].Start.Subtract(SetupManager.ServerTime).Ticks > 0)
                 {
-                    activationTime = SponsoredEventManager.Instance.Events[SponsoredEventManager.Instance.eventIndex + 1].Start.Subtract(SetupManager.ServerTime).Ticks / 10000000L;
+                    activationTime = SponsoredEventManager.Instance.Events[SponsoredEventManager.Instance.eventIndex + 1].Start.Subtract(SetupManager.ServerTime).Ticks / TimeSpan.TicksPerSecond;
                     {
                         subtitle = string.Format("Come and be the champion in the new {0} event!", SponsoredEventManager.Instance.Events[SponsoredEventManager.Instance.eventIndex + 1].Name);
                         SetNotification(activationTime, subtitle, 4);
@@ -244,8 +244,7 @@ public class SocialManager : MonoBehaviour
             socialLoginAction = loginAction;
             Social.localUser.Authenticate((success, error) =>
             {
-                SocialLoginResult result;
-                result = new SocialLoginResult();
+                SocialLoginResult result = new SocialLoginResult();
                 result.result = success;
                 result.error = error;
                 if (success)
