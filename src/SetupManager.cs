@@ -250,7 +250,7 @@ public class SetupManager : MonoBehaviour
         {
             if (success)
             {
-                PlayerPrefs.SetInt(connectionMode, 0);
+                PlayerPrefs.SetInt(connectionMode, (int)ConnectionMode.Guest);
                 FirebaseManager.Instance.LoadProfile(result => OnProfileLoaded(result));
             }
             else ShowServerErrorPanel(() => InitAsGuest());
@@ -278,7 +278,7 @@ public class SetupManager : MonoBehaviour
                         {
                             if (success)
                             {
-                                PlayerPrefs.SetInt(connectionMode, 1);
+                                PlayerPrefs.SetInt(connectionMode, (int)ConnectionMode.Social);
                                 // With copyProfile the profile already in memory is saved under
                                 // the new account instead of loading that account's profile.
                                 if(!copyProfile)
@@ -464,26 +464,26 @@ public class SetupManager : MonoBehaviour
     private bool InitConfig(string path)
     {
         //decompress the data
-        Dictionary<string, byte[]> compressedData = Compress.DecompressToMemory(path);
+        Dictionary<string, byte[]> configEntries = Compress.DecompressToMemory(path);
 
         //init the tuning manager with the tuning data
-        if (compressedData != null)
+        if (configEntries != null)
         {
            
             byte[] messageBuffer = null;
 
             // Message is optional and becomes null when absent. The entries below are required,
             // and a missing key throws instead of returning false.
-            CanvasManager.Instance.configMessage = compressedData.TryGetValue("Message", out messageBuffer) ? Encoding.UTF8.GetString(messageBuffer):null;
+            CanvasManager.Instance.configMessage = configEntries.TryGetValue("Message", out messageBuffer) ? Encoding.UTF8.GetString(messageBuffer):null;
 
             // Version is a 4-byte int read in the device's byte order.
-            configVersion = BitConverter.ToInt32(compressedData["Version"], 0);
-            TuningManager.Instance.Setup(TunningManagerSetupType.tuning, System.Text.Encoding.UTF8.GetString(compressedData[tuningAssetName]));
-            TuningManager.Instance.Setup(TunningManagerSetupType.dailyRewards, System.Text.Encoding.UTF8.GetString(compressedData[dailyRewardsAssetName]));
-            TuningManager.Instance.Setup(TunningManagerSetupType.tracks, System.Text.Encoding.UTF8.GetString(compressedData[tracksAssetName]));
-            TuningManager.Instance.Setup(TunningManagerSetupType.pilots, System.Text.Encoding.UTF8.GetString(compressedData[pilotsAssetName]));
-            TuningManager.Instance.Setup(TunningManagerSetupType.paintjobs, System.Text.Encoding.UTF8.GetString(compressedData[paintjobsAssetName]));
-            SponsoredEventManager.Instance.Setup(Encoding.UTF8.GetString(compressedData[eventsAssetName]));
+            configVersion = BitConverter.ToInt32(configEntries["Version"], 0);
+            TuningManager.Instance.Setup(TunningManagerSetupType.tuning, System.Text.Encoding.UTF8.GetString(configEntries[tuningAssetName]));
+            TuningManager.Instance.Setup(TunningManagerSetupType.dailyRewards, System.Text.Encoding.UTF8.GetString(configEntries[dailyRewardsAssetName]));
+            TuningManager.Instance.Setup(TunningManagerSetupType.tracks, System.Text.Encoding.UTF8.GetString(configEntries[tracksAssetName]));
+            TuningManager.Instance.Setup(TunningManagerSetupType.pilots, System.Text.Encoding.UTF8.GetString(configEntries[pilotsAssetName]));
+            TuningManager.Instance.Setup(TunningManagerSetupType.paintjobs, System.Text.Encoding.UTF8.GetString(configEntries[paintjobsAssetName]));
+            SponsoredEventManager.Instance.Setup(Encoding.UTF8.GetString(configEntries[eventsAssetName]));
 
             // Set only after every manager has been set up from this config.
             configInited = true;
