@@ -69,11 +69,10 @@ public class QualityManager {
 	}
 
 	public static QualityLevel CalculateQualityLevel() {
-		QualityLevel level = CalculateQualityLevelAdroid();
-		return level;
+		return CalculateQualityLevelAndroid();
 	}
 
-	static QualityLevel CalculateQualityLevelAdroid() {
+	static QualityLevel CalculateQualityLevelAndroid() {
 		// Only names containing adreno, powervr or mali can rise above Low.
 		string deviceName = SystemInfo.graphicsDeviceName.ToLower();
 		if(deviceName.Contains("adreno")) {
@@ -130,7 +129,7 @@ public class QualityManager {
 		Debug.Log("Quality Level: " + QualitySettings.GetQualityLevel());
 
 		// Only level 0 turns off bloom and the FANCY_ON shader keyword.
-		if ( (int)level == 0) {
+		if (level == QualityLevel.Low) {
 			Bloom.EnableBloom = false;
 			Shader.DisableKeyword("FANCY_ON");
 		}else{
@@ -140,7 +139,7 @@ public class QualityManager {
 
 		// Below level 3, either side of 1920 or more is halved, so 1080x1920 becomes 540x960.
 		// Level 3 or above, or forceFullres, sets the first size again.
-		if((int)level < 3 && !forceFullres) {
+		if(level < QualityLevel.VeryHigh && !forceFullres) {
 			if(screenHeight >= 1920 || screenWidth >= 1920) {
 				Screen.SetResolution(screenWidth / 2, screenHeight / 2, true);
 			}
