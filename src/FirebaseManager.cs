@@ -321,7 +321,7 @@ public class FirebaseManager : MonoBehaviour
         }
     }
 
-    IEnumerator DelteProfileRoutine(Action<bool> success)
+    IEnumerator DeleteProfileRoutine(Action<bool> success)
     {
         string url = databaseURL + "Users/" + UserID + "/.json?auth=" + IdToken;
 
@@ -343,7 +343,7 @@ public class FirebaseManager : MonoBehaviour
     {
         if (initialised)
         {
-            StartCoroutine(DelteProfileRoutine(success));
+            StartCoroutine(DeleteProfileRoutine(success));
         }
         else
         {
