@@ -795,10 +795,10 @@ public class Profile : MonoBehaviour
             // Both times are turned into whole day counts since tick 0, so this checks calendar
             // days, not 24 hours. A claim at 23:00 is available again at 00:00 the next day. A
             // freeChipsTime of 0, never claimed, is always available once server time is synced.
-            TimeSpan tb = new TimeSpan (freeChipsTime);  
-            TimeSpan ta = new TimeSpan (SetupManager.ServerTime.Ticks);
-            int TStimeSpan = ta.Days - tb.Days;
-            if (TStimeSpan > 0)
+            TimeSpan claimed = new TimeSpan (freeChipsTime);  
+            TimeSpan now = new TimeSpan (SetupManager.ServerTime.Ticks);
+            int daysSinceClaim = now.Days - claimed.Days;
+            if (daysSinceClaim > 0)
                 return true;
         }
         return false;
