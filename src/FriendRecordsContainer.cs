@@ -10,7 +10,7 @@ public class FriendRecordsContainer {
 
 
     private int index = 0;
-    public List<Friend> records = new List<Friend>();
+    public List<Friend> friends = new List<Friend>();
     public static int TIER_COUNT = 5;
     private List<FriendRecord>[] sortedTierRecords = new List<FriendRecord>[TIER_COUNT];
 
@@ -28,20 +28,20 @@ public class FriendRecordsContainer {
     /// loaded once and shared by all such friends.
     /// </summary>
     public void Add(string ID, string name, string photoPath, Texture2D photoData) {
-        for(int i=0; i<records.Count; i++) {
-            if (records[i].ID == ID) {
+        for(int i=0; i<friends.Count; i++) {
+            if (friends[i].ID == ID) {
                 return;
             }
         }
         if (photoData != null) {
-            records.Add(new Friend(ID, name, photoPath, photoData));
+            friends.Add(new Friend(ID, name, photoPath, photoData));
         } else {
             if(def_image == null){
                 def_image = Resources.Load("user_default") as Texture2D;
                 Logger.Log("user_default image is loaded " + def_image);
             }
             Logger.Log("user_default image is set " + def_image);
-            records.Add(new Friend(ID, name, photoPath, def_image));
+            friends.Add(new Friend(ID, name, photoPath, def_image));
         }
     }
 
@@ -76,7 +76,7 @@ public class FriendRecordsContainer {
     }
 
     /// <summary>
-    /// Keeps one record per friend per tier. An ID not in records is dropped. Records are not
+    /// Keeps one record per friend per tier. An ID not in friends is dropped. Records are not
     /// sorted here.
     /// </summary>
     public void AddRecordForTierByPlayerID(string playerID, int tier, float distance)
@@ -88,11 +88,11 @@ public class FriendRecordsContainer {
                 return;
             }
         }
-        for (int i = 0; i < records.Count; i++)
+        for (int i = 0; i < friends.Count; i++)
         {
-            if (records[i].ID == playerID)
+            if (friends[i].ID == playerID)
             {
-                sortedTierRecords[tier].Add(new FriendRecord(records[i], distance));
+                sortedTierRecords[tier].Add(new FriendRecord(friends[i], distance));
                 break;
             }
         }
@@ -108,7 +108,7 @@ public class FriendRecordsContainer {
     }
 
     public void Clear() {
-        records.Clear();
+        friends.Clear();
         for (int i=0; i<TIER_COUNT; i++)
         {
             sortedTierRecords[i].Clear();
