@@ -57,8 +57,7 @@ public class CameraScreenshotCreator : MonoBehaviour {
         yield return new WaitForEndOfFrame ();
 
         // Capture the screenshot
-        Texture2D screenShot;
-        screenShot = CaptureFromAllCamera ();
+        Texture2D screenShot = CaptureFromAllCamera ();
 
         SaveImage (screenShot);
         // The capture is full size, so it is released once saved.

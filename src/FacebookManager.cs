@@ -173,9 +173,9 @@ public class FacebookManager : MonoBehaviour
     string GetLine(Dictionary<string, object> d)
     {
         StringBuilder builder = new StringBuilder();
-        foreach (var key in d)
+        foreach (var pair in d)
         {
-            builder.Append(key.Key).Append(":").Append(key.Value).Append(',');
+            builder.Append(pair.Key).Append(":").Append(pair.Value).Append(',');
         }
 
         string line = builder.ToString();

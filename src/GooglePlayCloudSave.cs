@@ -105,12 +105,11 @@ public class GooglePlayCloudSave : CloudSave
 		{
 			if (m_saving)
 			{
-				byte[] data = mData;
 				// No metadata fields are set, so only the data bytes are committed.
 				SavedGameMetadataUpdate updatedMetadata = new SavedGameMetadataUpdate.Builder()
 														  .Build();
 
-				((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(game, updatedMetadata, data, OnSavedGameWritten);
+				((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(game, updatedMetadata, mData, OnSavedGameWritten);
 			}
 			else
 			{

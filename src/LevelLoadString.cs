@@ -4,10 +4,6 @@ using UnityEngine.SceneManagement;
 
 public class LevelLoadString : MonoBehaviour
 {
-	public LevelLoadString()
-	{
-	}
-
 	public void LOadLevel(string levelName)
 	{
 		// The mode is set before LoadScene, so it is already in place when the new scene starts.
