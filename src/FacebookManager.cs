@@ -242,9 +242,9 @@ public class FacebookManager : MonoBehaviour
         if (IsLoggedIn)
         {
             // Stored under facebookID, and only while logged in.
-            FirebaseManager.Instance.UpdateUserScore("Leaderboards/facebook", score, (success) =>
+            FirebaseManager.Instance.UpdateUserScore("Leaderboards/facebook", score, (entry) =>
             {
-                Debug.Log("Facebook update score: " + (success != null ? "true" : "false"));
+                Debug.Log("Facebook update score: " + (entry != null ? "true" : "false"));
             }, facebookID);
         }
     }
