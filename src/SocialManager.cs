@@ -158,12 +158,12 @@ public class SocialManager : MonoBehaviour
                 // NextChargeTime 4 min and a 10 min step gives 4 + 2×10 = 24 min, which is 1,440
                 // s. Only the Minutes component (0–59) of ChargeTimeStep is used. A full tank
                 // yields 0 and no reminder.
-                int calculatedCharge = Profile.Energy.ChargeLimit - Profile.Energy.Charge;
+                int missingCharges = Profile.Energy.ChargeLimit - Profile.Energy.Charge;
 
-                if (calculatedCharge == 1)
+                if (missingCharges == 1)
                     activationTime = Profile.Energy.NextChargeTime.Ticks / TimeSpan.TicksPerSecond;
-                else if (calculatedCharge > 1)
-                    activationTime = (Profile.Energy.NextChargeTime.Ticks + TimeSpan.FromMinutes((calculatedCharge - 1) * Profile.Energy.ChargeTimeStep.Minutes).Ticks) / TimeSpan.TicksPerSecond;
+                else if (missingCharges > 1)
+                    activationTime = (Profile.Energy.NextChargeTime.Ticks + TimeSpan.FromMinutes((missingCharges - 1) * Profile.Energy.ChargeTimeStep.Minutes).Ticks) / TimeSpan.TicksPerSecond;
                 else
                     activationTime = 0;
 
