@@ -173,9 +173,9 @@ public class FacebookManager : MonoBehaviour
     string GetLine(Dictionary<string, object> d)
     {
         StringBuilder builder = new StringBuilder();
-        foreach (var key in d)
+        foreach (var pair in d)
         {
-            builder.Append(key.Key).Append(":").Append(key.Value).Append(',');
+            builder.Append(pair.Key).Append(":").Append(pair.Value).Append(',');
         }
 
         string line = builder.ToString();
@@ -242,9 +242,9 @@ public class FacebookManager : MonoBehaviour
         if (IsLoggedIn)
         {
             // Stored under facebookID, and only while logged in.
-            FirebaseManager.Instance.UpdateUserScore("Leaderboards/facebook", score, (success) =>
+            FirebaseManager.Instance.UpdateUserScore("Leaderboards/facebook", score, (entry) =>
             {
-                Debug.Log("Facebook update score: " + (success != null ? "true" : "false"));
+                Debug.Log("Facebook update score: " + (entry != null ? "true" : "false"));
             }, facebookID);
         }
     }
