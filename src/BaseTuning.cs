@@ -38,23 +38,23 @@ public abstract class BaseTuning : System.ICloneable
     public BaseTuning(int id, string[] words)
     {
         iD = id;
-        tier = int.Parse((words[0].Length == 0) ? "0" : (string)words[0]);
-        rarity = GetRarity((words[1].Length == 0) ? "0" : (string)words[1]);
+        tier = int.Parse((words[0].Length == 0) ? "0" : words[0]);
+        rarity = GetRarity((words[1].Length == 0) ? "0" : words[1]);
         // An empty name becomes "NOID_" plus the id, e.g. id 7 gives "NOID_7".
-        nameID = (words[2].Length == 0) ? "NOID_" + id : (string)words[2];
+        nameID = (words[2].Length == 0) ? "NOID_" + id : words[2];
         // Stats are clamped to 0..1, e.g. "1.4" gives 1 and "-0.2" gives 0.
-        fuelConsumption = Mathf.Clamp(float.Parse((words[3].Length == 0) ? "0" : (string)words[3], CultureInfo.InvariantCulture), 0, 1);
-        tireWear = Mathf.Clamp(float.Parse((words[4].Length == 0) ? "0" : (string)words[4], CultureInfo.InvariantCulture), 0, 1);
-        health = Mathf.Clamp(float.Parse((words[5].Length == 0) ? "0" : (string)words[5], CultureInfo.InvariantCulture), 0, 1);
-        refuelSpeed = Mathf.Clamp(float.Parse((words[6].Length == 0) ? "0" : (string)words[6], CultureInfo.InvariantCulture), 0, 1);
-        tireChangeSpeed = Mathf.Clamp(float.Parse((words[7].Length == 0) ? "0" : (string)words[7], CultureInfo.InvariantCulture), 0, 1);
-        repairSpeed = Mathf.Clamp(float.Parse((words[8].Length == 0) ? "0" : (string)words[8], CultureInfo.InvariantCulture), 0, 1);
-        speed = Mathf.Clamp(float.Parse((words[9].Length == 0) ? "0" : (string)words[9], CultureInfo.InvariantCulture), 0, 1);
-        laneChange = Mathf.Clamp(float.Parse((words[10].Length == 0) ? "0" : (string)words[10], CultureInfo.InvariantCulture), 0, 1);
-        pieces = int.Parse((words[12].Length == 0) ? "0" : (string)words[12]);
-        price = int.Parse((words[11].Length == 0) ? "0" : (string)words[11]);
-        chance = int.Parse((words[13].Length == 0) ? "0" : (string)words[13]);
-        team = (words[14].Length == 0) ? "NOTEAM" : (string)words[14];
+        fuelConsumption = Mathf.Clamp(float.Parse((words[3].Length == 0) ? "0" : words[3], CultureInfo.InvariantCulture), 0, 1);
+        tireWear = Mathf.Clamp(float.Parse((words[4].Length == 0) ? "0" : words[4], CultureInfo.InvariantCulture), 0, 1);
+        health = Mathf.Clamp(float.Parse((words[5].Length == 0) ? "0" : words[5], CultureInfo.InvariantCulture), 0, 1);
+        refuelSpeed = Mathf.Clamp(float.Parse((words[6].Length == 0) ? "0" : words[6], CultureInfo.InvariantCulture), 0, 1);
+        tireChangeSpeed = Mathf.Clamp(float.Parse((words[7].Length == 0) ? "0" : words[7], CultureInfo.InvariantCulture), 0, 1);
+        repairSpeed = Mathf.Clamp(float.Parse((words[8].Length == 0) ? "0" : words[8], CultureInfo.InvariantCulture), 0, 1);
+        speed = Mathf.Clamp(float.Parse((words[9].Length == 0) ? "0" : words[9], CultureInfo.InvariantCulture), 0, 1);
+        laneChange = Mathf.Clamp(float.Parse((words[10].Length == 0) ? "0" : words[10], CultureInfo.InvariantCulture), 0, 1);
+        pieces = int.Parse((words[12].Length == 0) ? "0" : words[12]);
+        price = int.Parse((words[11].Length == 0) ? "0" : words[11]);
+        chance = int.Parse((words[13].Length == 0) ? "0" : words[13]);
+        team = (words[14].Length == 0) ? "NOTEAM" : words[14];
     }
 
     public string NameID
@@ -145,10 +145,10 @@ public abstract class BaseTuning : System.ICloneable
      /// <summary>
      /// Any letter other than c, u, r or e, including the "0" used for empty cells, gives Common.
      /// </summary>
-     protected eRarity GetRarity(string v)
+     protected eRarity GetRarity(string letter)
     {
         eRarity rarity = eRarity.Common;
-        switch (v)
+        switch (letter)
         {
             case "c": rarity = eRarity.Common; break;
             case "u": rarity = eRarity.Uncommon; break;
