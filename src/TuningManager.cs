@@ -207,21 +207,21 @@ public class TuningManager : MonoBehaviour {
         get
         {
             int cardCount = 0;
-            List<BaseTuning> b = instance.pilots;
-            if (b != null)
+            List<BaseTuning> cards = instance.pilots;
+            if (cards != null)
             {
-                for (int i = 0; i < b.Count; ++i)
+                for (int i = 0; i < cards.Count; ++i)
                 {
-                    if (Instance.ItemUnlocked(b[i])) ++cardCount;
+                    if (Instance.ItemUnlocked(cards[i])) ++cardCount;
                 }
             }
 
-            b = instance.paintJobs;
-            if (b != null)
+            cards = instance.paintJobs;
+            if (cards != null)
             {
-                for (int i = 0; i < b.Count; ++i)
+                for (int i = 0; i < cards.Count; ++i)
                 {
-                    if (Instance.ItemUnlocked(b[i])) ++cardCount;
+                    if (Instance.ItemUnlocked(cards[i])) ++cardCount;
                 }
             }
             return cardCount;
@@ -236,21 +236,21 @@ public class TuningManager : MonoBehaviour {
         get
         {
             float performance = instance.GetGeneralSkillSumValue();
-            List<BaseTuning> b = instance.pilots;
-            if (b != null)
+            List<BaseTuning> cards = instance.pilots;
+            if (cards != null)
             {
-                for(int i = 0; i < b.Count; ++i)
+                for(int i = 0; i < cards.Count; ++i)
                 {
-                    if (Instance.ItemUnlocked(b[i])) performance += b[i].Performance;
+                    if (Instance.ItemUnlocked(cards[i])) performance += cards[i].Performance;
                 }
             }
 
-            b = instance.paintJobs;
-            if (b != null)
+            cards = instance.paintJobs;
+            if (cards != null)
             {
-                for (int i = 0; i < b.Count; ++i)
+                for (int i = 0; i < cards.Count; ++i)
                 {
-                    if (Instance.ItemUnlocked(b[i])) performance += b[i].Performance;
+                    if (Instance.ItemUnlocked(cards[i])) performance += cards[i].Performance;
                 }
             }
             return performance;
@@ -266,29 +266,29 @@ public class TuningManager : MonoBehaviour {
         get
         {
             float performance = instance.GetGeneralSkillSumMaxValue();
-            List<BaseTuning> b = instance.pilots;
-            if (b != null)
+            List<BaseTuning> cards = instance.pilots;
+            if (cards != null)
             {
-                for (int i = 0; i < b.Count; ++i)
+                for (int i = 0; i < cards.Count; ++i)
                 {
-                    performance += b[i].Performance;
+                    performance += cards[i].Performance;
                 }
             }
 
-            b = instance.paintJobs;
-            if (b != null)
+            cards = instance.paintJobs;
+            if (cards != null)
             {
-                for (int i = 0; i < b.Count; ++i)
+                for (int i = 0; i < cards.Count; ++i)
                 {
-                    performance += b[i].Performance;
+                    performance += cards[i].Performance;
                 }
             }
             return performance;
         }
     }
 
-    public LootTable CreateLootTable(List<BaseTuning> cards, eRarity type, eCrateType crateType, bool pilotCards) {
-        LootTable result = new LootTable(type, cards, crateType, pilotCards);
+    public LootTable CreateLootTable(List<BaseTuning> cards, eRarity maxRarity, eCrateType crateType, bool pilotCards) {
+        LootTable result = new LootTable(maxRarity, cards, crateType, pilotCards);
         result.DropItemFromCrate();
         return result;
     }
@@ -575,10 +575,10 @@ public class TuningManager : MonoBehaviour {
     public BaseTuning GetSelectedDriverTuning()
     {
         // selectedDriver holds a UniqueID, not a list index.
-        int Pid = PilotIdByUID(Profile.Instance.selectedDriver);
-        if (Pid >= 0)
+        int pilotIndex = PilotIdByUID(Profile.Instance.selectedDriver);
+        if (pilotIndex >= 0)
         {
-            return pilots[Pid];
+            return pilots[pilotIndex];
         }
         return null;
     }
@@ -622,16 +622,16 @@ public class TuningManager : MonoBehaviour {
         }
     }
 
-    public Color GetDriverColor(DriverTuning drivetTuning, ColorTypes type)
+    public Color GetDriverColor(DriverTuning driverTuning, ColorTypes type)
     {
         switch (type)
         {
             case ColorTypes.BaseColor:
-                return drivetTuning.baseColor;
+                return driverTuning.baseColor;
             case ColorTypes.BackGroundColor:
-                return drivetTuning.backgroundColor;
+                return driverTuning.backgroundColor;
             case ColorTypes.ExtraColor:
-                return drivetTuning.extraColor;
+                return driverTuning.extraColor;
         }
         return Color.white;
     }
@@ -663,19 +663,19 @@ public class TuningManager : MonoBehaviour {
                     if (valuesLine[0] != null && valuesLine[0] != string.Empty) {
                         if (lineCounter == 0) continue;
                         if (valuesLine[0].Equals("END")) break;
-                        BaseTuning tunning = null;
+                        BaseTuning tuning = null;
                         switch (type) {
                             case eTuningType.Paint:
                                 // lineCounter counts every line, including the header and blank
                                 // ones, so this id is the row's position in the file. After the
                                 // sort it no longer matches the list index.
-                                tunning = new PaintjobTuning(lineCounter, valuesLine);
+                                tuning = new PaintjobTuning(lineCounter, valuesLine);
                                 break;
                             case eTuningType.Pilot:
-                                tunning = new DriverTuning(lineCounter, valuesLine);
+                                tuning = new DriverTuning(lineCounter, valuesLine);
                                 break;
                         }
-                        targetList.Add(tunning);
+                        targetList.Add(tuning);
                     }
                 }
                 // Sorting by NameID sets list order. Every index returned by PilotIdByUID or
@@ -719,8 +719,7 @@ public class TuningManager : MonoBehaviour {
 
     public int ItemPieces(BaseTuning item)
     {
-        int count = ProtectedPlayerPrefs.GetInt(item.KeyID, 0);
-        return count;
+        return ProtectedPlayerPrefs.GetInt(item.KeyID, 0);
     }
 
     public string ItemPieces(BaseTuning item, out bool unlocked)
@@ -828,7 +827,7 @@ public class TuningManager : MonoBehaviour {
         return null;
     }
 
-    public BaseTuning GetPaintjobUID(int UID) {
+    public BaseTuning GetPaintjobByUID(int UID) {
         for (int i = 0; i < paintJobs.Count; i++) {
             if (paintJobs[i].UniqueID == UID) {
                 return paintJobs[i];
@@ -894,7 +893,7 @@ public class TuningManager : MonoBehaviour {
     /// and 8, 16 and 32 mark the second ones. A bit is set even when no scripted card was found, so
     /// that step is never retried and the call falls through to the next check or to a random drop.
     /// </summary>
-    public void DropTuningCard(eRarity type, eCrateType crateType) {
+    public void DropTuningCard(eRarity maxRarity, eCrateType crateType) {
         bool firstOpenedBool = false;
 
         if ((Profile.Instance.firstCrateOpened & 1) == 0 && crateType == eCrateType.small)
@@ -945,8 +944,8 @@ public class TuningManager : MonoBehaviour {
 
         // When the roll is true, pilots are used and pilotCards is true. When it is false, paint
         // jobs are used.
-        bool droplPaintjob = Random.Range(0.0f, 1.0f) > 0.5f;
-        LootTable lootTable = CreateLootTable(droplPaintjob ? pilots : paintJobs, type, crateType, droplPaintjob);
+        bool dropPilot = Random.Range(0.0f, 1.0f) > 0.5f;
+        LootTable lootTable = CreateLootTable(dropPilot ? pilots : paintJobs, maxRarity, crateType, dropPilot);
 
         BaseTuning card = lootTable.DroppedItem;
         int count = ProtectedPlayerPrefs.GetInt(card.KeyID, 0);
@@ -988,15 +987,15 @@ public class TuningManager : MonoBehaviour {
 
         if(crateType == eCrateType.large)
         {
-            List<BaseTuning> paintUncommon = new List<BaseTuning>();
+            List<BaseTuning> uncommonCards = new List<BaseTuning>();
             for(int i = 0; i < pool.Count; ++i){
                 if(pool[i].Rarity == eRarity.Uncommon && pool[i].Tier == 1)
                 {
-                    paintUncommon.Add(pool[i]);
+                    uncommonCards.Add(pool[i]);
                 }
             }
 
-            if (paintUncommon.Count > 0) card = paintUncommon[UnityEngine.Random.Range(0, paintUncommon.Count)];
+            if (uncommonCards.Count > 0) card = uncommonCards[UnityEngine.Random.Range(0, uncommonCards.Count)];
         }
 
         if (card == null) {
@@ -1011,16 +1010,16 @@ public class TuningManager : MonoBehaviour {
 
         if (card == null)
         {
-            List<BaseTuning> paintCommon = new List<BaseTuning>();
+            List<BaseTuning> commonCards = new List<BaseTuning>();
             for (int i = 0; i < pool.Count; ++i)
             {
                 if (pool[i].Rarity == eRarity.Common && pool[i].Tier == 1)
                 {
-                    paintCommon.Add(pool[i]);
+                    commonCards.Add(pool[i]);
                 }
             }
 
-            if (paintCommon.Count > 0) card = paintCommon[UnityEngine.Random.Range(0, paintCommon.Count)];
+            if (commonCards.Count > 0) card = commonCards[UnityEngine.Random.Range(0, commonCards.Count)];
         }
 
         if (card != null)
@@ -1083,16 +1082,16 @@ public class TuningManager : MonoBehaviour {
 
         if (crateType == eCrateType.large)
         {
-            List<BaseTuning> paintHasSomePieces = new List<BaseTuning>();
+            List<BaseTuning> unfinishedCards = new List<BaseTuning>();
             for (int i = 0; i < pool.Count; ++i)
             {
                 if (pool[i].Rarity == eRarity.Common && pool[i].Tier == 2 && ProtectedPlayerPrefs.GetInt(pool[i].KeyID, 0) < pool[i].Pieces)
                 {
-                    paintHasSomePieces.Add(pool[i]);
+                    unfinishedCards.Add(pool[i]);
                 }
             }
 
-            if (paintHasSomePieces.Count > 0) card = paintHasSomePieces[UnityEngine.Random.Range(0, paintHasSomePieces.Count)];
+            if (unfinishedCards.Count > 0) card = unfinishedCards[UnityEngine.Random.Range(0, unfinishedCards.Count)];
         }
 
         if (card == null)
@@ -1109,16 +1108,16 @@ public class TuningManager : MonoBehaviour {
 
         if (card == null)
         {
-            List<BaseTuning> paintSomethingCommon = new List<BaseTuning>();
+            List<BaseTuning> unstartedCards = new List<BaseTuning>();
             for (int i = 0; i < pool.Count; ++i)
             {
                 if (pool[i].Rarity == eRarity.Common && pool[i].Tier == 1 && ProtectedPlayerPrefs.GetInt(pool[i].KeyID, 0) == 0)
                 {
-                    paintSomethingCommon.Add(pool[i]);
+                    unstartedCards.Add(pool[i]);
                 }
             }
 
-            if (paintSomethingCommon.Count > 0) card = paintSomethingCommon[UnityEngine.Random.Range(0, paintSomethingCommon.Count)];
+            if (unstartedCards.Count > 0) card = unstartedCards[UnityEngine.Random.Range(0, unstartedCards.Count)];
         }
 
         if (card != null)
@@ -1253,7 +1252,7 @@ public class TuningManager : MonoBehaviour {
     }
 
     public void DropTuningCardByname(int UID, bool driver, int pieces = 0) {
-        BaseTuning bt = driver ? GetDriverByUID(UID) : GetPaintjobUID(UID);
+        BaseTuning bt = driver ? GetDriverByUID(UID) : GetPaintjobByUID(UID);
         // A pieces value of 0 means a whole card's worth. The UID must exist in the chosen list.
         if (pieces == 0) {
             pieces = bt.Pieces;
@@ -1264,7 +1263,7 @@ public class TuningManager : MonoBehaviour {
         }
     }
     public void DropTuningCardBynameToList(int UID, bool driver, List<Lootinfo> loots, int pieces = 0, bool restore = false) {
-        BaseTuning bt = driver ? GetDriverByUID(UID) : GetPaintjobUID(UID);
+        BaseTuning bt = driver ? GetDriverByUID(UID) : GetPaintjobByUID(UID);
         int count = ProtectedPlayerPrefs.GetInt(bt.KeyID, 0);
         // Cards that are already complete are skipped and add nothing to loots.
         if (count < bt.Pieces)
