@@ -103,8 +103,8 @@ public class LootTable
 
                 if (!TuningManager.Instance.ItemUnlocked(card))
                 {
-                    float pieceloss = TuningManager.Instance.ItemPieces(card);
-                    cardInPool += pieceloss > 0f && !TuningManager.Instance.ItemUnlocked(card) ? (int)((TuningManager.Instance.hasPieceWeight) * (pieceloss / card.Pieces)) : 1;
+                    float ownedPieces = TuningManager.Instance.ItemPieces(card);
+                    cardInPool += ownedPieces > 0f && !TuningManager.Instance.ItemUnlocked(card) ? (int)((TuningManager.Instance.hasPieceWeight) * (ownedPieces / card.Pieces)) : 1;
                     cardInPool += (card.Tier >= tierMinLimit && card.Tier <= tierMaxLimit) ? TuningManager.Instance.tierMatcheWeight : 0;
                 }
 
@@ -146,9 +146,9 @@ public class LootTable
         
         if (type == eCrateType.large && rarityCount[2] > 0 && rarityCount[3] > 0)
         {
-            float commonWeightCount = (float)rarityCount[0];
+            float commonWeightCount = rarityCount[0];
             float commonWeightFrequency = commonWeightCount / allWeight;
-            float rareWeightCount = (float)rarityCount[2];
+            float rareWeightCount = rarityCount[2];
             float rareWeightFrequency = rareWeightCount / allWeight;
 
             float uncommonWeightCount = rarityCount[1];
@@ -178,7 +178,7 @@ public class LootTable
         else if (type == eCrateType.medium && rarityCount[2] > 0)
         {
             float rareWeightCount = rarityCount[2];           
-            float commonWeightCount = (float)rarityCount[0];
+            float commonWeightCount = rarityCount[0];
             float commonWeightFrequency = commonWeightCount / allWeight;          
             float uncommonWeightCount = rarityCount[1];
             float uncommonWeightFrequency = uncommonWeightCount / allWeight;
