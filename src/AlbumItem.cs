@@ -197,12 +197,12 @@ public class AlbumItem : AlbumItemUpdater
     /// </summary>
     void SetCardRarity()
     {
-        rearity.sprite = (int)Tuning.Rarity == 0 ? Profile.Instance.commonCardSprite :
+        rearity.sprite = Tuning.Rarity == eRarity.Common ? Profile.Instance.commonCardSprite :
                                              Tuning.Rarity == eRarity.Uncommon ? Profile.Instance.uncommonCardSprite :
                                                Tuning.Rarity == eRarity.Rare ? Profile.Instance.rareCardSprite :
                                                Profile.Instance.epicCardSprite;
 
-        typeText.text = (int)Tuning.Rarity == 0 ? "Common" :
+        typeText.text = Tuning.Rarity == eRarity.Common ? "Common" :
                                              Tuning.Rarity == eRarity.Uncommon ? "Uncommon" :
                                                Tuning.Rarity == eRarity.Rare ? "Rare" :
                                                "Epic";
