@@ -30,7 +30,7 @@ public class AchievementCanvas : MonoBehaviour
 
         foreach (Achievement ach in SocialManager.Instance.achievements)
         {
-            GameObject go = Instantiate(achievementCard, achiHolder) as GameObject;
+            GameObject go = Instantiate(achievementCard, achiHolder);
             AchiCard achiCard = go.GetComponent<AchiCard>();
             achiCard.thisAchievement = ach;
         }
