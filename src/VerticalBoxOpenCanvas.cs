@@ -101,9 +101,9 @@ public class VerticalBoxOpenCanvas : MonoBehaviour
 
 			Lootinfo loot = crateLoots[crateLootIndex];
 
-			TeamCarsType sdf = TuningManager.Instance.GetCarsType((DriverTuning)(object)TuningManager.Instance.GetSelectedDriverTuning());
+			TeamCarsType carType = TuningManager.Instance.GetCarsType((DriverTuning)TuningManager.Instance.GetSelectedDriverTuning());
             Setup (loot);
-			cardAnimInstance.StartOpening (type, sdf);
+			cardAnimInstance.StartOpening (type, carType);
 		}
 	}
 	void Setup(Lootinfo loot)
@@ -129,10 +129,10 @@ public class VerticalBoxOpenCanvas : MonoBehaviour
     }
     void Update()
     {
-        bool hideAnimStarted = cardAnimInstance.IsReady;
+        bool cardReady = cardAnimInstance.IsReady;
         // This overrides the SetActive(true) calls in Setup, so the button stays hidden until the
         // animation is ready.
-        ClaimFragmentButton.SetActive(hideAnimStarted);
-        Description.gameObject.SetActive(hideAnimStarted);
+        ClaimFragmentButton.SetActive(cardReady);
+        Description.gameObject.SetActive(cardReady);
     }
 }
