@@ -96,8 +96,8 @@ public class SkillCardLarge : MonoBehaviour
 
             // The price is indexed by the current value in percent: 0.03 reads SKILL_PRIZE[3]. The
             // table needs an entry for every percent below MAX_GENERAL_SKILL.
-            var tempValue = Mathf.RoundToInt(value * 100.0f);
-            var upgradePrice = TuningManager.SKILL_PRIZE[tempValue];
+            var percent = Mathf.RoundToInt(value * 100.0f);
+            var upgradePrice = TuningManager.SKILL_PRIZE[percent];
 
             // When fragments are short, the popup shows the shortfall: a price of 50 with 35
             // fragments shows 15.
@@ -158,8 +158,8 @@ public class SkillCardLarge : MonoBehaviour
         if (Profile.Instance.SpendFragment(prize))
         {
             // Rounding to 2 decimals stops float drift, so 0.07 + 0.01 is stored as 0.08.
-            var tempValue = (float)Math.Round(TuningManager.Instance.GetGeneralSkillValue(type) + 0.01f,2);
-            TuningManager.Instance.SetGeneralSkillValue(type, tempValue);
+            var newValue = (float)Math.Round(TuningManager.Instance.GetGeneralSkillValue(type) + 0.01f,2);
+            TuningManager.Instance.SetGeneralSkillValue(type, newValue);
 
             SetupManager.Instance.SaveProfile();
 
