@@ -65,11 +65,11 @@ public class TrackMission
         Protection.ProtectedPlayerPrefs.SetLong("TMStartTime", missionStartTime);
         Protection.ProtectedPlayerPrefs.SetInt("TMCounter", taskCounter);
 
-        foreach (string n in trackMissions.Keys)
+        foreach (string trackName in trackMissions.Keys)
         {
-            TrackMission tm = trackMissions[n] as TrackMission;
+            TrackMission tm = trackMissions[trackName] as TrackMission;
             // Stored as "goal:reward:state". Load splits on ':' in the same order.
-            Protection.ProtectedPlayerPrefs.SetString("TM" + n, tm.missionGoal.ToString() + ":" + tm.rewardSC.ToString() + ":" + ((int)tm.state).ToString());
+            Protection.ProtectedPlayerPrefs.SetString("TM" + trackName, tm.missionGoal.ToString() + ":" + tm.rewardSC.ToString() + ":" + ((int)tm.state).ToString());
         }
     }
 
@@ -85,10 +85,10 @@ public class TrackMission
             if (trackMissions.ContainsKey(nameId))
                 continue;
 
-            string[] track = Protection.ProtectedPlayerPrefs.GetString("TM" + nameId).Split(':');
+            string[] fields = Protection.ProtectedPlayerPrefs.GetString("TM" + nameId).Split(':');
             // A track that was never saved reads back as one empty field and is skipped.
-            if (track != null && track.Length >= 3)
-                trackMissions.Add(nameId, new TrackMission(float.Parse(track[0]), int.Parse(track[1]), (TrackMissionState)int.Parse(track[2])));
+            if (fields != null && fields.Length >= 3)
+                trackMissions.Add(nameId, new TrackMission(float.Parse(fields[0]), int.Parse(fields[1]), (TrackMissionState)int.Parse(fields[2])));
         }
     }
 
@@ -120,11 +120,11 @@ public class TrackMission
 
         // The Hashtable indexer returns null for a missing key, so a track without a mission is
         // skipped.
-        TrackMission track = trackMissions[TuningManager.currentTrack.NameID] as TrackMission;
+        TrackMission mission = trackMissions[TuningManager.currentTrack.NameID] as TrackMission;
         // Only Incomplete moves on, so taskCounter rises once per mission.
-        if (track != null && track.state == TrackMissionState.Incomplete && GameMode.Instance.raceStats.YardDistance >= track.missionGoal)
+        if (mission != null && mission.state == TrackMissionState.Incomplete && GameMode.Instance.raceStats.YardDistance >= mission.missionGoal)
         {
-            track.state = TrackMissionState.Complete;
+            mission.state = TrackMissionState.Complete;
             taskCounter++;
         }
     }
