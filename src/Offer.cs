@@ -47,7 +47,7 @@ public class Offer : MonoBehaviour
         // bought.
         if (offerName == string.Empty)
         {
-            List<int> numbers = new List<int>();
+            List<int> freeSlots = new List<int>();
             for (int i = 0; i < 3; i++)
             {
                 offerName = "TimeLimitedOffer" + i;
@@ -56,16 +56,16 @@ public class Offer : MonoBehaviour
                 alreadyBought = Protection.ProtectedPlayerPrefs.GetBool(offerName + "_alreadyBought", false);
                 if (!alreadyBought)
                 {
-                    numbers.Add(i);
+                    freeSlots.Add(i);
                 }
             }
 
-            if (numbers.Count > 0)
+            if (freeSlots.Count > 0)
             {
                 // The integer Random.Range excludes its upper bound, so any index from 0 to
                 // Count-1 can be picked.
-                int randomNumber = numbers[UnityEngine.Random.Range(0, numbers.Count)];
-                offerName = "TimeLimitedOffer" + randomNumber;
+                int slot = freeSlots[UnityEngine.Random.Range(0, freeSlots.Count)];
+                offerName = "TimeLimitedOffer" + slot;
             }
             else
             {
@@ -236,8 +236,8 @@ public class Offer : MonoBehaviour
                 }
                 // Holds a day count. The countdown runs to midnight at the start of the end's day:
                 // with an end at day N 15:00, it reaches zero at day N 00:00.
-                int ticks = TimeSpan.FromTicks(OfferEnd.Ticks).Days;
-                TimeSpan TimeLeft = TimeSpan.FromDays(ticks) - TimeSpan.FromTicks(SetupManager.ServerTime.Ticks);
+                int endDay = TimeSpan.FromTicks(OfferEnd.Ticks).Days;
+                TimeSpan TimeLeft = TimeSpan.FromDays(endDay) - TimeSpan.FromTicks(SetupManager.ServerTime.Ticks);
                 if (alreadyBought)
                 {
                     timer.text = string.Format("Time until next offer: {0}d {1}h {2}m {3}s", TimeLeft.Days, TimeLeft.Hours, TimeLeft.Minutes, TimeLeft.Seconds);
@@ -278,9 +278,9 @@ public class Offer : MonoBehaviour
         bool needCard = true;
         for(int i= 0; i < 3; i++)
         {
-            var timeLimitedTypeCounter = (TimeLimitedOfferType)Protection.ProtectedPlayerPrefs.GetInt("TimeLimitedOffer" + i + "_timeLimitType", (int)timeLimitedType);
+            var slotType = (TimeLimitedOfferType)Protection.ProtectedPlayerPrefs.GetInt("TimeLimitedOffer" + i + "_timeLimitType", (int)timeLimitedType);
             if (offerName != "TimeLimitedOffer" + i)
-                if (timeLimitedTypeCounter == TimeLimitedOfferType.DriverCard || timeLimitedTypeCounter == TimeLimitedOfferType.PaintjobCard)
+                if (slotType == TimeLimitedOfferType.DriverCard || slotType == TimeLimitedOfferType.PaintjobCard)
                     needCard = false;
         }
         return needCard;
