@@ -40,12 +40,12 @@ public class RunningEventData
         List<Lootinfo> result = new List<Lootinfo>();
         // Starts at 4 minus Count and rises for every entry, met or not, so the last entry gets 3.
         // Example: two open rewards get 2 and 3.
-        int rarityLevel = 3 - dailyRewards.Count + 1;
+        int pieces = 3 - dailyRewards.Count + 1;
         foreach (var r in dailyRewards)
         {
             if (r.Key <= score)
             {
-                Lootinfo li = TuningManager.Instance.DropTuningCard(r.Value, rarityLevel, false);
+                Lootinfo li = TuningManager.Instance.DropTuningCard(r.Value, pieces, false);
                 // Compensation adds fragment pieces × compensate straight to the profile.
                 if (li != null && li.compensate > 0) {
                     Profile profile = Profile.Instance;
@@ -53,7 +53,7 @@ public class RunningEventData
                 }
                 if (li != null) result.Add(li);
             }
-            ++rarityLevel;
+            ++pieces;
         }
 
         return result;
@@ -70,7 +70,7 @@ public class SponsorEvent
     /// <summary>
     /// Used when the thresholds column is missing or malformed.
     /// </summary>
-    private static float[] defDailyRevardScores = new float[3] { 20000, 50000, 100000 };
+    private static float[] defDailyRevardScores = new float[MAX_DAILY_REWARDS] { 20000, 50000, 100000 };
     private DateTime start;
     private DateTime end;
     private string name;
@@ -113,10 +113,10 @@ public class SponsorEvent
         dailyRewardData = 0;
         // Stored as "leaderboardID:value". The value is only restored when the stored text
         // contains this event's ID.
-        string tmpStr = Protection.ProtectedPlayerPrefs.GetString("EDRD");
-        if (tmpStr.Contains(leaderboardID))
+        string stored = Protection.ProtectedPlayerPrefs.GetString("EDRD");
+        if (stored.Contains(leaderboardID))
         {
-            string[] values = tmpStr.Split(':');
+            string[] values = stored.Split(':');
             if (values.Length > 1)
                 Int64.TryParse(values[1], out dailyRewardData);
         }
@@ -289,8 +289,8 @@ public class SponsorEvent
 
         // Whole days since DateTime's zero tick, not the day of year. It must match how
         // DailyRewardDays and the timeInDays arguments are counted.
-        int dayOfYear = new TimeSpan(SetupManager.ServerTime.Ticks).Days;
-        runningEventData = new RunningEventData(dayOfYear, UserLeaderboardEntry, GetAvailableRewards(dayOfYear));
+        int day = new TimeSpan(SetupManager.ServerTime.Ticks).Days;
+        runningEventData = new RunningEventData(day, UserLeaderboardEntry, GetAvailableRewards(day));
     }
 
     private void UpdateLeaderboard(float score)
@@ -340,17 +340,17 @@ public class SponsorEvent
     internal void UpdateDailyRewards(bool force = false)
     {
         // Rolls again once the server day of year changes, or when forced.
-        int now = SetupManager.ServerTime.DayOfYear;
-		if (force || now != this.dayOfDailyReward)
+        int dayOfYear = SetupManager.ServerTime.DayOfYear;
+		if (force || dayOfYear != this.dayOfDailyReward)
 		{
-            dayOfDailyReward = now;
+            dayOfDailyReward = dayOfYear;
 
             int pilotCount = TuningManager.Pilots.Count;
             int paintCount = TuningManager.PaintJobs.Count;
 
             // Seeding with the day means every client picks the same three rewards that day. The
             // rewards come from pilots and paint jobs together, and repeats are possible.
-            UnityEngine.Random.InitState(now);
+            UnityEngine.Random.InitState(dayOfYear);
             for (int i = 0; i < MAX_DAILY_REWARDS; ++i)
             {
                 int rewardIndex = UnityEngine.Random.Range(0, pilotCount + paintCount);
@@ -404,12 +404,12 @@ public class SponsorEvent
         }
 
         string[] scores = cells[15].Split(new char[] { '|' });
-        float[] revardScores = new float[3];
+        float[] revardScores = new float[MAX_DAILY_REWARDS];
         // A wrong count of thresholds uses all defaults. A single unparsable value falls back only
         // for that tier.
-        if (scores != null && scores.Length == 3)
+        if (scores != null && scores.Length == MAX_DAILY_REWARDS)
         {
-            for (int i = 0; i < 3; ++i)
+            for (int i = 0; i < MAX_DAILY_REWARDS; ++i)
             {
                 try
                 {
@@ -424,7 +424,7 @@ public class SponsorEvent
         }
         else
         {
-            for (int i = 0; i < 3; ++i)
+            for (int i = 0; i < MAX_DAILY_REWARDS; ++i)
                 revardScores[i] = defDailyRevardScores[i];
         }
 
