@@ -44,10 +44,10 @@ public class RewardProgress : MonoBehaviour
       }
     }
 
-    SponsorEvent s = SponsoredEventManager.Instance.CurrentEvent;
-    if (s != null && s.RunningEventData != null)
+    SponsorEvent sponsorEvent = SponsoredEventManager.Instance.CurrentEvent;
+    if (sponsorEvent != null && sponsorEvent.RunningEventData != null)
     {
-      RunningEventData data = s.RunningEventData;
+      RunningEventData data = sponsorEvent.RunningEventData;
 
       float reachedKey = 0;
       // The first key at or above the distance wins, so keys must enumerate in ascending order for
