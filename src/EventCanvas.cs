@@ -245,8 +245,7 @@ public class EventCanvas : MonoBehaviour
 
     public void ShowTutorial()
     {
-        var guiTuto = CanvasManager.Instance.guiTutorialCanvas;
-        guiTuto.ShowTutorial();
+        CanvasManager.Instance.guiTutorialCanvas.ShowTutorial();
     }
 
     /// <summary>
@@ -466,7 +465,7 @@ public class EventCanvas : MonoBehaviour
             CanvasManager.Instance.CreatePopupCanvas("Popup::Title_12", "Popup::Message_12", "Button::GoToShop", delegate ()
             {
                 CanvasManager.Instance.ShowShop(3, 5);
-            }, new NegativeEventDelegate(CanvasManager.Instance.DestroyPopupCanvas));
+            }, CanvasManager.Instance.DestroyPopupCanvas);
         else if(trackInfo != null && !trackInfo.IsActive)
             CanvasManager.Instance.CreatePopupCanvas(new PopupCanvasDesc
                                                      {
