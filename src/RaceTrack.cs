@@ -23,7 +23,7 @@ public class RaceTrack
     /// enabled tracks add 1000, the rest add 2000. For example, enabled but locked shortID 3 gives
     /// 1003.
     /// </summary>
-    public float shortingID
+    public float sortingID
     {
         get
         {

@@ -61,7 +61,7 @@ public class TrackSelectionCanvas : MonoBehaviour
 		List<RaceTrack> sortedTracks = new List<RaceTrack> (TuningManager.Tracks);
 		sortedTracks.Sort ((RaceTrack x, RaceTrack y) =>
 		{
-			return x.shortingID.CompareTo (y.shortingID);
+			return x.sortingID.CompareTo (y.sortingID);
 		});
 		for (int i = 0; i < sortedTracks.Count; i++)
 		{
