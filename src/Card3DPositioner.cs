@@ -20,7 +20,7 @@ public class Card3DPos
 
 /// <summary>
 /// Camera 3d positioner class to render 3d cards player on car.
-/// Call AddCArdItem() into this script to apply 3d card.
+/// Call AddCardItem() into this script to apply 3d card.
 /// </summary>
 public class Card3DPositioner : MonoBehaviour
 {
@@ -34,9 +34,9 @@ public class Card3DPositioner : MonoBehaviour
     /// Each call spawns a new copy of the cardItem template, parented here. Tuning is set before
     /// UpdateItem so the copy shows it.
     /// </summary>
-    public void AddCArdItem(Transform tR, BaseTuning tuning)
+    public void AddCardItem(Transform followPos, BaseTuning tuning)
     {
-        Card3DPos newCardPos = new Card3DPos(Instantiate(cardItem), tR);
+        Card3DPos newCardPos = new Card3DPos(Instantiate(cardItem), followPos);
         newCardPos.cardItem.Tuning = tuning;
         newCardPos.cardItem.transform.parent = transform;
         newCardPos.cardItem.transform.localScale = scale;
