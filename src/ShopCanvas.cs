@@ -590,8 +590,7 @@ public class ShopCanvas : MonoBehaviour
 				case 1:
 					if (profile.SpendGold(20, true))
 					{
-						Profile profile3 = profile;
-						profile3.Fragment = (ProtectedInt)((int)profile3.Fragment + 1);
+						profile.Fragment = (int)profile.Fragment + 1;
 						SetupManager.Instance.SaveProfile();
 						UpsightAdManager.Instance.RecordCustomEvent("resource.gold.spent.shop_fragmentpack_1.20", null);
 						UpsightAdManager.Instance.RecordCustomEvent("resource.fragment.gained.shop.fragmentpack_1.1", null);
@@ -601,8 +600,7 @@ public class ShopCanvas : MonoBehaviour
 				case 2:
 					if (profile.SpendGold(200, true))
 					{
-						Profile profile2 = profile;
-						profile2.Fragment = (ProtectedInt)((int)profile2.Fragment + 11);
+						profile.Fragment = (int)profile.Fragment + 11;
 						SetupManager.Instance.SaveProfile();
 						UpsightAdManager.Instance.RecordCustomEvent("resource.gold.spent.shop_fragmentpack_2.200", null);
 						UpsightAdManager.Instance.RecordCustomEvent("resource.fragment.gained.shop.fragmentpack_2.11", null);
@@ -612,8 +610,7 @@ public class ShopCanvas : MonoBehaviour
 				case 3:
 					if (profile.SpendGold(600, true))
 					{
-						Profile profile4 = profile;
-						profile4.Fragment = (ProtectedInt)((int)profile4.Fragment + 35);
+						profile.Fragment = (int)profile.Fragment + 35;
 						SetupManager.Instance.SaveProfile();
 						UpsightAdManager.Instance.RecordCustomEvent("resource.gold.spent.shop_fragmentpack_3.600", null);
 						UpsightAdManager.Instance.RecordCustomEvent("resource.fragment.gained.shop.fragmentpack_3.35", null);
@@ -633,8 +630,7 @@ public class ShopCanvas : MonoBehaviour
 			{
 				if (profile.SpendGold(50, true))
 				{
-					Profile profile2 = profile;
-					profile2.monsterTickets = (ProtectedInt)((int)profile2.monsterTickets + 5);
+					profile.monsterTickets = (int)profile.monsterTickets + 5;
 					SetupManager.Instance.SaveProfile();
 					UpsightAdManager.Instance.RecordCustomEvent("shop.purchase.eventticket_pack", null);
 					UpsightAdManager.Instance.RecordCustomEvent("resource.gold.spent.shop_eventticket_pack.50", null);
@@ -647,8 +643,7 @@ public class ShopCanvas : MonoBehaviour
 			{
 				if (succes)
 				{
-					Profile profile3 = profile;
-					profile3.monsterTickets = (ProtectedInt)((int)profile3.monsterTickets + 1);
+					profile.monsterTickets = (int)profile.monsterTickets + 1;
 					SetupManager.Instance.SaveProfile();
 					UpsightAdManager.Instance.RecordCustomEvent("ads.watched.shop.eventticket", null);
 				}
@@ -879,8 +874,7 @@ public class ShopCanvas : MonoBehaviour
 		TuningManager.Instance.DropTuningCardBynameToList(23, false, list, 0, false);
 		profile.AddGold(10000, true);
 		profile.AddSc(500000, true);
-		Profile profile2 = profile;
-		profile2.Fragment = (ProtectedInt)((int)profile2.Fragment + 500);
+		profile.Fragment = (int)profile.Fragment + 500;
 		SetupManager.Instance.SaveProfile();
 
 		UpsightAdManager.Instance.RecordCustomEvent("special_offer.ultimate_pack", null);
