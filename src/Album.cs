@@ -229,7 +229,7 @@ public class Album : MonoBehaviour
     /// UnKnown matches every type and tier 0 matches every tier. Children without an AlbumItem,
     /// such as the skill card, keep their state.
     /// </summary>
-    public void Filter(eTuningType card, int tier)
+    public void Filter(eTuningType type, int tier)
     {
         foreach (Transform t in CardContainer)
         {
@@ -239,7 +239,7 @@ public class Album : MonoBehaviour
             {
                 var bt = cardItem.Tuning;
 
-                if ((bt.Type == card || card == eTuningType.UnKnown) && ((bt.Tier == tier) || (tier == 0)))
+                if ((bt.Type == type || type == eTuningType.UnKnown) && ((bt.Tier == tier) || (tier == 0)))
                 {
                     t.gameObject.SetActive(true);
                 }
