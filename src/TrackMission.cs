@@ -19,11 +19,11 @@ public class TrackMission
 
     public TrackMission()
     {
-        float missionGoal = Profile.Instance.survivalBest.YardDistance;
+        float bestDistance = Profile.Instance.survivalBest.YardDistance;
 
         // Goal is 50 to 70% of the best survival distance, cut to whole hundreds and never below
         // 6000. E.g. best 15000 × 0.6 = 9000, while best 8000 × 0.5 = 4000 becomes 6000.
-        this.missionGoal = missionGoal == 0 ? 6000 : missionGoal * UnityEngine.Random.Range(0.5f, 0.7f);
+        this.missionGoal = bestDistance == 0 ? 6000 : bestDistance * UnityEngine.Random.Range(0.5f, 0.7f);
         this.missionGoal = (int)(this.missionGoal / 100) * 100;
         this.missionGoal = Mathf.Max(this.missionGoal, 6000);
 
