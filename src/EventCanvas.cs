@@ -350,7 +350,7 @@ public class EventCanvas : MonoBehaviour
             return;
         SetupManager.Instance.ShowPanel(ActivePanel.ConnectionPanel);
         FirebaseManager.Instance.GetRankScores(currEvent.LeaderboardServerID,
-            0.75f, 0.4f,
+            Profile.DRIVERS_SCORE_RATE, Profile.ROOKIES_SCORE_RATE,
             delegate (List<float> result)
             {
                 if (result != null)
